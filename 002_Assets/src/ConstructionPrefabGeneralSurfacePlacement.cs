@@ -1,0 +1,91 @@
+using UnityEngine;
+
+public class ConstructionPrefabGeneralSurfacePlacement : ConstructionPrefab
+{
+    private float NextUpdateTime;
+    public float UpdateDelay = 0.1f;
+
+    public override void OnNetInstantiate()
+    {
+        base.OnNetInstantiate();
+        this.NextUpdateTime = 0.0f;
+    }
+
+    public override void UpdateGhostData(Vector3 eyePosition, Vector3 direction, int rotationIndex)
+    {
+        if (this.NextUpdateTime < Time.time)
+        {
+            this._currentLocalAttachmentIndex = rotationIndex;
+            RaycastHit? nullable1 = new RaycastHit?();
+            RaycastHit[] raycastHitArray = Physics.RaycastAll(eyePosition, direction, 4f, 6356992);
+            double num1 = double.MaxValue;
+            for (int index = 0; index < raycastHitArray.Length; ++index)
+            {
+                if (!raycastHitArray[index].collider.isTrigger && (double) raycastHitArray[index].distance < num1)
+                {
+                    nullable1 = new RaycastHit?(raycastHitArray[index]);
+                    num1 = (double) raycastHitArray[index].distance;
+                }
+            }
+            if (!nullable1.HasValue)
+            {
+                this._targetAttachmentPoint = new AttachmentPoint()
+                {
+                    Rotation = Quaternion.identity
+                };
+            }
+            else
+            {
+                this._targetAttachmentPoint.Position = nullable1.Value.point;
+                Vector3 normal = nullable1.Value.normal;
+                Vector3 up = Vector3.up;
+                if (Mathf.Abs(normal.y) > 0.8f)
+                    up = Vector3.Dot(eyePosition, Vector3.up) >= -0.9f ? -eyePosition : Vector3.forward;
+                this._targetAttachmentPoint.Rotation = Quaternion.LookRotation(nullable1.Value.normal, up);
+            }
+            if ((this._targetAttachmentPoint.Position - this._lastPlacementPosition).sqrMagnitude < 0.2f && this._visibleTimeout > Time.time)
+            {
+                this._targetAttachmentPoint.Rotation = Quaternion.identity;
+                this._targetAttachmentPoint.Position = Vector3.zero;
+            }
+            Vector3 position = this._targetAttachmentPoint.Position;
+            Quaternion rotation = this._targetAttachmentPoint.Rotation;
+            this.MoveToAttachmentPoint(position, rotation, this.UseSpring);
+            this._validPosition = this.ValidatePosition(position, rotation);
+            this._frameCollide = true;
+            this.RPC("UpdatePositionAbsolute", uLink.RPCMode.Server, this._targetAttachmentPoint.Position, this._targetAttachmentPoint.Rotation, this._currentLocalAttachmentIndex);
+            this.NextUpdateTime = Time.time + this.UpdateDelay;
+        }
+        else if (this._lastCollisionClear != this.IsCollisionClear())
+            this._validPosition = this.ValidatePosition(this._targetAttachmentPoint.Position, this._targetAttachmentPoint.Rotation);
+        bool flag = this._validPosition && this.IsCollisionClear();
+        this.GhostVersion.SetActive(flag);
+        this.GhostInvalidVersion.SetActive(!flag);
+        this._lastCollisionClear = this.IsCollisionClear();
+        int ownershipCell = ConstructionManager.GetOwnershipCell(eyePosition);
+        if (!this.VisualizeOwnershipCell)
+            return;
+        Singleton<ConstructionManager>.Instance.VisualizeOwnershipCell(ownershipCell, eyePosition.y);
+    }
+
+    [uLink.RPC]
+    public void UpdatePositionAbsolute(Vector3 position, Quaternion rotation, int currentIndex)
+    {
+        if (currentIndex < 0 || this.LocalAttachmentPoints == null || currentIndex >= this.LocalAttachmentPoints.Length)
+            return;
+        this._currentLocalAttachmentIndex = currentIndex;
+        this._targetAttachmentPoint.Position = position;
+        this._targetAttachmentPoint.Rotation = rotation;
+        this._targetAttachmentPoint.Type = this.AttachmentPointType;
+        this.MoveToAttachmentPoint(position, rotation, false);
+        this._validPosition = false;
+        this._collisionClear = 0;
+        this._frameCollide = true;
+        this.GhostVersion.SetActive(true);
+    }
+
+    protected override bool NeedsAttachmentScan()
+    {
+        return false;
+    }
+}

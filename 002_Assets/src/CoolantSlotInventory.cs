@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using Assets.Scripts.Core;
+
+public class CoolantSlotInventory : Inventory
+{
+    public CoolantSlotInventory()
+    {
+        SlotRestrictions = new Dictionary<int, ESlotType> { { 0, ESlotType.CoolantSlot } };
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using uLink;
+
+/// <summary>
+/// Base hooks with empty bodies, meant to be overridden per drawback visual.
+/// </summary>
+public class DrawBackAdapter : MonoBehaviour {
+
+	public virtual void SetDrawback(bool drawing)
+	{
+	}
+	public virtual void Launch()
+	{
+	}
+}

@@ -1,0 +1,37 @@
+/// <summary>
+/// None is 18, not 0, so an unset value reads as Spine; wheels and panels follow from 19.
+/// </summary>
+public enum EHitboxItem
+{
+	Spine,
+	Chest,
+	LeftArm,
+	LeftForearm,
+	LeftHand,
+	RightArm,
+	RightForearm,
+	RightHand,
+	Head,
+	Stomach,
+	Hips,
+	LeftLeg,
+	LeftCalf,
+	RightLeg,
+	RightCalf,
+	LeftFoot,
+	RightFoot,
+	Heart,
+	None,
+	WheelFL,
+	WheelFR,
+	WheelRL,
+	WheelRR,
+	Panel1,
+	Panel2,
+	Panel3,
+	Panel4,
+	Panel5,
+	Panel6,
+	Panel7,
+	Panel8,
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Supplies the colour an item tooltip uses.
+/// </summary>
+public interface ITooltipColorProvider
+{
+    Color GetColor();
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Supplies the range figure shown in an item tooltip.
+/// </summary>
+public interface ITooltipRangeProvider
+{
+    float GetRange();
+}

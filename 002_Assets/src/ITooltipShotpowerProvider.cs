@@ -1,0 +1,7 @@
+/// <summary>
+/// Supplies the shot power figure shown in an item tooltip.
+/// </summary>
+public interface ITooltipShotpowerProvider
+{
+    float GetShotPower();
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Source of the wind felt by the player.
+/// </summary>
+public interface IWindContributor
+{
+    Vector3 GetPlayerWind();
+}

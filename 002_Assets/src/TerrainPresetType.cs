@@ -1,0 +1,9 @@
+/// <summary>
+/// Presets for terrain generation.
+/// </summary>
+public enum TerrainPresetType
+{
+    Desert,
+    Forest,
+    Mountain
+}

@@ -1,0 +1,36 @@
+using Assets.Scripts.Core;
+
+/// <summary>
+/// No behaviour of its own beyond the base mesh toggle and server entity effects. The constructor
+/// keeps the generic vehicle attachment category and description.
+/// </summary>
+public class VehicleAttachmentTireTreadItem : VehicleAttachmentBaseItem<VehicleAttachmentTireTreadItem, VehicleAttachmentItemBaseEquippedState>
+{
+	public VehicleAttachmentTireTreadItem(int itemId, string name, string iconName) : base(itemId, name, iconName)
+	{
+	}
+
+	protected override void EquipProxy(EquippedHandlerProxy player, VehicleAttachmentItemBaseEquippedState state, int slotNumber)
+	{
+	}
+
+	public override void UpdateEqippedProxy(float delta, ItemInstance itemInstance, EquippedHandlerProxy handler, int slotNumber, bool gearSlot = false)
+	{
+	}
+
+	protected override void UnEquipProxy(EquippedHandlerProxy player, VehicleAttachmentItemBaseEquippedState state, int slotNumber)
+	{
+	}
+
+	protected override void EquipServer(EquippedHandlerServer player, VehicleAttachmentItemBaseEquippedState state, int slotNumber)
+	{
+	}
+
+	public override void UpdateEqippedServer(float delta, ItemInstance itemInstance, EquippedHandlerServer handler, ref InputControls input, int slotNumber, bool gearSlot = false)
+	{
+	}
+
+	protected override void UnEquipServer(EquippedHandlerServer player, VehicleAttachmentItemBaseEquippedState state, int slotNumber)
+	{
+	}
+}

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class HurtMonoBehavior : uLink.MonoBehaviour
+public partial class HurtMonoBehavior : uLink.MonoBehaviour
 {
     /// <summary>
     /// Starts with this object and walks up through the parents; returns null when no object in the

@@ -7,7 +7,7 @@ using NetworkPlayer = uLink.NetworkPlayer;
 using Network = uLink.Network;
 
 // Custom RPC all the things (sigh). 
-public class HurtMonoBehavior : uLink.MonoBehaviour
+public partial class HurtMonoBehavior : uLink.MonoBehaviour
 {
 	/// <summary>
 	/// Unreliable counterpart of RPC. The buffered flag is passed to the pool, and RPCS rejects a

@@ -5,6 +5,7 @@ using uLink;
 using UnityEngine;
 using Network = uLink.Network;
 
+#if DUPLICATE_OF_CORE_TYPE
 /// <summary>
 /// Values are sent over RPC cast to byte, so their order must match on both ends and stay below
 /// 256.
@@ -21,6 +22,7 @@ public enum ESoundGroupType
 
     BuildPlacement, InventoryOpen, InventoryClose, UIClick
 }
+#endif
 
 /// <summary>
 /// With Copy set, this material reuses the clips of CopyFromMaterial.
@@ -75,7 +77,7 @@ public class AudioClipManager : Singleton<AudioClipManager>
         FootstepSounds[(int) EMaterialType.Grass] = GrassFootsteps;
         FootstepSounds[(int) EMaterialType.Wood] = WoodFootsteps;
         FootstepSounds[(int) EMaterialType.Snow] = SnowFootsteps;
-        FootstepSounds[(int) EMaterialType.Rock] = RockFootsteps;
+        FootstepSounds[(int) EMaterialType.Stone] = RockFootsteps;
 
         _materialSoundConfig = new AudioClip[Enum.GetValues(typeof (EMaterialType)).Length][];
         _materialSoundConfigMined = new AudioClip[Enum.GetValues(typeof (EMaterialType)).Length][];

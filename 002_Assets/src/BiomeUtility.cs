@@ -117,7 +117,7 @@ public class BiomeUtility
         if (result == null) Debug.LogError("Something went wrong!");
 
         HistoryBufferTimeContainerNonSeq<ClimateAestheticEffector> last, next;
-        buffer.FindTime(time, out last, out next);
+        buffer.FindTime(time, out next, out last);
 
         // Before the first or after the last sample, the nearest sample is used; an empty buffer
         // gives Empty.

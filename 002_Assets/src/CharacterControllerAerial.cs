@@ -1,9 +1,11 @@
 using UnityEngine;
  
+#if DUPLICATE_OF_CORE_TYPE
 public interface ICharacterControllerAerial
 {
 	Vector3 Move(Vector3 velocity, Quaternion targetRotation, float deltaTime, float turnSpeed);
 }
+#endif
 
 public class CharacterControllerAerial: NetworkEntityComponentBase, ICharacterControllerAerial
 {

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 
+#if DUPLICATE_OF_CORE_TYPE
 public interface ICharacterControllerGrounded
 {
     Vector3 Move(Vector3 velocity, float deltaTime, out bool IsGrounded, out Vector3 groundPlane);
@@ -11,6 +12,7 @@ public interface ICharacterControllerGrounded
 
     void SetHeight(float p);
 }
+#endif
 
 /// <summary>
 /// Ground mover that runs its own capsule and sphere casts against GroundMask and writes the

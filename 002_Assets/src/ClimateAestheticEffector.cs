@@ -537,7 +537,7 @@ public class ClimateAestheticEffector : IResetable {
     public ClimateAestheticEffector SetGlobalFogHeight(float height)
     {
         FogHeight = height;
-        _writeHistory["GlobalFogHeight"] = true;
+        _writeHistory["FogHeight"] = true;
         return this;
     }
 
@@ -565,7 +565,7 @@ public class ClimateAestheticEffector : IResetable {
     public ClimateAestheticEffector SetLUTPath(string LUTPath)
     {
         LutConfiguration = new LutLerper(LUTPath);
-        _writeHistory["LUTResourceString"] = true;
+        _writeHistory["LutConfiguration"] = true;
         return this;
     }
 
@@ -720,7 +720,7 @@ public class ClimateAestheticEffector : IResetable {
     public ClimateAestheticEffector SetFogColor(bool inheritFromSkybox)
     {
         FogColorInheritFromSkybox = inheritFromSkybox;
-        _writeHistory["GlobalFogColorInheritFromSkybox"] = true;
+        _writeHistory["FogColorInheritFromSkybox"] = true;
         return this;
     }
 

@@ -138,7 +138,7 @@ public class CustomMicrophoneInputModule : AudioInputDeviceBase
         {
             if (!Microphone.IsRecording(_device) || _recordedAudio == null || Microphone.devices.Length == 0)
             {
-                DebugHelper.Dump("Lost microphone, looking", DebugFlag.Characters, DebugLoggingLevel.High);
+                DebugHelper.Dump("Lost microphone, looking", (int)DebugFlag.Characters, DebugLoggingLevel.High);
                 _hasMicrophone = false;
                 _microphoneButtonDown = false;
             }

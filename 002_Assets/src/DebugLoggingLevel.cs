@@ -6,4 +6,5 @@ public enum DebugLoggingLevel
 	High,
 	Low,
 	None,
+	Debug,
 }

@@ -15,4 +15,11 @@ public enum EAdjacentListCodes
 	/// </summary>
 	Left,
 	Right,
+
+	adjFront = Forward,
+	adjDown = Down,
+	adjBack = Back,
+	adjUp = Up,
+	adjLeft = Left,
+	adjRight = Right,
 }

@@ -10,4 +10,7 @@ public enum EEntityEffectFluidModifierType
 	AddValueWithMods,
 	SetValuePure,
 	Equalibrium,
+
+	Modified = AddValueWithMods,
+	Flat = AddValuePure,
 }

@@ -17,4 +17,8 @@ public enum EInteractionVerb
 	Extinguish,
 	NotReady,
 	ItemIconDefer,
+	DoorOpen,
+	DoorClose,
+	On,
+	Off,
 }

@@ -106,6 +106,7 @@ public class EffectManager : Singleton<EffectManager> {
 				Singleton<AudioClipManager>.Instance.GetRandomClipFromGroup(ESoundGroupType.RockCrumble), position, 1f, SFXMixerGroup);
 	}
 
+    [uLink.RPC]
     public void RPCExplode (Vector3 position, Vector3 normal, uLink.NetworkMessageInfo info)
 {
         Explode(position, normal, 1);
@@ -119,6 +120,7 @@ public class EffectManager : Singleton<EffectManager> {
 		Singleton<DamageEffect>.Instance.TakeDamage(fromDirection, amount);
 	}
 
+    [uLink.RPC]
     public void RPCPuffTree(Vector3 position, Quaternion normal, uLink.NetworkMessageInfo info)
     {
         PuffTree(position, normal);

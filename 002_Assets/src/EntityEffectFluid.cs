@@ -27,7 +27,7 @@ public class EntityEffectFluid : IEntityEffect {
 	/// </summary>
 	public EntityEffectFluid(EEntityFluidEffectType effectType,
 	                         EEntityEffectFluidModifierType modifierType,
-	                         float amount,
+	                         float amount = 0,
 	                         float amount2 = 0,
 	                         bool compounding = false,
 	                         bool applyPositive = true,

@@ -154,7 +154,7 @@ public class EntityFluidEffectProxy : IEventPublisher, IEntityFluidEffect {
     /// <summary>
     /// Reusing a sourceKey replaces its multiplier. min and max are not stored.
     /// </summary>
-    public void AddImpactMultiplier(object sourceKey, float multiplier, bool compounding, bool applyNegative = true, bool applyPosite = true, float min = 0, float max = 0) {
+    public void AddImpactMultiplier(object sourceKey, float multiplier, bool compounding = false, bool applyNegative = true, bool applyPosite = true, float min = 0, float max = 0) {
         Invalidate();
         _impactMultipliers[sourceKey] = new FluidEffectImpactMultiplier() {
             ApplyNegative = applyNegative,

@@ -5,7 +5,7 @@ using UnityEngine;
 
 public class EntityStatsBuilder : MonoBehaviour
 {
-	public InitialParametersBuilder InitialParametersBuilder;
+	public InitialParametersBuilder InitialParametersBuilder = new InitialParametersBuilder();
 
 	private void Awake()
 	{
@@ -25,7 +25,7 @@ public class EntityStatsBuilder : MonoBehaviour
 [Serializable]
 public class InitialParametersBuilder
 {
-	public InitParamPair[] Parameters;
+	public InitParamPair[] Parameters = new InitParamPair[0];
 	[HideInInspector]
 	public EntityStatsBuilder Parent;
 

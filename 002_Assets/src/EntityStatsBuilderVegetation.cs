@@ -30,7 +30,7 @@ public class EntityStatsBuilderVegetation : EntityStatsBuilder{
 		                      .AddFluidDerivative(new FluidDerivativeTriggerDefinition(EEntityFluidEffectType.BodyTemperature, EEntityEffectFluidModifierType.Continuous, x => (x - normalTemperatureMin)/25f).SetMinValue(normalTemperatureMax))
 		                      .AddFluidDerivative(new FluidDerivativeTriggerDefinition(EEntityFluidEffectType.BodyTemperature, EEntityEffectFluidModifierType.Continuous, x => (x - normalTemperatureMax)/25f).SetMaxValue(normalTemperatureMin))
 		                      .AddFluidDerivative(new FluidDerivativeTriggerDefinition(EEntityFluidEffectType.BodyTemperature, EEntityEffectFluidModifierType.Equalibrium, x => x/100).SetMaxValue(normalTemperatureMax).SetMinValue(normalTemperatureMin))
-		                      .AddEventTrigger(new FluidEventTriggerDefinition().SetupStartEvent(EEntityEventType.Ignite).SetupMinValue(InitialParametersBuilder.Get<float>("IgnitionPoint")))
+		                      .AddEventTrigger(new FluidEventTriggerDefinition().SetupStartEvent(EEntityEventType.Ignite).SetupMinValue(InitialParametersBuilder.Get("IgnitionPoint")))
 		                      
 		                      );
 		// Body temperature runs from -100 to 100. Freeze fires at -90 or below and Overheat at 90

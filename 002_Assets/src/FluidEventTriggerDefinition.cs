@@ -68,7 +68,7 @@ public class FluidEventTriggerDefinition
     /// Creates the group on first use. Later calls append more events to the same group, and they
     /// fire in insertion order.
     /// </summary>
-    public FluidEventTriggerDefinition SetupStartEvent(EEntityEventType type , object data)
+    public FluidEventTriggerDefinition SetupStartEvent(EEntityEventType type , object data = null)
     {
         if (StartEvent == null)
         {

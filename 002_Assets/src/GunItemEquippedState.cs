@@ -19,5 +19,6 @@ public class GunItemEquippedState : ItemBaseEquippedState
     public bool HasInitialized;
     public bool NotifyOnEmpty;
     public float TimeTillNextSingleLoad;
+    public float TimeTillNextShot;
 
 }

@@ -1,5 +1,6 @@
 using UnityEngine;
 
+#if DUPLICATE_OF_CORE_TYPE
 /// <summary>
 /// Receives an effect strength; the implementations here treat 0 as off.
 /// </summary>
@@ -7,3 +8,4 @@ public interface IAmbientEffect
 {
     void SetLevel(float level);
 }
+#endif

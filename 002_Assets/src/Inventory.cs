@@ -1165,6 +1165,7 @@ public class Inventory : SlowUpdater, IComponentSerializable, Assets.Scripts.Cor
 		}
 	}
 
+	[uLink.RPC]
 	public void RPCDropAll(BitStream stream, NetworkMessageInfo info)
 	{
 		if( !HasAuthority( info.sender ) )

@@ -1,12 +1,14 @@
 using UnityEngine;
 using UnityEngine.UI;
 
+#if DUPLICATE_OF_CORE_TYPE
 public interface IMainMenuWindow
 {
 	void Close();
 
 	void Init();
 }
+#endif
 
 public class MainMenuEvents : Singleton<MainMenuEvents>
 {

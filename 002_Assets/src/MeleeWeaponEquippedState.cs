@@ -7,4 +7,5 @@ using Object = System.Object;
 public class MeleeWeaponEquippedState : ItemBaseEquippedState
 {
     public float TimeTillUse;
+    public bool IsRaised;
 }

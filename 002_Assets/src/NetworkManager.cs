@@ -402,7 +402,7 @@ public class NetworkManager : Singleton<NetworkManager>
     /// <summary>
     /// RPC for client instantiation for non-owning clients, this instantiates the route object on the client
     /// </summary>
-    [RPC]
+    [uLink.RPC]
     public void INS(NetworkViewID viewId, ushort prefabId, Vector3 position, Quaternion rotation, int initialData, NetworkMessageInfo info)
     {
         // Prevent objects created on server being spawned on clients, in the case that it is server + 1 client
@@ -425,7 +425,7 @@ public class NetworkManager : Singleton<NetworkManager>
     /// <summary>
     /// RPC for client instantiation for the owning client, this instantiates the owned object on the client
     /// </summary>
-    [RPC]
+    [uLink.RPC]
     public void OINS(NetworkViewID viewId, ushort prefabId, Vector3 position, Quaternion rotation, int initialData, NetworkMessageInfo info)
     {
         if (Network.isServer)
@@ -537,7 +537,7 @@ public class NetworkManager : Singleton<NetworkManager>
         Singleton<ClassInstancePool>.Instance.ReleaseInstanceExplicit(data);
     }
 
-    [RPC]
+    [uLink.RPC]
     public void DES(NetworkViewID viewId)
     {
         if (Network.isServer)
@@ -698,7 +698,7 @@ public class NetworkManager : Singleton<NetworkManager>
         _playerGroupSubscriptions[player].Add(groupId);
     }
 
-    [RPC]
+    [uLink.RPC]
     public void BINS(BitStream stream, NetworkMessageInfo info)
     {
         if (Network.isServer)
@@ -796,7 +796,7 @@ public class NetworkManager : Singleton<NetworkManager>
         _playerGroupSubscriptions[player].Remove(groupId);
     }
 
-    [RPC]
+    [uLink.RPC]
     public void BDES(BitStream stream, NetworkMessageInfo info)
     {
         if (Network.isServer)

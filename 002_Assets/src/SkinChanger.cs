@@ -25,7 +25,7 @@ public class SkinChanger : HurtMonoBehavior
         _currentSkin = 0;
     }
 
-    [RPC]
+    [uLink.RPC]
     public void ChangeSkinServer(int skin, NetworkMessageInfo info)
     {
         if (!Singleton<GameManager>.Instance.GetIdentity(info.sender).IsAdmin) return;
@@ -43,7 +43,7 @@ public class SkinChanger : HurtMonoBehavior
         this.RPC("ChangeSkin", RPCMode.AllBuffered, skin);
     }
 
-    [RPC]
+    [uLink.RPC]
     public void ChangeSkin(int skin)
     {
         for (int i = 0; i < SkinMeshPieces.Length; i++)
@@ -63,7 +63,7 @@ public class SkinChanger : HurtMonoBehavior
         this.RPC("ChangeSkinServer", RPCMode.Server, skin);
     }
 
-    [RPC]
+    [uLink.RPC]
     public void ChangeBeardServer(int itemCode, int color, NetworkMessageInfo info)
     {
         if (info.sender != networkView.owner)
@@ -74,7 +74,7 @@ public class SkinChanger : HurtMonoBehavior
         this.RPC("ChangeBeard", RPCMode.AllBuffered, itemCode, color);
     }
 
-    [RPC]
+    [uLink.RPC]
     public void ChangeBeard(int itemCode, int color)
     {
         Debug.Log("Changing hair to item " + (ECharacterMeshBodyPartItem)itemCode);

@@ -58,7 +58,7 @@ public class StandardEntityFluidEffect : IEventPublisher, IFluidEffectStatBar, I
     private EEntityFluidEffectType _type;
     private bool _displayInCharacterWindow;
 
-    public StandardEntityFluidEffect(float defaultValue, float defaultVelocity)
+    public StandardEntityFluidEffect(float defaultValue = 0f, float defaultVelocity = 0f)
     {
         _defaultVelocity = defaultVelocity;
         _defaultValue = defaultValue;

@@ -36,7 +36,7 @@ public class ThrowableItem : WeaponBaseItem<ThrowableItem, ThrowableItemEquipped
 	public ThrowableItem(int itemId, string name, string iconName) : base(itemId, name, iconName)
 	{
 		base.AddTooltipPanel(EToolTipPanel.Shotpower);
-		AnimationWeaponType(EWeaponType.Throwable);
+		AnimationWeaponType((int)EWeaponType.Throwable);
 	}
 
 	public void TriggerFireProxy(EquippedHandlerBase handler)

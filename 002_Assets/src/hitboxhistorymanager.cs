@@ -119,4 +119,87 @@ public class HitboxHistoryManager : NetworkEntityComponentBase
             }
         }
     }
+
+    /// <summary>
+    /// A claimed shot line is tested from VerifyReach before to VerifyReach past the claimed
+    /// position, and hitboxes are widened by VerifyTolerance, so that a claim made from the
+    /// shooter's view still passes.
+    /// </summary>
+    private const float VerifyReach = 4f;
+    private const float VerifyTolerance = 0.1f;
+
+    /// <summary>
+    /// Checks a claimed hit on one hitbox against where it was at hitTime (where it is now when that
+    /// tick is not held). nowOffset is how far it has moved since, so effects can land where it is
+    /// now.
+    /// </summary>
+    public bool VerifyHit(int hitTime, EHitboxItem item, Vector3 pos, Vector3 dir, out HitInfo hit, out Vector3 nowOffset)
+    {
+        HitboxHistoryContainer container;
+        float distance;
+        hit = new HitInfo();
+        nowOffset = Vector3.zero;
+        return _hitBoxLookup.TryGetValue(item, out container) && CheckHitbox(container, hitTime, pos, dir, out hit, out nowOffset, out distance);
+    }
+
+    /// <summary>
+    /// As VerifyHit, for the hitbox the claimed shot line meets first.
+    /// </summary>
+    public bool VerifyHitAny(int hitTime, Vector3 pos, Vector3 dir, out HitInfo hit, out Vector3 nowOffset, out EHitboxItem item)
+    {
+        hit = new HitInfo();
+        nowOffset = Vector3.zero;
+        item = EHitboxItem.None;
+        float nearest = float.MaxValue;
+        for (int i = 0; i < _hitBoxes.Count; i++)
+        {
+            HitInfo candidate;
+            Vector3 offset;
+            float distance;
+            if (CheckHitbox(_hitBoxes[i], hitTime, pos, dir, out candidate, out offset, out distance) && distance < nearest)
+            {
+                nearest = distance;
+                hit = candidate;
+                nowOffset = offset;
+                item = _hitBoxes[i].HitBox;
+            }
+        }
+        return nearest < float.MaxValue;
+    }
+
+    /// <summary>
+    /// The collider's present bounds are moved back by how far the hitbox moved since hitTime and
+    /// the line (dir of unit length) is clipped against them.
+    /// </summary>
+    private bool CheckHitbox(HitboxHistoryContainer container, int hitTime, Vector3 pos, Vector3 dir, out HitInfo hit, out Vector3 nowOffset, out float distance)
+    {
+        HitboxHistoryRow row = container.History.GetTime(hitTime, false);
+        nowOffset = row == null ? Vector3.zero : container.Transform.position - row.Position;
+        hit = new HitInfo();
+        distance = 0f;
+        Bounds bounds = container.Collider.bounds;
+        Vector3 min = bounds.min - nowOffset - Vector3.one * VerifyTolerance;
+        Vector3 max = bounds.max - nowOffset + Vector3.one * VerifyTolerance;
+        Vector3 origin = pos - dir * VerifyReach;
+        float exit = 2f * VerifyReach;
+        for (int axis = 0; axis < 3; axis++)
+        {
+            if (Mathf.Abs(dir[axis]) < 1e-6f)
+            {
+                if (origin[axis] < min[axis] || origin[axis] > max[axis]) return false;
+                continue;
+            }
+            float t1 = (min[axis] - origin[axis]) / dir[axis];
+            float t2 = (max[axis] - origin[axis]) / dir[axis];
+            distance = Mathf.Max(distance, Mathf.Min(t1, t2));
+            exit = Mathf.Min(exit, Mathf.Max(t1, t2));
+            if (distance > exit) return false;
+        }
+        hit.Transform = container.Transform;
+        hit.Collider = container.Collider;
+        hit.Point = origin + dir * distance;
+        hit.Normal = -dir;
+        hit.HitBox = container.HitBox;
+        return true;
+    }
 }

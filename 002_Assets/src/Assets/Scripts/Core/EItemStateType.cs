@@ -23,6 +23,11 @@ namespace Assets.Scripts.Core
 		/// <summary>
 		/// The state of the equipped item when the settings are going to change in real time.
 		/// </summary>
-		Dynamic
+		Dynamic,
+
+		StateOwner,
+		BaseItem,
+		Default,
+		Transient
 	}
 }

@@ -16,6 +16,7 @@ namespace Assets.Scripts.Core
 		Water,
 		Metal,
 		Brick,
-		Glass
+		Glass,
+		Default
 	}
 }

@@ -59,6 +59,7 @@ namespace Assets.Scripts.Core
 		VehicleImpact,
 		PoisonHiss,
 		YetiAttack,
-		YetiIdle
+		YetiIdle,
+		ArrowWhiff
 	}
 }

@@ -1,0 +1,6 @@
+/// <summary>
+/// An object the AI can perceive.
+/// </summary>
+public interface IPerceivableObject
+{
+}

@@ -1,0 +1,126 @@
+// Stand-in for Unity's engine (UnityEngine): Component and Behaviour, the parts attached to a GameObject.
+using System;
+
+namespace UnityEngine
+{
+    public enum SendMessageOptions
+    {
+        RequireReceiver = 0,
+        DontRequireReceiver = 1
+    }
+
+    public class Component : Object
+    {
+        private GameObject _gameObject;
+
+        public GameObject gameObject => _gameObject;
+
+        public Transform transform => _gameObject?.transform;
+
+        public string tag
+        {
+            get { return _gameObject.tag; }
+            set { _gameObject.tag = value; }
+        }
+
+        internal void Attach(GameObject go)
+        {
+            _gameObject = go;
+            go.ComponentList.Add(this);
+        }
+
+        internal override string GetName() => _gameObject is null ? base.GetName() : _gameObject.name;
+
+        internal override void SetName(string value)
+        {
+            if (_gameObject is null)
+            {
+                base.SetName(value);
+            }
+            else
+            {
+                _gameObject.name = value;
+            }
+        }
+
+        internal override void DestroyNow()
+        {
+            if (IsDestroyed)
+            {
+                return;
+            }
+            EngineLoop.Removing(this);
+            _gameObject.ComponentList.Remove(this);
+            IsDestroyed = true;
+        }
+
+        public bool CompareTag(string tag) => _gameObject.tag == tag;
+
+        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
+
+        public T GetComponent<T>() => _gameObject.GetComponent<T>();
+
+        public Component GetComponent(string type) => _gameObject.GetComponent(type);
+
+        public Component[] GetComponents(Type type) => _gameObject.GetComponents(type);
+
+        public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
+
+        public Component GetComponentInChildren(Type type, bool includeInactive = false) =>
+            _gameObject.GetComponentInChildren(type, includeInactive);
+
+        public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
+
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) =>
+            _gameObject.GetComponentsInChildren(type, includeInactive);
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
+
+        public Component GetComponentInParent(Type type) => _gameObject.GetComponentInParent(type);
+
+        public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
+
+        public Component[] GetComponentsInParent(Type type, bool includeInactive = false) =>
+            _gameObject.GetComponentsInParent(type, includeInactive);
+
+        public T[] GetComponentsInParent<T>(bool includeInactive = false) => _gameObject.GetComponentsInParent<T>(includeInactive);
+
+        public void SendMessage(string methodName) => _gameObject.SendMessage(methodName);
+
+        public void SendMessage(string methodName, SendMessageOptions options) => _gameObject.SendMessage(methodName, options);
+
+        public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
+            _gameObject.SendMessage(methodName, value, options);
+
+        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
+            _gameObject.SendMessageUpwards(methodName, value, options);
+
+        public void BroadcastMessage(string methodName) => _gameObject.BroadcastMessage(methodName);
+
+        public void BroadcastMessage(string methodName, SendMessageOptions options) => _gameObject.BroadcastMessage(methodName, options);
+
+        public void BroadcastMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
+            _gameObject.BroadcastMessage(methodName, value, options);
+    }
+
+    public class Behaviour : Component
+    {
+        private bool _enabled = true;
+
+        public bool enabled
+        {
+            get { return _enabled; }
+            set
+            {
+                if (_enabled == value)
+                {
+                    return;
+                }
+                _enabled = value;
+                EngineLoop.EnabledChanged(this);
+            }
+        }
+
+        public bool isActiveAndEnabled => _enabled && gameObject.activeInHierarchy;
+    }
+}

@@ -1,0 +1,292 @@
+// Stand-in for Unity's engine (UnityEngine): GameObject, the holder of components in the scene.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> ComponentList = new List<Component>();
+        private bool _activeSelf = true;
+
+        // Set by Resources.Register: a prefab that never runs and is never found in the scene.
+        internal bool IsAsset;
+
+        // Set while the object is being destroyed: it counts as inactive but is not yet null.
+        internal bool Destroying;
+
+        public GameObject() : this("New Game Object")
+        {
+        }
+
+        public GameObject(string name)
+        {
+            this.name = name;
+            transform = new Transform();
+            transform.Attach(this);
+            EngineLoop.Register(this);
+        }
+
+        public GameObject(string name, params Type[] components) : this(name)
+        {
+            foreach (Type type in components)
+            {
+                AddComponent(type);
+            }
+        }
+
+        public Transform transform { get; private set; }
+
+        public GameObject gameObject => this;
+
+        public string tag { get; set; } = "Untagged";
+
+        public int layer { get; set; }
+
+        public bool activeSelf => _activeSelf;
+
+        public bool activeInHierarchy =>
+            _activeSelf && !Destroying && !IsDestroyed && (transform.parent is null ? !IsAsset : transform.parent.gameObject.activeInHierarchy);
+
+        public bool CompareTag(string tag) => this.tag == tag;
+
+        public void SetActive(bool value)
+        {
+            if (_activeSelf == value)
+            {
+                return;
+            }
+            bool was = activeInHierarchy;
+            _activeSelf = value;
+            if (was != activeInHierarchy)
+            {
+                EngineLoop.ActivationChanged(this, !was);
+            }
+        }
+
+        // Used by Resources.Register and cloning: set the flag without running anything.
+        internal void SetActiveSilently(bool value) => _activeSelf = value;
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+        public Component AddComponent(Type type)
+        {
+            if (typeof(Transform).IsAssignableFrom(type))
+            {
+                if (!type.IsInstanceOfType(transform))
+                {
+                    var replacement = (Transform)Activator.CreateInstance(type, true);
+                    replacement.Attach(this);
+                    transform.MoveTo(replacement);
+                    ComponentList[ComponentList.IndexOf(transform)] = replacement;
+                    transform = replacement;
+                }
+                return transform;
+            }
+            foreach (Type required in RequiredTypes(type))
+            {
+                if (GetComponent(required) is null)
+                {
+                    AddComponent(required);
+                }
+            }
+            var component = (Component)Activator.CreateInstance(type, true);
+            component.Attach(this);
+            EngineLoop.Added(component);
+            return component;
+        }
+
+        internal void SetTransform(Transform t) => transform = t;
+
+        private static IEnumerable<Type> RequiredTypes(Type type)
+        {
+            foreach (object attribute in type.GetCustomAttributes(true))
+            {
+                if (attribute.GetType().Name != "RequireComponent")
+                {
+                    continue;
+                }
+                foreach (var field in attribute.GetType().GetFields())
+                {
+                    if (field.GetValue(attribute) is Type t)
+                    {
+                        yield return t;
+                    }
+                }
+                foreach (var property in attribute.GetType().GetProperties())
+                {
+                    if (property.PropertyType == typeof(Type) && property.GetValue(attribute) is Type t)
+                    {
+                        yield return t;
+                    }
+                }
+            }
+        }
+
+        public Component GetComponent(Type type) => ComponentList.FirstOrDefault(type.IsInstanceOfType);
+
+        public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
+
+        public Component GetComponent(string type) =>
+            ComponentList.FirstOrDefault(c => c.GetType().Name == type || c.GetType().FullName == type);
+
+        public Component[] GetComponents(Type type) => ComponentList.Where(type.IsInstanceOfType).ToArray();
+
+        public T[] GetComponents<T>() => ComponentList.OfType<T>().ToArray();
+
+        public Component GetComponentInChildren(Type type, bool includeInactive = false) =>
+            GetComponentsInChildren(type, includeInactive).FirstOrDefault();
+
+        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
+        {
+            var found = new List<Component>();
+            CollectInChildren(this, type, includeInactive, found);
+            return found.ToArray();
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
+            GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
+
+        private static void CollectInChildren(GameObject go, Type type, bool includeInactive, List<Component> found)
+        {
+            if (!includeInactive && !go.activeInHierarchy)
+            {
+                return;
+            }
+            found.AddRange(go.ComponentList.Where(type.IsInstanceOfType));
+            foreach (Transform child in go.transform.Children.ToArray())
+            {
+                CollectInChildren(child.gameObject, type, includeInactive, found);
+            }
+        }
+
+        public Component GetComponentInParent(Type type) => GetComponentsInParent(type).FirstOrDefault();
+
+        public T GetComponentInParent<T>() => GetComponentsInParent<T>().FirstOrDefault();
+
+        public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
+        {
+            var found = new List<Component>();
+            for (Transform t = transform; !(t is null); t = t.parent)
+            {
+                if (includeInactive || t.gameObject.activeInHierarchy)
+                {
+                    found.AddRange(t.gameObject.ComponentList.Where(type.IsInstanceOfType));
+                }
+            }
+            return found.ToArray();
+        }
+
+        public T[] GetComponentsInParent<T>(bool includeInactive = false) =>
+            GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray();
+
+        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+
+        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
+
+        public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            if (!EngineLoop.SendMessage(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
+            {
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+            }
+        }
+
+        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            bool received = false;
+            for (Transform t = transform; !(t is null); t = t.parent)
+            {
+                received |= EngineLoop.SendMessage(t.gameObject, methodName, value);
+            }
+            if (!received && options == SendMessageOptions.RequireReceiver)
+            {
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+            }
+        }
+
+        public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
+
+        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
+
+        public void BroadcastMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            bool received = false;
+            foreach (GameObject go in GetComponentsInChildren<Transform>(true).Select(t => t.gameObject))
+            {
+                if (go.activeInHierarchy)
+                {
+                    received |= EngineLoop.SendMessage(go, methodName, value);
+                }
+            }
+            if (!received && options == SendMessageOptions.RequireReceiver)
+            {
+                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
+            }
+        }
+
+        public static GameObject Find(string name)
+        {
+            string[] parts = name.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0)
+            {
+                return null;
+            }
+            string rest = string.Join("/", parts.Skip(1));
+            foreach (GameObject go in EngineLoop.SceneObjects())
+            {
+                if (go.name != parts[0] || !go.activeInHierarchy || (name.StartsWith("/") && !(go.transform.parent is null)))
+                {
+                    continue;
+                }
+                Transform found = rest.Length == 0 ? go.transform : go.transform.Find(rest);
+                if (found && found.gameObject.activeInHierarchy)
+                {
+                    return found.gameObject;
+                }
+            }
+            return null;
+        }
+
+        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
+
+        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
+
+        public static GameObject[] FindGameObjectsWithTag(string tag) =>
+            EngineLoop.SceneObjects().Where(go => go.tag == tag && go.activeInHierarchy).ToArray();
+
+        internal override void DestroyNow()
+        {
+            if (IsDestroyed || Destroying)
+            {
+                return;
+            }
+            bool wasActive = activeInHierarchy;
+            Destroying = true;
+            if (wasActive)
+            {
+                EngineLoop.ActivationChanged(this, false);
+            }
+            DestroyTree();
+            transform.Detach();
+        }
+
+        private void DestroyTree()
+        {
+            foreach (Component c in ComponentList.ToArray())
+            {
+                c.DestroyNow();
+            }
+            foreach (Transform child in transform.Children.ToArray())
+            {
+                child.gameObject.DestroyTree();
+            }
+            IsDestroyed = true;
+            transform.IsDestroyed = true;
+            EngineLoop.Unregister(this);
+        }
+    }
+}

@@ -16,7 +16,7 @@ public class AnimalStatManager : HurtMonoBehavior
 		_stats.OnEventPublished += this.StatsOnEventPublished;
 	}
 
-    public void OnNetInstantiate()
+    public override void OnNetInstantiate()
     {
         // A new network instantiate clears any pending SlowDestroy invoke and the dead flag.
         CancelInvoke();

@@ -56,7 +56,7 @@ public abstract class BaseMachine : SlowUpdater, IResourcePortEndHandler, IResou
         {
             float amountAdded = effect.GetMaxValue() - effect.GetValue();
             effect.AddValue(amountAdded, EntityEffectSourceData.None, false, false);
-            return (packet.Amount - amountAdded);
+            return amountAdded;
         }
         else
         {

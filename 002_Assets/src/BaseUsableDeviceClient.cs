@@ -17,7 +17,7 @@ public class BaseUsableDeviceClient : HurtMonoBehavior, IUsableClient
         DisplayData = new InteractionDisplayData();
     }
 
-    public virtual void OnNetInstantiate()
+    public override void OnNetInstantiate()
     {
         _localUser = null;
     }

@@ -22,13 +22,18 @@ public class BeaconMarkerOverlay : Singleton<BeaconMarkerOverlay>
         {
             Container.SetActive(false);
         }
-        // The overlay disables itself whenever the game state leaves ClientReady.
+        // The overlay is on while the player joins and plays (the sync may come before ClientReady)
+        // and disables itself whenever the game state leaves ClientReady.
         Singleton<GameManager>.Instance.OnGameStateChange += OnGameStateChange;
     }
 
     private void OnGameStateChange(EGameState oldState, EGameState newState)
     {
-        if (newState != EGameState.ClientReady)
+        if (newState == EGameState.ClientPending || newState == EGameState.ClientReady)
+        {
+            Enable();
+        }
+        else
         {
             Disable();
         }

@@ -173,7 +173,7 @@ public class CharacterMotorSimple : NetworkEntityComponentBase, IVelocityProvide
                     ExecutionTime = networkManager.EntityTime + GameManager.Instance.NetEventFutureTickOffset,
                     Vehicle = InsideVehicle.GetTransform().gameObject.GetComponent<uLink.NetworkView>(),
                     Velocity = InsideVehicle.GetVelocity(),
-                });
+                }, true);
             }
             else
             {

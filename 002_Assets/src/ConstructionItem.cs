@@ -204,7 +204,7 @@ public class ConstructionItem : WeaponBaseItem<ConstructionItem, ConstructionIte
                     // (0.1 s) than the general tool (0.3 s).
                     if (_specificPrefab != null) {
                         itemInstance.ReduceStackSize(1);
-                        state.Storage.Invalidate(network: false);
+                        state.Storage.Invalidate(false);
                         state.TimeTillReady = 0.1f;
                     }
                     else {

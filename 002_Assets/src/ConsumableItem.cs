@@ -140,7 +140,7 @@ public class ConsumableItem : WeaponBaseItem<ConsumableItem, ConsumableItemEquip
                 }
 
                 itemInstance.ReduceStackSize(1);
-                handler.GetStorage().Invalidate(network: false);
+                handler.GetStorage().Invalidate(false);
             }
             else {
                 return;

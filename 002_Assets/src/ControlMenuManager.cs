@@ -230,6 +230,7 @@ public class ControlMenuManager : MonoBehaviour
         this._currentInputBehavior.ImportXmlString(text);
         text = this._keyboardMap.ToXmlString();
         PlayerPrefs.SetString("HWConfig_KeyboardMapping", text);
+        Singleton<OptionsManager>.Instance.ControlMappingQuery.Clear(string.Empty);
     }
 
     private bool GetYInversion()

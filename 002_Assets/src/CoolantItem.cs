@@ -8,7 +8,7 @@ using Assets.Scripts.Core;
 /// <summary>
 /// Basic implementation of a coolant item.
 /// </summary>
-public class CoolantItem : BaseItem<CoolantItem, object>, ICoolantItem
+public class CoolantItem : BaseItem<CoolantItem, object>, ICoolantItem, IItem
 {
     /// <summary>
     /// Effects added via AddEffect; GetEffectsString lists them.

@@ -39,7 +39,7 @@ public class DoubleDoorClient : HurtMonoBehavior
     /// <summary>
     /// Snaps to closed with no animation so a fresh instance does not swing.
     /// </summary>
-    public void OnNetInstantiate()
+    public override void OnNetInstantiate()
     {
         _targetRotation = 0;
         _rotation = 0;

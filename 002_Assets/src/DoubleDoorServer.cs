@@ -41,7 +41,7 @@ public class DoubleDoorServer : HurtMonoBehavior
     private bool _closedColliderEnabled = true;
     private bool _moving;
 
-    public void OnNetInstantiate()
+    public override void OnNetInstantiate()
     {
         _targetRotation = 0;
         _rotation = 0;

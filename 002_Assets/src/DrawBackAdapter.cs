@@ -4,7 +4,7 @@ using uLink;
 /// <summary>
 /// Base hooks with empty bodies, meant to be overridden per drawback visual.
 /// </summary>
-public class DrawBackAdapter : MonoBehaviour {
+public class DrawBackAdapter : UnityEngine.MonoBehaviour {
 
 	public virtual void SetDrawback(bool drawing)
 	{

@@ -221,7 +221,7 @@ public class DrillMachine : BaseMachine, IFuelInventoryMachine
             // item lasts until 1.9.
             NextFuelConsumption += 1f / FuelPerSecond;
             slot.ReduceStackSize(1);
-            _storage.Invalidate(sync: false);
+            _storage.Invalidate(false);
         }
         else
         {
@@ -311,7 +311,7 @@ public class DrillMachine : BaseMachine, IFuelInventoryMachine
         // The previous buffered state is dropped first, so late joiners receive only the newest
         // one.
         RemoveRPCsByName("DrillMachineUpdateStateClient");
-        _storage.Invalidate(sync: false);
+        _storage.Invalidate(false);
         // Argument order must match the reads in DrillMachineUpdateStateClient: powered, full,
         // time to next resource, fuel timer.
         this.RPC("DrillMachineUpdateStateClient", uLink.RPCMode.AllBuffered, _powered, _isFull, TimeTilNextResource, NextFuelConsumption);

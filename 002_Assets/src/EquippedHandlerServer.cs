@@ -220,7 +220,7 @@ public class EquippedHandlerServer : EquippedHandlerBase
 	
 	public override void UpdateEquiptment(float timeDelta, ref InputControls controls)
 	{
-		
+		Think(timeDelta, ref controls);
 	}
 	
 	/// <summary>

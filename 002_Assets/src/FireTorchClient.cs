@@ -27,7 +27,7 @@ public class FireTorchClient : HurtMonoBehavior
     /// <summary>
     /// Starts unlit on each instantiation until the server's buffered state arrives.
     /// </summary>
-    public void OnNetInstantiate()
+    public override void OnNetInstantiate()
     {
         RPCSync(false);
     }

@@ -8,7 +8,7 @@ using Assets.Scripts.Core;
 /// <summary>
 /// Basic implementation of a fuel item.
 /// </summary>
-class FuelItem : BaseItem<FuelItem, object>, IFuelItem
+class FuelItem : BaseItem<FuelItem, object>, IFuelItem, IItem
 {
     protected List<IEntityEffect> _entityEffects;
     private LocalizedComplexString _effectsString;

@@ -64,26 +64,18 @@ public class GameManager : Singleton<GameManager>
     // Player numbers restart with each server, so delayed work checks that its session still runs.
     private int _session;
     private string _saveToLoad;
-    private string _connectAddress;
+    private string _connectHost;
+    private int _connectPort;
     private Coroutine _quitRoutine;
     private Guid? _masterServerGameId;
 
-    public EGameState State
-    {
-        get { return _state; }
-    }
+    public EGameState State => _state;
 
-    public EGameState GameState
-    {
-        get { return _state; }
-    }
+    public EGameState GameState => _state;
 
     public Rewired.Player CurrentPlayerInput { get; private set; }
 
-    public CSteamID LocalIdentifier
-    {
-        get { return Singleton<SteamworksManagerClient>.Instance.GetSteamId(); }
-    }
+    public CSteamID LocalIdentifier => Singleton<SteamworksManagerClient>.Instance.GetSteamId();
 
     public override void Awake()
     {
@@ -130,32 +122,15 @@ public class GameManager : Singleton<GameManager>
     /// <summary>
     /// Milliseconds since start, the initial data of network-instantiated objects.
     /// </summary>
-    public static int GetSceneTime()
-    {
-        return (int)(Time.time * 1000f);
-    }
+    public static int GetSceneTime() => (int)(Time.time * 1000f);
 
-    public static bool HasPlayer()
-    {
-        return HasInstance() && Instance.FocusedPlayer != null;
-    }
+    public static bool HasPlayer() => HasInstance() && Instance.FocusedPlayer != null;
 
-    public static T PlayerComponent<T>() where T : Component
-    {
-        return HasPlayer() ? Instance.FocusedPlayer.GetComponent<T>() : null;
-    }
+    public static T PlayerComponent<T>() where T : Component => HasPlayer() ? Instance.FocusedPlayer.GetComponent<T>() : null;
 
-    public static bool IsHeadlessMode()
-    {
-        return HasInstance() && Instance.HeadlessBuild;
-    }
+    public static bool IsHeadlessMode() => HasInstance() && Instance.HeadlessBuild;
 
-    public int GetProtocolVersion()
-    {
-        return ProtocolVersion;
-    }
-
-    #region Hosting and connecting
+    public int GetProtocolVersion() => ProtocolVersion;
 
     public void Host(int port, string saveToLoad, string map)
     {
@@ -184,9 +159,10 @@ public class GameManager : Singleton<GameManager>
             Debug.LogError("Already connected or hosting");
             return;
         }
-        _connectAddress = host + ":" + port;
+        _connectHost = host;
+        _connectPort = port;
         SetState(EGameState.Connecting);
-        LoadingText = "Connecting to " + _connectAddress;
+        LoadingText = "Connecting to " + host + ":" + port;
         LoadingProgress = 0.1f;
         Debug.Log(LoadingText);
         NetworkConnectionError error = Network.Connect(host, port);
@@ -333,8 +309,7 @@ public class GameManager : Singleton<GameManager>
         if (Singleton<SteamworksManagerClient>.HasInstance())
         {
             ticket = Singleton<SteamworksManagerClient>.Instance.RequestAuthTicket();
-            int colon = _connectAddress.LastIndexOf(':');
-            Singleton<SteamworksManagerClient>.Instance.ClientJoinedServer(_connectAddress.Substring(0, colon), int.Parse(_connectAddress.Substring(colon + 1)));
+            Singleton<SteamworksManagerClient>.Instance.ClientJoinedServer(_connectHost, _connectPort);
         }
         RPC("Authenticate", RPCMode.Server, LocalIdentifier.m_SteamID, PlayerPrefs.GetString("PlayerName", "UnknownPlayer"), ticket ?? new byte[0], ProtocolVersion);
     }
@@ -441,10 +416,6 @@ public class GameManager : Singleton<GameManager>
         }
     }
 
-    #endregion
-
-    #region Players
-
     public PlayerIdentity GetIdentity(NetworkPlayer player)
     {
         PlayerIdentity identity;
@@ -468,10 +439,7 @@ public class GameManager : Singleton<GameManager>
         return identity;
     }
 
-    public IEnumerable<PlayerIdentity> GetAllIdentities()
-    {
-        return _identities.Values;
-    }
+    public IEnumerable<PlayerIdentity> GetAllIdentities() => _identities.Values;
 
     /// <summary>
     /// The connected players that the server has accepted.
@@ -481,10 +449,7 @@ public class GameManager : Singleton<GameManager>
         return _connected;
     }
 
-    public int GetPlayerCount()
-    {
-        return _connected.Count;
-    }
+    public int GetPlayerCount() => _connected.Count;
 
     public Vector3? GetRandomSpawnPoint()
     {
@@ -499,10 +464,7 @@ public class GameManager : Singleton<GameManager>
     /// <summary>
     /// The localization key naming an object as a source of damage.
     /// </summary>
-    public string GetDescriptionKey(GameObject source)
-    {
-        return "EntityStats/Sources/" + source.name.Replace("(Clone)", string.Empty).Trim();
-    }
+    public string GetDescriptionKey(GameObject source) => "EntityStats/Sources/" + source.name.Replace("(Clone)", string.Empty).Trim();
 
     public void SetAdmin(CSteamID steamId)
     {
@@ -517,7 +479,7 @@ public class GameManager : Singleton<GameManager>
         List<NetworkPlayer> players = _connected.Where(x => x.Value.SteamId.ToString().StartsWith(steamIdPrefix)).Select(x => x.Key)
             .Concat(_pendingJoins.Where(x => x.Key.ToString().StartsWith(steamIdPrefix)).Select(x => x.Value.Player))
             .ToList();
-        if (players.Count == 0 || steamIdPrefix.Length == 0)
+        if (steamIdPrefix.Length == 0 || players.Count == 0)
         {
             Debug.Log("No player found with id " + steamIdPrefix);
             return;
@@ -586,7 +548,7 @@ public class GameManager : Singleton<GameManager>
             }
             else if (valid)
             {
-                AcceptPlayer(join.Player, steamId, join.Name);
+                StartCoroutine(CheckLicence(join.Player, steamId, join.Name));
             }
             else
             {
@@ -652,6 +614,34 @@ public class GameManager : Singleton<GameManager>
         {
             _playerEntities.Remove(player);
             Singleton<NetworkManager>.Instance.FinalDestroyPlayerObjects(player);
+        }
+    }
+
+    /// <summary>
+    /// The master server's licence check: a player joins only when it answers ValidPlayer.
+    /// </summary>
+    private IEnumerator CheckLicence(NetworkPlayer player, CSteamID steamId, string playerName)
+    {
+        var join = new MasterServerInterface.ReqObjJoinPlayer
+        {
+            GameId = _masterServerGameId ?? Guid.Empty,
+            Challenge = Guid.NewGuid()
+        };
+        yield return StartCoroutine(MasterServerInterface.JoinPlayer(join));
+        if (!player.isConnected)
+        {
+            yield break;
+        }
+        if (!join.Success || !join.ValidPlayer)
+        {
+            Singleton<SteamworksManagerClient>.Instance.EndAuthSession(steamId);
+            StartCoroutine(DisconnectPlayerSync(player, "Licence check failed: " + (join.Success ? join.InvalidMessage : join.Message)));
+            yield break;
+        }
+        AcceptPlayer(player, steamId, playerName);
+        if (join.IsAdmin)
+        {
+            SetAdmin(steamId);
         }
     }
 
@@ -769,10 +759,6 @@ public class GameManager : Singleton<GameManager>
             PostToSlackREST.PostMessage(message);
         }
     }
-
-    #endregion
-
-    #region RPCs
 
     [uLink.RPC]
     public void Authenticate(ulong steamId, string playerName, byte[] ticket, int version, NetworkMessageInfo info)
@@ -904,16 +890,13 @@ public class GameManager : Singleton<GameManager>
         Reply(info.sender, "Teleported " + fromPlayer + " to " + toPlayer);
     }
 
-    #endregion
-
-    #region Background work
-
     private IEnumerator AutoBackup()
     {
-        while (_isServerSession)
+        int session = _session;
+        while (session == _session && _isServerSession)
         {
             yield return new WaitForSeconds(Mathf.Max(ServerConfig.AutoBackupInterval, 1f));
-            if (_isServerSession && Singleton<GameSerializer>.HasInstance())
+            if (session == _session && _isServerSession && Singleton<GameSerializer>.HasInstance())
             {
                 yield return StartCoroutine(Singleton<GameSerializer>.Instance.SaveServer("autosave_" + ServerConfig.Map, false));
             }
@@ -968,6 +951,4 @@ public class GameManager : Singleton<GameManager>
             Debug.LogWarning(update.Message);
         }
     }
-
-    #endregion
 }

@@ -27,7 +27,7 @@ public class GarageDoorClient : HurtMonoBehavior
         _doorCollider = Door.GetComponentInChildren<Collider>();
     }
 
-    public void OnNetInstantiate()
+    public override void OnNetInstantiate()
     {
         _targetRotation = 0;
         _rotation = 0;

@@ -4,7 +4,7 @@ public class GiveLootOnSpawn : HurtMonoBehavior
 {
     public ELootConfig LootConfig;
 
-    protected void OnNetInstantiate()
+    public override void OnNetInstantiate()
     {
         var storage = gameObject.GetComponentByInterface<IStorable>();
         if (storage != null)

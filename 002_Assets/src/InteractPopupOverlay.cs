@@ -70,7 +70,7 @@ public class InteractPopupOverlay : Singleton<InteractPopupOverlay>
 
             // A blocked reason replaces the whole prompt and is not upper-cased like the other
             // texts.
-            if (Data.BlockedReason != EBlockedInteractReason.None)
+            if (Data.BlockedReason != EInteractionBlockedReason.None)
             {
                 var blockedText = string.Format("InteractionPopup/BlockedReasons/{0}", Data.BlockedReason);
                 InteractText.text = LocalizationUtilities.TryTranslation(blockedText);

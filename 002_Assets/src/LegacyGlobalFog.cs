@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class LegacyGlobalFog : MonoBehaviour
 {
-    public Color FogColor = Color.grey;
+    public Color FogColor = Color.white;
     public bool UseRadialDistance;
     public bool distanceFog = true;
     public bool heightFog = true;

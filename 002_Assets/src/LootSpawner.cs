@@ -89,7 +89,7 @@ public class LootSpawner : HurtMonoBehavior
 
 	private void SpawnItem()
 	{
-		if (Spawns == null || Spawns.Count == 0)
+		if (Spawns == null || Spawns.Count == 0 || _lootSpawnPoints.Count == 0)
 		{
 			return;
 		}

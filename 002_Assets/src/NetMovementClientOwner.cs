@@ -18,6 +18,9 @@ public class NetMovementClientOwner : NetworkEntityManagerBase
     private CharacterMotorSimple _motor;
     private EquippedHandlerBase _equipped;
     private Transform _camPivot;
+    private CamPivot _pivot;
+    private IMovementResultHandler _animInputs;
+    private WorldItemInteractClient _interact;
 
     /// <summary>
     /// Where shots start: the camera pivot at the last simulated tick.
@@ -29,8 +32,10 @@ public class NetMovementClientOwner : NetworkEntityManagerBase
     {
         _motor = GetComponent<CharacterMotorSimple>();
         _equipped = GetComponent<EquippedHandlerBase>();
-        CamPivot pivot = GetComponentInChildren<CamPivot>();
-        _camPivot = pivot != null ? pivot.transform : transform;
+        _pivot = GetComponentInChildren<CamPivot>();
+        _camPivot = _pivot != null ? _pivot.transform : transform;
+        _animInputs = gameObject.GetComponentByInterface<IMovementResultHandler>();
+        _interact = GetComponent<WorldItemInteractClient>();
     }
 
     protected override void NetworkStart()
@@ -48,6 +53,23 @@ public class NetMovementClientOwner : NetworkEntityManagerBase
             _equipped.UpdateEquiptment(TickSize, ref _motor.InputControls);
         }
         _motor.Simulate(TickSize);
+        if (_animInputs != null)
+        {
+            _animInputs.SetTargetDirection(_motor.InputControls.DirectionVector);
+            _animInputs.SetVelocity(_motor.CurrentVelocity);
+            _animInputs.SetIsGrounded(_motor.State.IsGrounded, _motor.State.TicksSinceJump < 3);
+            _animInputs.SetCrouchHeight(_motor.State.CrouchHeight);
+            _animInputs.SetSightedAmount(_motor.State.SightedAmount);
+        }
+        if (_pivot != null)
+        {
+            _pivot.SetCrouchHeight(_motor.State.CrouchHeight);
+            _pivot.SetSightedAmount(_motor.State.SightedAmount);
+        }
+        if (_interact != null)
+        {
+            _interact.Think(ref _motor.InputControls);
+        }
         ActualFirePosition = _camPivot.position;
         ActualFireRotation = _camPivot.rotation;
 

@@ -28,6 +28,8 @@ public class NetworkEntityManagerPlayerServer : NetworkEntityManagerBase
     private NetMovementServerPlayerOwned _movement;
     private CharacterMotorSimple _motor;
     private EquippedHandlerBase _equipped;
+    private HitboxHistoryManager _hitbox;
+    private WorldItemInteractServer _interact;
     private float _lastInputTime;
 
     public void Awake()
@@ -35,6 +37,8 @@ public class NetworkEntityManagerPlayerServer : NetworkEntityManagerBase
         _movement = GetComponent<NetMovementServerPlayerOwned>();
         _motor = GetComponent<CharacterMotorSimple>();
         _equipped = GetComponent<EquippedHandlerBase>();
+        _hitbox = GetComponent<HitboxHistoryManager>();
+        _interact = GetComponent<WorldItemInteractServer>();
     }
 
     protected override void NetworkStart()
@@ -48,6 +52,14 @@ public class NetworkEntityManagerPlayerServer : NetworkEntityManagerBase
         EntityTime++;
         ApplyEvents(EntityTime, EEventExecutionSource.StandardTickServer);
         _movement.Tick(TickSize);
+        if (_hitbox != null)
+        {
+            _hitbox.WriteHistory(EntityTime);
+        }
+        if (_interact != null)
+        {
+            _interact.Think(ref _motor.InputControls);
+        }
         if (_equipped != null)
         {
             _equipped.UpdateEquiptment(TickSize, ref _motor.InputControls);

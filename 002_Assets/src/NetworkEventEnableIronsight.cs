@@ -16,7 +16,7 @@ public class NetworkEventEnableIronsight : NetworkEvent
     public override void Execute(GameObject target, EEventExecutionSource source, ENetworkEventExecutionTiming timing)
     {
         CharacterMotorSimple motor = target.GetComponentByInterface<CharacterMotorSimple>();
-        CharacterState state = motor.State;
+        CharMotorRewindDependantState state = motor.State;
         // Requires a CharacterMotorSimple on the target.
         state.HasSightedWeapon = Enabled;
     }

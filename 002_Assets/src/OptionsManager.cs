@@ -11,7 +11,7 @@ public class OptionsManager : Singleton<OptionsManager>
 {
 	public delegate void OnLanguageChangedEvent(string lang);
 	
-	private OptionsConfiguration _currentOptions = null;
+	private OptionsConfiguration _currentOptions;
 	public ControlMappingQuery ControlMappingQuery;
 	public OptionsConfiguration CurrentOptions { get { return this._currentOptions; } }
 

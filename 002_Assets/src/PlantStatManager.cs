@@ -29,7 +29,7 @@ public class PlantStatManager : HurtMonoBehavior
         }    
     }
 
-    private void OnNetInstantiate()
+    public override void OnNetInstantiate()
     {
         Dead = false;
     }

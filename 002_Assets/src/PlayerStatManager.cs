@@ -97,7 +97,7 @@ public class PlayerStatManager : RefTrackedBehavior<PlayerStatManager>
         {
             // Each stake respawn adds the configured increment to RespawnTime. The next death
             // therefore waits longer; a random spawn leaves the time unchanged.
-            this._stats.GetFluidEffect(EEntityFluidEffectType.RespawnTime).AddValue(Singleton<GameManager>.Instance.ServerConfig.RespawnTimeCooldownIncrement);
+            this._stats.GetFluidEffect(EEntityFluidEffectType.RespawnTime).AddValue(Singleton<GameManager>.Instance.ServerConfig.RespawnTimeCooldownIncrement, EntityEffectSourceData.None);
         }
 
         // An admin-saved spawn overrides both choices and restores its rotation. The event runs
@@ -170,8 +170,8 @@ public class PlayerStatManager : RefTrackedBehavior<PlayerStatManager>
                                 // 2.2 and killer 0 becomes 1.
                                 if (enemyInfamyStat != null && infamyStat != null && infamyStat.GetValue() <= 5f)
                                 {
-                                    enemyInfamyStat.AddValue(1);
-                                    infamyStat.AddValue(-0.8f);
+                                    enemyInfamyStat.AddValue(1, EntityEffectSourceData.None);
+                                    infamyStat.AddValue(-0.8f, EntityEffectSourceData.None);
                                 }
                             }
                         }                        

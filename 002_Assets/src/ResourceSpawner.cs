@@ -31,7 +31,7 @@ public class ResourceSpawner : HurtMonoBehavior {
             Gizmos.DrawWireCube(SpawnBounds.center, SpawnBounds.size);
     }
 
-    public void OnNetInstantiate()
+    public override void OnNetInstantiate()
     {
         
     }

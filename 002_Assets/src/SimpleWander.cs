@@ -4,7 +4,7 @@ using uLink;
 
 using UnityEngine;
 
-public class SimpleWander : MonoBehaviour {
+public class SimpleWander : UnityEngine.MonoBehaviour {
     private Transform _transform;
     private Vector3 _currentVector;
     public float Speed = 0.01f;

@@ -39,7 +39,7 @@ public class SkyboxClientEffectCameraOverlay : SkyboxClientEffectSimple {
 		_overlay.intensity = Mathf.Clamp(i, 0, 1);
 	}
 
-	void OnDestroy()
+	public override void OnDestroy()
 	{
 		Destroy(_overlay);
 	}

@@ -21,7 +21,7 @@ public class SkyboxClientEffectWind : SkyboxClientEffectSimple, IWindContributor
 		Singleton<WindManager>.Instance.DeregisterWindContributor(this);
 	}
 
-	void OnDestroy()
+	public override void OnDestroy()
 	{
 		// Skips teardown when no WindManager exists.
 		if (Singleton<WindManager>.HasInstance() && !Network.isServer)

@@ -10,7 +10,7 @@ public class TimeManager : Singleton<TimeManager> {
 	private bool _hasCache = false;
 	private double _serverStartRealTime;
 	
-	public UnityEngine.Events.UnityEvent OnTimeParametersUpdated;
+	public UnityEngine.Events.UnityEvent OnTimeParametersUpdated = new UnityEngine.Events.UnityEvent();
 
 	// GameTime @ server start
 	public GameTime ServerStartGameTime;	
@@ -173,6 +173,8 @@ public class TimeManager : Singleton<TimeManager> {
 	}
 	
 	public void InvalidateTimeParamters() {
+		// New parameters move the clock, so this frame's cached time is stale.
+		_hasCache = false;
 		OnTimeParametersUpdated.Invoke();
 		// if we're the server, invalidate the time for everyone else
 		if(uLink.Network.isServer) {

@@ -81,7 +81,8 @@ public class VehicleMotor4Wheel : MonoBehaviour
         if (grounded > 0)
         {
             var spin = _rigidbody.angularVelocity;
-            spin.y = Steer * SteerTorque * Mathf.Deg2Rad * Mathf.Clamp01(Mathf.Abs(forwardSpeed) / 2f) * Mathf.Sign(forwardSpeed == 0f ? 1f : forwardSpeed);
+            // Turning needs speed and reverses when backing up.
+            spin.y = Steer * SteerTorque * Mathf.Deg2Rad * Mathf.Clamp(forwardSpeed / 2f, -1f, 1f);
             _rigidbody.angularVelocity = spin;
         }
     }

@@ -60,7 +60,7 @@ public class VehiclePassenger : HurtMonoBehavior, IVehicleMotor
     /// <summary>
     /// Clears seat state when the object is network-instantiated. Sprint starts true.
     /// </summary>
-    public virtual void OnNetInstantiate()
+    public override void OnNetInstantiate()
     {
         Passenger = null;
         TicksTillExitAvailable = 0;

@@ -54,7 +54,7 @@ public class VehiclePlayerAnimator : HurtMonoBehavior
 		}
     }
 
-	public void OnNetInstantiate()
+	public override void OnNetInstantiate()
     {
 		_lastPosition = transform.position;
 

@@ -596,7 +596,7 @@ public class Workbench : HurtMonoBehavior
 	}
 
 
-	public virtual void OnNetInstantiate()
+	public override void OnNetInstantiate()
 	{
 		BladeRPM = 0;
 		Invalidated = null;

@@ -45,6 +45,7 @@ public class WorldItemUsableServer : HurtMonoBehavior
     {
         // The popup shows only slot 0. That slot must exist and hold an item.
         var firstSlot = _storage.GetSlot(0);
+        if (firstSlot == null) return;
         _usable.DisplayData.InteractionVerb = EInteractionVerb.ItemIconDefer;
         _usable.DisplayData.ItemIcon = (EItemCode)firstSlot.Item.ItemId;
         _usable.DisplayData.ItemStackSize = firstSlot.StackSize;

@@ -25,6 +25,7 @@ namespace UnityEngine
         public static int Min(int a, int b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
+        public static float Max(params float[] values) => values.Length == 0 ? 0f : System.Linq.Enumerable.Max(values);
 
         // Unity rounds halves to the even neighbour, as Math.Round does.
         public static float Round(float f) => (float)Math.Round(f);

@@ -234,10 +234,12 @@ namespace uLink
         }
     }
 
-    public static class uLinkExtensions
-    {
-        public static NetworkView uLinkNetworkView(this GameObject gameObject) => gameObject.GetComponent<NetworkView>();
+}
 
-        public static NetworkView uLinkNetworkView(this Component component) => component.GetComponent<NetworkView>();
-    }
+// Reached without a using directive, so it lives in the global namespace.
+public static class uLinkExtensions
+{
+    public static uLink.NetworkView uLinkNetworkView(this UnityEngine.GameObject gameObject) => gameObject.GetComponent<uLink.NetworkView>();
+
+    public static uLink.NetworkView uLinkNetworkView(this UnityEngine.Component component) => component.GetComponent<uLink.NetworkView>();
 }

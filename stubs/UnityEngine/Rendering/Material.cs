@@ -7,6 +7,7 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
         private readonly Dictionary<string, Color> _colors = new Dictionary<string, Color>();
+        private readonly Dictionary<string, Texture> _textures = new Dictionary<string, Texture>();
 
         public Shader shader;
 
@@ -21,6 +22,7 @@ namespace UnityEngine
             name = source.name;
             _floats = new Dictionary<string, float>(source._floats);
             _colors = new Dictionary<string, Color>(source._colors);
+            _textures = new Dictionary<string, Texture>(source._textures);
         }
 
         public Color color
@@ -48,6 +50,17 @@ namespace UnityEngine
         public Color GetColor(string name)
         {
             return _colors.TryGetValue(name, out var value) ? value : Color.white;
+        }
+
+        public void SetTexture(string name, Texture value)
+        {
+            _textures[name] = value;
+        }
+
+        public Texture GetTexture(string name)
+        {
+            _textures.TryGetValue(name, out var value);
+            return value;
         }
     }
 

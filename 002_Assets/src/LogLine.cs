@@ -1,0 +1,7 @@
+/// <summary>
+/// One line of the console log.
+/// </summary>
+public class LogLine
+{
+    public string Text;
+}

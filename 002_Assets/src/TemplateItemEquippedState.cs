@@ -1,0 +1,6 @@
+using Assets.Scripts.Core;
+
+public class TemplateItemEquippedState : ItemBaseEquippedState
+{
+    public IStorable Storage;
+}

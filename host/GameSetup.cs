@@ -7,14 +7,19 @@ using UnityEngine.EventSystems;
 /// Singleton&lt;T&gt;.Instance and FindObjectOfType, and the network prefabs by name. No art.
 /// The tests build their world through this same code.
 /// </summary>
-public static class GameSetup
+public static partial class GameSetup
 {
     public static void Build()
     {
+        var camera = new GameObject("Main Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        camera.AddComponent<CameraManager>();
+
         Manager<GameManager>(1).HeadlessBuild = true;
         Manager<NetworkManager>(2);
         Manager<ConsoleManager>(3);
-        Manager<ConstructionManager>(4);
+        Manager<ConstructionManager>(4, x => x.MagicalAnchorRaycastCollider = new GameObject("MagicalAnchor").AddComponent<SphereCollider>());
         Manager<TimeManager>(5);
         Manager<AlertManager>(6);
         Manager<GlobalItemManager>(7);
@@ -28,8 +33,9 @@ public static class GameSetup
         Manager<GameSerializer>();
         Manager<BanManager>();
         Manager<SteamworksManagerClient>();
-        Manager<ChatManager>();
-        Manager<OptionsManager>();
+        Manager<ChatManager>(9);
+        Manager<OptionsManager>(0, x => x.Mixer = new UnityEngine.Audio.AudioMixer());
+        Manager<InstantDebug>();
         Manager<EntityTracker>();
         Manager<MachineNetworkManager>();
         Manager<ServerDirector>();
@@ -41,56 +47,51 @@ public static class GameSetup
         pool.AddComponent<GameObjectPool>().Prefabs = new GameObject[0];
         pool.SetActive(true);
 
+        Prefabs.Clear();
+        Attachments.Clear();
+        BuildItems();
+        BuildCombat();
+        BuildWorld();
+        BuildPlayer();
+        BuildUI();
+        BuildOptions();
+
         var networkPool = new GameObject("NetworkObjectPool");
         networkPool.SetActive(false);
-        NetworkObjectPool prefabs = networkPool.AddComponent<NetworkObjectPool>();
-        prefabs.NetworkPrefabObjects = new[] { PlayerPrefab() };
-        prefabs.GlobalAttachmentList = new ConstructionAttachment[0];
+        NetworkObjectPool networkObjects = networkPool.AddComponent<NetworkObjectPool>();
+        networkObjects.NetworkPrefabObjects = Prefabs.ToArray();
+        networkObjects.GlobalAttachmentList = Attachments.ToArray();
         networkPool.SetActive(true);
     }
 
-    private static T Manager<T>(int viewId = 0) where T : Component
+    /// <summary>
+    /// The network prefabs, registered by name with the NetworkObjectPool.
+    /// </summary>
+    private static readonly System.Collections.Generic.List<NetworkView> Prefabs = new System.Collections.Generic.List<NetworkView>();
+
+    private static readonly System.Collections.Generic.List<ConstructionAttachment> Attachments = new System.Collections.Generic.List<ConstructionAttachment>();
+
+    /// <summary>
+    /// A scene object holding the manager; the scene's references are set before it wakes.
+    /// </summary>
+    private static T Manager<T>(int viewId = 0, System.Action<T> wire = null) where T : Component
     {
         var obj = new GameObject(typeof(T).Name);
+        obj.SetActive(false);
         if (viewId != 0)
         {
             obj.AddComponent<NetworkView>()._manualViewID = viewId;
         }
-        return obj.AddComponent<T>();
+        T manager = obj.AddComponent<T>();
+        if (wire != null)
+        {
+            wire(manager);
+        }
+        obj.SetActive(true);
+        return manager;
     }
 
-    /// <summary>
-    /// The player: the server's entity, with the owner's and the proxies' variants.
-    /// </summary>
-    private static NetworkView PlayerPrefab()
-    {
-        GameObject server = Prefab("Player");
-        server.AddComponent<NetworkEntityManagerPlayerServer>();
-        server.AddComponent<CharacterControllerFast>();
-        server.AddComponent<CharacterMotorSimple>();
-        server.AddComponent<NetMovementServerPlayerOwned>();
-        server.AddComponent<PlayerServerRPCRouter>();
-        server.AddComponent<NetworkCullCellTrackerPlayerOwned>();
-
-        GameObject owner = Prefab("PlayerOwner");
-        owner.AddComponent<CharacterControllerFast>();
-        owner.AddComponent<CharacterMotorSimple>();
-        owner.AddComponent<NetMovementClientOwner>();
-
-        GameObject proxy = Prefab("PlayerProxy");
-        proxy.AddComponent<NetworkEntityManagerPlayerProxy>();
-        proxy.AddComponent<CharacterMotorSimple>();
-        proxy.AddComponent<NetMovementProxy>();
-        proxy.AddComponent<CharacterAnimationInputs>();
-        proxy.AddComponent<PlayerProxyRPCRouter>();
-
-        NetworkInstantiateConfig config = server.AddComponent<NetworkInstantiateConfig>();
-        config.OwnerObject = owner;
-        config.ProxyObject = proxy;
-        return server.GetComponent<NetworkView>();
-    }
-
-    private static GameObject Prefab(string name)
+    internal static GameObject Prefab(string name)
     {
         var obj = new GameObject(name);
         obj.SetActive(false);

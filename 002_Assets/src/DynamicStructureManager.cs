@@ -23,7 +23,7 @@ public class DynamicStructureManager : GameObjectSerializer, IStructureManager, 
 
     private long _attachmentCell;
 
-    public void OnNetInstantiate()
+    public override void OnNetInstantiate()
     {
         InitializeAttachmentPoints();
         OwnerIdentity = null;

@@ -107,6 +107,39 @@ namespace UnityEngine
 
         private static bool IsEngineType(Type t) => t.Assembly == typeof(Object).Assembly;
 
+        // What Unity's serialiser gives a new component of the project's: empty arrays and lists,
+        // and new events and [Serializable] objects, where the field is still null.
+        internal static void FillSerialized(object target, int depth = 0)
+        {
+            for (Type t = target.GetType(); t != null && !IsEngineType(t) && t != typeof(object); t = t.BaseType)
+            {
+                foreach (FieldInfo field in t.GetFields(AllInstance))
+                {
+                    if (field.IsInitOnly || field.GetValue(target) != null || field.IsDefined(typeof(NonSerializedAttribute), false) || !(field.IsPublic || field.IsDefined(typeof(SerializeField), false)))
+                    {
+                        continue;
+                    }
+                    Type type = field.FieldType;
+                    if (type.IsArray)
+                    {
+                        field.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+                    }
+                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                    {
+                        field.SetValue(target, Activator.CreateInstance(type));
+                    }
+                    else if (depth < 3 && !type.IsAbstract && !type.IsValueType && !typeof(Object).IsAssignableFrom(type) && !typeof(Delegate).IsAssignableFrom(type)
+                             && (typeof(Events.UnityEventBase).IsAssignableFrom(type) || (type.IsDefined(typeof(SerializableAttribute), false) && !type.Assembly.FullName.StartsWith("System")))
+                             && type.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        object value = Activator.CreateInstance(type);
+                        FillSerialized(value, depth + 1);
+                        field.SetValue(target, value);
+                    }
+                }
+            }
+        }
+
         // Engine-side types: every field. The project's types: what Unity would serialise.
         private static void CopyFields(object source, object target, Dictionary<Object, Object> map, int depth = 0)
         {

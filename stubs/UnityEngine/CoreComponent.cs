@@ -23,10 +23,10 @@ namespace UnityEngine
             set { _gameObject.tag = value; }
         }
 
-        internal void Attach(GameObject go)
+        internal void Attach(GameObject go, int index = -1)
         {
             _gameObject = go;
-            go.ComponentList.Add(this);
+            go.ComponentList.Insert(index < 0 ? go.ComponentList.Count : index, this);
         }
 
         internal override string GetName() => _gameObject is null ? base.GetName() : _gameObject.name;
@@ -80,20 +80,12 @@ namespace UnityEngine
 
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
 
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false) =>
-            _gameObject.GetComponentsInParent(type, includeInactive);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => _gameObject.GetComponentsInParent<T>(includeInactive);
-
         public void SendMessage(string methodName) => _gameObject.SendMessage(methodName);
 
         public void SendMessage(string methodName, SendMessageOptions options) => _gameObject.SendMessage(methodName, options);
 
         public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
             _gameObject.SendMessage(methodName, value, options);
-
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
-            _gameObject.SendMessageUpwards(methodName, value, options);
 
         public void BroadcastMessage(string methodName) => _gameObject.BroadcastMessage(methodName);
 

@@ -137,10 +137,6 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) => _objects.Add(go);
 
-        internal static void Unregister(GameObject go)
-        {
-        }
-
         // Live scene objects (not prefabs registered as assets).
         internal static GameObject[] SceneObjects() =>
             _objects.Where(go => !go.IsDestroyed && !go.transform.root.gameObject.IsAsset).ToArray();
@@ -348,7 +344,7 @@ namespace UnityEngine
                 c.ResumeFrame = current is WaitForEndOfFrame && !_inEndOfFrame ? Time.FrameCount : Time.FrameCount + 1;
                 if (current is WaitForSeconds wait)
                 {
-                    c.ResumeTime = (float)(Time.Now + wait.Seconds);
+                    c.ResumeTime = Time.Now + wait.Seconds;
                 }
                 return;
             }
@@ -399,9 +395,6 @@ namespace UnityEngine
             }
         }
 
-        internal static bool IsInvoking(MonoBehaviour owner, string method) =>
-            _invokes.Any(t => !t.Cancelled && t.Owner == owner && t.Method == method);
-
         private static void RunInvokes()
         {
             foreach (InvokeTimer timer in _invokes.ToArray())
@@ -413,10 +406,6 @@ namespace UnityEngine
                 if (!timer.Owner)
                 {
                     timer.Cancelled = true;
-                    continue;
-                }
-                if (!timer.Owner.gameObject.activeInHierarchy)
-                {
                     continue;
                 }
                 if (timer.Rate > 0f)

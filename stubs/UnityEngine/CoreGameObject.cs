@@ -77,9 +77,11 @@ namespace UnityEngine
                 if (!type.IsInstanceOfType(transform))
                 {
                     var replacement = (Transform)Activator.CreateInstance(type, true);
-                    replacement.Attach(this);
+                    int index = ComponentList.IndexOf(transform);
+                    ComponentList.RemoveAt(index);
+                    replacement.Attach(this, index);
                     transform.MoveTo(replacement);
-                    ComponentList[ComponentList.IndexOf(transform)] = replacement;
+                    transform.IsDestroyed = true;
                     transform = replacement;
                 }
                 return transform;
@@ -93,11 +95,10 @@ namespace UnityEngine
             }
             var component = (Component)Activator.CreateInstance(type, true);
             component.Attach(this);
+            Cloner.FillSerialized(component);
             EngineLoop.Added(component);
             return component;
         }
-
-        internal void SetTransform(Transform t) => transform = t;
 
         private static IEnumerable<Type> RequiredTypes(Type type)
         {
@@ -163,25 +164,20 @@ namespace UnityEngine
             }
         }
 
-        public Component GetComponentInParent(Type type) => GetComponentsInParent(type).FirstOrDefault();
-
-        public T GetComponentInParent<T>() => GetComponentsInParent<T>().FirstOrDefault();
-
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
+        public Component GetComponentInParent(Type type)
         {
-            var found = new List<Component>();
             for (Transform t = transform; !(t is null); t = t.parent)
             {
-                if (includeInactive || t.gameObject.activeInHierarchy)
+                Component found = t.gameObject.activeInHierarchy ? t.gameObject.GetComponent(type) : null;
+                if (!(found is null))
                 {
-                    found.AddRange(t.gameObject.ComponentList.Where(type.IsInstanceOfType));
+                    return found;
                 }
             }
-            return found.ToArray();
+            return null;
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) =>
-            GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray();
+        public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T));
 
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
 
@@ -190,19 +186,6 @@ namespace UnityEngine
         public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             if (!EngineLoop.SendMessage(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-            }
-        }
-
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool received = false;
-            for (Transform t = transform; !(t is null); t = t.parent)
-            {
-                received |= EngineLoop.SendMessage(t.gameObject, methodName, value);
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
             {
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
             }
@@ -227,33 +210,6 @@ namespace UnityEngine
                 Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
             }
         }
-
-        public static GameObject Find(string name)
-        {
-            string[] parts = name.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-            if (parts.Length == 0)
-            {
-                return null;
-            }
-            string rest = string.Join("/", parts.Skip(1));
-            foreach (GameObject go in EngineLoop.SceneObjects())
-            {
-                if (go.name != parts[0] || !go.activeInHierarchy || (name.StartsWith("/") && !(go.transform.parent is null)))
-                {
-                    continue;
-                }
-                Transform found = rest.Length == 0 ? go.transform : go.transform.Find(rest);
-                if (found && found.gameObject.activeInHierarchy)
-                {
-                    return found.gameObject;
-                }
-            }
-            return null;
-        }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
 
         public static GameObject[] FindGameObjectsWithTag(string tag) =>
             EngineLoop.SceneObjects().Where(go => go.tag == tag && go.activeInHierarchy).ToArray();
@@ -286,7 +242,6 @@ namespace UnityEngine
             }
             IsDestroyed = true;
             transform.IsDestroyed = true;
-            EngineLoop.Unregister(this);
         }
     }
 }

@@ -10,8 +10,6 @@ namespace UnityEngine
         internal bool Awoken;
         internal bool Started;
 
-        public static void print(object message) => Debug.Log(message);
-
         public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine, null);
 
         public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
@@ -43,8 +41,6 @@ namespace UnityEngine
         public void CancelInvoke() => EngineLoop.CancelInvokes(this, null);
 
         public void CancelInvoke(string methodName) => EngineLoop.CancelInvokes(this, methodName);
-
-        public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
     }
 
     public class YieldInstruction
@@ -62,7 +58,7 @@ namespace UnityEngine
         // What the routine waits for, and the first frame it may go on.
         internal object Waiting;
         internal int ResumeFrame;
-        internal float ResumeTime;
+        internal double ResumeTime;
     }
 
     public sealed class WaitForSeconds : YieldInstruction

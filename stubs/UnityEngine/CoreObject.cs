@@ -42,8 +42,6 @@ namespace UnityEngine
         // Destroys at once: callbacks, removal from the scene. Overridden by GameObject and Component.
         internal virtual void DestroyNow() => IsDestroyed = true;
 
-        public int GetInstanceID() => _instanceId;
-
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
         public override bool Equals(object other) => other is Object o ? this == o : other == null && IsDestroyed;

@@ -4,12 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space
-    {
-        World = 0,
-        Self = 1
-    }
-
     public class Transform : Component, IEnumerable
     {
         internal readonly List<Transform> Children = new List<Transform>();
@@ -194,20 +188,9 @@ namespace UnityEngine
             }
         }
 
-        public void Rotate(Vector3 eulerAngles, Space relativeTo = Space.Self)
-        {
-            if (relativeTo == Space.Self)
-            {
-                localRotation = localRotation * Quaternion.Euler(eulerAngles);
-            }
-            else
-            {
-                rotation = Quaternion.Euler(eulerAngles) * rotation;
-            }
-        }
+        public void Rotate(Vector3 eulerAngles) => localRotation = localRotation * Quaternion.Euler(eulerAngles);
 
-        public void Translate(Vector3 translation, Space relativeTo = Space.Self) =>
-            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
+        public void Translate(Vector3 translation) => position += TransformDirection(translation);
 
         public Transform Find(string name)
         {
@@ -236,30 +219,6 @@ namespace UnityEngine
             }
             return false;
         }
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in Children.ToArray())
-            {
-                child.SetParent(null, true);
-            }
-        }
-
-        public int GetSiblingIndex() => _parent is null ? 0 : _parent.Children.IndexOf(this);
-
-        public void SetSiblingIndex(int index)
-        {
-            if (_parent is null)
-            {
-                return;
-            }
-            _parent.Children.Remove(this);
-            _parent.Children.Insert(Mathf.Clamp(index, 0, _parent.Children.Count), this);
-        }
-
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
     }
 
     public sealed class RectTransform : Transform

@@ -28,9 +28,11 @@ namespace uLink
         }
     }
 
-    // Scripts on the same GameObject receive the view's RPCs.
+    // Scripts on the same GameObject receive the view's RPCs; only the observed one when it is set.
     public class NetworkView : MonoBehaviour
     {
+        public UnityEngine.MonoBehaviour observed;
+
         private static readonly Dictionary<NetworkViewID, NetworkView> _views = new Dictionary<NetworkViewID, NetworkView>();
         private static readonly Dictionary<(Type, string), MethodInfo> _rpcMethods = new Dictionary<(Type, string), MethodInfo>();
 
@@ -130,7 +132,7 @@ namespace uLink
         internal void Receive(string name, byte[] args, NetworkMessageInfo info)
         {
             bool found = false;
-            foreach (UnityEngine.MonoBehaviour script in GetComponents<UnityEngine.MonoBehaviour>())
+            foreach (UnityEngine.MonoBehaviour script in observed != null ? new[] { observed } : GetComponents<UnityEngine.MonoBehaviour>())
             {
                 MethodInfo method = FindRPC(script.GetType(), name);
                 if (method == null)

@@ -1,9 +1,118 @@
+using Assets.Scripts.Core;
+using uLink;
+using UnityEngine;
+
 /// <summary>
-/// The scene's Combat objects and network prefabs.
+/// The scene's Combat objects and network prefabs: the effect players, projectiles and explosives.
 /// </summary>
 public static partial class GameSetup
 {
     private static void BuildCombat()
     {
+        WireEffects(Singleton<EffectManager>.Instance);
+        Prefabs.Add(Projectile<BulletProjectileImpactBehavior>("BulletProjectile"));
+        Prefabs.Add(Projectile<ReclaimableProjectileImpactBehavior>("ArrowProjectile"));
+        Prefabs.Add(Explosive("Dynamite", false));
+        Prefabs.Add(Explosive("C4Explosive", true));
+    }
+
+    /// <summary>
+    /// The particle systems the effect manager moves and emits: one impact per material, near and
+    /// far, and the puffs that are moved through their parent.
+    /// </summary>
+    private static void WireEffects(EffectManager effects)
+    {
+        Transform root = effects.transform;
+        effects.ExplodeParticles = Child(root, "Explode").AddComponent<ParticleSystem>();
+        effects.TreePuff = Child(Child(root, "TreePuff").transform, "Particles").AddComponent<ParticleSystem>();
+        effects.RockPuff = Child(Child(root, "RockPuff").transform, "Particles").AddComponent<ParticleSystem>();
+        effects.WaterSplash = Child(root, "WaterSplash").AddComponent<ParticleSystem>();
+        GameObject buildPuff = Child(Child(root, "BuildPuff").transform, "Particles");
+        buildPuff.AddComponent<ParticleSystem>();
+        effects.BuildPuffItems = new[] { buildPuff.AddComponent<MeshEmitterParticleSystem>() };
+        int materials = System.Enum.GetValues(typeof(EMaterialType)).Length;
+        effects.MaterialImpacts = new OneShotParticleEffect[materials];
+        effects.MaterialImpactsLarge = new OneShotParticleEffect[materials];
+        for (int i = 0; i < materials; i++)
+        {
+            effects.MaterialImpacts[i] = Impact(root, "Impact" + (EMaterialType)i);
+            effects.MaterialImpactsLarge[i] = Impact(root, "ImpactLarge" + (EMaterialType)i);
+        }
+    }
+
+    private static OneShotParticleEffect Impact(Transform parent, string name)
+    {
+        GameObject impact = Child(parent, name);
+        impact.AddComponent<ParticleSystem>();
+        return impact.AddComponent<OneShotParticleEffect>();
+    }
+
+    private static GameObject Child(Transform parent, string name)
+    {
+        var obj = new GameObject(name);
+        obj.transform.SetParent(parent, false);
+        return obj;
+    }
+
+    /// <summary>
+    /// The server flies and claims; the owner and the proxies fly their own copy for the effects.
+    /// </summary>
+    private static NetworkView Projectile<TImpact>(string name) where TImpact : Component
+    {
+        GameObject server = Prefab(name);
+        server.AddComponent<TImpact>();
+        server.AddComponent<NetworkEntityManagerProjectileServer>();
+        GameObject client = Prefab(name + "Client");
+        client.AddComponent<TImpact>();
+        client.AddComponent<NetworkEntityManagerProjectileClient>();
+        return Pooled(server, client);
+    }
+
+    /// <summary>
+    /// A thrown charge: dynamite arms itself on spawn, C4 is armed and diffused by holding use.
+    /// Both strip structure attachments near them when they go off. Every peer shows the armed
+    /// state, so the server's copy has the client part too.
+    /// </summary>
+    private static NetworkView Explosive(string name, bool armable)
+    {
+        GameObject server = Prefab(name);
+        GameObject client = Prefab(name + "Client");
+        var explosion = new GameObject(name + "Explosion");
+        explosion.SetActive(false);
+        foreach (GameObject obj in new[] { server, client })
+        {
+            obj.AddComponent<Rigidbody>();
+            obj.AddComponent<ExplosiveDynamicClient>().ExplosionPrefab = explosion;
+        }
+        server.AddComponent<MemoryObject>();
+        server.AddComponent<AttachmentAsyncScanner>();
+        ExplosiveDynamicObjectServer explosive;
+        if (armable)
+        {
+            client.AddComponent<BaseUsableDeviceClient>();
+            server.AddComponent<BaseUsableDevice>();
+            explosive = server.AddComponent<ExplosiveDynamicArmableServer>();
+        }
+        else
+        {
+            explosive = server.AddComponent<ExplosiveDynamicObjectServer>();
+            explosive.ArmOnStart = true;
+        }
+        explosive.DamageStructures = true;
+        explosive.DamageFalloff = AnimationCurve.Linear(0f, 1f, 1f, 0f);
+        return Pooled(server, client);
+    }
+
+    /// <summary>
+    /// Reused after a net destroy on every peer; the owner and the proxies get the client object.
+    /// </summary>
+    private static NetworkView Pooled(GameObject server, GameObject client)
+    {
+        NetworkInstantiateConfig config = server.AddComponent<NetworkInstantiateConfig>();
+        config.PoolServer = true;
+        config.PoolProxy = true;
+        config.OwnerObject = client;
+        config.ProxyObject = client;
+        return server.GetComponent<NetworkView>();
     }
 }

@@ -1,3 +1,4 @@
+using Assets.Scripts.Core;
 using uLink;
 using UnityEngine;
 
@@ -9,6 +10,37 @@ public static partial class GameSetup
     private static void BuildPlayer()
     {
         Prefabs.Add(PlayerPrefab());
+        new GameObject("PlayerSpawnPoint").AddComponent<PlayerSpawnPoint>().transform.position = new Vector3(10f, 2f, 10f);
+
+        Manager<FirstPersonManager>(0, x => new GameObject("Arms").AddComponent<Animator>().transform.SetParent(x.transform, false));
+        Manager<AudioClipManager>(0, x => x.SoundGroups = System.Array.ConvertAll((ESoundGroupType[])System.Enum.GetValues(typeof(ESoundGroupType)),
+            type => new SoundGroupConfig { SoundType = type, Sounds = new[] { AudioClip.Create(type.ToString(), 4410, 1, 44100, false) } }));
+        Manager<Non3DSoundManager>(0, x => x.BackgroundAmbientSource = x.gameObject.AddComponent<AudioSource>());
+
+        // The plain pools: the player's ragdoll (dressed like the body) and the one-shot sources.
+        GameObjectPool pool = Singleton<GameObjectPool>.Instance;
+        int types = System.Enum.GetValues(typeof(EPooledObjectType)).Length;
+        if (pool.Prefabs.Length < types)
+        {
+            System.Array.Resize(ref pool.Prefabs, types);
+        }
+        var ragdoll = new GameObject("PlayerRagdoll");
+        ragdoll.SetActive(false);
+        var bone = new GameObject("Body");
+        bone.transform.SetParent(ragdoll.transform, false);
+        bone.AddComponent<Rigidbody>();
+        Beard(bone.transform);
+        ragdoll.AddComponent<CharacterMeshManager>();
+        var oneShot = new GameObject("PooledAudioSource");
+        oneShot.SetActive(false);
+        oneShot.AddComponent<AudioSource>();
+        oneShot.AddComponent<PooledAudioSource>();
+        // As assets the templates never run, and their copies wake at once as Unity's do.
+        foreach (GameObject template in new[] { ragdoll, oneShot })
+        {
+            Resources.Register("Pooled/" + template.name, template);
+            pool.Prefabs[(int)System.Enum.Parse(typeof(EPooledObjectType), template.name)] = template;
+        }
     }
 
     /// <summary>
@@ -17,23 +49,45 @@ public static partial class GameSetup
     private static NetworkView PlayerPrefab()
     {
         GameObject server = Prefab("Player");
+        PlayerBody(server);
         server.AddComponent<NetworkEntityManagerPlayerServer>();
-        server.AddComponent<CharacterControllerFast>();
-        server.AddComponent<CharacterMotorSimple>();
         server.AddComponent<NetMovementServerPlayerOwned>();
         server.GetComponent<NetworkView>().observed = server.AddComponent<PlayerServerRPCRouter>();
         server.AddComponent<NetworkCullCellTrackerPlayerOwned>();
+        server.AddComponent<PlayerInventory>();
+        server.AddComponent<WorkbenchLocal>();
+        server.AddComponent<EquippedHandlerServer>().EquiptmentSlots = GearSlots;
+        server.AddComponent<HitboxHistoryManager>();
+        server.AddComponent<PlayerStatManager>();
+        server.AddComponent<PlayerAudioManagerServer>();
+        server.AddComponent<EmoteManagerServer>();
+        server.AddComponent<WorldItemInteractServer>();
 
         GameObject owner = Prefab("PlayerOwner");
-        owner.AddComponent<CharacterControllerFast>();
-        owner.AddComponent<CharacterMotorSimple>();
+        PlayerBody(owner);
         owner.AddComponent<NetMovementClientOwner>();
+        owner.AddComponent<PlayerInventory>();
+        owner.AddComponent<WorkbenchLocal>();
+        owner.AddComponent<EquippedHandlerOwner>().EquiptmentSlots = GearSlots;
+        owner.AddComponent<CharacterAnimationInputs>();
+        owner.AddComponent<PlayerStatManager>();
+        owner.AddComponent<PlayerAudioManager>();
+        owner.AddComponent<EmoteManagerOwner>();
+        owner.AddComponent<WorldItemInteractClient>();
+        owner.AddComponent<FPSInputController>();
+        owner.AddComponent<PlayerHudManager>();
 
         GameObject proxy = Prefab("PlayerProxy");
+        PlayerBody(proxy);
         proxy.AddComponent<NetworkEntityManagerPlayerProxy>();
-        proxy.AddComponent<CharacterMotorSimple>();
         proxy.AddComponent<NetMovementProxy>();
+        proxy.AddComponent<EquippedHandlerProxy>().EquiptmentSlots = GearSlots;
         proxy.AddComponent<CharacterAnimationInputs>();
+        proxy.AddComponent<PlayerAudioManager>();
+        proxy.AddComponent<EmoteManagerProxy>();
+        proxy.AddComponent<DisplayProxyName>();
+        proxy.AddComponent<RagdollManager>().TargetRoot = proxy.transform.Find("Body");
+        proxy.AddComponent<SimpleProxyLod>();
         proxy.GetComponent<NetworkView>().observed = proxy.AddComponent<PlayerProxyRPCRouter>();
 
         NetworkInstantiateConfig config = server.AddComponent<NetworkInstantiateConfig>();
@@ -41,5 +95,103 @@ public static partial class GameSetup
         config.ProxyObject = proxy;
         return server.GetComponent<NetworkView>();
     }
+
+    private static readonly int[] GearSlots = { 8, 9, 10, 11, 12, 13, 14 };
+
+    /// <summary>
+    /// What every variant has: stats, the motor, the camera points and the dressed body.
+    /// </summary>
+    private static void PlayerBody(GameObject player)
+    {
+        var pivot = new GameObject("CamPivot");
+        pivot.transform.SetParent(player.transform, false);
+        pivot.transform.localPosition = new Vector3(0f, 1.6f, 0f);
+        pivot.AddComponent<CamPivot>();
+        var third = new GameObject("CamPosition");
+        third.transform.SetParent(pivot.transform, false);
+        third.transform.localPosition = new Vector3(0.5f, 0.3f, -3f);
+        third.AddComponent<CamPosition>();
+
+        player.AddComponent<CapsuleCollider>();
+        Hitbox(player.transform, "Head", EHitboxItem.Head).transform.localPosition = new Vector3(0f, 1.7f, 0f);
+        Hitbox(player.transform, "Chest", EHitboxItem.Chest).transform.localPosition = new Vector3(0f, 1.2f, 0f);
+
+        var body = new GameObject("Body");
+        body.transform.SetParent(player.transform, false);
+        body.AddComponent<Animator>();
+        SkinnedMeshRenderer skin = body.AddComponent<SkinnedMeshRenderer>();
+        Beard(body.transform);
+
+        player.AddComponent<PlayerStatsBuilder>();
+        player.AddComponent<EntityStats>().Builder = player.GetComponent<PlayerStatsBuilder>();
+        player.AddComponent<CharacterControllerFast>();
+        player.AddComponent<CharacterMotorSimple>().PlayerCamera = pivot.transform;
+        player.AddComponent<CharacterMeshManager>();
+        SkinChanger skins = player.AddComponent<SkinChanger>();
+        skins.SkinMeshPieces = new[] { skin };
+        skins.SkinMaterials = System.Array.ConvertAll(new[] { "Skin0", "Skin1", "Skin2" }, x => new Material(Shader.Find("Standard")) { name = x });
+        skins.BeardCodes = new[] { ECharacterMeshBodyPartItem.Beard, ECharacterMeshBodyPartItem.Moustache };
+    }
+
+    /// <summary>
+    /// The one optional body part: a beard, parked until the owner picks it.
+    /// </summary>
+    private static void Beard(Transform body)
+    {
+        var beard = new GameObject("Beard");
+        beard.transform.SetParent(body, false);
+        beard.AddComponent<SkinnedMeshRenderer>();
+        RegisterBodyPartMesh part = beard.AddComponent<RegisterBodyPartMesh>();
+        part.BodyPart = ECharacterMeshBodyPart.Beard;
+        part.ItemCode = ECharacterMeshBodyPartItem.Beard;
+        part.MaterialVariants = new[] { new Material(Shader.Find("Standard")), new Material(Shader.Find("Standard")) };
+    }
+
+    private static HitboxIdentifier Hitbox(Transform player, string name, EHitboxItem item)
+    {
+        var box = new GameObject(name);
+        box.transform.SetParent(player, false);
+        box.AddComponent<SphereCollider>();
+        HitboxIdentifier hitbox = box.AddComponent<HitboxIdentifier>();
+        hitbox.Item = item;
+        return hitbox;
+    }
 }
 
+/// <summary>
+/// The player's stats: health with its damage routes, movement pace, storage, and the
+/// death-related values that PlayerStatManager reads.
+/// </summary>
+public class PlayerStatsBuilder : EntityStatsBuilder
+{
+    public float MaxHealth = 100f;
+    public float RunPace = 10f;
+    public float BaseStorage = 25f;
+    public float BaseRespawnTime = 5f;
+
+    public override void Build(EntityStats entity)
+    {
+        entity.AddFluidEffect(EEntityFluidEffectType.Health, new StandardEntityFluidEffect(MaxHealth, 0f).MaxValue(MaxHealth).MinValue(0f).AddEventTrigger(
+            new FluidEventTriggerDefinition().SetupStartEvent(EEntityEventType.Die, null).SetHighPriority().SetupMaxValue(0f)));
+        entity.AddFluidEffect(EEntityFluidEffectType.Damage, new EntityFluidEffectProxy(EEntityFluidEffectType.Health, true).RaiseEventOnImpact(EEntityEventType.Damaged));
+        entity.AddFluidEffect(EEntityFluidEffectType.RadialDamageProxy, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
+        entity.AddFluidEffect(EEntityFluidEffectType.DamageProxyBody, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
+        // Head hits count double.
+        EntityFluidEffectProxy head = new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true);
+        head.AddImpactMultiplier(entity, 1f);
+        entity.AddFluidEffectHitboxBound(EEntityFluidEffectType.DamageProxyHead, head, EHitboxItem.Head, EEntityFluidEffectType.Damage);
+        entity.AddFluidEffect(EEntityFluidEffectType.PlayerToCreatureDamage, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
+        entity.AddFluidEffect(EEntityFluidEffectType.CreatureToPlayerDamage, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
+        entity.AddFluidEffect(EEntityFluidEffectType.FallDamageProxy, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
+        entity.AddFluidEffect(EEntityFluidEffectType.BodyTemperature, new StandardEntityFluidEffect(0f, 0f).MaxValue(100f).MinValue(-100f));
+        entity.AddFluidEffect(EEntityFluidEffectType.ExternalTemperature, new StandardEntityFluidEffect(0f, 0f).VelocityStat().MaxVelocity(100f).MinVelocity(-100f));
+        entity.AddFluidEffect(EEntityFluidEffectType.Speed, new StandardEntityFluidEffect(0f, 0f).MinValue(0f));
+        entity.AddFluidEffect(EEntityFluidEffectType.Pace, new StandardEntityFluidEffect(0f, RunPace).VelocityStat().MinVelocity(0f).MaxVelocity(20f));
+        entity.AddFluidEffect(EEntityFluidEffectType.StorageCapacity, new StandardEntityFluidEffect(BaseStorage, 0f).MinValue(BaseStorage));
+        entity.AddFluidEffect(EEntityFluidEffectType.TimeAlive, new StandardEntityFluidEffect(0f, 1f));
+        entity.AddFluidEffect(EEntityFluidEffectType.Infamy, new StandardEntityFluidEffect(0f, 0f).MinValue(0f).SetResetOnSpawn(false));
+        // A stake respawn adds to the time; it cools back down at the server's configured speed.
+        float cooldown = Singleton<GameManager>.HasInstance() ? Singleton<GameManager>.Instance.ServerConfig.RespawnTimeCooldownSpeed : 1f;
+        entity.AddFluidEffect(EEntityFluidEffectType.RespawnTime, new StandardEntityFluidEffect(BaseRespawnTime, -cooldown).MinValue(BaseRespawnTime).SetResetOnSpawn(false));
+    }
+}

@@ -1,9 +1,207 @@
+using Assets.Scripts.Core;
+using UnityEngine;
+
 /// <summary>
-/// The scene's World objects and network prefabs.
+/// The scene's World objects and network prefabs: sky, wind, biome points, weather zones, creatures,
+/// a resource node, a plant, a loot cache and a vehicle.
 /// </summary>
 public static partial class GameSetup
 {
     private static void BuildWorld()
     {
+        new GameObject("Sky Dome").AddComponent<TOD_Sky>();
+        Manager<WindManager>(0, x => x.gameObject.AddComponent<WindZone>());
+        Manager<SkyboxManager>();
+        BiomePoint(EBiomePreset.StartingCoast, Vector3.zero);
+        BiomePoint(EBiomePreset.HotDesert, new Vector3(1000f, 0f, 0f));
+
+        Prefabs.Add(Weather("Rain", EWeatherPreset.Rain));
+        Prefabs.Add(Weather("Sandstorm", EWeatherPreset.Sandstorm));
+        Prefabs.Add(Shigi());
+        Prefabs.Add(Yeti());
+        Prefabs.Add(YetiRock());
+        Prefabs.Add(Rock());
+        Prefabs.Add(OwrongPlant());
+        Prefabs.Add(LootCache());
+        Prefabs.Add(Roach());
+    }
+
+    /// <summary>
+    /// A network prefab held as an asset, so that its clones come out active.
+    /// </summary>
+    private static GameObject WorldPrefab(string name)
+    {
+        GameObject obj = Prefab(name);
+        Resources.Register(name, obj);
+        if (obj.GetComponent<NetworkInstantiateConfig>() == null)
+        {
+            obj.AddComponent<NetworkInstantiateConfig>();
+        }
+        return obj;
+    }
+
+    private static void BiomePoint(EBiomePreset biome, Vector3 position)
+    {
+        var point = new GameObject("Biome " + biome);
+        point.transform.position = position;
+        point.AddComponent<BiomeEffector>().BiomeType = biome;
+    }
+
+    /// <summary>
+    /// A weather zone: the server applies its effects, the clients show it.
+    /// </summary>
+    private static uLink.NetworkView Weather(string name, EWeatherPreset type)
+    {
+        GameObject server = WorldPrefab(name);
+        server.AddComponent<SphereCollider>().radius = 150f;
+        var zone = server.AddComponent<WeatherEffectorServer>();
+        zone.WeatherType = type;
+        zone.LifeTimeRange = new Vector2(300f, 600f);
+
+        GameObject proxy = WorldPrefab(name + "Proxy");
+        proxy.AddComponent<SphereCollider>().radius = 150f;
+        var shown = proxy.AddComponent<WeatherEffectorClient>();
+        shown.WeatherType = type;
+        shown.LifeTimeRange = zone.LifeTimeRange;
+        server.GetComponent<NetworkInstantiateConfig>().ProxyObject = proxy;
+        return server.GetComponent<uLink.NetworkView>();
+    }
+
+    /// <summary>
+    /// The server side of an animal: stats, death and loot, tracking, perception, biome effects.
+    /// </summary>
+    private static GameObject Animal(string name, ELootConfig loot, float health)
+    {
+        GameObject server = WorldPrefab(name);
+        server.AddComponent<CapsuleCollider>();
+        var builder = server.AddComponent<EntityStatsBuilderAnimalNode>();
+        builder.InitialParametersBuilder.Parameters = new[]
+        {
+            new InitParamPair { Key = "Health", Value = health }, new InitParamPair { Key = "Energy", Value = 100f },
+            new InitParamPair { Key = "Pace", Value = 1f }, new InitParamPair { Key = "Bravery", Value = 10f },
+            new InitParamPair { Key = "Intimidation", Value = 5f }, new InitParamPair { Key = "Prestige", Value = 5f }
+        };
+        var stats = server.AddComponent<EntityStats>();
+        stats.Builder = builder;
+        stats.TickSelf = true;
+        server.AddComponent<AnimalStatManager>().LootConfig = loot;
+        server.AddComponent<MemoryObject>();
+        server.AddComponent<AIPerception>();
+        server.AddComponent<BiomeObject>();
+
+        GameObject proxy = WorldPrefab(name + "Proxy");
+        proxy.AddComponent<AnimalStatManagerClient>();
+        proxy.AddComponent<RafagaAnimationInputs>();
+        proxy.AddComponent<CreatureSetRandomParams>();
+        var body = new GameObject("Body");
+        body.transform.SetParent(proxy.transform);
+        body.AddComponent<Animator>();
+        server.GetComponent<NetworkInstantiateConfig>().ProxyObject = proxy;
+        return server;
+    }
+
+    private static uLink.NetworkView Shigi()
+    {
+        GameObject server = Animal("Shigi", ELootConfig.Shigi, 100f);
+        server.GetComponent<NetworkInstantiateConfig>().PoolServer = true;
+        var attack = server.AddComponent<MeleeCreatureAttackBehavior>();
+        attack.AttackSpherePosition = new Vector3(0f, 0.5f, 1f);
+        attack.AttackSphereRadius = 1f;
+        return server.GetComponent<uLink.NetworkView>();
+    }
+
+    private static uLink.NetworkView Yeti()
+    {
+        GameObject server = Animal("Yeti", ELootConfig.Yeti, 800f);
+        var attack = server.AddComponent<RangedCreatureAttackBehavior>();
+        attack.Projectile = "YetiRock";
+        attack.LaunchPosition = new Vector3(0f, 2f, 0.5f);
+        attack.InaccuracyRange = 2f;
+        return server.GetComponent<uLink.NetworkView>();
+    }
+
+    private static uLink.NetworkView YetiRock()
+    {
+        GameObject server = WorldPrefab("YetiRock");
+        var flight = server.AddComponent<NetworkEntityManagerProjectileServer>();
+        flight.GravityVector = new Vector3(0f, -25f, 0f);
+        flight.DampingAmount = 0f;
+        server.AddComponent<RockProjectileImpactBehaviour>();
+        return server.GetComponent<uLink.NetworkView>();
+    }
+
+    private static uLink.NetworkView Rock()
+    {
+        GameObject server = WorldPrefab("Rock");
+        var builder = server.AddComponent<EntityStatsBuilderResourceNode>();
+        var stats = server.AddComponent<EntityStats>();
+        stats.Builder = builder;
+        stats.TickSelf = true;
+        server.AddComponent<ResourceNode>().LootConfig = ELootConfig.PlainRock;
+        return server.GetComponent<uLink.NetworkView>();
+    }
+
+    private static uLink.NetworkView OwrongPlant()
+    {
+        GameObject server = WorldPrefab("OwrongPlant");
+        server.AddComponent<GrowingPlantServer>().GrowTime = 60f;
+        server.AddComponent<GrowingPlantUsable>();
+        return server.GetComponent<uLink.NetworkView>();
+    }
+
+    private static uLink.NetworkView LootCache()
+    {
+        GameObject server = WorldPrefab("LootCache");
+        server.AddComponent<BaseUsableDevice>();
+        server.AddComponent<Inventory>().DefaultCapacity = 10;
+        return server.GetComponent<uLink.NetworkView>();
+    }
+
+    /// <summary>
+    /// A four-wheeled vehicle: gear slots 0 (engine), 1 (gearbox) and 2 (suspension), cargo in the
+    /// rest of its storage, the driver's seat on the body.
+    /// </summary>
+    private static uLink.NetworkView Roach()
+    {
+        GameObject server = WorldPrefab("Roach");
+        server.AddComponent<Rigidbody>().mass = 500f;
+        server.AddComponent<MeshCollider>();
+        server.AddComponent<NetworkEntityManagerEventsOnly>();
+        server.AddComponent<NetworkCullCellTrackerServerOwned>();
+        server.AddComponent<Inventory>().DefaultCapacity = 10;
+        var builder = server.AddComponent<EntityStatsBuilderRoach>();
+        var stats = server.AddComponent<EntityStats>();
+        stats.Builder = builder;
+        stats.TickSelf = true;
+        var engine = new GameObject("Engine");
+        engine.transform.SetParent(server.transform, false);
+        engine.AddComponent<MeshRenderer>();
+        engine.AddComponent<RegisterVehicleMesh>().AttachmentCode = EVehicleAttachment.Engine;
+        server.AddComponent<VehicleAttachmentManager>();
+        var gear = server.AddComponent<EquippedHandlerServer>();
+        gear.EquiptmentSlots = new[] { 0, 1, 2 };
+        gear.UsesEquippedItem = false;
+        var wheels = new CustomWheelCollider[4];
+        for (int i = 0; i < wheels.Length; i++)
+        {
+            var wheel = new GameObject("Wheel" + i);
+            wheel.transform.SetParent(server.transform, false);
+            wheel.transform.localPosition = new Vector3(i % 2 == 0 ? -1f : 1f, 0f, i < 2 ? 1.5f : -1.5f);
+            wheels[i] = wheel.AddComponent<CustomWheelCollider>();
+            wheels[i].IsFront = i < 2;
+        }
+        for (int i = 0; i < wheels.Length; i++)
+        {
+            wheels[i].AxleSibling = wheels[i ^ 1];
+        }
+        server.AddComponent<VehicleMotor4Wheel>().WheelArray = wheels;
+        var seat = server.AddComponent<VehicleController4Wheel>();
+        seat.SeatOffset = new Vector3(0f, 1f, 0f);
+        server.AddComponent<VehicleStatManager>();
+        server.AddComponent<VehiclePlayerAnimator>();
+        var usable = server.AddComponent<VehicleUsable>();
+        usable.TargetObject = seat;
+        usable.InteractionVerb = EInteractionVerb.Drive;
+        return server.GetComponent<uLink.NetworkView>();
     }
 }

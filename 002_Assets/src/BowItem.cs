@@ -1,3 +1,5 @@
+using UnityEngine;
+
 /// <summary>
 /// Bow: holding Primary draws an arrow and letting go shoots it. Proxies hear when drawing starts
 /// and stops (NetworkEventTriggerBowDraw); the shot itself reaches them as a fire event.
@@ -37,6 +39,19 @@ public class BowItem : GunItem
         state.IsFiring = drawing;
         state.FirePrevious = false;
         return input;
+    }
+
+    /// <summary>
+    /// The arrow let go is left where it lands as one of the bow's ammunition.
+    /// </summary>
+    protected override void FireServer(EquippedHandlerServer handler, GunItemEquippedState state)
+    {
+        var arrow = ((Component)state.PreloadedProjectile.Peek()).GetComponent<ReclaimableProjectileImpactBehavior>();
+        if (arrow != null)
+        {
+            arrow.ReclaimItem = GetAmmoType();
+        }
+        base.FireServer(handler, state);
     }
 
     public void SetDrawingProxy(EquippedHandlerBase handler, bool isDrawing)

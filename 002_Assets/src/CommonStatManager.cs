@@ -16,7 +16,7 @@ public class CommonStatManager : HurtMonoBehavior{
 	}
 
 	void StatsOnEventPublished (EntityEventData eventData, EntityEffectSourceData sourceData = null) {
-		if(uLink.Network.isServer){
+		if(!uLink.Network.isServer){
 			return;
 		}
 		// Items are dropped before NetDestroy, while the storage still exists.

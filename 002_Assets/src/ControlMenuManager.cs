@@ -213,9 +213,12 @@ public class ControlMenuManager : MonoBehaviour
                 }
                 else if (optionsControlAssigner.ElementMappingID >= 0)
                 {
-                    // A cleared row deletes the keyboard element map using the id recorded when
-                    // the row was loaded. An id of -1 means nothing was mapped.
-                    this._keyboardMap.DeleteElementMap(optionsControlAssigner.ElementMappingID);
+                    // A cleared row deletes the element map with the id recorded when the row
+                    // was loaded, from the map (keyboard or mouse) that binds it to the row's
+                    // action. An id of -1 means nothing was mapped.
+                    int id = optionsControlAssigner.ElementMappingID;
+                    ControllerMap map = this._keyboardMap.AllMaps.Any(x => x.id == id && x.actionId == optionsControlAssigner.Action.id) ? (ControllerMap)this._keyboardMap : this._mouseMaps;
+                    map.DeleteElementMap(id);
                 }
             }
             // Every row is reset, which drops its Action and map. Load must call SetData again

@@ -194,8 +194,8 @@ public abstract class EmoteManagerCommon : HurtMonoBehavior
         {
             if (CurrentEmoteConfiguration.ForcesThirdPerson)
             {
-                CharacterMotor.ChangePerspective(PerspectiveCache);
                 CharacterMotor.LockPerspective(false);
+                CharacterMotor.ChangePerspective(PerspectiveCache);
             }
 
             if (CurrentEmoteConfiguration.DisablesMovement)

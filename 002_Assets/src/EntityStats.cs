@@ -378,6 +378,8 @@ public class EntityStats : RefTrackedBehavior<EntityStats>, ISlowUpdatable {
         } else {
             instance = new BinaryEffectInstance(this, effect);
             _binaryEffects[type] = instance;
+            // A removal still queued for the owner must not take the new instance with it.
+            _removedBinaryItems.Remove(type);
             instance.Apply();
         }
     }

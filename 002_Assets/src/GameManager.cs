@@ -700,6 +700,7 @@ public class GameManager : Singleton<GameManager>
         }
         SendName(entity, identity.Name);
         RPC("Spawned", player, entity.GetComponent<NetworkView>().viewID.subID);
+        Singleton<EffectManagerServer>.Instance.InitialiseClient(player);
     }
 
     private static void SendName(GameObject entity, string playerName)

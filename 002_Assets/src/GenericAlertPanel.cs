@@ -9,11 +9,13 @@ public class GenericAlertPanel : BaseAlert
     public Text CountText;
 
     /// <summary>
-    /// The key goes through translation. ItemCount and CountText are left as they are.
+    /// The key goes through translation; a panel from the pool starts again at a count of one.
     /// </summary>
     public void SetItem(string key)
     {
         ItemNameText.text = LocalizationUtilities.TryTranslation(key);
+        ItemCount = 1;
+        CountText.enabled = false;
     }
 
     /// <summary>

@@ -7,8 +7,6 @@ using UnityEngine;
 /// </summary>
 public class LootCalculator
 {
-    public static readonly LootCalculator Instance = new LootCalculator();
-
     private struct LootEntry
     {
         public EItemCode Item;
@@ -25,6 +23,9 @@ public class LootCalculator
     private static readonly LootEntry[] SmallAnimal = { E(EItemCode.AnimalFat, 1, 2), E(EItemCode.Leather, 1, 2), E(EItemCode.AnimalTendon, 1, 1, 0.5f) };
     private static readonly LootEntry[] LargeAnimal = { E(EItemCode.AnimalFat, 2, 4), E(EItemCode.Leather, 2, 4), E(EItemCode.AnimalTendon, 1, 2) };
     private static readonly LootEntry[] Bird = { E(EItemCode.Feather1, 2, 4), E(EItemCode.Feather2, 1, 2, 0.5f), E(EItemCode.AnimalFat, 1, 1) };
+
+    // After the shared tables: static fields start in the order written, and the instance reads them.
+    public static readonly LootCalculator Instance = new LootCalculator();
 
     private readonly Dictionary<ELootConfig, LootEntry[]> _tables = new Dictionary<ELootConfig, LootEntry[]>
     {

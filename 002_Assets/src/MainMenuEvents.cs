@@ -95,9 +95,11 @@ public class MainMenuEvents : Singleton<MainMenuEvents>
 			FadeBackImage.SetActive(false);
 			Background.SetActive(true);
 
-			// This toggles rather than sets menu focus, so it flips each time a non-game state
-			// arrives.
-			_focusManager.ToggleMainMenu();
+			// Every state outside a game shows the menu; a join passes through several of them.
+			if (!_focusManager.IsMenuFocused())
+			{
+				_focusManager.ToggleMainMenu();
+			}
 
 			ResumeButton.gameObject.SetActive(false);
 			DisconnectButton.gameObject.SetActive(false);

@@ -987,7 +987,8 @@ public class NetworkManager : Singleton<NetworkManager>
     public void SpawnPrefabServer(string prefabName, Vector3 position, NetworkMessageInfo info)
     {
         // Requests from non-admins are dropped without a reply.
-        if (!GameManager.Instance.GetIdentity(info.sender).IsAdmin)
+        PlayerIdentity identity = GameManager.Instance.GetIdentity(info.sender);
+        if (identity == null || !identity.IsAdmin)
         {
             return;
         }

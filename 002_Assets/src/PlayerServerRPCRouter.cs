@@ -13,6 +13,7 @@ public class PlayerServerRPCRouter : HurtMonoBehavior
   private VoiceChatServer _voiceChatServer;
   private WorkbenchLocal _workbench;
   private EmoteManagerServer _emoteManager;
+  private SkinChanger _skinChanger;
 
   /// <summary>
   /// Resolved once on Awake. A component missing from the player object leaves its field null, and
@@ -26,6 +27,7 @@ public class PlayerServerRPCRouter : HurtMonoBehavior
     this._voiceChatServer = this.GetComponent<VoiceChatServer>();
     this._workbench = this.GetComponent<WorkbenchLocal>();
     this._emoteManager = this.GetComponent<EmoteManagerServer>();
+    this._skinChanger = this.GetComponent<SkinChanger>();
   }
 
   /// <summary>
@@ -130,5 +132,32 @@ public class PlayerServerRPCRouter : HurtMonoBehavior
   public virtual void RPCEndEmote(NetworkMessageInfo info)
   {
     this._emoteManager.EndEmoteServer(false);
+  }
+
+  /// <summary>
+  /// The owner's skin and beard requests, and the server's own copy of the buffered result.
+  /// </summary>
+  [RPC]
+  public void ChangeSkinServer(int skin, NetworkMessageInfo info)
+  {
+    this._skinChanger.ChangeSkinServer(skin, info);
+  }
+
+  [RPC]
+  public void ChangeBeardServer(int itemCode, int color, NetworkMessageInfo info)
+  {
+    this._skinChanger.ChangeBeardServer(itemCode, color, info);
+  }
+
+  [RPC]
+  public void ChangeSkin(int skin)
+  {
+    this._skinChanger.ChangeSkin(skin);
+  }
+
+  [RPC]
+  public void ChangeBeard(int itemCode, int color)
+  {
+    this._skinChanger.ChangeBeard(itemCode, color);
   }
 }

@@ -24,9 +24,11 @@ public static class StaticItemBuilder
         foreach (EItemCode code in resources)
             items.Add(new ResourceItem((int)code, Key(code), code.ToString()).StackSize(FullStack));
 
-        foreach (EItemCode code in new[] { EItemCode.Wood, EItemCode.Coal, EItemCode.Gasoline })
-            items.Add(new FuelItem((int)code, Key(code), code.ToString()).StackSize(FullStack));
-        items.Add(new CoolantItem((int)EItemCode.CrudeCoolant, Key(EItemCode.CrudeCoolant), "CrudeCoolant").StackSize(FullStack));
+        // Burn speed is items per second, so wood lasts 5 s in a fire; temperatures in degrees.
+        items.Add(Fuel(EItemCode.Wood, 0.2f, 300f));
+        items.Add(Fuel(EItemCode.Coal, 0.1f, 500f));
+        items.Add(Fuel(EItemCode.Gasoline, 0.5f, 700f));
+        items.Add(new CoolantItem((int)EItemCode.CrudeCoolant, Key(EItemCode.CrudeCoolant), "CrudeCoolant").StackSize(FullStack).SetCoolantSpeed(0.05f).SetCoolantTemp(-20f));
         items.Add(new ConsumableItem((int)EItemCode.MouldyOwrong, Key(EItemCode.MouldyOwrong), "MouldyOwrong").StackSize(FullStack));
 
         foreach (EItemCode code in new[] { EItemCode.StonePickaxe, EItemCode.IronPick, EItemCode.QualityIronPick, EItemCode.MondiniumPick, EItemCode.SteelPick })
@@ -94,6 +96,11 @@ public static class StaticItemBuilder
     private static string Key(EItemCode code)
     {
         return "Items/" + code;
+    }
+
+    private static FuelItem Fuel(EItemCode code, float burnSpeed, float burnTemperature)
+    {
+        return new FuelItem((int)code, Key(code), code.ToString()).StackSize(FullStack).SetBurnSpeed(burnSpeed).SetBurnTemp(burnTemperature);
     }
 
     private static GunItem Gun(GunItem gun, EItemCode ammo, ESoundGroupType fireSound)

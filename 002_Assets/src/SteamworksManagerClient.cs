@@ -100,7 +100,7 @@ public class SteamworksManagerClient : Singleton<SteamworksManagerClient>
         {
             return;
         }
-        Singleton<ConsoleManager>.Instance.ExecuteCommand(param.m_rgchServer);
+        Singleton<ConsoleManager>.Instance.ExecuteCommand("connect " + param.m_rgchServer);
     }
 
     private void OnGameRichPresenceJoinRequested(GameRichPresenceJoinRequested_t param)

@@ -176,8 +176,9 @@ public class TimeManager : Singleton<TimeManager> {
 		// New parameters move the clock, so this frame's cached time is stale.
 		_hasCache = false;
 		OnTimeParametersUpdated.Invoke();
-		// if we're the server, invalidate the time for everyone else
-		if(uLink.Network.isServer) {
+		// if we're the server, invalidate the time for everyone else (once hosting, when the view
+		// is registered; the switch to hosting broadcasts the parameters then)
+		if(uLink.Network.isServer && Singleton<GameManager>.Instance.GameState == EGameState.Hosting) {
 			// Drops the previous buffered update so late joiners receive only the latest
 			// parameters rather than every past one.
 			RemoveRPCsByName("RPCUpdateClientClock");

@@ -78,21 +78,21 @@ public class HitboxHistoryManager : NetworkEntityComponentBase
 	}
 
 	/// <summary>
-	/// Rows go to the time stored by the previous call, with identity rotation. entityTime is only
-	/// stored for the next write, and ReadyForWrite later rewrites the rows at that stored time.
+	/// Rows go to entityTime with the pose as it is now; ReadyForWrite later rewrites them once the
+	/// pose is final for that tick.
 	/// </summary>
 	public void WriteHistory(int entityTime) {
+        _writeTime = entityTime;
 		//Write history all blindly. We will clean them next frame
 		for (int i = 0; i < _hitBoxes.Count; i++)
 		{
             var container = _hitBoxes[i];
             HistoryBufferTimeContainerSeq<HitboxHistoryRow> historyContainer = container.History.GetForSave(_writeTime);
             historyContainer.Data.Position = container.Transform.position;
-            historyContainer.Data.Rotation = Quaternion.identity;
+            historyContainer.Data.Rotation = container.Transform.rotation;
 		}
 
         _waitingForWrite = true;
-        _writeTime = entityTime;
     }
 
 	/// <summary>

@@ -224,8 +224,10 @@ namespace uLink
     {
         public static NetworkView Instantiate(NetworkView prefab, NetworkInstantiateArgs args)
         {
+            // The copy wakes once its view is set up, so its scripts see their owner and id.
             var view = UnityEngine.Object.Instantiate(prefab);
             args.SetupNetworkView(view);
+            view.gameObject.SetActive(true);
             return view;
         }
 

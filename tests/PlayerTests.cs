@@ -1,0 +1,441 @@
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts.Core;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The player's jobs (J80-J87). A client cannot pass the licence check, so players join "from
+/// behind" it: the server accepts them as the master server's answer would, and their input and
+/// requests arrive as the RPC receivers' calls.
+/// </summary>
+public class PlayerTests
+{
+    private static readonly List<string> Errors = new List<string>();
+
+    static PlayerTests()
+    {
+        Application.logMessageReceived += (text, stack, type) =>
+        {
+            if ((type == LogType.Exception || type == LogType.Error) && !text.Contains("ban list"))
+            {
+                Errors.Add(text + "\n" + string.Join("\n", stack.Split('\n').Where(x => x.Contains("002_Assets")).Take(6)));
+            }
+        };
+    }
+
+    private static uLink.NetworkMessageInfo From(uLink.NetworkPlayer sender)
+    {
+        return new uLink.NetworkMessageInfo(sender, 0, 0, 0, null);
+    }
+
+    private static void Host(int port)
+    {
+        TestWorld.Start();
+        Errors.Clear();
+        TestWorld.Run("host " + port);
+        TestWorld.Frames(2);
+    }
+
+    /// <summary>
+    /// What the join does once the licence check passes: GameManager accepts the player, the
+    /// client reports its structures built, and GameManager spawns its entity.
+    /// </summary>
+    private static GameObject Join(int player)
+    {
+        var client = new uLink.NetworkPlayer(player);
+        typeof(GameManager).GetMethod("AcceptPlayer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .Invoke(Singleton<GameManager>.Instance, new object[] { client, new Steamworks.CSteamID(SteamId(player)), "Tester" + player });
+        Singleton<ConstructionManager>.Instance.StructureBuildCompleted(From(client));
+        TestWorld.Frames(3);
+        return GameManager.GetPlayerEntity(client);
+    }
+
+    private static ulong SteamId(int player)
+    {
+        return 76561198000000000UL + (ulong)player;
+    }
+
+    private static uLink.NetworkPlayer Owner(GameObject player)
+    {
+        return player.GetComponent<uLink.NetworkView>().owner;
+    }
+
+    /// <summary>
+    /// The owner's "C" message: the server simulates up to the given tick with the input it had,
+    /// then takes this input.
+    /// </summary>
+    private static void Send(GameObject player, int ticksAhead, InputControls input)
+    {
+        var stream = new uLink.BitStream(false);
+        stream.WriteInt32(player.GetComponent<NetworkEntityManagerBase>().EntityTime + ticksAhead);
+        NetworkEntityManagerPlayerServer.WriteInput(stream, input);
+        player.GetComponent<PlayerServerRPCRouter>().C(new uLink.BitStream(stream._data, false), From(Owner(player)));
+    }
+
+    private static IEntityFluidEffect Stat(GameObject player, EEntityFluidEffectType type)
+    {
+        return player.GetComponent<EntityStats>().GetFluidEffect(type);
+    }
+
+    private static void Kill(GameObject player, GameObject killer = null)
+    {
+        Stat(player, EEntityFluidEffectType.Damage).AddValue(-1000f, new EntityEffectSourceData { EntitySource = killer });
+    }
+
+    private static ItemInstance Hatchet()
+    {
+        return Singleton<GlobalItemManager>.Instance.ConstructItem(EItemCode.StoneHatchet, 1);
+    }
+
+    [Fact]
+    public void JoinedPlayerWakesOnTheServer()
+    {
+        Host(23400);
+        GameObject player = Join(5);
+        TestWorld.Frames(50);
+
+        Assert.NotNull(player);
+        Assert.Equal(new uLink.NetworkPlayer(5), Owner(player));
+        Assert.Equal(new Vector3(10f, 2f, 10f), player.transform.position);
+        Assert.Equal("Tester5", player.GetComponent<PlayerStatManager>().AttachedIdentity.Name);
+        Assert.Equal(100f, Stat(player, EEntityFluidEffectType.Health).GetValue());
+        Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors.Distinct().Take(5)));
+    }
+
+    [Fact]
+    public void OwnerInputWalksAndSprintsThePlayer()
+    {
+        Host(23401);
+        GameObject player = Join(5);
+        var input = new InputControls { Forward = true, Sprint = true, DirectionVector = Vector3.forward };
+        Send(player, 1, input);
+        Vector3 start = player.transform.position;
+        Send(player, 20, input);
+
+        Assert.True(player.transform.position.z > start.z + 0.3f);
+        // No ground in this world: the player falls while it walks.
+        Assert.True(player.transform.position.y < start.y);
+        Assert.True(player.GetComponent<CharacterMotorSimple>().State.IsSprinting);
+    }
+
+    [Fact]
+    public void CrouchToggleHoldsUntilJumpStandsUp()
+    {
+        Host(23402);
+        GameObject player = Join(5);
+        var motor = player.GetComponent<CharacterMotorSimple>();
+        var look = new InputControls { DirectionVector = Vector3.forward };
+        Send(player, 1, new InputControls { Crouch = true, DirectionVector = Vector3.forward });
+        Send(player, 1, look);
+        Send(player, 10, look);
+        Assert.True(motor.State.IsCrouching);
+
+        Send(player, 1, new InputControls { Jump = true, DirectionVector = Vector3.forward });
+        Send(player, 1, look);
+        Assert.False(motor.State.IsCrouching);
+        Assert.True(motor.CurrentVelocity.y < 0f);
+    }
+
+    [Theory]
+    [InlineData(23403, -5f, false)]
+    [InlineData(23404, -200f, true)]
+    public void HardLandingHurtsBreaksTheLegAndSlowsThePace(int port, float crouchVelocity, bool hurt)
+    {
+        Host(port);
+        GameObject player = Join(5);
+        var motor = player.GetComponent<CharacterMotorSimple>();
+        motor.State.CrouchVelocity = crouchVelocity;
+        motor.IntegrateSprings(NetworkEntityManagerBase.TickSize);
+        TestWorld.Frames(50);
+
+        Assert.Equal(hurt, Stat(player, EEntityFluidEffectType.Health).GetValue() < 100f);
+        Assert.Equal(hurt, player.GetComponent<EntityStats>().GetBinaryEffect(EEntityBinaryEffectType.BrokenLeg) != null);
+        Assert.Equal(hurt ? 5f : 10f, motor.RunSpeed);
+    }
+
+    [Fact]
+    public void DeadPlayerDropsTheBackpackAndRespawnsAtASpawnPoint()
+    {
+        Host(23405);
+        GameObject player = Join(5);
+        Singleton<GameManager>.Instance.ServerConfig.PlayerLootMode = EServerPlayerLootMode.BackpackOnly;
+        var inventory = player.GetComponent<PlayerInventory>();
+        inventory.GiveItemServer(Hatchet(), 0, 0);
+        inventory.GiveItemServer(Hatchet(), 16, 16);
+        player.transform.position = new Vector3(40f, -30f, 40f);
+
+        Singleton<GameManager>.Instance.KillPlayerServer(From(Owner(player)));
+        TestWorld.Frames(30);
+        var stats = player.GetComponent<PlayerStatManager>();
+        Assert.True(stats.Dead);
+        Assert.NotNull(inventory.GetSlot(0));
+        Assert.Null(inventory.GetSlot(16));
+        Assert.True(TestWorld.Logged("Tester5 died"));
+        Assert.True(TestWorld.Logged("Analytics event Player Died"));
+
+        TestWorld.Frames(300);
+        Assert.False(stats.Dead);
+        Assert.Equal(new Vector3(10f, 2f, 10f), player.transform.position);
+        Assert.Equal(100f, Stat(player, EEntityFluidEffectType.Health).GetValue());
+    }
+
+    [Fact]
+    public void KillerTakesInfamyFromAnInfamousVictim()
+    {
+        Host(23406);
+        GameObject victim = Join(5);
+        GameObject killer = Join(6);
+        Singleton<GameManager>.Instance.ServerConfig.PlayerLootMode = EServerPlayerLootMode.BackpackOnlyWithInfamy;
+        Stat(victim, EEntityFluidEffectType.Infamy).SetValue(3f);
+
+        Kill(victim, killer);
+        TestWorld.Frames(30);
+
+        Assert.Equal(2.2f, Stat(victim, EEntityFluidEffectType.Infamy).GetValue(), 3);
+        Assert.Equal(1f, Stat(killer, EEntityFluidEffectType.Infamy).GetValue(), 3);
+    }
+
+    [Theory]
+    [InlineData(23407, true)]
+    [InlineData(23408, false)]
+    public void OnlyAnAdminSavesItsSpawnPoint(int port, bool admin)
+    {
+        Host(port);
+        GameObject player = Join(5);
+        if (admin)
+        {
+            Singleton<GameManager>.Instance.SetAdmin(new Steamworks.CSteamID(SteamId(5)));
+        }
+        player.transform.position = new Vector3(50f, 20f, 50f);
+        player.GetComponent<PlayerServerRPCRouter>().SaveSpawnpoint(From(Owner(player)));
+
+        Kill(player);
+        TestWorld.Frames(330);
+
+        Assert.Equal(admin ? new Vector3(50f, 20f, 50f) : new Vector3(10f, 2f, 10f), player.transform.position);
+    }
+
+    [Fact]
+    public void FallingOutOfTheWorldKills()
+    {
+        Host(23409);
+        GameObject player = Join(5);
+        player.transform.position = new Vector3(0f, -2100f, 0f);
+        TestWorld.Frames(60);
+
+        Assert.True(player.GetComponent<PlayerStatManager>().Dead);
+    }
+
+    [Fact]
+    public void FacepalmForcesThirdPersonAndEndsItself()
+    {
+        Host(23410);
+        GameObject player = Join(5);
+        var motor = player.GetComponent<CharacterMotorSimple>();
+        player.GetComponent<PlayerServerRPCRouter>().RPCStartEmote(EEmoteType.Facepalm, From(Owner(player)));
+        TestWorld.Frames(10);
+        motor.ChangePerspective(EPerspective.FirstPerson);
+        Assert.Equal(EPerspective.ThirdPerson, motor.State.Perspective);
+
+        TestWorld.Frames(260);
+        Assert.Equal(EPerspective.FirstPerson, motor.State.Perspective);
+    }
+
+    [Fact]
+    public void SurrenderIgnoresAnEarlyEndAndFreesMovementAfterItsExit()
+    {
+        Host(23411);
+        GameObject player = Join(5);
+        var motor = player.GetComponent<CharacterMotorSimple>();
+        var router = player.GetComponent<PlayerServerRPCRouter>();
+        router.RPCStartEmote(EEmoteType.Surrender, From(Owner(player)));
+        TestWorld.Frames(1);
+        router.RPCEndEmote(From(Owner(player)));
+        TestWorld.Frames(125);
+        Assert.False(motor.CanMove);
+        Assert.True(motor.State.IsCrouching);
+
+        router.RPCEndEmote(From(Owner(player)));
+        TestWorld.Frames(1);
+        Assert.False(motor.State.IsCrouching);
+        Assert.False(motor.CanMove);
+        TestWorld.Frames(210);
+        Assert.True(motor.CanMove);
+    }
+
+    [Theory]
+    [InlineData(23412, true, 5, 1, true)]
+    [InlineData(23413, false, 5, 1, false)]
+    [InlineData(23414, true, 5, 3, false)]
+    [InlineData(23415, true, 6, 1, false)]
+    public void SkinChangeNeedsAnAdminOwnerAndAValidIndex(int port, bool admin, int sender, int skin, bool applied)
+    {
+        Host(port);
+        GameObject player = Join(5);
+        Join(6);
+        if (admin)
+        {
+            Singleton<GameManager>.Instance.SetAdmin(new Steamworks.CSteamID(SteamId(sender)));
+        }
+        player.GetComponent<PlayerServerRPCRouter>().ChangeSkinServer(skin, From(new uLink.NetworkPlayer(sender)));
+
+        var skins = player.GetComponent<SkinChanger>();
+        Assert.Equal(applied, skins.SkinMeshPieces[0].sharedMaterial == skins.SkinMaterials[1]);
+    }
+
+    [Theory]
+    [InlineData(23416, 5, true)]
+    [InlineData(23417, 6, false)]
+    public void OnlyTheOwnerChangesItsBeard(int port, int sender, bool shown)
+    {
+        Host(port);
+        GameObject player = Join(5);
+        Join(6);
+        Assert.Null(player.transform.Find("Body/Beard"));
+
+        player.GetComponent<PlayerServerRPCRouter>().ChangeBeardServer((int)ECharacterMeshBodyPartItem.Beard, 1, From(new uLink.NetworkPlayer(sender)));
+
+        Transform beard = player.transform.Find("Body/Beard");
+        Assert.Equal(shown, beard != null && beard.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void TeleportWordMovesOnePlayerToAnother()
+    {
+        Host(23418);
+        GameObject from = Join(5);
+        GameObject to = Join(6);
+        to.transform.position = new Vector3(30f, 5f, -20f);
+
+        TestWorld.Run("teleport tester5 tester6");
+        TestWorld.Run("teleport tester5 nobody");
+        TestWorld.Frames(40);
+
+        Assert.Equal(to.transform.position, from.transform.position);
+        Assert.True(TestWorld.Logged("Teleported tester5 to tester6"));
+        Assert.True(TestWorld.Logged("No player named nobody"));
+    }
+
+    [Fact]
+    public void TeleporterSendsAnEnteringPlayerToItsTarget()
+    {
+        Host(23419);
+        GameObject player = Join(5);
+        var pad = new GameObject("Teleporter");
+        Teleporter teleporter = pad.AddComponent<Teleporter>();
+        teleporter.TargetLocation = new GameObject("Target").transform;
+        teleporter.TargetLocation.position = new Vector3(-70f, 12f, 5f);
+
+        teleporter.OnTriggerEnter(player.GetComponent<Collider>());
+        teleporter.OnTriggerEnter(new GameObject("Rock").AddComponent<SphereCollider>());
+        TestWorld.Frames(40);
+
+        Assert.Equal(new Vector3(-70f, 12f, 5f), player.transform.position);
+    }
+
+    [Theory]
+    [InlineData(0, true)]
+    [InlineData(23420, false)]
+    public void PooledClipsPlayOnlyOffTheServer(int hostPort, bool plays)
+    {
+        TestWorld.Start();
+        if (hostPort != 0)
+        {
+            TestWorld.Run("host " + hostPort);
+        }
+        Singleton<AudioClipManager>.Instance.PlayClipFromPool(ESoundGroupType.UIClickClips, new Vector3(1f, 2f, 3f));
+
+        PooledAudioSource source = Object.FindObjectOfType<PooledAudioSource>();
+        Assert.Equal(plays, source != null);
+        if (plays)
+        {
+            Assert.Equal(new Vector3(1f, 2f, 3f), source.transform.position);
+            TestWorld.Frames(25);
+            Assert.Null(Object.FindObjectOfType<PooledAudioSource>());
+        }
+    }
+
+    /// <summary>
+    /// A client's copy of the player prefab (the owner's or a proxy), woken as its spawn would.
+    /// </summary>
+    private static GameObject ClientCopy(bool owner)
+    {
+        NetworkInstantiateConfigInternal config = Singleton<NetworkObjectPool>.Instance.GetPrefabConfig("Player");
+        GameObject copy = Object.Instantiate((owner ? config.Owner : config.Proxy).Prefab.gameObject);
+        copy.SetActive(true);
+        copy.SendMessage("OnNetInstantiate", SendMessageOptions.DontRequireReceiver);
+        return copy;
+    }
+
+    /// <summary>
+    /// The client's side of a join: the server's "Accepted", then the player it focuses.
+    /// </summary>
+    private static GameObject ClientReady()
+    {
+        GameObject owner = ClientCopy(true);
+        Singleton<GameManager>.Instance.Accepted("map", From(uLink.NetworkPlayer.server));
+        Singleton<GameManager>.Instance.FocusedPlayer = owner;
+        TestWorld.Frames(2);
+        return owner;
+    }
+
+    [Fact]
+    public void AmbientSoundIsMutedUntilTheClientIsReady()
+    {
+        TestWorld.Start();
+        AudioSource ambient = Singleton<Non3DSoundManager>.Instance.BackgroundAmbientSource;
+        TestWorld.Frames(2);
+        Assert.Equal(0f, ambient.volume);
+
+        ClientReady();
+        Assert.Equal(1f, ambient.volume);
+    }
+
+    [Fact]
+    public void FirstPersonRigFollowsTheFocusedPlayersPivot()
+    {
+        TestWorld.Start();
+        GameObject owner = ClientReady();
+        owner.transform.Find("CamPivot").rotation = Quaternion.Euler(10f, 70f, 0f);
+        TestWorld.Frames(1);
+
+        Assert.True(Quaternion.Angle(Quaternion.Euler(10f, 70f, 0f), Singleton<FirstPersonManager>.Instance.transform.rotation) < 0.01f);
+    }
+
+    [Fact]
+    public void RagdollTakesTheBodysPlaceDressedAlike()
+    {
+        TestWorld.Start();
+        GameObject proxy = ClientCopy(false);
+        proxy.transform.position = new Vector3(5f, 1f, 5f);
+        proxy.GetComponent<PlayerProxyRPCRouter>().ChangeBeard((int)ECharacterMeshBodyPartItem.Beard, 0);
+        var ragdolls = proxy.GetComponent<RagdollManager>();
+
+        GameObject doll = ragdolls.GoRagdoll(null, new Vector3(0f, 0f, 3f));
+        Transform body = proxy.transform.Find("Body");
+        Assert.True(doll.activeSelf);
+        Assert.Equal(new Vector3(5f, 1f, 5f), doll.transform.position);
+        Assert.NotNull(doll.transform.Find("Body/Beard"));
+        Assert.Equal(-1000f, body.localPosition.y);
+
+        ragdolls.GoNormal();
+        Assert.Equal(Vector3.zero, body.localPosition);
+    }
+
+    [Fact]
+    public void DistantProxyAnimatesOnTheLowDetailRig()
+    {
+        TestWorld.Start();
+        GameObject proxy = ClientCopy(false);
+        var animation = proxy.GetComponent<CharacterAnimationInputs>();
+        proxy.transform.position = new Vector3(80f, 0f, 0f);
+        TestWorld.Frames(100);
+        Assert.True(animation.UseLowLod);
+        Assert.False(proxy.transform.Find("Body").GetComponent<Animator>().enabled);
+
+        proxy.transform.position = new Vector3(20f, 0f, 0f);
+        TestWorld.Frames(100);
+        Assert.False(animation.UseLowLod);
+    }
+}

@@ -62,7 +62,7 @@ public static partial class GameSetup
         }
 
         GameObject fridge = Machine<CoolantSlotInventory>("Fridge", EItemCode.Fridge);
-        fridge.AddComponent<FridgeMachine>();
+        fridge.AddComponent<FridgeMachine>().RefrigerationTemperature = -5f;
         Effector(fridge, 3f);
         Prefabs.Add(fridge.GetComponent<uLink.NetworkView>());
 
@@ -104,7 +104,8 @@ public static partial class GameSetup
     }
 
     /// <summary>
-    /// A storage lying in the world; using it gives its contents to the user.
+    /// A storage lying in the world, moved by physics; using it gives its contents to the user.
+    /// Clients get the proxy, which follows the server's movement and shows the use prompt.
     /// </summary>
     private static uLink.NetworkView WorldItemPrefab(string name, int capacity)
     {
@@ -112,6 +113,18 @@ public static partial class GameSetup
         obj.AddComponent<Rigidbody>();
         obj.GetComponent<Inventory>().DestroyOnEmpty = true;
         obj.AddComponent<WorldItemUsableServer>();
+        obj.AddComponent<NetMovementServerRigidBody>();
+        obj.AddComponent<NetworkEntityManagerWorldItemServer>();
+
+        GameObject proxy = Prefab(name + "Proxy");
+        proxy.AddComponent<Rigidbody>();
+        proxy.AddComponent<Inventory>().DefaultCapacity = capacity;
+        proxy.AddComponent<BaseUsableDeviceClient>();
+        proxy.AddComponent<NetMovementRigidBodyProxy>();
+        proxy.AddComponent<NetworkEntityManagerWorldItemProxy>();
+        proxy.GetComponent<uLink.NetworkView>().observed = proxy.AddComponent<WorldItemRPCRouter>();
+        Resources.Register("NetworkPrefabs/" + proxy.name, proxy);
+        obj.GetComponent<NetworkInstantiateConfig>().ProxyObject = proxy;
         return obj.GetComponent<uLink.NetworkView>();
     }
 
@@ -148,7 +161,9 @@ public static partial class GameSetup
     {
         GameObject obj = Storage<T>(Dynamic(name, refund), 6);
         obj.AddComponent<EntityStatsBuilderMachine>();
-        obj.AddComponent<EntityStats>().Builder = obj.GetComponent<EntityStatsBuilderMachine>();
+        EntityStats stats = obj.AddComponent<EntityStats>();
+        stats.Builder = obj.GetComponent<EntityStatsBuilderMachine>();
+        stats.TickSelf = true;
         return obj;
     }
 

@@ -62,6 +62,7 @@ public static partial class GameSetup
         server.AddComponent<PlayerAudioManagerServer>();
         server.AddComponent<EmoteManagerServer>();
         server.AddComponent<WorldItemInteractServer>();
+        server.AddComponent<MemoryObject>();
 
         GameObject owner = Prefab("PlayerOwner");
         PlayerBody(owner);
@@ -71,7 +72,7 @@ public static partial class GameSetup
         owner.AddComponent<EquippedHandlerOwner>().EquiptmentSlots = GearSlots;
         owner.AddComponent<CharacterAnimationInputs>();
         owner.AddComponent<PlayerStatManager>();
-        owner.AddComponent<PlayerAudioManager>();
+        PlayerAudio(owner);
         owner.AddComponent<EmoteManagerOwner>();
         owner.AddComponent<WorldItemInteractClient>();
         owner.AddComponent<FPSInputController>();
@@ -83,7 +84,7 @@ public static partial class GameSetup
         proxy.AddComponent<NetMovementProxy>();
         proxy.AddComponent<EquippedHandlerProxy>().EquiptmentSlots = GearSlots;
         proxy.AddComponent<CharacterAnimationInputs>();
-        proxy.AddComponent<PlayerAudioManager>();
+        PlayerAudio(proxy);
         proxy.AddComponent<EmoteManagerProxy>();
         proxy.AddComponent<DisplayProxyName>();
         proxy.AddComponent<RagdollManager>().TargetRoot = proxy.transform.Find("Body");
@@ -97,6 +98,14 @@ public static partial class GameSetup
     }
 
     private static readonly int[] GearSlots = { 8, 9, 10, 11, 12, 13, 14 };
+
+    private static void PlayerAudio(GameObject player)
+    {
+        PlayerAudioManager audio = player.AddComponent<PlayerAudioManager>();
+        audio.FootstepSource = player.AddComponent<AudioSource>();
+        audio.GunshotSource = player.AddComponent<AudioSource>();
+        audio.ImpactSource = player.AddComponent<AudioSource>();
+    }
 
     /// <summary>
     /// What every variant has: stats, the motor, the camera points and the dressed body.
@@ -124,6 +133,7 @@ public static partial class GameSetup
 
         player.AddComponent<PlayerStatsBuilder>();
         player.AddComponent<EntityStats>().Builder = player.GetComponent<PlayerStatsBuilder>();
+        player.AddComponent<CharacterController>();
         player.AddComponent<CharacterControllerFast>();
         player.AddComponent<CharacterMotorSimple>().PlayerCamera = pivot.transform;
         player.AddComponent<CharacterMeshManager>();

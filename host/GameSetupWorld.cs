@@ -33,10 +33,7 @@ public static partial class GameSetup
     {
         GameObject obj = Prefab(name);
         Resources.Register(name, obj);
-        if (obj.GetComponent<NetworkInstantiateConfig>() == null)
-        {
-            obj.AddComponent<NetworkInstantiateConfig>();
-        }
+        obj.AddComponent<NetworkInstantiateConfig>();
         return obj;
     }
 
@@ -168,7 +165,14 @@ public static partial class GameSetup
         server.AddComponent<MeshCollider>();
         server.AddComponent<NetworkEntityManagerEventsOnly>();
         server.AddComponent<NetworkCullCellTrackerServerOwned>();
-        server.AddComponent<Inventory>().DefaultCapacity = 10;
+        RestrictedInventory storage = server.AddComponent<RestrictedInventory>();
+        storage.DefaultCapacity = 10;
+        storage.Restrictions = new[]
+        {
+            new RestrictedInventory.SlotRestriction { SlotNumber = 0, SlotType = ESlotType.Engine },
+            new RestrictedInventory.SlotRestriction { SlotNumber = 1, SlotType = ESlotType.Gearbox },
+            new RestrictedInventory.SlotRestriction { SlotNumber = 2, SlotType = ESlotType.Suspension }
+        };
         var builder = server.AddComponent<EntityStatsBuilderRoach>();
         var stats = server.AddComponent<EntityStats>();
         stats.Builder = builder;

@@ -32,6 +32,11 @@ public static class TestWorld
         Directory.CreateDirectory(Folder);
         Environment.CurrentDirectory = Folder;
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Folder);
+        if (Environment.GetEnvironmentVariable("UNITY_HOST_MAP") == null)
+        {
+            // The code's web hosts go to a closed port on this machine unless a test serves them.
+            Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "masterserver.example=127.0.0.1:9,updates.example=127.0.0.1:9,team.example=127.0.0.1:9");
+        }
         GameSetup.Build();
         EngineLoop.RunFrame();
         Log.Clear();

@@ -1020,7 +1020,7 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
         // Only senders whose identity is admin get a command run. Anyone else is dropped with no
         // reply.
         var identity = Singleton<GameManager>.Instance.GetIdentity(info.sender);
-        if (identity == null || !identity.IsAdmin)
+        if (!identity.IsAdmin)
         {
             return;
         }

@@ -99,5 +99,8 @@ public enum EItemCode
     MediumArmorJacket,
     MediumArmorGloves,
     MediumArmorPants,
-    MediumArmorBoots
+    MediumArmorBoots,
+    RoachEngine,
+    RoachGearbox,
+    RoachSuspension
 }

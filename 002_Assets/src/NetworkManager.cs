@@ -987,8 +987,7 @@ public class NetworkManager : Singleton<NetworkManager>
     public void SpawnPrefabServer(string prefabName, Vector3 position, NetworkMessageInfo info)
     {
         // Requests from non-admins are dropped without a reply.
-        PlayerIdentity identity = GameManager.Instance.GetIdentity(info.sender);
-        if (identity == null || !identity.IsAdmin)
+        if (!GameManager.Instance.GetIdentity(info.sender).IsAdmin)
         {
             return;
         }

@@ -58,7 +58,9 @@ public static class StaticItemBuilder
             items.Add(new ConstructionItem((int)code, Key(code), code.ToString()).SpecificPrefab(code + "ConstructionItem"));
         items.Add(new TemplateItem((int)EItemCode.Beacon, Key(EItemCode.Beacon), "Beacon"));
 
-        items.Add(Gear(EItemCode.BackPack, ESlotType.BackpackSlot).MeshAttachment(ECharacterMeshAttachment.Backpack));
+        // The backpack opens the storage slots past the player's base capacity while worn.
+        items.Add(Gear(EItemCode.BackPack, ESlotType.BackpackSlot).MeshAttachment(ECharacterMeshAttachment.Backpack)
+            .AddEffect(new EntityEffectFluid(EEntityFluidEffectType.StorageCapacity, EEntityEffectFluidModifierType.AddValuePure, 25f)));
         items.Add(Gear(EItemCode.CheapoPants, ESlotType.LegSlot).BodyPartItem(ECharacterMeshBodyPart.LongLegs, ECharacterMeshBodyPartItem.GenericPants));
         items.Add(Gear(EItemCode.GenericPants, ESlotType.LegSlot).BodyPartItem(ECharacterMeshBodyPart.LongLegs, ECharacterMeshBodyPartItem.GenericPants));
         items.Add(Gear(EItemCode.ShittyTshirt, ESlotType.BodySlot).BodyPartItem(ECharacterMeshBodyPart.Torso, ECharacterMeshBodyPartItem.TShirt));
@@ -89,6 +91,14 @@ public static class StaticItemBuilder
         items.Add(Gear(EItemCode.MediumArmorGloves, ESlotType.HandsSlot).BodyPartItem(ECharacterMeshBodyPart.Hands, ECharacterMeshBodyPartItem.MediumArmourHands));
         items.Add(Gear(EItemCode.MediumArmorPants, ESlotType.LegSlot).BodyPartItem(ECharacterMeshBodyPart.LongLegs, ECharacterMeshBodyPartItem.MediumArmourPants));
         items.Add(Gear(EItemCode.MediumArmorBoots, ESlotType.FeetSlot).BodyPartItem(ECharacterMeshBodyPart.HighFeet, ECharacterMeshBodyPartItem.MediumArmourBoots));
+
+        // Vehicle parts for the vehicles' restricted slots.
+        items.Add(new VehicleAttachmentEngineItem((int)EItemCode.RoachEngine, Key(EItemCode.RoachEngine), "RoachEngine").SlotType(ESlotType.Engine)
+            .MeshAttachment(EVehicleAttachment.Engine).AddEffect(new EntityEffectFluid(EEntityFluidEffectType.EnginePower, EEntityEffectFluidModifierType.Continuous, 1500f)));
+        items.Add(new VehicleAttachmentGearBoxItem((int)EItemCode.RoachGearbox, Key(EItemCode.RoachGearbox), "RoachGearbox").SlotType(ESlotType.Gearbox)
+            .MeshAttachment(EVehicleAttachment.Gearbox).GearCount(3));
+        items.Add(new VehicleAttachmentSuspensionItem((int)EItemCode.RoachSuspension, Key(EItemCode.RoachSuspension), "RoachSuspension").SlotType(ESlotType.Suspension)
+            .Stiffness(20000f).DampRate(2000f).Distance(0.3f));
 
         return items;
     }

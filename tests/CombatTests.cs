@@ -1,0 +1,421 @@
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts.Core;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// A hosted world where joined clients' players exist on the server (their owners are past the
+/// licence check and gone).
+/// </summary>
+internal static class CombatWorld
+{
+    public static void Host(int port)
+    {
+        TestWorld.Start();
+        TestWorld.Run("host " + port);
+        TestWorld.Frames(2);
+    }
+
+    /// <summary>
+    /// A client joined from behind the licence check: the server accepts it as the master
+    /// server's answer would, the client reports its structures built, and its player spawns.
+    /// </summary>
+    public static GameObject Join(int player)
+    {
+        var client = new uLink.NetworkPlayer(player);
+        typeof(GameManager).GetMethod("AcceptPlayer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .Invoke(Singleton<GameManager>.Instance, new object[] { client, new Steamworks.CSteamID(76561198000000000UL + (ulong)player), "Tester" });
+        Singleton<ConstructionManager>.Instance.StructureBuildCompleted(new uLink.NetworkMessageInfo(client, 0, 0, 0, null));
+        TestWorld.Frames(3);
+        return GameManager.GetPlayerEntity(client);
+    }
+
+    public static EquippedHandlerServer Player(Vector3 position, int owner = 7)
+    {
+        return Spawn<EquippedHandlerServer>("Player", position, new uLink.NetworkPlayer(owner));
+    }
+
+    public static T Spawn<T>(string prefab, Vector3 position, uLink.NetworkPlayer owner = default(uLink.NetworkPlayer)) where T : Component
+    {
+        return Singleton<NetworkManager>.Instance.NetInstantiate(owner, prefab, position, Quaternion.identity, 0).GetComponent<T>();
+    }
+
+    /// <summary>
+    /// Puts the items in the player's hotbar from slot 0 and takes slot 0 in hand.
+    /// </summary>
+    public static ItemInstance Hold(EquippedHandlerServer player, EItemCode code, int count, params ItemInstance[] more)
+    {
+        var held = new ItemInstance(Item(code), count);
+        player.GetStorage().GiveItemServer(held);
+        foreach (ItemInstance item in more)
+        {
+            player.GetStorage().GiveItemServer(item);
+        }
+        player.EquipItem(0, held, 0);
+        return held;
+    }
+
+    /// <summary>
+    /// The owning client's copy of a player holding the item; its storage is filled as the
+    /// server's sync would fill it.
+    /// </summary>
+    public static EquippedHandlerOwner Owner(ItemInstance held, params ItemInstance[] more)
+    {
+        GameObject owner = Object.Instantiate(Singleton<NetworkObjectPool>.Instance.GetPrefabConfig("Player").Owner.Prefab.gameObject);
+        owner.SetActive(true);
+        var handler = owner.GetComponent<EquippedHandlerOwner>();
+        foreach (ItemInstance item in more)
+        {
+            owner.GetComponent<PlayerInventory>().GiveItemServer(item);
+        }
+        handler.EquipItem(0, held, 0);
+        return handler;
+    }
+
+    public static void Update(EquippedHandlerOwner owner, int ticks, bool primary = false, bool secondary = false)
+    {
+        for (int i = 0; i < ticks; i++)
+        {
+            var input = new InputControls { Primary = primary, Secondary = secondary };
+            owner.UpdateEquiptment(NetworkEntityManagerBase.TickSize, ref input);
+        }
+    }
+
+    public static IItem Item(EItemCode code)
+    {
+        return Singleton<GlobalItemManager>.Instance.GetItem((int)code);
+    }
+
+    public static void Think(EquippedHandlerServer player, int ticks, bool primary = false, bool secondary = false)
+    {
+        for (int i = 0; i < ticks; i++)
+        {
+            var input = new InputControls { Primary = primary, Secondary = secondary };
+            player.Think(NetworkEntityManagerBase.TickSize, ref input);
+        }
+    }
+
+    public static IEntityEffect Damage(float amount)
+    {
+        return new EntityEffectFluid(EEntityFluidEffectType.Damage, EEntityEffectFluidModifierType.AddValueWithMods, -amount);
+    }
+
+    public static float Health(Component entity)
+    {
+        return entity.GetComponent<EntityStats>().GetFluidEffect(EEntityFluidEffectType.Health).GetValue();
+    }
+
+    /// <summary>
+    /// A stats entity that the entity tracker knows, as creatures and machines are.
+    /// </summary>
+    public static EntityStats Tracked(Vector3 position)
+    {
+        EntityStats stats = StatsWorld.Entity<EntityStatsBuilderMachine>(position);
+        stats.gameObject.AddComponent<MemoryObject>().ResetEntity();
+        return stats;
+    }
+}
+
+public class CombatTests
+{
+    [Fact]
+    public void EffectManagerPlaysImpactsNearOrFarAndCapsEffectsPerFrame()
+    {
+        TestWorld.Start();
+        EffectManager effects = Singleton<EffectManager>.Instance;
+        EffectManager.StandardPuff(EMaterialType.Stone, new Vector3(0, 0, 10), Vector3.up);
+        EffectManager.StandardPuff(EMaterialType.Wood, new Vector3(0, 0, 50), Vector3.zero);
+        Assert.True(effects.MaterialImpacts[(int)EMaterialType.Stone].GetComponent<ParticleSystem>().isPlaying);
+        Assert.True(effects.MaterialImpactsLarge[(int)EMaterialType.Wood].GetComponent<ParticleSystem>().isPlaying);
+        Assert.False(effects.MaterialImpacts[(int)EMaterialType.Wood].GetComponent<ParticleSystem>().isPlaying);
+
+        for (int i = 0; i < 4; i++)
+        {
+            effects.RPCExplode(Vector3.zero, Vector3.up, null);
+        }
+        // Two puffs and two explosions fill this frame's four.
+        Assert.Equal(400, effects.ExplodeParticles.particleCount);
+        TestWorld.Frames(1);
+        effects.RPCExplode(Vector3.zero, Vector3.up, null);
+        Assert.Equal(600, effects.ExplodeParticles.particleCount);
+    }
+
+    [Fact]
+    public void GunPreloadsProjectilesReloadsFromStorageAndFires()
+    {
+        CombatWorld.Host(23210);
+        EquippedHandlerServer player = CombatWorld.Player(Vector3.zero);
+        ItemInstance gun = CombatWorld.Hold(player, EItemCode.BoltAction, 1, new ItemInstance(CombatWorld.Item(EItemCode.Bullet), 7));
+
+        // Ready after 0.7 s; the empty clip then reloads, the rounds moving in after 80 % of 3 s.
+        CombatWorld.Think(player, 60);
+        Assert.Equal(4, Object.FindObjectsOfType<NetworkEntityManagerProjectileServer>().Length);
+        Assert.Equal(0, gun.AuxData);
+        CombatWorld.Think(player, 20);
+        Assert.Equal(5, gun.AuxData);
+        Assert.Equal(2, player.GetStorage().CountItem((int)EItemCode.Bullet));
+
+        CombatWorld.Think(player, 1, primary: true);
+        Assert.Equal(4, gun.AuxData);
+        TestWorld.Frames(5);
+        NetworkEntityManagerProjectileServer shot = Object.FindObjectsOfType<NetworkEntityManagerProjectileServer>().Single(x => x.transform.position.z > 1f);
+        Assert.True(shot.transform.position.y > 1f);
+        // Held down, the trigger gives one shot; the queue is filled up again.
+        CombatWorld.Think(player, 5, primary: true);
+        Assert.Equal(4, gun.AuxData);
+        Assert.Equal(5, Object.FindObjectsOfType<NetworkEntityManagerProjectileServer>().Length);
+    }
+
+    [Fact]
+    public void HitboxHistoryRecordsEachTicksPoseForClaimsToRewindTo()
+    {
+        CombatWorld.Host(23211);
+        GameObject target = CombatWorld.Player(new Vector3(0, 0, 10)).gameObject;
+        var entity = target.GetComponent<NetworkEntityManagerPlayerServer>();
+        var history = target.GetComponent<HitboxHistoryManager>();
+        Transform head = history.GetHitboxTransform(EHitboxItem.Head);
+        head.localRotation = Quaternion.Euler(0, 90, 0);
+
+        entity.Tick();
+        int then = entity.EntityTime;
+        Vector3 was = head.position;
+        head.localPosition += new Vector3(2, 0, 0);
+        entity.Tick();
+
+        Collider collider;
+        Assert.Equal(was, history.GetRowData(then, EHitboxItem.Head, out collider).Position);
+        Assert.Equal(head.rotation, history.GetRowData(then, EHitboxItem.Head, out collider).Rotation);
+        Assert.Equal(head.position, history.GetRowData(entity.EntityTime, EHitboxItem.Head, out collider).Position);
+        HitInfo hit;
+        Vector3 offset;
+        Assert.True(history.VerifyHit(then, EHitboxItem.Head, was, Vector3.forward, out hit, out offset));
+        Assert.Equal(head.position - was, offset);
+        Assert.False(history.VerifyHit(then, EHitboxItem.Head, head.position, Vector3.forward, out hit, out offset));
+    }
+
+    [Fact]
+    public void ProjectileHitClaimsAreCheckedAgainstWhereTheTargetWas()
+    {
+        CombatWorld.Host(23212);
+        GameObject shooter = CombatWorld.Player(Vector3.zero).gameObject;
+        GameObject target = CombatWorld.Player(new Vector3(0, 0, 10), 8).gameObject;
+        var entity = target.GetComponent<NetworkEntityManagerPlayerServer>();
+        Transform head = target.GetComponent<HitboxHistoryManager>().GetHitboxTransform(EHitboxItem.Head);
+        entity.Tick();
+        int then = entity.EntityTime;
+        Vector3 was = head.position;
+        head.localPosition += new Vector3(2, 0, 0);
+        entity.Tick();
+
+        float full = CombatWorld.Health(target.transform);
+        Fire(shooter, target, was, then);
+        float hit = CombatWorld.Health(target.transform);
+        Assert.True(hit < full);
+        // Aimed where the head is now, but claimed for a tick when it was elsewhere: denied.
+        Fire(shooter, target, head.position, then);
+        Assert.Equal(hit, CombatWorld.Health(target.transform));
+    }
+
+    private static void Fire(GameObject shooter, GameObject target, Vector3 at, int targetTime)
+    {
+        var bullet = CombatWorld.Spawn<NetworkEntityManagerProjectileServer>("BulletProjectile", Vector3.zero);
+        bullet.GetImpactBehavior().EntityEffects = new List<IEntityEffect> { CombatWorld.Damage(30f) };
+        bullet.Launch(at - Vector3.forward * 2f, Quaternion.identity, Vector3.forward * 40f, shooter);
+        bullet.ClaimHit(target.GetComponent<uLink.NetworkView>().viewID, EHitboxItem.Head, 3, targetTime, at);
+    }
+
+    [Fact]
+    public void BulletsLoseStrengthThroughEachEntityAndStopAtTheWorld()
+    {
+        CombatWorld.Host(23213);
+        GameObject shooter = CombatWorld.Player(Vector3.zero).gameObject;
+        var bullet = CombatWorld.Spawn<BulletProjectileImpactBehavior>("BulletProjectile", Vector3.zero);
+        bullet.EntityEffects = new List<IEntityEffect> { CombatWorld.Damage(10f) };
+        EntityStats[] targets = { CombatWorld.Tracked(Vector3.forward), CombatWorld.Tracked(Vector3.forward * 2), CombatWorld.Tracked(Vector3.forward * 3) };
+        Vector3 velocity = Vector3.forward * 100f;
+        foreach (EntityStats target in targets)
+        {
+            Assert.False(bullet.IsDone());
+            velocity = bullet.ImpactServer(new HitInfo { Transform = target.transform, Point = target.transform.position, Normal = Vector3.back }, velocity, shooter);
+        }
+        Assert.Equal(new[] { 2990f, 2993f, 2995.1f }, targets.Select(x => (float)System.Math.Round(CombatWorld.Health(x), 1)));
+        Assert.True(bullet.IsDone());
+
+        var second = CombatWorld.Spawn<BulletProjectileImpactBehavior>("BulletProjectile", Vector3.zero);
+        second.EntityEffects = bullet.EntityEffects;
+        var rock = new GameObject("Rock");
+        Assert.Equal(Vector3.zero, second.ImpactServer(new HitInfo { Transform = rock.transform }, velocity, shooter));
+        Assert.True(second.IsDone());
+    }
+
+    [Fact]
+    public void BowArrowsAreLeftAsArrowsWhereTheyLand()
+    {
+        CombatWorld.Host(23214);
+        EquippedHandlerServer player = CombatWorld.Player(Vector3.zero);
+        ItemInstance bow = CombatWorld.Hold(player, EItemCode.Bow, 1, new ItemInstance(CombatWorld.Item(EItemCode.Arrow), 5));
+        CombatWorld.Think(player, 80);
+        Assert.Equal(5, bow.AuxData);
+        // Drawn, then let go.
+        CombatWorld.Think(player, 10, primary: true);
+        CombatWorld.Think(player, 1);
+        Assert.Equal(4, bow.AuxData);
+        TestWorld.Frames(2);
+        var arrow = Object.FindObjectsOfType<ReclaimableProjectileImpactBehavior>().Single(x => x.transform.position.z > 1f);
+
+        var ground = new GameObject("Ground");
+        arrow.ImpactServer(new HitInfo { Transform = ground.transform, Point = new Vector3(0, 0, 20) }, Vector3.forward * 40f, player.gameObject);
+        Assert.True(arrow.IsDone());
+        TestWorld.Frames(1);
+        Inventory left = Object.FindObjectsOfType<Inventory>().Single(x => x.name.StartsWith("WorldItem"));
+        Assert.Equal(1, left.CountItem((int)EItemCode.Arrow));
+    }
+
+    [Fact]
+    public void ThrowingChargesReleasesOneItemAndCancelsOnPrimary()
+    {
+        CombatWorld.Host(23215);
+        EquippedHandlerServer player = CombatWorld.Player(Vector3.zero);
+        ItemInstance dynamite = CombatWorld.Hold(player, EItemCode.Dynamite, 3);
+
+        CombatWorld.Think(player, 10, secondary: true);
+        CombatWorld.Think(player, 1, primary: true, secondary: true);
+        CombatWorld.Think(player, 1);
+        Assert.Empty(Object.FindObjectsOfType<ExplosiveDynamicObjectServer>());
+
+        CombatWorld.Think(player, 81, secondary: true);
+        CombatWorld.Think(player, 1);
+        Assert.Equal(2, dynamite.StackSize);
+        Rigidbody thrown = Object.FindObjectsOfType<ExplosiveDynamicObjectServer>().Single().GetComponent<Rigidbody>();
+        // 4 s of a 5 s charge gives 4 of the throw strength of 5.
+        Assert.Equal(4f, thrown.velocity.z, 3);
+    }
+
+    [Fact]
+    public void DynamiteGoesOffAfterItsFuseDamagingByDistance()
+    {
+        CombatWorld.Host(23216);
+        EntityStats near = CombatWorld.Tracked(new Vector3(3, 0, 0));
+        EntityStats far = CombatWorld.Tracked(new Vector3(20, 0, 0));
+        var dynamite = CombatWorld.Spawn<ExplosiveDynamicObjectServer>("Dynamite", Vector3.zero);
+        Assert.True(dynamite.IsArmed);
+        TestWorld.Frames(1490);
+        Assert.Equal(3000f, CombatWorld.Health(near));
+        TestWorld.Frames(20);
+        Assert.False(dynamite.gameObject.activeSelf);
+        Assert.Equal(2965f, CombatWorld.Health(near), 3);
+        Assert.Equal(3000f, CombatWorld.Health(far));
+    }
+
+    [Fact]
+    public void HoldingUseForFiveSecondsArmsAndThenDiffusesAC4Charge()
+    {
+        CombatWorld.Host(23217);
+        GameObject player = CombatWorld.Join(5);
+        var c4 = CombatWorld.Spawn<ExplosiveDynamicArmableServer>("C4Explosive", player.transform.position + Vector3.forward);
+        var usable = c4.GetComponent<BaseUsableDevice>();
+        var info = new uLink.NetworkMessageInfo(new uLink.NetworkPlayer(5), 0, 0, 0, usable.networkView);
+        usable.StartTouch(player.GetComponent<WorldItemInteractServer>());
+
+        usable.AU(info);
+        TestWorld.Frames(200);
+        usable.AEU(info);
+        TestWorld.Frames(100);
+        Assert.False(c4.IsArmed);
+        usable.AU(info);
+        TestWorld.Frames(260);
+        usable.AEU(info);
+        Assert.True(c4.IsArmed);
+        Assert.Equal(EInteractionVerb.Diffuse, usable.DisplayData.InteractionVerb);
+
+        usable.AU(info);
+        TestWorld.Frames(260);
+        Assert.False(c4.gameObject.activeSelf);
+        Assert.Equal(1, player.GetComponent<PlayerInventory>().CountItem((int)EItemCode.C4Explosive));
+    }
+
+    [Fact]
+    public void MeleeSwingsOnceAndGrantsRewoundHitClaims()
+    {
+        CombatWorld.Host(23218);
+        EquippedHandlerServer attacker = CombatWorld.Player(Vector3.zero);
+        CombatWorld.Hold(attacker, EItemCode.StonePickaxe, 1);
+        var pickaxe = (MeleeWeaponItem)CombatWorld.Item(EItemCode.StonePickaxe);
+        pickaxe.AddEffect(CombatWorld.Damage(20f));
+        var swing = (MeleeWeaponEquippedState)attacker.EquippedState;
+
+        CombatWorld.Think(attacker, 1, primary: true);
+        Assert.Equal(0.55f, swing.TimeTillUse, 3);
+        // Held through the swing, it does not start again; a miss then waits 0.5 s.
+        CombatWorld.Think(attacker, 11, primary: true);
+        Assert.True(swing.TimeTillUse <= 0f);
+        Assert.Equal(0.5f, swing.TimeTillReady, 3);
+
+        // The owner saw the blade meet the head, which sits 3 m ahead at the pivot's height.
+        GameObject target = CombatWorld.Player(new Vector3(0, -0.1f, 3), 8).gameObject;
+        var entity = target.GetComponent<NetworkEntityManagerPlayerServer>();
+        entity.Tick();
+        int then = entity.EntityTime;
+        target.transform.position += new Vector3(3, 0, 0);
+        entity.Tick();
+        float full = CombatWorld.Health(target.transform);
+        pickaxe.ClaimHit(attacker, target.GetComponent<uLink.NetworkView>(), EHitboxItem.Head, then, 0);
+        float hit = CombatWorld.Health(target.transform);
+        Assert.True(hit < full);
+        pickaxe.ClaimHit(attacker, target.GetComponent<uLink.NetworkView>(), EHitboxItem.Head, entity.EntityTime, 0);
+        Assert.Equal(hit, CombatWorld.Health(target.transform));
+    }
+
+    [Fact]
+    public void ProxiesReplayShotsAndReloadsFromEquipEvents()
+    {
+        CombatWorld.Host(23219);
+        GameObject proxy = Object.Instantiate(Singleton<NetworkObjectPool>.Instance.GetPrefabConfig("Player").Proxy.Prefab.gameObject);
+        proxy.SetActive(true);
+        var handler = proxy.GetComponent<EquippedHandlerProxy>();
+        handler.EquipItem(0, new ItemInstance(CombatWorld.Item(EItemCode.BoltAction), 1), 3);
+        Animator animator = proxy.GetComponentInChildren<Animator>();
+
+        new NetworkEventTriggerFire { SessionId = 3 }.Execute(proxy, EEventExecutionSource.StandardTickProxy, ENetworkEventExecutionTiming.OnTick);
+        Assert.True(animator.GetBool("Fire"));
+        new NetworkEventTriggerReload { SessionId = 2 }.Execute(proxy, EEventExecutionSource.StandardTickProxy, ENetworkEventExecutionTiming.OnTick);
+        Assert.False(animator.GetBool("SingleLoad"));
+        new NetworkEventTriggerReload { SessionId = 3 }.Execute(proxy, EEventExecutionSource.StandardTickProxy, ENetworkEventExecutionTiming.OnTick);
+        Assert.True(animator.GetBool("SingleLoad"));
+    }
+
+    [Fact]
+    public void OwnerFiresThePreloadedProjectileAndReloadsWhenEmpty()
+    {
+        CombatWorld.Host(23220);
+        var gun = new ItemInstance(CombatWorld.Item(EItemCode.BoltAction), 1) { AuxData = 1 };
+        EquippedHandlerOwner owner = CombatWorld.Owner(gun, new ItemInstance(CombatWorld.Item(EItemCode.Bullet), 3));
+        GameObject bullet = Object.Instantiate(Singleton<NetworkObjectPool>.Instance.GetPrefabConfig("BulletProjectile").Owner.Prefab.gameObject);
+        bullet.SetActive(true);
+        ((GunItem)gun.Item).SetPreloadedProjectileOwner(owner, bullet.GetComponent<NetworkEntityManagerProjectileClient>());
+
+        CombatWorld.Update(owner, 15);
+        Assert.NotEqual(string.Empty, Singleton<EquipmentContextHUD>.Instance.ContextText.text);
+        CombatWorld.Update(owner, 1, primary: true);
+        Assert.Equal(0, gun.AuxData);
+        TestWorld.Frames(3);
+        Assert.True(bullet.transform.position.z > 1f);
+        // The emptied clip reloads at once; the rounds themselves come from the server.
+        Assert.True(owner.GetComponent<CharacterAnimationInputs>().Animator.GetBool("SingleLoad"));
+    }
+
+    [Fact]
+    public void OwnerChargeFillsTheIndicatorUntilTheThrow()
+    {
+        TestWorld.Start();
+        EquippedHandlerOwner owner = CombatWorld.Owner(new ItemInstance(CombatWorld.Item(EItemCode.Dynamite), 2));
+        Image fill = Singleton<ThrowChargeIndicator>.Instance.GetComponent<Image>();
+        CombatWorld.Update(owner, 51, secondary: true);
+        TestWorld.Frames(60);
+        Assert.Equal(0.5f, fill.fillAmount, 2);
+        CombatWorld.Update(owner, 1);
+        Assert.Equal(0f, fill.fillAmount);
+    }
+}

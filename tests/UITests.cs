@@ -1,0 +1,771 @@
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using Assets.Scripts.Core;
+using I2.Loc;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+public class UITests
+{
+    private static Rewired.Player Input => Rewired.ReInput.players.GetPlayer(0);
+
+    private static void Press(string action)
+    {
+        Input.SetButton(action, true);
+        Input.SetButton(action, false);
+    }
+
+    private static T Find<T>(string name) where T : Component
+    {
+        return Object.FindObjectsOfType<T>().First(x => x.name == name);
+    }
+
+    /// <summary>
+    /// A client with a display: the scene's sprite loader reads the icons.
+    /// </summary>
+    private static void Display()
+    {
+        Singleton<GameManager>.Instance.HeadlessBuild = false;
+        Singleton<SpriteResourceLoader>.Instance.Awake();
+    }
+
+    /// <summary>
+    /// The local player's entity as the owner's prefab holds it, owned by this peer and focused.
+    /// </summary>
+    private static GameObject Player()
+    {
+        var player = new GameObject("PlayerOwner");
+        player.SetActive(false);
+        player.AddComponent<uLink.NetworkView>().SetViewID(new uLink.NetworkViewID(900, uLink.Network.player), uLink.Network.player);
+        EntityStatsBuilder builder = player.AddComponent<EntityStatsBuilder>();
+        player.AddComponent<EntityStats>().Builder = builder;
+        player.AddComponent<CharacterMotorSimple>();
+        player.AddComponent<PlayerInventory>();
+        player.AddComponent<EquippedHandlerOwner>();
+        player.AddComponent<PlayerStatManager>();
+        player.AddComponent<PlayerHudManager>();
+        var pivot = new GameObject("CamPivot");
+        pivot.AddComponent<CamPivot>();
+        pivot.transform.SetParent(player.transform, false);
+        new GameObject("CamPosition").AddComponent<CamPosition>().transform.SetParent(pivot.transform, false);
+        player.AddComponent<WorldItemInteractClient>();
+        player.SetActive(true);
+        Singleton<GameManager>.Instance.FocusedPlayer = player;
+        TestWorld.Frames(1);
+        return player;
+    }
+
+    /// <summary>
+    /// The server's replies to a joining client (behind the licence check): accepted, then spawned.
+    /// </summary>
+    private static void Join(GameObject player)
+    {
+        Singleton<GameManager>.Instance.Accepted("DiemensLand", default(uLink.NetworkMessageInfo));
+        Singleton<GameManager>.Instance.FocusedPlayer = player;
+        TestWorld.Frames(1);
+    }
+
+    private static IItem Item(EItemCode code)
+    {
+        return Singleton<GlobalItemManager>.Instance.GetItem((int)code);
+    }
+
+    private static void Put(IStorable storage, int slot, EItemCode code, int count)
+    {
+        storage.Items[slot] = new ItemInstance(Item(code), count);
+        storage.Invalidate();
+    }
+
+    // J88
+    [Fact]
+    public void GenericAlertShowsTranslatedTextCountsRepeatsAndExpires()
+    {
+        TestWorld.Start();
+        Singleton<AlertManager>.Instance.GenericTextClient("Alerts/Storage Full");
+        Singleton<AlertManager>.Instance.GenericTextClient("Alerts/Storage Full");
+        GenericAlertPanel panel = Object.FindObjectsOfType<GenericAlertPanel>().Single();
+        Assert.Equal("Storage Full", panel.ItemNameText.text);
+        Assert.Equal("2", panel.CountText.text);
+
+        TestWorld.Frames(200);
+        Singleton<AlertManager>.Instance.GenericTextClient("Alerts/Storage Full");
+        TestWorld.Frames(200);
+        Assert.True(panel.gameObject.activeSelf);
+        TestWorld.Frames(100);
+        Assert.False(panel.gameObject.activeSelf);
+
+        // Back at the end of the pool, the panel shows the twentieth new alert afresh.
+        for (int i = 0; i < 20; i++)
+        {
+            Singleton<AlertManager>.Instance.GenericTextClient("Alert " + i);
+        }
+        Assert.Equal("Alert 19", panel.ItemNameText.text);
+        Assert.False(panel.CountText.enabled);
+    }
+
+    // J88
+    [Fact]
+    public void ItemReceivedAlertShowsIconRarityColourNameAndTotal()
+    {
+        TestWorld.Start();
+        Display();
+        Singleton<AlertManager>.Instance.ItemReceivedClient((int)EItemCode.Wood, 3);
+        Singleton<AlertManager>.Instance.ItemReceivedClient((int)EItemCode.Wood, 2);
+        ItemReceivedAlertPanel panel = Object.FindObjectsOfType<ItemReceivedAlertPanel>().Single();
+        Assert.Equal("Wood", panel.ItemNameText.text);
+        Assert.Equal(panel.RarityForegroundColors[(int)Item(EItemCode.Wood).GetItemRarity()], panel.ItemNameText.color);
+        Assert.Equal("Unknown", panel.ItemIcon.sprite.name);
+        Assert.Equal("5", panel.CountText.text);
+    }
+
+    // J88
+    [Fact]
+    public void AlertsUseAtMostTwentyPanelsAndTheServerSkipsItselfForText()
+    {
+        TestWorld.Start();
+        for (int i = 0; i < 21; i++)
+        {
+            Singleton<AlertManager>.Instance.GenericTextClient("Alert " + i);
+        }
+        Assert.Equal(20, Object.FindObjectsOfType<GenericAlertPanel>().Length);
+
+        TestWorld.Start();
+        TestWorld.Run("host 23501");
+        TestWorld.Frames(2);
+        Display();
+        Singleton<AlertManager>.Instance.GenericTextClient("Alerts/Seat Full");
+        Singleton<AlertManager>.Instance.GenericTextNotificationServer("Alerts/Seat Full", uLink.NetworkPlayer.server);
+        Assert.Empty(Object.FindObjectsOfType<GenericAlertPanel>());
+        Singleton<AlertManager>.Instance.ItemReceivedServer(Item(EItemCode.Stone), 2, uLink.NetworkPlayer.server);
+        Assert.Equal("2", Object.FindObjectsOfType<ItemReceivedAlertPanel>().Single().CountText.text);
+    }
+
+    // J89
+    [Fact]
+    public void InventoryKeyOpensWindowsAndMenuOrDeathClosesThem()
+    {
+        TestWorld.Start();
+        GameObject player = Player();
+        Join(player);
+        Assert.True(Singleton<UIFocusManager>.Instance.IsMenuFocused());
+        Press("Inventory");
+        Assert.False(Singleton<InventoryWindow>.Instance.IsOpen);
+
+        Singleton<MainMenuEvents>.Instance.ResumeButton.onClick.Invoke();
+        TestWorld.Frames(1);
+        Press("Inventory");
+        Assert.True(Singleton<InventoryWindow>.Instance.IsOpen);
+        Assert.True(Singleton<CharacterWindow>.Instance.IsOpen);
+        TestWorld.Frames(1);
+        Press("Menu");
+        Assert.False(Singleton<InventoryWindow>.Instance.IsOpen);
+        Assert.False(Singleton<CharacterWindow>.Instance.IsOpen);
+        Assert.False(Singleton<UIFocusManager>.Instance.IsMenuFocused());
+        TestWorld.Frames(10);
+        Press("Menu");
+        Assert.True(Singleton<UIFocusManager>.Instance.IsMenuFocused());
+
+        Singleton<MainMenuEvents>.Instance.ResumeButton.onClick.Invoke();
+        TestWorld.Frames(1);
+        Press("Inventory");
+        Assert.True(Singleton<InventoryWindow>.Instance.IsOpen);
+        player.GetComponent<EntityStats>().HandleEvent(new EntityEventData { EventType = EEntityEventType.Die });
+        Assert.False(Singleton<InventoryWindow>.Instance.IsOpen);
+    }
+
+    // J89
+    [Fact]
+    public void TextChatOpensChatWhichLocksInput()
+    {
+        TestWorld.Start();
+        Player();
+        Singleton<UIFocusManager>.Instance.ToggleMainMenu();
+        TestWorld.Frames(1);
+        Press("TextChat");
+        Assert.True(Singleton<ChatWindow>.Instance.IsOpen);
+        Assert.True(Singleton<UIFocusManager>.Instance.InputLocked);
+        Press("Inventory");
+        Assert.False(Singleton<InventoryWindow>.Instance.IsOpen);
+    }
+
+    // J89
+    [Fact]
+    public void AutoMoveTargetFollowsTheOpenWindows()
+    {
+        TestWorld.Start();
+        GameObject player = Player();
+        PlayerHudManager hud = player.GetComponent<PlayerHudManager>();
+        IStorable backpack = player.GetComponent<PlayerInventory>();
+        IStorable target;
+        int min, max;
+
+        Assert.False(hud.GetAutoMoveTarget(backpack, 3, out target, out min, out max));
+        Assert.True(hud.GetAutoMoveTarget(backpack, 10, out target, out min, out max));
+        Assert.Equal((backpack, 0, 7), (target, min, max));
+        Assert.True(hud.GetAutoMoveTarget(backpack, 20, out target, out min, out max));
+        Assert.Equal((backpack, 0, 7), (target, min, max));
+
+        var box = new GameObject("Box");
+        Inventory container = box.AddComponent<Inventory>();
+        var window = new GameObject("Window").AddComponent<InteractionWindowBase>();
+        hud.InteractionWindowOpened(window, container);
+        Assert.True(hud.GetAutoMoveTarget(backpack, 20, out target, out min, out max));
+        Assert.Equal((container, 0, container.Capacity - 1), (target, min, max));
+        container.AutomoveRestriction = new Pathfinding.Int2(2, 4);
+        hud.GetAutoMoveTarget(backpack, 20, out target, out min, out max);
+        Assert.Equal((container, 2, 4), (target, min, max));
+        hud.GetAutoMoveTarget(backpack, 3, out target, out min, out max);
+        Assert.Equal((backpack, 14, backpack.Capacity - 1), (target, min, max));
+        hud.GetAutoMoveTarget(container, 0, out target, out min, out max);
+        Assert.Equal((backpack, 14, backpack.Capacity - 1), (target, min, max));
+
+        // A close from a window that is no longer current leaves the newer one's storage.
+        hud.InteractionWindowClosed(new GameObject("Old").AddComponent<InteractionWindowBase>());
+        hud.CloseAll();
+        hud.GetAutoMoveTarget(backpack, 20, out target, out min, out max);
+        Assert.Equal(container, target);
+        hud.InteractionWindowClosed(window);
+        hud.GetAutoMoveTarget(container, 0, out target, out min, out max);
+        Assert.Equal((backpack, 0, 7), (target, min, max));
+    }
+
+    // J89
+    [Fact]
+    public void DeviceInUseOpensTheNamedWindow()
+    {
+        TestWorld.Start();
+        GameObject player = Player();
+        var windowObject = new GameObject("CrateWindow");
+        InteractionWindowBase window = windowObject.AddComponent<InteractionWindowBase>();
+        Singleton<UIReferenceTracker>.Instance.Mappings.Add(new UIReferenceTracker.StringGameobjectPair { String = "CrateWindow", GameObject = windowObject });
+        var device = new GameObject("Crate");
+        device.SetActive(false);
+        device.AddComponent<Inventory>();
+        device.AddComponent<GenericDeviceUsableInterfaceClient>().WindowName = "CrateWindow";
+        device.SetActive(true);
+        TestWorld.Frames(1);
+
+        device.GetComponent<GenericDeviceUsableInterfaceClient>().OnStartUse();
+        Assert.True(window.IsOpen);
+        Assert.True(Singleton<InventoryWindow>.Instance.IsOpen);
+        IStorable target;
+        int min, max;
+        player.GetComponent<PlayerHudManager>().GetAutoMoveTarget(player.GetComponent<PlayerInventory>(), 20, out target, out min, out max);
+        Assert.Same(device.GetComponent<Inventory>(), target);
+
+        device.GetComponent<GenericDeviceUsableInterfaceClient>().OnEndUse();
+        Assert.False(window.IsOpen);
+    }
+
+    // J90
+    [Fact]
+    public void InventoryWindowShowsBackpackSlotsAndDragDropAndSplitMoveItems()
+    {
+        TestWorld.Start();
+        TestWorld.Run("host 23502");
+        TestWorld.Frames(2);
+        Display();
+        GameObject player = Player();
+        PlayerInventory inventory = player.GetComponent<PlayerInventory>();
+        Put(inventory, 15, EItemCode.Stone, 10);
+        Singleton<UIFocusManager>.Instance.ToggleMainMenu();
+        TestWorld.Frames(1);
+        Press("Inventory");
+        TestWorld.Frames(1);
+
+        ItemSlot[] slots = Singleton<InventoryWindow>.Instance.GetComponentInChildren<GridLayoutGroup>().GetComponentsInChildren<ItemSlot>();
+        Assert.Equal(inventory.Capacity - 15, slots.Length);
+        ItemSlot from = slots.Single(x => x.SlotNumber == 15);
+        ItemSlot to = slots.Single(x => x.SlotNumber == 20);
+        Assert.Equal(10, from.Item.StackSize);
+        Assert.Equal(1f, Singleton<InventoryWindow>.Instance.GetComponent<CanvasGroup>().alpha);
+
+        var drag = new PointerEventData(EventSystem.current) { pointerEnter = to.gameObject };
+        from.OnBeginDrag(drag);
+        Assert.Same(from, DragInventoryItem.Instance.SourceItemSlot);
+        to.OnDrop(drag);
+        from.OnEndDrag(drag);
+        Assert.Null(inventory.Items[15]);
+        Assert.Equal(10, inventory.Items[20].StackSize);
+        Assert.Equal(10, to.Item.StackSize);
+
+        to.OnPointerUp(new PointerEventData(EventSystem.current) { pointerId = 1 });
+        Assert.Equal(5, inventory.Items[20].StackSize);
+        Assert.Equal(5, inventory.Items[21].StackSize);
+
+        Input.SetButton("SplitStack", true);
+        slots.Single(x => x.SlotNumber == 21).OnPointerUp(new PointerEventData(EventSystem.current));
+        Input.SetButton("SplitStack", false);
+        Assert.Equal((3, 2), (inventory.Items[21].StackSize, inventory.Items[22].StackSize));
+
+        // Released over no UI, the stack is dropped into the world.
+        ItemSlot last = slots.Single(x => x.SlotNumber == 22);
+        var outside = new PointerEventData(EventSystem.current);
+        last.OnBeginDrag(outside);
+        last.OnEndDrag(outside);
+        Assert.Null(inventory.Items[22]);
+        Assert.Contains(Object.FindObjectsOfType<Inventory>(), x => x.Items[0] != null && x.Items[0].StackSize == 2 && x != inventory);
+
+        // A new capacity rebuilds the window from the same pool of slot objects.
+        Transform grid = Singleton<InventoryWindow>.Instance.GetComponentInChildren<GridLayoutGroup>().transform;
+        inventory.ChangeCapacity(40);
+        Assert.Equal(25, grid.GetComponentsInChildren<ItemSlot>().Length);
+        inventory.ChangeCapacity(50);
+        Assert.Equal(35, grid.GetComponentsInChildren<ItemSlot>().Length);
+        Assert.Equal(35, grid.childCount);
+    }
+
+    // J90
+    [Fact]
+    public void CharacterSlotsAndHotbarShowThePlayersStorage()
+    {
+        TestWorld.Start();
+        Display();
+        GameObject player = Player();
+        PlayerInventory inventory = player.GetComponent<PlayerInventory>();
+        Put(inventory, 8, EItemCode.Beanie, 1);
+        Put(inventory, 2, EItemCode.Stone, 4);
+
+        Transform hotbarSlots = Find<Hotbar>("Hotbar").ItemSlots.transform;
+        Assert.Equal(8, hotbarSlots.childCount);
+        Assert.Equal(4, hotbarSlots.Find("HotbarSlot2").GetComponent<ItemSlot>().Item.StackSize);
+        player.GetComponent<EquippedHandlerOwner>().UnEquipItem(3);
+        TestWorld.Frames(1);
+        Assert.Equal(-33f, Find<Hotbar>("Hotbar").SelectionBox.transform.localPosition.x, 3);
+
+        Singleton<CharacterWindow>.Instance.Open(player);
+        CharacterSlotsWindow character = Singleton<CharacterWindow>.Instance.SlotsWindow;
+        Assert.Same(inventory, character.HeadSlot.Storage);
+        Assert.Equal((int)EItemCode.Beanie, character.HeadSlot.Item.Item.ItemId);
+        Assert.Null(character.FeetSlot.Item);
+    }
+
+    // J91
+    [Fact]
+    public void TooltipShowsTheItemsPanelsAfterTheDelay()
+    {
+        TestWorld.Start();
+        Display();
+        GameObject player = Player();
+        Put(player.GetComponent<PlayerInventory>(), 1, EItemCode.Wood, 7);
+        TestWorld.Frames(1);
+        ItemSlot slot = Find<Hotbar>("Hotbar").ItemSlots.transform.Find("HotbarSlot1").GetComponent<ItemSlot>();
+        ItemTooltip tooltip = ItemTooltip.Instance;
+
+        slot.OnPointerEnter(new PointerEventData(EventSystem.current));
+        Assert.False(tooltip.gameObject.activeSelf);
+        TestWorld.Frames(51);
+        Assert.True(tooltip.gameObject.activeSelf);
+        Assert.Equal("WOOD", tooltip.GetComponentInChildren<TooltipTitlePanel>().TitleText.text);
+        Assert.Equal("7/255", tooltip.GetComponentInChildren<TooltipGenericMainPanel>().StackSize.text);
+        Assert.Equal("Unknown", tooltip.GetComponentInChildren<TooltipIcon>().ItemIcon.sprite.name);
+        Assert.NotNull(tooltip.GetComponentInChildren<TooltipFuelGenericMainPanel>());
+        Assert.Null(tooltip.GetComponentInChildren<TooltipDamagePanel>());
+
+        slot.OnPointerExit(new PointerEventData(EventSystem.current));
+        Assert.False(tooltip.gameObject.activeSelf);
+        TestWorld.Frames(60);
+        Assert.False(tooltip.gameObject.activeSelf);
+    }
+
+    // J92
+    [Fact]
+    public void HealthRingAndTemperatureBarFollowThePlayersStats()
+    {
+        TestWorld.Start();
+        GameObject player = Player();
+        EntityStats stats = player.GetComponent<EntityStats>();
+        var health = new StandardEntityFluidEffect(100f);
+        stats.AddFluidEffect(EEntityFluidEffectType.Health, health);
+        stats.AddFluidEffect(EEntityFluidEffectType.BodyTemperature, new StandardEntityFluidEffect(37f));
+        stats.AddFluidEffect(EEntityFluidEffectType.ExternalTemperature, new StandardEntityFluidEffect());
+        Join(player);
+        TestWorld.Frames(60);
+        HealthCrosshair ring = Object.FindObjectOfType<HealthCrosshair>();
+        Assert.True(ring.GetComponent<Image>().fillAmount > 0.99f);
+
+        health.SetValue(10f);
+        TestWorld.Frames(1);
+        Assert.Equal(ring.AlertColor, ring.GetComponent<ColorLerp>().TargetColor);
+        TestWorld.Frames(60);
+        Assert.Equal(0.1f, ring.GetComponent<Image>().fillAmount, 2);
+        Assert.Equal(ring.PassiveColor, ring.GetComponent<ColorLerp>().TargetColor);
+
+        TemperatureBar bar = Object.FindObjectOfType<TemperatureBar>();
+        bar.Pop(1f);
+        TestWorld.Frames(1);
+        Assert.Equal("37", bar.InnerTextDisplay.text);
+    }
+
+    // J92
+    [Fact]
+    public void EnumFieldStepsThroughTranslatedEntriesWithinItsEnds()
+    {
+        TestWorld.Start();
+        var obj = new GameObject("Quality");
+        obj.SetActive(false);
+        EnumField field = obj.AddComponent<EnumField>();
+        field.Output = new GameObject("Output").AddComponent<Text>();
+        field.DecrementButton = new GameObject("Less").AddComponent<Button>();
+        field.DecrementButton.gameObject.AddComponent<Image>();
+        field.IncrementButton = new GameObject("More").AddComponent<Button>();
+        field.IncrementButton.gameObject.AddComponent<Image>();
+        field.Enum = new[] { "Options/Quality/Low", "Options/Quality/High" };
+        int changes = 0;
+        field.OnValueChanged.AddListener(x => changes++);
+        obj.SetActive(true);
+        TestWorld.Frames(1);
+        Assert.Equal("Low", field.Output.text);
+        Assert.False(field.DecrementButton.gameObject.activeSelf);
+
+        field.IncrementButton.onClick.Invoke();
+        field.IncrementButton.onClick.Invoke();
+        TestWorld.Frames(1);
+        Assert.Equal((1, 1), (field.Value, changes));
+        Assert.Equal("High", field.Output.text);
+        Assert.False(field.IncrementButton.gameObject.activeSelf);
+        Assert.True(field.DecrementButton.gameObject.activeSelf);
+
+        Assert.Null(Singleton<UIReferenceTracker>.Instance.GetUiComponent<Hotbar>("NoSuchWindow"));
+        Assert.True(TestWorld.Logged("Could not find object of string NoSuchWindow"));
+    }
+
+    // J93
+    [Fact]
+    public void AmbientLevelFromStatsTintsTheCameraAndFadesOut()
+    {
+        TestWorld.Start();
+        GameObject player = Player();
+        var level = new SetAmbientEffectLevelData(EAmbientEffect.Heat, 1f);
+        player.GetComponent<EntityStats>().HandleEvent(new EntityEventData { EventType = EEntityEventType.SetAmbientEffectLevel, Data = level });
+        TestWorld.Frames(150);
+        Colorful.VintageFast vintage = Camera.main.GetComponent<Colorful.VintageFast>();
+        Assert.True(vintage.enabled);
+        Assert.True(vintage.Amount > 0.6f);
+
+        level = new SetAmbientEffectLevelData(EAmbientEffect.Heat, 0f);
+        player.GetComponent<EntityStats>().HandleEvent(new EntityEventData { EventType = EEntityEventType.SetAmbientEffectLevel, Data = level });
+        TestWorld.Frames(500);
+        Assert.False(vintage.enabled);
+    }
+
+    // J93
+    [Fact]
+    public void PoisonAndRadiationLevelsTintTheCameraAndPickTheGeigerLoop()
+    {
+        TestWorld.Start();
+        AmbientEffectManager effects = Singleton<AmbientEffectManager>.Instance;
+        Camera camera = Singleton<CameraManager>.Instance.WeaponCamera;
+        effects.SetAmbientEffectLevel(EAmbientEffect.Poison, 0.5f);
+        Colorful.Technicolor poison = camera.GetComponent<Colorful.Technicolor>();
+        Assert.True(poison.enabled);
+        Assert.Equal(0.5f, poison.Amount);
+        effects.SetAmbientEffectLevel(EAmbientEffect.Poison, 0f);
+        Assert.False(poison.enabled);
+
+        RadiationAmbientEffect radiation = Object.FindObjectOfType<RadiationAmbientEffect>();
+        Colorful.AnalogTV noise = camera.GetComponent<Colorful.AnalogTV>();
+        effects.SetAmbientEffectLevel(EAmbientEffect.Radiation, 0.8f);
+        Assert.Equal(1f, radiation.AmbientConfigFull.Weight);
+        Assert.Equal(0.32f, noise.NoiseIntensity, 3);
+        effects.SetAmbientEffectLevel(EAmbientEffect.Radiation, 0.3f);
+        Assert.Equal(0f, radiation.AmbientConfigFull.Weight);
+        Assert.True(noise.enabled);
+        effects.SetAmbientEffectLevel(EAmbientEffect.Radiation, 0f);
+        Assert.False(noise.enabled);
+    }
+
+    // J93
+    [Fact]
+    public void DamageOverlayPointsAtTheSourceAndFades()
+    {
+        TestWorld.Start();
+        Player();
+        DamageEffect effect = DamageEffect.Instance;
+        Singleton<EffectManager>.Instance.TakeDamage(new Vector3(1, 0, 0), 10f);
+        TestWorld.Frames(1);
+        Assert.True(effect.DirectionalDamage.gameObject.activeSelf);
+        Assert.True(effect.DirectionalDamage.GetAlpha() > 0.9f);
+        Assert.Equal(0f, effect.DirectionlessDamage.GetAlpha());
+        Assert.Equal(90f, effect.DirectionalDamage.transform.rotation.eulerAngles.z, 1);
+
+        Singleton<EffectManager>.Instance.TakeDamage(Vector3.zero, 10f);
+        TestWorld.Frames(1);
+        Assert.True(effect.DirectionlessDamage.GetAlpha() > 0.9f);
+        TestWorld.Frames(500);
+        Assert.False(effect.DirectionalDamage.gameObject.activeSelf);
+    }
+
+    // J94
+    [Fact]
+    public void BeaconMarkersShowDistanceAndNameWhileInGame()
+    {
+        TestWorld.Start();
+        BeaconMarkerOverlay overlay = Singleton<BeaconMarkerOverlay>.Instance;
+        overlay.RPCBeaconMarkerSyncClient(new[] { Vector3.zero }, new[] { "Early" });
+        Assert.Empty(Object.FindObjectsOfType<BeaconMarker>());
+
+        Join(Player());
+        Camera.main.transform.position = Vector3.zero;
+        overlay.RPCBeaconMarkerSyncClient(new[] { new Vector3(0, 0, 5), new Vector3(0, 0, -30) }, new[] { "Home", "Farm" });
+        TestWorld.Frames(1);
+        BeaconMarker[] markers = Object.FindObjectsOfType<BeaconMarker>().OrderBy(x => x.CurrentName).ToArray();
+        Assert.Equal(new[] { "Farm", "Home" }, markers.Select(x => x.TerritoryName.text));
+        Assert.Equal("5m", markers[1].DistanceText.text);
+        Assert.Equal(0.25f, markers[1].GetComponent<CanvasGroup>().alpha, 3);
+        Assert.Equal(0f, markers[0].GetComponent<CanvasGroup>().alpha);
+
+        overlay.RPCBeaconMarkerSyncClient(new[] { new Vector3(0, 0, 5) }, new[] { "Home" });
+        Assert.Single(Object.FindObjectsOfType<BeaconMarker>());
+        Singleton<GameManager>.Instance.Disconnect();
+        Assert.False(overlay.Container.activeSelf);
+    }
+
+    // J94
+    [Fact]
+    public void ServerSendsTheJoiningPlayersStakes()
+    {
+        TestWorld.Start();
+        TestWorld.Run("host 23503");
+        TestWorld.Frames(2);
+        uLink.NetworkPlayer joining = uLink.NetworkPlayer.server;
+        PlayerIdentity identity = Singleton<GameManager>.Instance.GetOrCreateIdentity(new Steamworks.CSteamID(76561198000000005), "Ann");
+        Singleton<GameManager>.Instance.GetIdentityMap()[joining] = identity;
+        foreach (string name in new[] { "Home", "Theirs" })
+        {
+            var stake = new GameObject(name);
+            stake.SetActive(false);
+            stake.transform.position = new Vector3(3, 0, 4);
+            OwnershipStake ownership = stake.AddComponent<OwnershipStake>();
+            stake.SetActive(true);
+            ownership.TerritoryName = name;
+            if (name == "Home")
+            {
+                ownership.AuthorizedPlayers.Add(identity);
+            }
+        }
+        BeaconSyncRecorder recorder = Singleton<EffectManagerServer>.Instance.gameObject.AddComponent<BeaconSyncRecorder>();
+        Singleton<EffectManagerServer>.Instance.networkView.observed = recorder;
+        Singleton<EffectManagerServer>.Instance.InitialiseClient(joining);
+        Assert.Equal(new[] { new Vector3(3, 0, 4) }, recorder.Positions);
+        Assert.Equal(new[] { "Home" }, recorder.Names);
+    }
+
+    /// <summary>
+    /// Stands in for the joining client's receiver of the beacon sync.
+    /// </summary>
+    private class BeaconSyncRecorder : MonoBehaviour
+    {
+        public Vector3[] Positions;
+        public string[] Names;
+
+        [uLink.RPC]
+        private void RPCBeaconMarkerSyncClient(Vector3[] positions, string[] names)
+        {
+            Positions = positions;
+            Names = names;
+        }
+    }
+
+    // J95
+    [Fact]
+    public void MainMenuSwapsPanelsAndFollowsTheGameState()
+    {
+        TestWorld.Start();
+        MainMenuEvents menu = Singleton<MainMenuEvents>.Instance;
+        Assert.False(menu.ResumeButton.gameObject.activeSelf);
+        Assert.True(menu.JoinButton.gameObject.activeSelf);
+
+        menu.ChangeLogButton.onClick.Invoke();
+        Assert.True(Singleton<ChangeLogWindow>.Instance.gameObject.activeSelf);
+        Assert.True(TestWorld.Logged("Change Log Opened"));
+        menu.JoinButton.onClick.Invoke();
+        Assert.False(Singleton<ChangeLogWindow>.Instance.gameObject.activeSelf);
+        Assert.True(Singleton<ServerBrowserWindow>.Instance.gameObject.activeSelf);
+        Assert.True(TestWorld.Logged("Server Browser Opened"));
+
+        TestWorld.Run("host 23504");
+        TestWorld.Frames(2);
+        Assert.True(menu.DisconnectButton.gameObject.activeSelf);
+        Assert.False(menu.ResumeButton.gameObject.activeSelf);
+        Assert.False(Singleton<ConsoleUIManager>.Instance.IsOpen);
+        menu.DisconnectButton.onClick.Invoke();
+        Assert.Equal(EGameState.Ready, Singleton<GameManager>.Instance.GameState);
+        Assert.False(menu.DisconnectButton.gameObject.activeSelf);
+        Assert.True(menu.Background.activeSelf);
+
+        Join(Player());
+        Assert.True(menu.ResumeButton.gameObject.activeSelf);
+        Assert.True(menu.FadeBackImage.activeSelf);
+        Assert.False(menu.Background.activeSelf);
+        menu.QuitButton.onClick.Invoke();
+        Assert.True(Application.IsQuitRequested);
+    }
+
+    // J95: a join refused by the licence check goes back to the main menu.
+    [Fact]
+    public void RefusedJoinReturnsToTheMainMenu()
+    {
+        TestWorld.Start();
+        var output = new System.Collections.Generic.List<string>();
+        System.Diagnostics.Process server = TestWorld.StartProgram("76561198000000002", "host 23510");
+        server.OutputDataReceived += (sender, line) => { lock (output) { output.Add(line.Data ?? string.Empty); } };
+        server.BeginOutputReadLine();
+        try
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (clock.Elapsed.TotalSeconds < 20 && !output.ToArray().Any(x => x.Contains("23510")))
+            {
+                Thread.Sleep(50);
+            }
+            MainMenuEvents menu = Singleton<MainMenuEvents>.Instance;
+            Singleton<GameManager>.Instance.Connect("127.0.0.1", 23510);
+            bool connected = false;
+            while (clock.Elapsed.TotalSeconds < 40 && !(connected && Singleton<GameManager>.Instance.GameState == EGameState.Ready))
+            {
+                connected |= Singleton<GameManager>.Instance.GameState == EGameState.Connected;
+                TestWorld.Frames(1);
+                Thread.Sleep(5);
+            }
+            Assert.True(connected);
+            Assert.Equal(EGameState.Ready, Singleton<GameManager>.Instance.GameState);
+            Assert.True(Singleton<UIFocusManager>.Instance.IsMenuFocused());
+            Assert.True(menu.gameObject.activeSelf);
+            Assert.True(menu.Background.activeSelf);
+        }
+        finally
+        {
+            server.Kill();
+        }
+    }
+
+    // J96
+    [Fact]
+    public void NamePromptKeepsWordCharactersAndStoresTheName()
+    {
+        TestWorld.Start();
+        NamePrompt prompt = Object.FindObjectOfType<NamePrompt>();
+        Assert.True(prompt.gameObject.activeSelf);
+        InputField field = prompt.GetComponentInChildren<InputField>();
+
+        field.text = "";
+        prompt.Submit();
+        Assert.True(prompt.ErrorBox.activeSelf);
+        Assert.Equal("Name Empty", prompt.ErrorText.text);
+
+        field.text = "Ann Lee!_2.0";
+        Press("TextChat");
+        Assert.Equal("AnnLee_2.0", PlayerPrefs.GetString("PlayerName"));
+        Assert.False(prompt.gameObject.activeSelf);
+        Assert.False(prompt.ErrorBox.activeSelf);
+        TestWorld.Frames(2);
+        Assert.Contains("\"AnnLee_2.0\"", Object.FindObjectOfType<ChangeNameOptionsButton>().Text.text);
+
+        PlayerPrefs.SetString("PlayerName", "Unknown Player");
+        TestWorld.Frames(260);
+        Assert.True(prompt.gameObject.activeSelf);
+        field.text = "ABCDEFGHIJKLMNOPQ";
+        TestWorld.Frames(1);
+        Assert.Equal("ABCDEFGHIJKLM", field.text);
+    }
+
+    // J97
+    [Fact]
+    public void LoadingTextFollowsTheGameManager()
+    {
+        TestWorld.Start();
+        Singleton<GameManager>.Instance.Connect("127.0.0.1", 23505);
+        TestWorld.Frames(1);
+        LevelLoadingText loading = Object.FindObjectOfType<LevelLoadingText>();
+        Assert.Equal("CONNECTING TO 127.0.0.1:23505", loading.GetComponent<Text>().text);
+        Assert.Equal(0.1f, loading.Slider.value, 3);
+    }
+
+    // J97
+    [Fact]
+    public void ChangeLogShowsTheUpdatesSiteTextOrTheError()
+    {
+        TestWorld.Start();
+        string map = System.Environment.GetEnvironmentVariable("UNITY_HOST_MAP");
+        var listener = new HttpListener();
+        listener.Prefixes.Add("http://127.0.0.1:23506/");
+        listener.Start();
+        var server = new Thread(() =>
+        {
+            try
+            {
+                HttpListenerContext context = listener.GetContext();
+                byte[] body = Encoding.UTF8.GetBytes(context.Request.Url.AbsolutePath == "/update/changelog.txt" ? "v1.1: fixes" : "?");
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }
+            catch (HttpListenerException)
+            {
+            }
+        }) { IsBackground = true };
+        server.Start();
+        try
+        {
+            System.Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "updates.example=127.0.0.1:23506");
+            ChangeLogWindow window = Singleton<ChangeLogWindow>.Instance;
+            window.Init();
+            Assert.True(window.LoadingSprite.activeSelf);
+            for (int i = 0; i < 200 && window.LoadingSprite.activeSelf; i++)
+            {
+                TestWorld.Frames(1);
+                Thread.Sleep(10);
+            }
+            Assert.Equal("v1.1: fixes", window.LogText.text);
+
+            System.Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "updates.example=127.0.0.1:23507");
+            window.Init();
+            for (int i = 0; i < 200 && window.LoadingSprite.activeSelf; i++)
+            {
+                TestWorld.Frames(1);
+                Thread.Sleep(10);
+            }
+            Assert.StartsWith("Failed to get changelog", window.LogText.text);
+            Assert.False(window.LoadingSprite.activeSelf);
+        }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("UNITY_HOST_MAP", map);
+            listener.Stop();
+        }
+    }
+
+    // J98
+    [Fact]
+    public void TranslationsComeFromTheCsvFilesOrFallBackToTheLastKeySegment()
+    {
+        TestWorld.Start();
+        Assert.Equal("Missing Thing", LocalizationUtilities.TryTranslation("UITest/Deep/Missing Thing"));
+        Assert.Equal(string.Empty, LocalizationUtilities.TryTranslation(null));
+
+        Directory.CreateDirectory(Path.Combine(TestWorld.Folder, "Translations"));
+        File.WriteAllText(Path.Combine(TestWorld.Folder, "Translations", "ui.csv"), "Key,English,French\nUITest/Greeting,Hello,Bonjour\n");
+        LocalizationUtilities.LoadTranslationsFromFile();
+        Assert.Equal("Hello", LocalizationUtilities.TryTranslation("UITest/Greeting"));
+
+        var term = new LocalizedTerm("UITest/Greeting");
+        Assert.Equal("Hello", term.String);
+        Assert.True(term.Valid);
+        try
+        {
+            LocalizationManager.CurrentLanguage = "French";
+            Assert.False(term.Valid);
+            term.Recalculate();
+            Assert.Equal("Bonjour", term.String);
+            Assert.True(term.Valid);
+        }
+        finally
+        {
+            LocalizationManager.CurrentLanguage = "English";
+        }
+    }
+}

@@ -1,0 +1,359 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Assets.Scripts.Core;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// World jobs: the clock and its console words, sky and wind, biomes, weather, world spawning,
+/// harvest nodes and plants.
+/// </summary>
+public class WorldTests
+{
+    internal static void Host(int port)
+    {
+        TestWorld.Start();
+        TestWorld.Run("setbiome");
+        TestWorld.Run("host " + port);
+        TestWorld.Frames(2);
+    }
+
+    internal static GameObject Spawn(string prefab, Vector3 position)
+    {
+        GameObject spawned = Singleton<NetworkManager>.Instance.NetInstantiate(uLink.NetworkPlayer.server, prefab, position, Quaternion.identity, GameManager.GetSceneTime());
+        TestWorld.Frames(2);
+        return spawned;
+    }
+
+    /// <summary>
+    /// A player owned by a client (not connected: a client joins only past the licence check), as
+    /// the server holds it.
+    /// </summary>
+    internal static GameObject Rider(int client, Vector3 position)
+    {
+        GameObject player = Singleton<NetworkManager>.Instance.NetInstantiate(new uLink.NetworkPlayer(client), "Player", position, Quaternion.identity, GameManager.GetSceneTime());
+        TestWorld.Frames(2);
+        return player;
+    }
+
+    internal static IEntityFluidEffect Stat(GameObject entity, EEntityFluidEffectType type)
+    {
+        return entity.GetComponent<EntityStats>().GetFluidEffect(type);
+    }
+
+    // J8
+    [Fact]
+    public void SetTimeThenTimeShowsTheTimeOfDay()
+    {
+        Host(23300);
+        TestWorld.Run("settime 0.5");
+        TestWorld.Run("time");
+        Assert.True(TestWorld.Logged("Day 0 12:00:0"));
+    }
+
+    [Fact]
+    public void FreezeTimeHoldsTheClock()
+    {
+        Host(23301);
+        TestWorld.Run("settime 0.25");
+        TestWorld.Run("freezetime");
+        Thread.Sleep(1100);
+        TestWorld.Frames(1);
+        TestWorld.Run("time");
+        // A running clock moves about a game minute in a real second.
+        Assert.Matches("Day 0 0(6:00:0|5:59:5)", TestWorld.Log.Last());
+    }
+
+    [Fact]
+    public void TimeWordsAreRefusedOffTheServer()
+    {
+        TestWorld.Start();
+        TestWorld.Run("settime 0.5");
+        TestWorld.Run("freezetime");
+        Assert.Equal(2, TestWorld.Log.Count(x => x.Contains("SetTime must be executed on the server!")));
+        Assert.Equal(15 * 60f, Singleton<TimeManager>.Instance.DayLength);
+    }
+
+    [Fact]
+    public void SetBiomeForcesTheFirstMatchingBiomeEverywhere()
+    {
+        TestWorld.Start();
+        TestWorld.Run("setbiome desert");
+        var data = new BiomeCellData();
+        BiomeManager.Instance.FillGenerateBiomeData(new Vector2(-900f, 300f), data);
+        Assert.Equal(EBiomePreset.HotDesert, BiomeManager.Instance.OverridePreset);
+        Assert.Equal(new byte[] { (byte)EBiomePreset.HotDesert, 0, 0, 0 }, data.Biome);
+        Assert.Equal(255, data.Weights[0]);
+
+        TestWorld.Run("setbiome");
+        Assert.Equal(EBiomePreset.None, BiomeManager.Instance.OverridePreset);
+    }
+
+    // J74: a client takes the server's clock parameters (a client joins only past the licence
+    // check, so the receiver is called as the RPC would call it); the server ignores them.
+    private static void ReceiveClock(float offset, float dayLength, float nightLength)
+    {
+        TimeManager clock = Singleton<TimeManager>.Instance;
+        var info = new uLink.NetworkMessageInfo(uLink.NetworkPlayer.server, 0, 0, 0, clock.networkView);
+        typeof(TimeManager).GetMethod("RPCUpdateClientClock", BindingFlags.Instance | BindingFlags.NonPublic)
+            .Invoke(clock, new object[] { uLink.NetworkTime.serverTime, offset, dayLength, nightLength, info });
+    }
+
+    [Fact]
+    public void ClientClockFollowsTheServersParameters()
+    {
+        TestWorld.Start();
+        ReceiveClock(18 * 3600f, 9999999f, 9999999f);
+        TestWorld.Run("time");
+        Assert.Matches("Day 0 (18:00:0|17:59:5)", TestWorld.Log.Last());
+        Assert.Equal(9999999f, Singleton<TimeManager>.Instance.NightLength);
+
+        Host(23310);
+        ReceiveClock(0f, 100f, 100f);
+        Assert.Equal(15 * 60f, Singleton<TimeManager>.Instance.DayLength);
+    }
+
+    [Fact]
+    public void TimeWordsInTheFrameOfHostingTakeEffect()
+    {
+        TestWorld.Start();
+        TestWorld.Run("host 23311");
+        TestWorld.Run("freezetime");
+        TestWorld.Run("settime 0.5");
+        TestWorld.Frames(2);
+        TestWorld.Run("time");
+        Assert.Matches("Day 0 (12:00:0|11:59:5)", TestWorld.Log.Last());
+        Assert.False(TestWorld.Logged("Exception executing command") || TestWorld.Logged("format settime"));
+    }
+
+    [Fact]
+    public void DayFollowsTheBiasedHours()
+    {
+        Host(23302);
+        // Default lengths give 900 s of day and 420 s of night: hours 3.82 to 20.18 are day.
+        TestWorld.Run("settime 0.17");
+        Assert.True(Singleton<TimeManager>.Instance.GetIsDay());
+        TestWorld.Run("settime 0.15");
+        Assert.False(Singleton<TimeManager>.Instance.GetIsDay());
+        TestWorld.Run("settime 0.83");
+        Assert.True(Singleton<TimeManager>.Instance.GetIsDay());
+        TestWorld.Run("settime 0.86");
+        Assert.False(Singleton<TimeManager>.Instance.GetIsDay());
+    }
+
+    // J75
+    [Fact]
+    public void WindZoneFollowsTheAmbientWind()
+    {
+        TestWorld.Start();
+        var wind = Singleton<WindManager>.Instance;
+        wind.AmbientWind = new Vector3(3f, 0f, 4f);
+        TestWorld.Frames(10);
+        var zone = wind.GetComponent<WindZone>();
+        Assert.Equal(6f, zone.windMain, 3);
+        Assert.Equal(3f, zone.windTurbulence, 3);
+        Assert.Equal(15f, zone.windPulseFrequency, 3);
+        Assert.True(Vector3.Distance(new Vector3(0.6f, 0f, 0.8f), zone.transform.forward) < 0.01f);
+
+        wind.AmbientWind = Vector3.zero;
+        TestWorld.Frames(10);
+        Assert.Equal(0f, zone.windMain);
+        Assert.True(Vector3.Distance(new Vector3(0.6f, 0f, 0.8f), zone.transform.forward) < 0.01f);
+    }
+
+    [Fact]
+    public void SkyboxTurnsItselfOffWhileHosting()
+    {
+        TestWorld.Start();
+        var sky = Singleton<SkyboxManager>.Instance;
+        Assert.True(sky.gameObject.activeSelf);
+        TestWorld.Run("host 23303");
+        TestWorld.Frames(2);
+        Assert.False(sky.gameObject.activeSelf);
+    }
+
+    // J76
+    [Fact]
+    public void BiomesBlendBetweenTheirPoints()
+    {
+        TestWorld.Start();
+        TestWorld.Run("setbiome");
+        var data = new BiomeCellData();
+        BiomeManager.Instance.FillGenerateBiomeData(new Vector2(10f, 10f), data);
+        Assert.Equal(new byte[] { (byte)EBiomePreset.StartingCoast, 0, 0, 0 }, data.Biome);
+        Assert.Equal(255, data.Weights[0]);
+
+        // Nearer the desert point: both biomes, the lighter one first.
+        BiomeManager.Instance.FillGenerateBiomeData(new Vector2(610f, 10f), data);
+        Assert.Equal(new byte[] { (byte)EBiomePreset.StartingCoast, (byte)EBiomePreset.HotDesert, 0, 0 }, data.Biome);
+        Assert.True(data.Weights[1] > data.Weights[0]);
+        Assert.InRange(data.Weights[0] + data.Weights[1], 253, 255);
+
+        // Off the grid the nearest edge cell answers.
+        BiomeManager.Instance.FillGenerateBiomeData(new Vector2(9000f, 0f), data);
+        Assert.Equal((byte)EBiomePreset.HotDesert, data.Biome[0]);
+    }
+
+    [Fact]
+    public void BiomeObjectTakesTheTemperatureOfItsBiomeAndHour()
+    {
+        Host(23304);
+        TestWorld.Run("settime 0.5");
+        GameObject animal = Spawn("Shigi", new Vector3(1000f, 0f, 0f));
+        Assert.Equal(25f, Stat(animal, EEntityFluidEffectType.ExternalTemperature).GetVelocity(), 2);
+
+        // Back on the coast at noon: the desert's warmth is gone.
+        animal.transform.position = new Vector3(5f, 0f, 5f);
+        TestWorld.Frames(60);
+        Assert.Equal(0f, Stat(animal, EEntityFluidEffectType.ExternalTemperature).GetVelocity(), 2);
+
+        TestWorld.Run("settime 0");
+        TestWorld.Frames(60);
+        Assert.Equal(-5f, Stat(animal, EEntityFluidEffectType.ExternalTemperature).GetVelocity(), 2);
+    }
+
+    // J77
+    [Fact]
+    public void SandstormHeatsEntitiesInsideUntilTheyDie()
+    {
+        Host(23305);
+        TestWorld.Run("settime 0.5");
+        GameObject animal = Spawn("Shigi", new Vector3(75f, 0f, 0f));
+        var storm = Spawn("Sandstorm", Vector3.zero).GetComponent<WeatherEffectorServer>();
+        Assert.InRange(storm.TotalDuration, 300f, 600f);
+
+        storm.OnTriggerEnter(animal.GetComponent<Collider>());
+        storm.TimeAlive = storm.TotalDuration / 2f;
+        TestWorld.Frames(60);
+        Assert.Equal(10f, Stat(animal, EEntityFluidEffectType.ExternalTemperature).GetVelocity(), 2);
+
+        animal.GetComponent<EntityStats>().HandleEvent(new EntityEventData { EventType = EEntityEventType.Die });
+        Assert.Equal(0f, Stat(animal, EEntityFluidEffectType.ExternalTemperature).GetVelocity(), 2);
+    }
+
+    [Fact]
+    public void ClientZoneDrawsTheServersDurationAndWindFromTheSeed()
+    {
+        Host(23313);
+        int seed = Mathf.CeilToInt(Time.time);
+        var storm = Spawn("Sandstorm", Vector3.zero).GetComponent<WeatherEffectorServer>();
+
+        TestWorld.Start();
+        var shown = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("SandstormProxy"))).GetComponent<WeatherEffectorClient>();
+        var spawnTime = (float)uLink.NetworkTime.serverTime - 100f;
+        shown.RPCServerSyncClient(seed, spawnTime, new uLink.NetworkMessageInfo(uLink.NetworkPlayer.server, 0, 0, 0, shown.networkView));
+        Assert.Equal(storm.TotalDuration, shown.TotalDuration);
+        Assert.Equal(storm.LocalWind, shown.LocalWind);
+        Assert.InRange(shown.TimeAlive, 99f, 101f);
+    }
+
+    [Fact]
+    public void WeatherZoneEndsAfterItsDuration()
+    {
+        Host(23306);
+        var rain = Spawn("Rain", Vector3.zero).GetComponent<WeatherEffectorServer>();
+        rain.TimeAlive = rain.TotalDuration + 1f;
+        TestWorld.Frames(60);
+        Assert.True(rain == null || !rain.gameObject.activeInHierarchy);
+    }
+
+    // J78
+    private class CountingEvent : IDirectorEvent
+    {
+        public int Triggered;
+
+        public void Trigger()
+        {
+            Triggered++;
+        }
+    }
+
+    [Fact]
+    public void DirectorRunsQueuedEventsOnlyWhileHosting()
+    {
+        TestWorld.Start();
+        var early = new CountingEvent();
+        Singleton<ServerDirector>.Instance.EnqueueEvent(early);
+        Assert.True(TestWorld.Logged("Could not queue event in Director"));
+
+        TestWorld.Run("host 23307");
+        TestWorld.Frames(2);
+        var queued = new CountingEvent();
+        Singleton<ServerDirector>.Instance.EnqueueEvent(queued);
+        TestWorld.Frames(3);
+        Assert.Equal(0, early.Triggered);
+        Assert.Equal(1, queued.Triggered);
+    }
+
+    // J79
+    private static int Count(IStorable storage, EItemCode code)
+    {
+        int total = 0;
+        for (int i = 0; i < storage.Capacity; i++)
+        {
+            ItemInstance item = storage.GetSlot(i);
+            if (item != null && item.Item.ItemId == (int)code)
+            {
+                total += item.StackSize;
+            }
+        }
+        return total;
+    }
+
+    private static void Mine(GameObject node, GameObject harvester, float amount)
+    {
+        var hit = new EntityEffectSourceData { EntitySource = harvester, Location = node.transform.position, HasLocation = true };
+        new EntityEffectFluid(EEntityFluidEffectType.MineHealth, EEntityEffectFluidModifierType.AddValuePure, amount).Apply(node.GetComponent<EntityStats>(), hit);
+        TestWorld.Frames(60);
+    }
+
+    [Fact]
+    public void MiningRollsLootIntoTheHarvestersStorage()
+    {
+        Host(23308);
+        GameObject rock = Spawn("Rock", Vector3.zero);
+        var storage = Spawn("LootCache", new Vector3(2f, 0f, 0f)).GetComponent<Inventory>();
+        // -250 against 100 per roll: two rolls of 5 to 10 stone.
+        Mine(rock, storage.gameObject, -250f);
+        Assert.InRange(Count(storage, EItemCode.Stone), 10, 20);
+
+        // Out of reach the rolls are lost.
+        storage.transform.position = new Vector3(5f, 0f, 0f);
+        int before = Count(storage, EItemCode.Stone);
+        Mine(rock, storage.gameObject, -100f);
+        Assert.Equal(before, Count(storage, EItemCode.Stone));
+    }
+
+    [Fact]
+    public void MinedOutNodeIsRemoved()
+    {
+        Host(23309);
+        GameObject rock = Spawn("Rock", Vector3.zero);
+        var storage = Spawn("LootCache", new Vector3(1f, 0f, 0f)).GetComponent<Inventory>();
+        Mine(rock, storage.gameObject, -400f);
+        TestWorld.Frames(10);
+        Assert.True(rock == null || !rock.activeInHierarchy);
+    }
+
+    [Fact]
+    public void RipePlantIsHarvestedOnce()
+    {
+        Host(23312);
+        GameObject plant = Spawn("OwrongPlant", Vector3.zero);
+        GameObject player = Rider(7, new Vector3(1f, 0f, 0f));
+        var storage = player.GetComponentByInterface<IStorable>();
+        var usable = plant.GetComponent<GrowingPlantUsable>();
+        usable.OnBeginUse(player.GetComponent<WorldItemInteractServer>());
+        TestWorld.Frames(2);
+        Assert.True(plant.activeInHierarchy);
+        Assert.Equal(0, Count(storage, EItemCode.MouldyOwrong));
+
+        TestWorld.Frames(3000);
+        usable.OnBeginUse(player.GetComponent<WorldItemInteractServer>());
+        TestWorld.Frames(2);
+        Assert.InRange(Count(storage, EItemCode.MouldyOwrong), 1, 3);
+        Assert.False(plant.activeInHierarchy);
+    }
+}

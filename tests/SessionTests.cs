@@ -7,7 +7,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using Steamworks;
 using UnityEngine;
@@ -118,13 +117,9 @@ internal static class Session
     /// The master-server replacement on this port, with masterserver.example and updates.example
     /// sent to it.
     /// </summary>
-    public static Process MasterServer(int port, [CallerFilePath] string source = "")
+    public static Process MasterServer(int port)
     {
-        string dll = "/tmp/art_ms/bin/MasterServer/debug/MasterServer.dll";
-        if (!File.Exists(dll))
-        {
-            Process.Start("dotnet", "build " + Path.Combine(Path.GetDirectoryName(source), "../stubs/MasterServer") + " --artifacts-path /tmp/art_ms").WaitForExit();
-        }
+        string dll = Path.Combine(AppContext.BaseDirectory, "MasterServer.dll");
         var info = new ProcessStartInfo("dotnet", dll + " " + port) { RedirectStandardOutput = true, UseShellExecute = false };
         Process process = Process.Start(info);
         Assert.Contains("listening", process.StandardOutput.ReadLine());

@@ -32,11 +32,11 @@ public static class StaticItemBuilder
         items.Add(new ConsumableItem((int)EItemCode.MouldyOwrong, Key(EItemCode.MouldyOwrong), "MouldyOwrong").StackSize(FullStack));
 
         foreach (EItemCode code in new[] { EItemCode.StonePickaxe, EItemCode.IronPick, EItemCode.QualityIronPick, EItemCode.MondiniumPick, EItemCode.SteelPick })
-            items.Add(new MeleeWeaponItem((int)code, Key(code), code.ToString()));
+            items.Add(new MeleeWeaponItem((int)code, Key(code), code.ToString()).AddEffect(Hit(EEntityFluidEffectType.MineHealth)));
         foreach (EItemCode code in new[] { EItemCode.Spear, EItemCode.SpearGreen, EItemCode.SpearIce, EItemCode.SpearMolten })
-            items.Add(new SpearItem((int)code, Key(code), code.ToString()));
+            items.Add(new SpearItem((int)code, Key(code), code.ToString()).AddEffect(Hit(EEntityFluidEffectType.Damage)));
         foreach (EItemCode code in new[] { EItemCode.StoneHatchet, EItemCode.IronAxe, EItemCode.GoldAxe })
-            items.Add(new MeleeWeaponItem((int)code, Key(code), code.ToString()).SetPrimaryEffect(EEntityFluidEffectType.WoodHealth));
+            items.Add(new MeleeWeaponItem((int)code, Key(code), code.ToString()).SetPrimaryEffect(EEntityFluidEffectType.WoodHealth).AddEffect(Hit(EEntityFluidEffectType.WoodHealth)));
 
         foreach (EItemCode code in new[] { EItemCode.Bow, EItemCode.PowerBow, EItemCode.PowerBow2 })
             items.Add(Gun(new BowItem((int)code, Key(code), code.ToString()), EItemCode.Arrow, ESoundGroupType.BowFire).ProjectilePrefab("ArrowProjectile"));
@@ -115,7 +115,14 @@ public static class StaticItemBuilder
 
     private static GunItem Gun(GunItem gun, EItemCode ammo, ESoundGroupType fireSound)
     {
+        gun.AddEffect(Hit(EEntityFluidEffectType.Damage));
         return gun.SetAmmoType(ammo).SetFireSoundGroup(fireSound);
+    }
+
+    // The catalogue's hit figures are not in the code: one plain figure takes 25 from what a hit works on.
+    private static EntityEffectFluid Hit(EEntityFluidEffectType type)
+    {
+        return new EntityEffectFluid(type, EEntityEffectFluidModifierType.AddValueWithMods, -25f);
     }
 
     private static GearItem Gear(EItemCode code, ESlotType slot)

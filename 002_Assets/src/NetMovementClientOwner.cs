@@ -100,6 +100,15 @@ public class NetMovementClientOwner : NetworkEntityManagerBase
         }
     }
 
+    /// <summary>
+    /// The owner's stats, sent by the server when they change.
+    /// </summary>
+    [uLink.RPC]
+    public void S(BitStream stream, NetworkMessageInfo info)
+    {
+        GetComponent<EntityStats>().ReadOwnerUpdate(stream);
+    }
+
     [uLink.RPC]
     public void NE(BitStream stream, NetworkMessageInfo info)
     {

@@ -30,6 +30,7 @@ public class NetworkEntityManagerPlayerServer : NetworkEntityManagerBase
     private EquippedHandlerBase _equipped;
     private HitboxHistoryManager _hitbox;
     private WorldItemInteractServer _interact;
+    private EntityStats _stats;
     private float _lastInputTime;
 
     public void Awake()
@@ -39,6 +40,7 @@ public class NetworkEntityManagerPlayerServer : NetworkEntityManagerBase
         _equipped = GetComponent<EquippedHandlerBase>();
         _hitbox = GetComponent<HitboxHistoryManager>();
         _interact = GetComponent<WorldItemInteractServer>();
+        _stats = GetComponent<EntityStats>();
     }
 
     protected override void NetworkStart()
@@ -127,6 +129,12 @@ public class NetworkEntityManagerPlayerServer : NetworkEntityManagerBase
             lease.Stream.WriteInt32(EntityTime);
             _movement.WriteOwnerUpdate(lease.Stream);
             RPCS("O", networkView.owner, false, lease);
+        }
+        if (_stats != null && _stats.NeedsOwnerUpdate && !networkView.isMine)
+        {
+            BitStreamPooled lease = pool.GetFrameLease();
+            _stats.WriteOwnerUpdate(lease.Stream);
+            RPCS("S", networkView.owner, false, lease);
         }
         if (_movement.NeedsProxyUpdate)
         {

@@ -38,7 +38,7 @@ public class CharacterMotorAerialSimple : NetworkEntityComponentBase, IVelocityP
 	[HideInInspector]
     public Vector3 ObjectSpaceVelocity;
 	[HideInInspector]
-    public UnityEvent OnLanded = new UnityEvent();
+    public UnityEvent OnLanded;
 	public float SideFriction = 0.9f;
 	public AnimationCurve TurnSpeed = new AnimationCurve(new Keyframe(0f, 1), new Keyframe(1f, 1));
 

@@ -5,7 +5,7 @@ using UnityEngine;
 
 public class EntityStatsBuilder : MonoBehaviour
 {
-	public InitialParametersBuilder InitialParametersBuilder = new InitialParametersBuilder();
+	public InitialParametersBuilder InitialParametersBuilder;
 
 	private void Awake()
 	{
@@ -25,7 +25,7 @@ public class EntityStatsBuilder : MonoBehaviour
 [Serializable]
 public class InitialParametersBuilder
 {
-	public InitParamPair[] Parameters = new InitParamPair[0];
+	public InitParamPair[] Parameters;
 	[HideInInspector]
 	public EntityStatsBuilder Parent;
 

@@ -63,7 +63,7 @@ public class Inventory : SlowUpdater, IComponentSerializable, Assets.Scripts.Cor
 	public bool SyncSuspended { get; private set; }
 	public Dictionary<int, ESlotType> SlotRestrictions { get; set; }
 	//Due to array caching, the server whould have the same player indexes readonly
-	public int[] ReadOnlySlots = new int[0];
+	public int[] ReadOnlySlots;
 	public ItemInstance[] Items { get; set; }
 	/// <summary>
 	/// By default has no readonly slots. Used for backpacks. The authority bit must always be updated!!!

@@ -10,7 +10,7 @@ public class TimeManager : Singleton<TimeManager> {
 	private bool _hasCache = false;
 	private double _serverStartRealTime;
 	
-	public UnityEngine.Events.UnityEvent OnTimeParametersUpdated = new UnityEngine.Events.UnityEvent();
+	public UnityEngine.Events.UnityEvent OnTimeParametersUpdated;
 
 	// GameTime @ server start
 	public GameTime ServerStartGameTime;	

@@ -14,6 +14,7 @@ public static partial class GameSetup
         var camera = new GameObject("Main Camera");
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
+        camera.AddComponent<DeluxeEyeAdaptation>();
         camera.AddComponent<CameraManager>();
 
         Manager<GameManager>(1).HeadlessBuild = true;

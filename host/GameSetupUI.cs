@@ -200,6 +200,13 @@ public static partial class GameSetup
             x.InteractText = Child<Text>("Text", x.Root.transform);
         });
         Window<AlphaBanner>("AlphaBanner", canvas, x => Child<Text>("Text", x.transform));
+        Window<ServerConnectionMonitor>("ServerConnectionMonitor", canvas, x =>
+        {
+            // Checks every 5 s.
+            x.ThinksPerSecond = 0.2f;
+            x.NotificationPanel = Child("Panel", x.transform, false);
+            x.TimeText = Child<Text>("Time", x.NotificationPanel.transform);
+        });
 
         Window<DamageEffect>("DamageEffect", canvas, x =>
         {

@@ -173,6 +173,8 @@ public static partial class GameSetup
             new RestrictedInventory.SlotRestriction { SlotNumber = 1, SlotType = ESlotType.Gearbox },
             new RestrictedInventory.SlotRestriction { SlotNumber = 2, SlotType = ESlotType.Suspension }
         };
+        // Cargo starts after the three gear slots (a serialised field of the prefab).
+        typeof(Inventory).GetField("_startingFreeSlots", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(storage, 3);
         var builder = server.AddComponent<EntityStatsBuilderRoach>();
         var stats = server.AddComponent<EntityStats>();
         stats.Builder = builder;
@@ -203,6 +205,7 @@ public static partial class GameSetup
         seat.SeatOffset = new Vector3(0f, 1f, 0f);
         server.AddComponent<VehicleStatManager>();
         server.AddComponent<VehiclePlayerAnimator>();
+        server.AddComponent<VehicleClientSimple>();
         var usable = server.AddComponent<VehicleUsable>();
         usable.TargetObject = seat;
         usable.InteractionVerb = EInteractionVerb.Drive;

@@ -139,14 +139,14 @@ public class InventoryWindow : Singleton<InventoryWindow>
 	{
         var player = GameManager.Instance.FocusedPlayer;
         var hud = player.GetComponent<PlayerHudManager>();
-        hud.CloseAll();
 
         var bench = Singleton<UIReferenceTracker>.Instance.GetUiComponent<WorkbenchWindow>("WorkbenchWindow");
         var workbench = player.GetComponent<Workbench>();
         // Opens the player's own workbench unless it is the one already open, in which case it
-        // closes.
+        // closes. Other windows are closed only when opening (closing them first closed this one).
         if (!bench.IsOpen || bench.WorkBench != workbench)
         {
+            hud.CloseAll();
             bench.Open(player);
             hud.InteractionWindowOpened(bench, _storage);
         }

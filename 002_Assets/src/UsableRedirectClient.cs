@@ -25,7 +25,9 @@ public class UsableRedirectClient : MonoBehaviour, IUsableClient
         else
         {
             // With no Target set, the nearest ancestor implementing IUsableClient is used.
-            _usableTarget = transform.GetComponentByInterfaceInAncestors<IUsableClient>();
+            // Searched from the parent: the search includes the object itself, where it would
+            // find this redirect.
+            _usableTarget = transform.parent?.GetComponentByInterfaceInAncestors<IUsableClient>();
         }
 
         // Another redirect is never kept as the target, so forwarding is at most one hop.

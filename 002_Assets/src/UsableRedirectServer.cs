@@ -25,7 +25,9 @@ public class UsableRedirectServer : RefTrackedBehavior<UsableRedirectServer>, IU
         else
         {
             // With no Target set, the nearest ancestor implementing IUsable is used.
-            _usableTarget = transform.GetComponentByInterfaceInAncestors<IUsable>();
+            // Searched from the parent: the search includes the object itself, where it would
+            // find this redirect.
+            _usableTarget = transform.parent?.GetComponentByInterfaceInAncestors<IUsable>();
         }
 
         // Another redirect is never kept as the target.

@@ -1,0 +1,529 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using Assets.Scripts.Core;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// What runs on a client: the stall warning, the interaction windows, looking at and using things
+/// and the riders' animation, with the server's side where a job has one.
+/// </summary>
+public class ClientSideTests
+{
+    private static void Invoke(object target, string method, params object[] args)
+    {
+        target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
+    }
+
+    private static GameObject Node(string name, Transform parent = null)
+    {
+        var obj = new GameObject(name);
+        obj.AddComponent<RectTransform>();
+        obj.transform.SetParent(parent);
+        return obj;
+    }
+
+    private static T Ui<T>(string name, Transform parent = null) where T : Component
+    {
+        return Node(name, parent).AddComponent<T>();
+    }
+
+    /// <summary>
+    /// A scene window: shown through its canvas group and found by its class name.
+    /// </summary>
+    private static T Window<T>() where T : Component
+    {
+        T window = Ui<T>(typeof(T).Name);
+        window.gameObject.AddComponent<CanvasGroup>();
+        Singleton<UIReferenceTracker>.Instance.Mappings.Add(new UIReferenceTracker.StringGameobjectPair { String = typeof(T).Name, GameObject = window.gameObject });
+        return window;
+    }
+
+    private static DisplaySlot Shown(Transform parent)
+    {
+        DisplaySlot slot = Ui<DisplaySlot>("Shown", parent);
+        slot.ItemSprite = Ui<Image>("Sprite", slot.transform).gameObject.AddComponent<ItemSprite>();
+        return slot;
+    }
+
+    private static EItemCode? Code(DisplaySlot slot)
+    {
+        return (EItemCode?)slot.ItemSprite.Item?.Item.ItemId;
+    }
+
+    private static ItemSlot Slot(Transform parent, int number)
+    {
+        ItemSlot slot = Object.Instantiate(Resources.Load<GameObject>("UI/ItemSlot")).GetComponent<ItemSlot>();
+        slot.transform.SetParent(parent);
+        slot.SlotNumber = number;
+        return slot;
+    }
+
+    /// <summary>
+    /// An inactive button template with its label.
+    /// </summary>
+    private static GameObject Template(string name)
+    {
+        Button button = Ui<Button>(name);
+        Ui<Text>("Text", button.transform);
+        button.gameObject.SetActive(false);
+        return button.gameObject;
+    }
+
+    private static string Label(Transform button)
+    {
+        return button.GetComponentInChildren<Text>().text;
+    }
+
+    /// <summary>
+    /// This client (with a display) and its own player, focused, with its HUD, storage and
+    /// hand-craft bench.
+    /// </summary>
+    private static GameObject Owner()
+    {
+        Session.Game.HeadlessBuild = false;
+        Singleton<SpriteResourceLoader>.Instance.Awake();
+        var player = new GameObject("PlayerOwner");
+        player.SetActive(false);
+        player.AddComponent<uLink.NetworkView>().SetViewID(new uLink.NetworkViewID(900, uLink.Network.player), uLink.Network.player);
+        player.AddComponent<EntityStats>().Builder = player.AddComponent<EntityStatsBuilder>();
+        player.AddComponent<CharacterMotorSimple>();
+        player.AddComponent<PlayerInventory>();
+        player.AddComponent<WorkbenchLocal>();
+        player.AddComponent<EquippedHandlerOwner>();
+        player.AddComponent<PlayerStatManager>();
+        player.AddComponent<PlayerHudManager>();
+        var pivot = new GameObject("CamPivot");
+        pivot.AddComponent<CamPivot>();
+        pivot.transform.SetParent(player.transform, false);
+        new GameObject("CamPosition").AddComponent<CamPosition>().transform.SetParent(pivot.transform, false);
+        player.AddComponent<WorldItemInteractClient>();
+        player.SetActive(true);
+        Session.Game.FocusedPlayer = player;
+        TestWorld.Frames(1);
+        return player;
+    }
+
+    private static void Put(IStorable storage, int slot, EItemCode code, int count)
+    {
+        storage.Items[slot] = new ItemInstance(ItemsWorld.Item(code), count);
+        storage.Invalidate();
+    }
+
+    /// <summary>
+    /// A network object as the server's instantiate message makes it on this client.
+    /// </summary>
+    private static GameObject Arrive(string prefab, int id)
+    {
+        var view = new uLink.NetworkViewID(id, uLink.NetworkPlayer.server);
+        Session.Net.INS(view, Singleton<NetworkObjectPool>.Instance.GetPrefabConfig(prefab).Identifier, Vector3.zero, Quaternion.identity, 0, Session.Info(0));
+        return Session.Net.FindView(view).gameObject;
+    }
+
+    private static T Copy<T>(string prefab) where T : Component
+    {
+        return Object.Instantiate(Resources.Load<GameObject>(prefab)).GetComponent<T>();
+    }
+
+    // J28
+    [Fact]
+    public void StallWarningShowsTheSilentSecondsAndHidesWhilePacketsCome()
+    {
+        // A master server that never answers holds this client at the licence check, connected.
+        var silent = new TcpListener(IPAddress.Loopback, 23700);
+        silent.Start();
+        Session.MapHosts(23700);
+        var output = new List<string>();
+        Process server = Session.Client(output, "76561190000000701", "host 23701");
+        try
+        {
+            Assert.True(Session.WaitFor(() => Session.Has(output, "started on")), string.Join("\n", output));
+            TestWorld.Start();
+            TestWorld.Run("connect 127.0.0.1:23701");
+            Assert.True(Session.WaitFor(() => Session.Game.State == EGameState.Connected));
+            typeof(GameManager).GetMethod("SetState", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Session.Game, new object[] { EGameState.ClientReady });
+            ServerConnectionMonitor monitor = Object.FindObjectOfType<ServerConnectionMonitor>();
+            TestWorld.Frames(1000);
+            Assert.True(monitor.NotificationPanel.activeSelf);
+            Assert.Matches("^[0-9]+$", monitor.TimeText.text);
+            Assert.InRange(int.Parse(monitor.TimeText.text), 6, 20);
+
+            long before = uLink.Network.GetStatistics(uLink.NetworkPlayer.server).packetsReceived;
+            TestWorld.Run("serverstatus");
+            Assert.True(Session.WaitFor(() => uLink.Network.GetStatistics(uLink.NetworkPlayer.server).packetsReceived > before, 10));
+            Assert.True(Session.WaitFor(() => !monitor.NotificationPanel.activeSelf, 10));
+            Assert.Equal(EGameState.ClientReady, Session.Game.State);
+        }
+        finally
+        {
+            Session.MapHosts(0);
+            silent.Stop();
+            Session.Stop(server);
+        }
+    }
+
+    private static WorkbenchWindow BenchWindow()
+    {
+        WorkbenchWindow window = Window<WorkbenchWindow>();
+        Transform t = window.transform;
+        Ui<ItemDragRedirect>("Drop", t);
+        window.CategoryContainer = Node("Categories", t);
+        window.CategoryTemplate = Template("Category");
+        window.RecipeContainer = Node("Recipes", t);
+        window.RecipeTemplate = Template("Recipe");
+        window.ForceRecipePosition = window.RecipeContainer.AddComponent<ForcePosition>();
+        window.QueueContainer = Node("Queue", t);
+        WorkbenchQueueItemDisplay row = Ui<WorkbenchQueueItemDisplay>("Row");
+        row.ItemIcon = Shown(row.transform);
+        row.Ingredients = Enumerable.Range(0, 6).Select(x => Shown(row.transform)).ToArray();
+        row.CancelButton = Ui<Button>("Cancel", row.transform);
+        row.Slider = Ui<Slider>("Progress", row.transform);
+        window.QueueTemplate = row.gameObject;
+        window.RequiredMats = Enumerable.Range(0, 4).Select(x => Shown(t)).ToArray();
+        window.TargetItemSprite = Shown(t);
+        window.StoragePanel = Node("Storage", t);
+        window.StorageSlots = new[] { Slot(window.StoragePanel.transform, 0), Slot(window.StoragePanel.transform, 1) };
+        return window;
+    }
+
+    private static List<string> Shown(GameObject container)
+    {
+        return container.transform.Cast<Transform>().Where(x => x.gameObject.activeSelf).Select(Label).ToList();
+    }
+
+    // J40
+    [Fact]
+    public void WorkbenchWindowListsRecipesByCategoryAndDrawsTheBenchesQueue()
+    {
+        TestWorld.Start();
+        GameObject player = Owner();
+        WorkbenchWindow window = BenchWindow();
+        Workbench bench = Copy<Workbench>("Workbench");
+        Put(bench.GetComponent<Inventory>(), 0, EItemCode.Flint, 4);
+        TestWorld.Frames(1);
+        window.Open(bench.gameObject);
+        Assert.Equal(1f, window.GetComponent<CanvasGroup>().alpha);
+        Assert.Equal(new[] { "Tools", "Materials", "Ammo", "Weapons" }, Shown(window.CategoryContainer).Take(4));
+        Assert.Equal(bench.RecipeDefinitions.Count(x => x.Category == "UI/WorkbenchCategories/Tools"), Shown(window.RecipeContainer).Count);
+        Assert.Equal(LocalizationUtilities.TryTranslation(bench.RecipeNames[0]), Shown(window.RecipeContainer)[0]);
+        Assert.Equal(EItemCode.StoneHatchet, Code(window.TargetItemSprite));
+        Assert.Equal(new EItemCode?[] { EItemCode.Wood, EItemCode.Flint, null, null }, window.RequiredMats.Select(Code));
+        Assert.True(window.StoragePanel.activeSelf);
+        Assert.Equal(4, window.StorageSlots[0].Item.StackSize);
+
+        // A category button picks its first recipe; the server's answer redraws the window.
+        window.CategoryContainer.transform.GetChild(2).GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(6, bench.SelectedRecipeIndex);
+        int[] queue = Enumerable.Repeat(-1, 50).ToArray();
+        queue[0] = 6;
+        queue[1] = 0;
+        Session.Call(bench, "UpdateStateClient", 0, true, 6, 0.1f, queue);
+        Assert.Equal(EItemCode.Arrow, Code(window.TargetItemSprite));
+        Assert.Equal(new EItemCode?[] { EItemCode.Wood, EItemCode.Flint, null, null }, window.RequiredMats.Select(Code));
+        Assert.Equal(bench.RecipeDefinitions.Count(x => x.Category == "UI/WorkbenchCategories/Ammo"), Shown(window.RecipeContainer).Count);
+        WorkbenchQueueItemDisplay[] rows = window.QueueContainer.GetComponentsInChildren<WorkbenchQueueItemDisplay>();
+        Assert.Equal(new EItemCode?[] { EItemCode.Arrow, EItemCode.StoneHatchet }, rows.Select(x => Code(x.ItemIcon)));
+        TestWorld.Frames(2);
+        Assert.InRange(rows[0].Slider.value, 0.5f, 0.9f);
+        rows[1].CancelButton.onClick.Invoke();
+
+        queue[1] = -1;
+        Session.Call(bench, "UpdateStateClient", 0, true, 6, 0f, queue);
+        Assert.False(rows[1].gameObject.activeSelf);
+        window.Close();
+        Assert.Equal(0f, window.GetComponent<CanvasGroup>().alpha);
+        Assert.Null(bench.Invalidated);
+
+        // The inventory's hand-craft button opens the player's own bench, and closes it again.
+        Singleton<InventoryWindow>.Instance.ToggleHandCraft();
+        Assert.True(window.IsOpen);
+        Assert.Same(player.GetComponent<WorkbenchLocal>(), window.WorkBench);
+        Assert.False(window.StoragePanel.activeSelf);
+        Singleton<InventoryWindow>.Instance.ToggleHandCraft();
+        Assert.False(window.IsOpen);
+    }
+
+    private static GenericFuelMachineWindow FuelWindow()
+    {
+        GenericFuelMachineWindow window = Window<GenericFuelMachineWindow>();
+        Transform t = window.transform;
+        window.ItemSlotPrefab = window.FuelSlotPrefab = window.CoolantSlotPrefab = Resources.Load<GameObject>("UI/ItemSlot");
+        window.SlotContainer = Node("MachineSlots", t).transform;
+        window.ItemSlotContainer = Node("Slots", t).transform;
+        window.BarContainer = Node("Bars", t).transform;
+        window.TogglePowerButton = Ui<Button>("Toggle", t);
+        Ui<Text>("Text", window.TogglePowerButton.transform);
+        window.WindowText = Ui<Text>("Title", t);
+        MachineDisplayBar bar = Ui<MachineDisplayBar>("Bar");
+        bar.Label = Ui<Text>("Label", bar.transform);
+        bar.Value = Ui<Text>("Value", bar.transform);
+        bar.Background = Ui<Image>("Background", bar.transform);
+        bar.SliderHandle = Ui<Image>("Handle", bar.transform);
+        bar.Slider = Ui<Slider>("Slider", bar.transform);
+        bar.gameObject.SetActive(false);
+        window.MachineDisplayBarPrefab = bar.gameObject;
+        return window;
+    }
+
+    private static string[] Texts(Component container)
+    {
+        return container.GetComponentsInChildren<Text>().Select(x => x.text).ToArray();
+    }
+
+    // J49, J50, J53
+    [Fact]
+    public void FuelMachineWindowShowsEachMachinesSlotsBarsAndPowerVerb()
+    {
+        TestWorld.Start();
+        Owner();
+        GenericFuelMachineWindow window = FuelWindow();
+        FridgeMachine fridge = Copy<FridgeMachine>("Fridge");
+        Put(fridge.GetComponent<Inventory>(), 0, EItemCode.CrudeCoolant, 2);
+        TestWorld.Frames(1);
+        window.Open(fridge.gameObject);
+        Session.Call(fridge, "UpdateStateClient", 0, ItemsWorld.Stream(true, 2.5f, -3f));
+        TestWorld.Frames(2);
+        Assert.EndsWith("FRIDGE", window.WindowText.text);
+        string[] bars = Texts(window.BarContainer);
+        Assert.True(bars[0].EndsWith("Temperature") && bars[1] == "-3.0" && bars[2].EndsWith("Next Coolant") && bars[3] == "2.5", string.Join("|", bars));
+        Assert.EndsWith("TURN OFF", Texts(window.TogglePowerButton).Single());
+        Assert.Equal(2, window.SlotContainer.GetComponentInChildren<ItemSlot>().Item.StackSize);
+        Assert.Equal(new[] { 1, 2, 3, 4, 5 }, window.ItemSlotContainer.GetComponentsInChildren<ItemSlot>().Select(x => x.SlotNumber));
+        window.Close();
+
+        // The drill reuses the bars; the fridge's coolant slot is hidden for its fuel slot.
+        DrillMachine drill = Copy<DrillMachine>("AutomaticDrill");
+        TestWorld.Frames(1);
+        window.Open(drill.gameObject);
+        Session.Call(drill, "DrillMachineUpdateStateClient", 0, ItemsWorld.Stream(false, false, 40f, 1f));
+        TestWorld.Frames(2);
+        Assert.EndsWith("DRILL", window.WindowText.text);
+        bars = Texts(window.BarContainer);
+        Assert.True(bars.Length == 4 && bars[0].EndsWith("Next Resource") && bars[1] == "40.0" && bars[2].EndsWith("Fuel Burn"), string.Join("|", bars));
+        Assert.EndsWith("TURN ON", Texts(window.TogglePowerButton).Single());
+        Assert.Single(window.SlotContainer.GetComponentsInChildren<ItemSlot>());
+        Assert.Equal(2, window.BarContainer.childCount);
+    }
+
+    // J48
+    [Fact]
+    public void CampfireWindowShowsBurnAndHeatAndHidesTheToggleOfAFireThatCannotBePutOut()
+    {
+        TestWorld.Start();
+        Owner();
+        CampfireWindow window = Window<CampfireWindow>();
+        Transform t = window.transform;
+        window.BurnBar = Ui<Slider>("Burn", t);
+        window.TemperatureBar = Ui<Slider>("Heat", t);
+        window.TemperatureBar.maxValue = 1000f;
+        window.FuelSlot = Slot(t, 0);
+        window.StorageSlots = new[] { Slot(t, 1), Slot(t, 2) };
+        window.LightButtonText = Ui<Text>("Light", t);
+        window.TemperatureText = Ui<Text>("HeatText", t);
+        window.TitleText = Ui<Text>("Title", t);
+        window.ToggleButton = Ui<Button>("Toggle", t);
+        CampfireMachine fire = Copy<CampfireMachine>("Campfire");
+        Put(fire.GetComponent<Inventory>(), 0, EItemCode.Wood, 3);
+        TestWorld.Frames(1);
+        window.Open(fire.gameObject);
+        Assert.Equal("CAMPFIRE", window.TitleText.text);
+        Assert.Equal(3, window.FuelSlot.Item.StackSize);
+        Assert.Equal("LIGHT", window.LightButtonText.text);
+
+        float period = 1f / ((IFuelItem)ItemsWorld.Item(EItemCode.Wood)).GetBurnSpeed();
+        Session.Call(fire, "UpdateStateClient", 0, ItemsWorld.Stream(true, period / 2f, 300f));
+        TestWorld.Frames(1);
+        Assert.Equal("EXTINGUISH", window.LightButtonText.text);
+        Assert.Equal(0.5f, window.BurnBar.value, 3);
+        Assert.Equal((300f).ToString("F"), window.TemperatureText.text);
+        Assert.True(window.ToggleButton.gameObject.activeSelf);
+        fire.Extinguishable = false;
+        TestWorld.Frames(1);
+        Assert.False(window.ToggleButton.gameObject.activeSelf);
+        window.Close();
+        Assert.Equal(0f, window.GetComponent<CanvasGroup>().alpha);
+    }
+
+    // J68
+    [Fact]
+    public void VehicleWindowSplitsGearFromCargoAndAppliesPaint()
+    {
+        TestWorld.Start();
+        Owner();
+        VehicleWindow window = Window<VehicleWindow>();
+        Transform t = window.transform;
+        window.EquipmentContainer = Node("Equipment", t).transform;
+        ItemSlot engineSlot = Slot(window.EquipmentContainer, 0);
+        DisplaySlot engineShown = Shown(window.EquipmentContainer);
+        window.InventoryContainer = Node("Cargo", t).transform;
+        window.ItemSlotParent = Node("Slots", window.InventoryContainer).transform;
+        window.ItemSlotPrefab = Resources.Load<GameObject>("UI/ItemSlot");
+        window.NoInventoryText = Node("Empty", window.InventoryContainer).transform;
+        window.EquipmentToggle = Ui<Toggle>("GearTab", t);
+        window.InventoryToggle = Ui<Toggle>("CargoTab", t);
+        GameObject roach = Arrive("Roach", 41);
+        // What the vehicle prefab would hold (not in the scene set-up yet): its client look and
+        // its three gear slots before the cargo.
+        roach.AddComponent<VehicleClientSimple>();
+        typeof(Inventory).GetField("_startingFreeSlots", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(roach.GetComponent<Inventory>(), 3);
+        IStorable storage = roach.GetComponent<IStorable>();
+        PaintItem paint = new PaintItem(0, "Items/Red Paint", "RedPaint", null).Color(Color.red);
+        ItemsWorld.Items.RegisterItem(paint);
+        Put(storage, 0, EItemCode.RoachEngine, 1);
+        storage.Items[5] = new ItemInstance(paint, 1);
+        TestWorld.Frames(1);
+
+        window.Open(roach);
+        Assert.Equal(EItemCode.RoachEngine, (EItemCode)engineSlot.Item.Item.ItemId);
+        Assert.Equal(EItemCode.RoachEngine, Code(engineShown));
+        Assert.True(window.EquipmentContainer.gameObject.activeSelf && !window.InventoryContainer.gameObject.activeSelf);
+        Assert.Equal(new Pathfinding.Int2(0, 2), storage.AutomoveRestriction);
+        window.OpenInventory();
+        ItemSlot[] cargo = window.ItemSlotParent.GetComponentsInChildren<ItemSlot>();
+        Assert.Equal(Enumerable.Range(3, 7), cargo.Select(x => x.SlotNumber));
+        Assert.Equal("ItemSlot005", cargo[2].name);
+        Assert.Same(paint, cargo[2].Item.Item);
+        Assert.False(window.NoInventoryText.gameObject.activeSelf);
+        Assert.Equal(new Pathfinding.Int2(3, int.MaxValue), storage.AutomoveRestriction);
+
+        Material body = roach.GetComponent<VehicleAttachmentManager>().RegisterPaintableMaterial(new Material((Shader)null));
+        window.ApplyPaint();
+        Assert.Equal(Color.red, body.GetColor("_PaintColor0"));
+        window.Close();
+        Put(storage, 0, EItemCode.RoachGearbox, 1);
+        Assert.Equal(EItemCode.RoachEngine, Code(engineShown));
+    }
+
+    // J84
+    [Fact]
+    public void LookedAtThingShowsItsPromptAndUseFollowsTheButtonTimeoutAndRefusal()
+    {
+        TestWorld.Start();
+        WorldItemInteractClient user = Owner().GetComponent<WorldItemInteractClient>();
+        var item = Arrive("WorldItem", 42).GetComponent<BaseUsableDeviceClient>();
+        var data = new InteractionDisplayData { InteractionVerb = EInteractionVerb.ItemIconDefer, ItemIcon = EItemCode.Stone, ItemStackSize = 3 };
+        var stream = new uLink.BitStream(false);
+        data.WriteInteractionData(stream, false);
+        item.SyncDF(new uLink.BitStream(stream._data, false));
+        InteractPopupOverlay popup = Singleton<InteractPopupOverlay>.Instance;
+        System.Func<bool, bool> think = use =>
+        {
+            var input = new InputControls { Use = use };
+            user.Think(ref input);
+            return popup.Root.activeSelf;
+        };
+        System.Action touch = () =>
+        {
+            // What the look ray does on hitting it.
+            typeof(WorldItemInteractClient).GetField("_lastTouch", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(user, Time.time);
+            Invoke(user, "BeginTouch", item);
+        };
+
+        touch();
+        Assert.True(popup.Root.activeSelf);
+        Assert.EndsWith("(3)", popup.InteractText.text);
+        Assert.True(think(true));
+        TestWorld.Frames(30);
+        Assert.True(think(true));
+        Assert.True(think(false));
+        Assert.False(think(true));
+
+        think(false);
+        item.IsHoldToUse = true;
+        touch();
+        Assert.True(think(true) && think(true));
+        Assert.False(think(false));
+
+        touch();
+        TestWorld.Frames(30);
+        Assert.False(think(false));
+
+        touch();
+        think(true);
+        item.UseDenied();
+        Assert.False(popup.Root.activeSelf);
+
+        touch();
+        Object.Destroy(item.gameObject);
+        TestWorld.Frames(1);
+        Assert.False(think(false));
+    }
+
+    // J84
+    [Fact]
+    public void ServerBreaksTouchesBeyondReachOnDeathAndOfDestroyedThings()
+    {
+        ItemsWorld.Host(23710);
+        GameObject player = ItemsWorld.Remote(5);
+        var user = player.GetComponent<WorldItemInteractServer>();
+        var locker = ItemsWorld.Spawn<BaseUsableDevice>("StorageLocker", player.transform.position + Vector3.right);
+        Invoke(user, "BeginTouch", locker);
+        locker.AU(ItemsWorld.Info(locker.networkView, new uLink.NetworkPlayer(5)));
+        Assert.Same(user, locker.GetCurrentUser());
+        locker.transform.position += new Vector3(0f, 0f, 9f);
+        TestWorld.Frames(60);
+        Assert.False(locker.IsAllowed(user));
+        Assert.Null(locker.GetCurrentUser());
+
+        // Touched through a redirect on one of its parts; death ends every touch.
+        locker.transform.position = player.transform.position;
+        var lid = new GameObject("Lid");
+        lid.transform.SetParent(locker.transform, false);
+        Invoke(user, "BeginTouch", lid.AddComponent<UsableRedirectServer>());
+        Assert.True(locker.IsAllowed(user));
+        player.GetComponent<PlayerStatManager>().Dead = true;
+        TestWorld.Frames(5);
+        Assert.False(locker.IsAllowed(user));
+
+        player.GetComponent<PlayerStatManager>().Dead = false;
+        Invoke(user, "BeginTouch", locker);
+        Object.Destroy(locker.gameObject);
+        TestWorld.Frames(60);
+        var touching = (IEnumerable<IUsable>)typeof(WorldItemInteractServer).GetField("_currentlyTouching", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(user);
+        Assert.Empty(touching);
+        Assert.False(TestWorld.Logged("Exception"));
+    }
+
+    // J69
+    [Fact]
+    public void SeatedRiderGetsTheVehiclesSpeedOnItsAnimatorUntilItLeaves()
+    {
+        TestWorld.Start();
+        GameObject roach = Arrive("Roach", 41);
+        var rider = Arrive("Player", 43).GetComponent<CharacterMotorSimple>();
+        var seat = roach.GetComponent<VehicleController4Wheel>();
+        Assert.True(seat.EnterVehicle(rider));
+        Animator animator = rider.GetComponent<CharacterAnimationInputs>().Animator;
+        for (int i = 0; i < 60; i++)
+        {
+            roach.transform.position += new Vector3(0.04f, 0f, 0f);
+            TestWorld.Frames(1);
+        }
+        Assert.InRange(animator.GetFloat("VehicleSpeed"), 1.5f, 2.2f);
+        seat.ExitVehicle(rider, Vector3.zero);
+        TestWorld.Frames(60);
+        float left = animator.GetFloat("VehicleSpeed");
+        Assert.Equal(0, animator.GetInteger("vehicleindex"));
+        Assert.True(left > 1.5f && rider.transform.parent == null);
+    }
+
+    // J69
+    [Fact]
+    public void WheelsWithNoGroundBelowGiveNoDriveOrTurn()
+    {
+        WorldTests.Host(23711);
+        GameObject roach = WorldTests.Spawn("Roach", new Vector3(0f, 50f, 0f));
+        var motor = roach.GetComponent<VehicleMotor4Wheel>();
+        motor.Throttle = motor.Steer = 1f;
+        TestWorld.Frames(20);
+        Assert.All(motor.WheelArray, x => Assert.True(!x.Output.IsGrounded && x.Output.SuspensionCompression == 0f && x.Output.RPM == 0f));
+        Rigidbody body = roach.GetComponent<Rigidbody>();
+        Assert.Equal(Vector2.zero, new Vector2(body.velocity.x, body.velocity.z));
+        Assert.Equal(0f, body.angularVelocity.y);
+    }
+}

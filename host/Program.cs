@@ -29,12 +29,13 @@ public static class Program
         int framesAfterInput = -1;
         while (!Application.IsQuitRequested && framesAfterInput != 0)
         {
+            // One typed line a frame, as a console takes them.
             string command;
-            while (lines.TryTake(out command))
+            if (lines.TryTake(out command))
             {
                 Singleton<ConsoleManager>.Instance.ExecuteCommand(command);
             }
-            if (lines.IsCompleted && framesAfterInput < 0)
+            else if (lines.IsCompleted && framesAfterInput < 0)
             {
                 // End of input: run one more second of frames so that pending work finishes.
                 framesAfterInput = (int)(1f / EngineLoop.FrameTime);

@@ -43,10 +43,7 @@ public static partial class GameSetup
         Manager<DisabledTransformStore>();
         Manager<EventSystem>();
 
-        var pool = new GameObject("GameObjectPool");
-        pool.SetActive(false);
-        pool.AddComponent<GameObjectPool>().Prefabs = new GameObject[0];
-        pool.SetActive(true);
+        Manager<GameObjectPool>(0, x => x.Prefabs = new GameObject[0]);
 
         Prefabs.Clear();
         Attachments.Clear();
@@ -57,12 +54,11 @@ public static partial class GameSetup
         BuildUI();
         BuildOptions();
 
-        var networkPool = new GameObject("NetworkObjectPool");
-        networkPool.SetActive(false);
-        NetworkObjectPool networkObjects = networkPool.AddComponent<NetworkObjectPool>();
-        networkObjects.NetworkPrefabObjects = Prefabs.ToArray();
-        networkObjects.GlobalAttachmentList = Attachments.ToArray();
-        networkPool.SetActive(true);
+        Manager<NetworkObjectPool>(0, x =>
+        {
+            x.NetworkPrefabObjects = Prefabs.ToArray();
+            x.GlobalAttachmentList = Attachments.ToArray();
+        });
     }
 
     /// <summary>

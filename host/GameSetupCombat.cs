@@ -22,12 +22,12 @@ public static partial class GameSetup
     /// </summary>
     private static void WireEffects(EffectManager effects)
     {
-        Transform root = effects.transform;
+        GameObject root = effects.gameObject;
         effects.ExplodeParticles = Child(root, "Explode").AddComponent<ParticleSystem>();
-        effects.TreePuff = Child(Child(root, "TreePuff").transform, "Particles").AddComponent<ParticleSystem>();
-        effects.RockPuff = Child(Child(root, "RockPuff").transform, "Particles").AddComponent<ParticleSystem>();
+        effects.TreePuff = Child(Child(root, "TreePuff"), "Particles").AddComponent<ParticleSystem>();
+        effects.RockPuff = Child(Child(root, "RockPuff"), "Particles").AddComponent<ParticleSystem>();
         effects.WaterSplash = Child(root, "WaterSplash").AddComponent<ParticleSystem>();
-        GameObject buildPuff = Child(Child(root, "BuildPuff").transform, "Particles");
+        GameObject buildPuff = Child(Child(root, "BuildPuff"), "Particles");
         buildPuff.AddComponent<ParticleSystem>();
         effects.BuildPuffItems = new[] { buildPuff.AddComponent<MeshEmitterParticleSystem>() };
         int materials = System.Enum.GetValues(typeof(EMaterialType)).Length;
@@ -40,18 +40,11 @@ public static partial class GameSetup
         }
     }
 
-    private static OneShotParticleEffect Impact(Transform parent, string name)
+    private static OneShotParticleEffect Impact(GameObject parent, string name)
     {
         GameObject impact = Child(parent, name);
         impact.AddComponent<ParticleSystem>();
         return impact.AddComponent<OneShotParticleEffect>();
-    }
-
-    private static GameObject Child(Transform parent, string name)
-    {
-        var obj = new GameObject(name);
-        obj.transform.SetParent(parent, false);
-        return obj;
     }
 
     /// <summary>

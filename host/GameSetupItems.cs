@@ -160,11 +160,20 @@ public static partial class GameSetup
     private static GameObject Machine<T>(string name, EItemCode refund) where T : Inventory
     {
         GameObject obj = Storage<T>(Dynamic(name, refund), 6);
-        obj.AddComponent<EntityStatsBuilderMachine>();
-        EntityStats stats = obj.AddComponent<EntityStats>();
-        stats.Builder = obj.GetComponent<EntityStatsBuilderMachine>();
-        stats.TickSelf = true;
+        Stats<EntityStatsBuilderMachine>(obj);
         return obj;
+    }
+
+    /// <summary>
+    /// Stats built by T that tick on their own.
+    /// </summary>
+    private static T Stats<T>(GameObject obj) where T : EntityStatsBuilder
+    {
+        T builder = obj.AddComponent<T>();
+        EntityStats stats = obj.AddComponent<EntityStats>();
+        stats.Builder = builder;
+        stats.TickSelf = true;
+        return builder;
     }
 
     private static void Effector(GameObject obj, float range)

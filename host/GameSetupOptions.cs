@@ -11,7 +11,7 @@ public static partial class GameSetup
     {
         Manager<UnityAnalyticsIntegration>(0, x => x.AnalyticsEnabled = true);
         InstantDebug debug = Object.FindObjectOfType<InstantDebug>();
-        debug.Output = OptionsPart<Text>("Output", debug.transform);
+        debug.Output = Child<Text>("Output", debug.transform);
 
         uLink.NetworkView player = Prefabs.Find(x => x.name == "Player");
         if (player != null)
@@ -32,11 +32,11 @@ public static partial class GameSetup
         var root = new GameObject("OptionsMenu");
         root.SetActive(false);
         OptionsMenu menu = root.AddComponent<OptionsMenu>();
-        menu.GraphicsToggle = OptionsPart<Toggle>("GraphicsTab", root.transform);
+        menu.GraphicsToggle = Child<Toggle>("GraphicsTab", root.transform);
         menu.GraphicsToggle.isOn = true;
-        menu.SoundToggle = OptionsPart<Toggle>("SoundTab", root.transform);
-        menu.ControlsToggle = OptionsPart<Toggle>("ControlsTab", root.transform);
-        menu.ResetControlsButton = OptionsPart<Button>("Reset", root.transform);
+        menu.SoundToggle = Child<Toggle>("SoundTab", root.transform);
+        menu.ControlsToggle = Child<Toggle>("ControlsTab", root.transform);
+        menu.ResetControlsButton = Child<Button>("Reset", root.transform);
         menu.GraphicsContainer = new GameObject("Graphics");
         menu.GraphicsContainer.transform.SetParent(root.transform);
         menu.SoundContainer = new GameObject("Sound");
@@ -44,25 +44,25 @@ public static partial class GameSetup
         menu.ControlsContainer = new GameObject("Controls");
         menu.ControlsContainer.transform.SetParent(root.transform);
 
-        OptionsToggle ssao = OptionsPart<OptionsToggle>("SSAO", menu.GraphicsContainer.transform);
+        OptionsToggle ssao = Child<OptionsToggle>("SSAO", menu.GraphicsContainer.transform);
         ssao.GroupName = "Graphics";
         ssao.VariableName = "SSAOOn";
-        OptionsPart<Toggle>("Toggle", ssao.transform);
-        LanguagePickerOption language = OptionsPart<LanguagePickerOption>("Language", menu.GraphicsContainer.transform);
+        Child<Toggle>("Toggle", ssao.transform);
+        LanguagePickerOption language = Child<LanguagePickerOption>("Language", menu.GraphicsContainer.transform);
         language.GroupName = "Language";
         language.VariableName = "CurrentLanguage";
-        EnumField field = OptionsPart<EnumField>("Field", language.transform);
-        field.Output = OptionsPart<Text>("Text", field.transform);
-        field.IncrementButton = OptionsPart<Button>("Next", field.transform);
+        EnumField field = Child<EnumField>("Field", language.transform);
+        field.Output = Child<Text>("Text", field.transform);
+        field.IncrementButton = Child<Button>("Next", field.transform);
         field.IncrementButton.gameObject.AddComponent<Image>();
-        field.DecrementButton = OptionsPart<Button>("Previous", field.transform);
+        field.DecrementButton = Child<Button>("Previous", field.transform);
         field.DecrementButton.gameObject.AddComponent<Image>();
-        OptionsSlider master = OptionsPart<OptionsSlider>("MasterVolume", menu.SoundContainer.transform);
+        OptionsSlider master = Child<OptionsSlider>("MasterVolume", menu.SoundContainer.transform);
         master.GroupName = "Sound";
         master.VariableName = "MasterVolume";
         master.SliderRange = new Vector2(0f, 100f);
-        OptionsPart<Slider>("Slider", master.transform);
-        OptionsPart<InputField>("Input", master.transform);
+        Child<Slider>("Slider", master.transform);
+        Child<InputField>("Input", master.transform);
 
         ControlMenuManager controls = menu.ControlsContainer.AddComponent<ControlMenuManager>();
         menu.ControlManager = controls;
@@ -70,19 +70,19 @@ public static partial class GameSetup
         controls.ControlAssignContainer.SetParent(menu.ControlsContainer.transform);
         controls.InputListenerPrompt = new GameObject("ListenerPrompt");
         controls.InputListenerPrompt.transform.SetParent(menu.ControlsContainer.transform);
-        controls.ListenerCountDown = OptionsPart<Text>("CountDown", controls.InputListenerPrompt.transform);
-        controls.MouseSensitivitySlider = OptionsPart<SimpleSliderSync>("MouseSensitivity", menu.ControlsContainer.transform);
-        Slider sensitivity = OptionsPart<Slider>("Slider", controls.MouseSensitivitySlider.transform);
+        controls.ListenerCountDown = Child<Text>("CountDown", controls.InputListenerPrompt.transform);
+        controls.MouseSensitivitySlider = Child<SimpleSliderSync>("MouseSensitivity", menu.ControlsContainer.transform);
+        Slider sensitivity = Child<Slider>("Slider", controls.MouseSensitivitySlider.transform);
         sensitivity.minValue = 1f;
         sensitivity.maxValue = 60f;
-        OptionsPart<InputField>("Input", controls.MouseSensitivitySlider.transform);
-        controls.InvertYToggle = OptionsPart<CustomToggle>("InvertY", menu.ControlsContainer.transform);
+        Child<InputField>("Input", controls.MouseSensitivitySlider.transform);
+        controls.InvertYToggle = Child<CustomToggle>("InvertY", menu.ControlsContainer.transform);
 
         var row = new GameObject("ControlAssigner");
         row.SetActive(false);
         row.AddComponent<OptionsControlAssigner>();
-        OptionsPart<Text>("Label", row.transform);
-        OptionsPart<Text>("Text", OptionsPart<OptionsAssignerButton>("Button", row.transform).transform);
+        Child<Text>("Label", row.transform);
+        Child<Text>("Text", Child<OptionsAssignerButton>("Button", row.transform).transform);
         controls.ControlAssignPrefab = row;
 
         MainMenuEvents mainMenu = Object.FindObjectOfType<MainMenuEvents>();
@@ -91,12 +91,5 @@ public static partial class GameSetup
             root.transform.SetParent(mainMenu.transform);
             mainMenu.OptionsMenu = menu;
         }
-    }
-
-    private static T OptionsPart<T>(string name, Transform parent) where T : Component
-    {
-        var obj = new GameObject(name);
-        obj.transform.SetParent(parent);
-        return obj.AddComponent<T>();
     }
 }

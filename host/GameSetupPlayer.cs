@@ -26,8 +26,7 @@ public static partial class GameSetup
         }
         var ragdoll = new GameObject("PlayerRagdoll");
         ragdoll.SetActive(false);
-        var bone = new GameObject("Body");
-        bone.transform.SetParent(ragdoll.transform, false);
+        GameObject bone = Child(ragdoll, "Body");
         bone.AddComponent<Rigidbody>();
         Beard(bone.transform);
         ragdoll.AddComponent<CharacterMeshManager>();
@@ -112,12 +111,10 @@ public static partial class GameSetup
     /// </summary>
     private static void PlayerBody(GameObject player)
     {
-        var pivot = new GameObject("CamPivot");
-        pivot.transform.SetParent(player.transform, false);
+        GameObject pivot = Child(player, "CamPivot");
         pivot.transform.localPosition = new Vector3(0f, 1.6f, 0f);
         pivot.AddComponent<CamPivot>();
-        var third = new GameObject("CamPosition");
-        third.transform.SetParent(pivot.transform, false);
+        GameObject third = Child(pivot, "CamPosition");
         third.transform.localPosition = new Vector3(0.5f, 0.3f, -3f);
         third.AddComponent<CamPosition>();
 
@@ -125,8 +122,7 @@ public static partial class GameSetup
         Hitbox(player.transform, "Head", EHitboxItem.Head).transform.localPosition = new Vector3(0f, 1.7f, 0f);
         Hitbox(player.transform, "Chest", EHitboxItem.Chest).transform.localPosition = new Vector3(0f, 1.2f, 0f);
 
-        var body = new GameObject("Body");
-        body.transform.SetParent(player.transform, false);
+        GameObject body = Child(player, "Body");
         body.AddComponent<Animator>();
         SkinnedMeshRenderer skin = body.AddComponent<SkinnedMeshRenderer>();
         Beard(body.transform);
@@ -148,8 +144,7 @@ public static partial class GameSetup
     /// </summary>
     private static void Beard(Transform body)
     {
-        var beard = new GameObject("Beard");
-        beard.transform.SetParent(body, false);
+        GameObject beard = Child(body.gameObject, "Beard");
         beard.AddComponent<SkinnedMeshRenderer>();
         RegisterBodyPartMesh part = beard.AddComponent<RegisterBodyPartMesh>();
         part.BodyPart = ECharacterMeshBodyPart.Beard;
@@ -159,8 +154,7 @@ public static partial class GameSetup
 
     private static HitboxIdentifier Hitbox(Transform player, string name, EHitboxItem item)
     {
-        var box = new GameObject(name);
-        box.transform.SetParent(player, false);
+        GameObject box = Child(player.gameObject, name);
         box.AddComponent<SphereCollider>();
         HitboxIdentifier hitbox = box.AddComponent<HitboxIdentifier>();
         hitbox.Item = item;

@@ -26,17 +26,6 @@ public static partial class GameSetup
         Prefabs.Add(Roach());
     }
 
-    /// <summary>
-    /// A network prefab held as an asset, so that its clones come out active.
-    /// </summary>
-    private static GameObject WorldPrefab(string name)
-    {
-        GameObject obj = Prefab(name);
-        Resources.Register(name, obj);
-        obj.AddComponent<NetworkInstantiateConfig>();
-        return obj;
-    }
-
     private static void BiomePoint(EBiomePreset biome, Vector3 position)
     {
         var point = new GameObject("Biome " + biome);
@@ -49,13 +38,13 @@ public static partial class GameSetup
     /// </summary>
     private static uLink.NetworkView Weather(string name, EWeatherPreset type)
     {
-        GameObject server = WorldPrefab(name);
+        GameObject server = NetPrefab(name);
         server.AddComponent<SphereCollider>().radius = 150f;
         var zone = server.AddComponent<WeatherEffectorServer>();
         zone.WeatherType = type;
         zone.LifeTimeRange = new Vector2(300f, 600f);
 
-        GameObject proxy = WorldPrefab(name + "Proxy");
+        GameObject proxy = NetPrefab(name + "Proxy");
         proxy.AddComponent<SphereCollider>().radius = 150f;
         var shown = proxy.AddComponent<WeatherEffectorClient>();
         shown.WeatherType = type;
@@ -69,30 +58,25 @@ public static partial class GameSetup
     /// </summary>
     private static GameObject Animal(string name, ELootConfig loot, float health)
     {
-        GameObject server = WorldPrefab(name);
+        GameObject server = NetPrefab(name);
         server.AddComponent<CapsuleCollider>();
-        var builder = server.AddComponent<EntityStatsBuilderAnimalNode>();
+        var builder = Stats<EntityStatsBuilderAnimalNode>(server);
         builder.InitialParametersBuilder.Parameters = new[]
         {
             new InitParamPair { Key = "Health", Value = health }, new InitParamPair { Key = "Energy", Value = 100f },
             new InitParamPair { Key = "Pace", Value = 1f }, new InitParamPair { Key = "Bravery", Value = 10f },
             new InitParamPair { Key = "Intimidation", Value = 5f }, new InitParamPair { Key = "Prestige", Value = 5f }
         };
-        var stats = server.AddComponent<EntityStats>();
-        stats.Builder = builder;
-        stats.TickSelf = true;
         server.AddComponent<AnimalStatManager>().LootConfig = loot;
         server.AddComponent<MemoryObject>();
         server.AddComponent<AIPerception>();
         server.AddComponent<BiomeObject>();
 
-        GameObject proxy = WorldPrefab(name + "Proxy");
+        GameObject proxy = NetPrefab(name + "Proxy");
         proxy.AddComponent<AnimalStatManagerClient>();
         proxy.AddComponent<RafagaAnimationInputs>();
         proxy.AddComponent<CreatureSetRandomParams>();
-        var body = new GameObject("Body");
-        body.transform.SetParent(proxy.transform);
-        body.AddComponent<Animator>();
+        Child(proxy, "Body").AddComponent<Animator>();
         server.GetComponent<NetworkInstantiateConfig>().ProxyObject = proxy;
         return server;
     }
@@ -119,7 +103,7 @@ public static partial class GameSetup
 
     private static uLink.NetworkView YetiRock()
     {
-        GameObject server = WorldPrefab("YetiRock");
+        GameObject server = NetPrefab("YetiRock");
         var flight = server.AddComponent<NetworkEntityManagerProjectileServer>();
         flight.GravityVector = new Vector3(0f, -25f, 0f);
         flight.DampingAmount = 0f;
@@ -129,18 +113,15 @@ public static partial class GameSetup
 
     private static uLink.NetworkView Rock()
     {
-        GameObject server = WorldPrefab("Rock");
-        var builder = server.AddComponent<EntityStatsBuilderResourceNode>();
-        var stats = server.AddComponent<EntityStats>();
-        stats.Builder = builder;
-        stats.TickSelf = true;
+        GameObject server = NetPrefab("Rock");
+        Stats<EntityStatsBuilderResourceNode>(server);
         server.AddComponent<ResourceNode>().LootConfig = ELootConfig.PlainRock;
         return server.GetComponent<uLink.NetworkView>();
     }
 
     private static uLink.NetworkView OwrongPlant()
     {
-        GameObject server = WorldPrefab("OwrongPlant");
+        GameObject server = NetPrefab("OwrongPlant");
         server.AddComponent<GrowingPlantServer>().GrowTime = 60f;
         server.AddComponent<GrowingPlantUsable>();
         return server.GetComponent<uLink.NetworkView>();
@@ -148,7 +129,7 @@ public static partial class GameSetup
 
     private static uLink.NetworkView LootCache()
     {
-        GameObject server = WorldPrefab("LootCache");
+        GameObject server = NetPrefab("LootCache");
         server.AddComponent<BaseUsableDevice>();
         server.AddComponent<Inventory>().DefaultCapacity = 10;
         return server.GetComponent<uLink.NetworkView>();
@@ -160,7 +141,7 @@ public static partial class GameSetup
     /// </summary>
     private static uLink.NetworkView Roach()
     {
-        GameObject server = WorldPrefab("Roach");
+        GameObject server = NetPrefab("Roach");
         server.AddComponent<Rigidbody>().mass = 500f;
         server.AddComponent<MeshCollider>();
         server.AddComponent<NetworkEntityManagerEventsOnly>();
@@ -175,12 +156,8 @@ public static partial class GameSetup
         };
         // Cargo starts after the three gear slots (a serialised field of the prefab).
         typeof(Inventory).GetField("_startingFreeSlots", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(storage, 3);
-        var builder = server.AddComponent<EntityStatsBuilderRoach>();
-        var stats = server.AddComponent<EntityStats>();
-        stats.Builder = builder;
-        stats.TickSelf = true;
-        var engine = new GameObject("Engine");
-        engine.transform.SetParent(server.transform, false);
+        Stats<EntityStatsBuilderRoach>(server);
+        GameObject engine = Child(server, "Engine");
         engine.AddComponent<MeshRenderer>();
         engine.AddComponent<RegisterVehicleMesh>().AttachmentCode = EVehicleAttachment.Engine;
         server.AddComponent<VehicleAttachmentManager>();
@@ -190,8 +167,7 @@ public static partial class GameSetup
         var wheels = new CustomWheelCollider[4];
         for (int i = 0; i < wheels.Length; i++)
         {
-            var wheel = new GameObject("Wheel" + i);
-            wheel.transform.SetParent(server.transform, false);
+            GameObject wheel = Child(server, "Wheel" + i);
             wheel.transform.localPosition = new Vector3(i % 2 == 0 ? -1f : 1f, 0f, i < 2 ? 1.5f : -1.5f);
             wheels[i] = wheel.AddComponent<CustomWheelCollider>();
             wheels[i].IsFront = i < 2;

@@ -80,51 +80,6 @@ public class ClientSideTests
         return button.GetComponentInChildren<Text>().text;
     }
 
-    /// <summary>
-    /// This client (with a display) and its own player, focused, with its HUD, storage and
-    /// hand-craft bench.
-    /// </summary>
-    private static GameObject Owner()
-    {
-        Session.Game.HeadlessBuild = false;
-        Singleton<SpriteResourceLoader>.Instance.Awake();
-        var player = new GameObject("PlayerOwner");
-        player.SetActive(false);
-        player.AddComponent<uLink.NetworkView>().SetViewID(new uLink.NetworkViewID(900, uLink.Network.player), uLink.Network.player);
-        player.AddComponent<EntityStats>().Builder = player.AddComponent<EntityStatsBuilder>();
-        player.AddComponent<CharacterMotorSimple>();
-        player.AddComponent<PlayerInventory>();
-        player.AddComponent<WorkbenchLocal>();
-        player.AddComponent<EquippedHandlerOwner>();
-        player.AddComponent<PlayerStatManager>();
-        player.AddComponent<PlayerHudManager>();
-        var pivot = new GameObject("CamPivot");
-        pivot.AddComponent<CamPivot>();
-        pivot.transform.SetParent(player.transform, false);
-        new GameObject("CamPosition").AddComponent<CamPosition>().transform.SetParent(pivot.transform, false);
-        player.AddComponent<WorldItemInteractClient>();
-        player.SetActive(true);
-        Session.Game.FocusedPlayer = player;
-        TestWorld.Frames(1);
-        return player;
-    }
-
-    private static void Put(IStorable storage, int slot, EItemCode code, int count)
-    {
-        storage.Items[slot] = new ItemInstance(ItemsWorld.Item(code), count);
-        storage.Invalidate();
-    }
-
-    /// <summary>
-    /// A network object as the server's instantiate message makes it on this client.
-    /// </summary>
-    private static GameObject Arrive(string prefab, int id)
-    {
-        var view = new uLink.NetworkViewID(id, uLink.NetworkPlayer.server);
-        Session.Net.INS(view, Singleton<NetworkObjectPool>.Instance.GetPrefabConfig(prefab).Identifier, Vector3.zero, Quaternion.identity, 0, Session.Info(0));
-        return Session.Net.FindView(view).gameObject;
-    }
-
     private static T Copy<T>(string prefab) where T : Component
     {
         return Object.Instantiate(Resources.Load<GameObject>(prefab)).GetComponent<T>();
@@ -201,10 +156,11 @@ public class ClientSideTests
     public void WorkbenchWindowListsRecipesByCategoryAndDrawsTheBenchesQueue()
     {
         TestWorld.Start();
-        GameObject player = Owner();
+        UITests.Display();
+        GameObject player = UITests.Player();
         WorkbenchWindow window = BenchWindow();
         Workbench bench = Copy<Workbench>("Workbench");
-        Put(bench.GetComponent<Inventory>(), 0, EItemCode.Flint, 4);
+        ItemsWorld.Put(bench.GetComponent<Inventory>(), 0, EItemCode.Flint, 4);
         TestWorld.Frames(1);
         window.Open(bench.gameObject);
         Assert.Equal(1f, window.GetComponent<CanvasGroup>().alpha);
@@ -280,10 +236,11 @@ public class ClientSideTests
     public void FuelMachineWindowShowsEachMachinesSlotsBarsAndPowerVerb()
     {
         TestWorld.Start();
-        Owner();
+        UITests.Display();
+        UITests.Player();
         GenericFuelMachineWindow window = FuelWindow();
         FridgeMachine fridge = Copy<FridgeMachine>("Fridge");
-        Put(fridge.GetComponent<Inventory>(), 0, EItemCode.CrudeCoolant, 2);
+        ItemsWorld.Put(fridge.GetComponent<Inventory>(), 0, EItemCode.CrudeCoolant, 2);
         TestWorld.Frames(1);
         window.Open(fridge.gameObject);
         Session.Call(fridge, "UpdateStateClient", 0, ItemsWorld.Stream(true, 2.5f, -3f));
@@ -315,7 +272,8 @@ public class ClientSideTests
     public void CampfireWindowShowsBurnAndHeatAndHidesTheToggleOfAFireThatCannotBePutOut()
     {
         TestWorld.Start();
-        Owner();
+        UITests.Display();
+        UITests.Player();
         CampfireWindow window = Window<CampfireWindow>();
         Transform t = window.transform;
         window.BurnBar = Ui<Slider>("Burn", t);
@@ -328,7 +286,7 @@ public class ClientSideTests
         window.TitleText = Ui<Text>("Title", t);
         window.ToggleButton = Ui<Button>("Toggle", t);
         CampfireMachine fire = Copy<CampfireMachine>("Campfire");
-        Put(fire.GetComponent<Inventory>(), 0, EItemCode.Wood, 3);
+        ItemsWorld.Put(fire.GetComponent<Inventory>(), 0, EItemCode.Wood, 3);
         TestWorld.Frames(1);
         window.Open(fire.gameObject);
         Assert.Equal("CAMPFIRE", window.TitleText.text);
@@ -354,7 +312,8 @@ public class ClientSideTests
     public void VehicleWindowSplitsGearFromCargoAndAppliesPaint()
     {
         TestWorld.Start();
-        Owner();
+        UITests.Display();
+        UITests.Player();
         VehicleWindow window = Window<VehicleWindow>();
         Transform t = window.transform;
         window.EquipmentContainer = Node("Equipment", t).transform;
@@ -366,7 +325,7 @@ public class ClientSideTests
         window.NoInventoryText = Node("Empty", window.InventoryContainer).transform;
         window.EquipmentToggle = Ui<Toggle>("GearTab", t);
         window.InventoryToggle = Ui<Toggle>("CargoTab", t);
-        GameObject roach = Arrive("Roach", 41);
+        GameObject roach = Session.Arrive("Roach", 41);
         // What the vehicle prefab would hold (not in the scene set-up yet): its client look and
         // its three gear slots before the cargo.
         roach.AddComponent<VehicleClientSimple>();
@@ -374,7 +333,7 @@ public class ClientSideTests
         IStorable storage = roach.GetComponent<IStorable>();
         PaintItem paint = new PaintItem(0, "Items/Red Paint", "RedPaint", null).Color(Color.red);
         ItemsWorld.Items.RegisterItem(paint);
-        Put(storage, 0, EItemCode.RoachEngine, 1);
+        ItemsWorld.Put(storage, 0, EItemCode.RoachEngine, 1);
         storage.Items[5] = new ItemInstance(paint, 1);
         TestWorld.Frames(1);
 
@@ -395,7 +354,7 @@ public class ClientSideTests
         window.ApplyPaint();
         Assert.Equal(Color.red, body.GetColor("_PaintColor0"));
         window.Close();
-        Put(storage, 0, EItemCode.RoachGearbox, 1);
+        ItemsWorld.Put(storage, 0, EItemCode.RoachGearbox, 1);
         Assert.Equal(EItemCode.RoachEngine, Code(engineShown));
     }
 
@@ -404,8 +363,9 @@ public class ClientSideTests
     public void LookedAtThingShowsItsPromptAndUseFollowsTheButtonTimeoutAndRefusal()
     {
         TestWorld.Start();
-        WorldItemInteractClient user = Owner().GetComponent<WorldItemInteractClient>();
-        var item = Arrive("WorldItem", 42).GetComponent<BaseUsableDeviceClient>();
+        UITests.Display();
+        WorldItemInteractClient user = UITests.Player().GetComponent<WorldItemInteractClient>();
+        var item = Session.Arrive("WorldItem", 42).GetComponent<BaseUsableDeviceClient>();
         var data = new InteractionDisplayData { InteractionVerb = EInteractionVerb.ItemIconDefer, ItemIcon = EItemCode.Stone, ItemStackSize = 3 };
         var stream = new uLink.BitStream(false);
         data.WriteInteractionData(stream, false);
@@ -458,7 +418,7 @@ public class ClientSideTests
     [Fact]
     public void ServerBreaksTouchesBeyondReachOnDeathAndOfDestroyedThings()
     {
-        ItemsWorld.Host(23710);
+        Session.Host(23710);
         GameObject player = ItemsWorld.Remote(5);
         var user = player.GetComponent<WorldItemInteractServer>();
         var locker = ItemsWorld.Spawn<BaseUsableDevice>("StorageLocker", player.transform.position + Vector3.right);
@@ -494,8 +454,8 @@ public class ClientSideTests
     public void SeatedRiderGetsTheVehiclesSpeedOnItsAnimatorUntilItLeaves()
     {
         TestWorld.Start();
-        GameObject roach = Arrive("Roach", 41);
-        var rider = Arrive("Player", 43).GetComponent<CharacterMotorSimple>();
+        GameObject roach = Session.Arrive("Roach", 41);
+        var rider = Session.Arrive("Player", 43).GetComponent<CharacterMotorSimple>();
         var seat = roach.GetComponent<VehicleController4Wheel>();
         Assert.True(seat.EnterVehicle(rider));
         Animator animator = rider.GetComponent<CharacterAnimationInputs>().Animator;

@@ -11,35 +11,18 @@ using Xunit;
 /// </summary>
 internal static class CombatWorld
 {
-    public static void Host(int port)
-    {
-        TestWorld.Start();
-        TestWorld.Run("host " + port);
-        TestWorld.Frames(2);
-    }
-
     /// <summary>
     /// A client joined from behind the licence check: the server accepts it as the master
     /// server's answer would, the client reports its structures built, and its player spawns.
     /// </summary>
     public static GameObject Join(int player)
     {
-        var client = new uLink.NetworkPlayer(player);
-        typeof(GameManager).GetMethod("AcceptPlayer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-            .Invoke(Singleton<GameManager>.Instance, new object[] { client, new Steamworks.CSteamID(76561198000000000UL + (ulong)player), "Tester" });
-        Singleton<ConstructionManager>.Instance.StructureBuildCompleted(new uLink.NetworkMessageInfo(client, 0, 0, 0, null));
-        TestWorld.Frames(3);
-        return GameManager.GetPlayerEntity(client);
+        return Session.Join(player, 76561198000000000UL + (ulong)player, "Tester" + player);
     }
 
     public static EquippedHandlerServer Player(Vector3 position, int owner = 7)
     {
-        return Spawn<EquippedHandlerServer>("Player", position, new uLink.NetworkPlayer(owner));
-    }
-
-    public static T Spawn<T>(string prefab, Vector3 position, uLink.NetworkPlayer owner = default(uLink.NetworkPlayer)) where T : Component
-    {
-        return Singleton<NetworkManager>.Instance.NetInstantiate(owner, prefab, position, Quaternion.identity, 0).GetComponent<T>();
+        return ItemsWorld.Spawn<EquippedHandlerServer>("Player", position, new uLink.NetworkPlayer(owner));
     }
 
     /// <summary>
@@ -47,7 +30,7 @@ internal static class CombatWorld
     /// </summary>
     public static ItemInstance Hold(EquippedHandlerServer player, EItemCode code, int count, params ItemInstance[] more)
     {
-        var held = new ItemInstance(Item(code), count);
+        var held = new ItemInstance(ItemsWorld.Item(code), count);
         player.GetStorage().GiveItemServer(held);
         foreach (ItemInstance item in more)
         {
@@ -81,11 +64,6 @@ internal static class CombatWorld
             var input = new InputControls { Primary = primary, Secondary = secondary };
             owner.UpdateEquiptment(NetworkEntityManagerBase.TickSize, ref input);
         }
-    }
-
-    public static IItem Item(EItemCode code)
-    {
-        return Singleton<GlobalItemManager>.Instance.GetItem((int)code);
     }
 
     public static void Think(EquippedHandlerServer player, int ticks, bool primary = false, bool secondary = false)
@@ -145,9 +123,9 @@ public class CombatTests
     [Fact]
     public void GunPreloadsProjectilesReloadsFromStorageAndFires()
     {
-        CombatWorld.Host(23210);
+        Session.Host(23210);
         EquippedHandlerServer player = CombatWorld.Player(Vector3.zero);
-        ItemInstance gun = CombatWorld.Hold(player, EItemCode.BoltAction, 1, new ItemInstance(CombatWorld.Item(EItemCode.Bullet), 7));
+        ItemInstance gun = CombatWorld.Hold(player, EItemCode.BoltAction, 1, new ItemInstance(ItemsWorld.Item(EItemCode.Bullet), 7));
 
         // Ready after 0.7 s; the empty clip then reloads, the rounds moving in after 80 % of 3 s.
         CombatWorld.Think(player, 60);
@@ -171,7 +149,7 @@ public class CombatTests
     [Fact]
     public void HitboxHistoryRecordsEachTicksPoseForClaimsToRewindTo()
     {
-        CombatWorld.Host(23211);
+        Session.Host(23211);
         GameObject target = CombatWorld.Player(new Vector3(0, 0, 10)).gameObject;
         var entity = target.GetComponent<NetworkEntityManagerPlayerServer>();
         var history = target.GetComponent<HitboxHistoryManager>();
@@ -198,7 +176,7 @@ public class CombatTests
     [Fact]
     public void ProjectileHitClaimsAreCheckedAgainstWhereTheTargetWas()
     {
-        CombatWorld.Host(23212);
+        Session.Host(23212);
         GameObject shooter = CombatWorld.Player(Vector3.zero).gameObject;
         GameObject target = CombatWorld.Player(new Vector3(0, 0, 10), 8).gameObject;
         var entity = target.GetComponent<NetworkEntityManagerPlayerServer>();
@@ -220,7 +198,7 @@ public class CombatTests
 
     private static void Fire(GameObject shooter, GameObject target, Vector3 at, int targetTime)
     {
-        var bullet = CombatWorld.Spawn<NetworkEntityManagerProjectileServer>("BulletProjectile", Vector3.zero);
+        var bullet = ItemsWorld.Spawn<NetworkEntityManagerProjectileServer>("BulletProjectile", Vector3.zero);
         bullet.GetImpactBehavior().EntityEffects = new List<IEntityEffect> { CombatWorld.Damage(30f) };
         bullet.Launch(at - Vector3.forward * 2f, Quaternion.identity, Vector3.forward * 40f, shooter);
         bullet.ClaimHit(target.GetComponent<uLink.NetworkView>().viewID, EHitboxItem.Head, 3, targetTime, at);
@@ -229,9 +207,9 @@ public class CombatTests
     [Fact]
     public void BulletsLoseStrengthThroughEachEntityAndStopAtTheWorld()
     {
-        CombatWorld.Host(23213);
+        Session.Host(23213);
         GameObject shooter = CombatWorld.Player(Vector3.zero).gameObject;
-        var bullet = CombatWorld.Spawn<BulletProjectileImpactBehavior>("BulletProjectile", Vector3.zero);
+        var bullet = ItemsWorld.Spawn<BulletProjectileImpactBehavior>("BulletProjectile", Vector3.zero);
         bullet.EntityEffects = new List<IEntityEffect> { CombatWorld.Damage(10f) };
         EntityStats[] targets = { CombatWorld.Tracked(Vector3.forward), CombatWorld.Tracked(Vector3.forward * 2), CombatWorld.Tracked(Vector3.forward * 3) };
         Vector3 velocity = Vector3.forward * 100f;
@@ -243,7 +221,7 @@ public class CombatTests
         Assert.Equal(new[] { 2990f, 2993f, 2995.1f }, targets.Select(x => (float)System.Math.Round(CombatWorld.Health(x), 1)));
         Assert.True(bullet.IsDone());
 
-        var second = CombatWorld.Spawn<BulletProjectileImpactBehavior>("BulletProjectile", Vector3.zero);
+        var second = ItemsWorld.Spawn<BulletProjectileImpactBehavior>("BulletProjectile", Vector3.zero);
         second.EntityEffects = bullet.EntityEffects;
         var rock = new GameObject("Rock");
         Assert.Equal(Vector3.zero, second.ImpactServer(new HitInfo { Transform = rock.transform }, velocity, shooter));
@@ -253,9 +231,9 @@ public class CombatTests
     [Fact]
     public void BowArrowsAreLeftAsArrowsWhereTheyLand()
     {
-        CombatWorld.Host(23214);
+        Session.Host(23214);
         EquippedHandlerServer player = CombatWorld.Player(Vector3.zero);
-        ItemInstance bow = CombatWorld.Hold(player, EItemCode.Bow, 1, new ItemInstance(CombatWorld.Item(EItemCode.Arrow), 5));
+        ItemInstance bow = CombatWorld.Hold(player, EItemCode.Bow, 1, new ItemInstance(ItemsWorld.Item(EItemCode.Arrow), 5));
         CombatWorld.Think(player, 80);
         Assert.Equal(5, bow.AuxData);
         // Drawn, then let go.
@@ -276,7 +254,7 @@ public class CombatTests
     [Fact]
     public void ThrowingChargesReleasesOneItemAndCancelsOnPrimary()
     {
-        CombatWorld.Host(23215);
+        Session.Host(23215);
         EquippedHandlerServer player = CombatWorld.Player(Vector3.zero);
         ItemInstance dynamite = CombatWorld.Hold(player, EItemCode.Dynamite, 3);
 
@@ -296,10 +274,10 @@ public class CombatTests
     [Fact]
     public void DynamiteGoesOffAfterItsFuseDamagingByDistance()
     {
-        CombatWorld.Host(23216);
+        Session.Host(23216);
         EntityStats near = CombatWorld.Tracked(new Vector3(3, 0, 0));
         EntityStats far = CombatWorld.Tracked(new Vector3(20, 0, 0));
-        var dynamite = CombatWorld.Spawn<ExplosiveDynamicObjectServer>("Dynamite", Vector3.zero);
+        var dynamite = ItemsWorld.Spawn<ExplosiveDynamicObjectServer>("Dynamite", Vector3.zero);
         Assert.True(dynamite.IsArmed);
         TestWorld.Frames(1490);
         Assert.Equal(3000f, CombatWorld.Health(near));
@@ -312,9 +290,9 @@ public class CombatTests
     [Fact]
     public void HoldingUseForFiveSecondsArmsAndThenDiffusesAC4Charge()
     {
-        CombatWorld.Host(23217);
+        Session.Host(23217);
         GameObject player = CombatWorld.Join(5);
-        var c4 = CombatWorld.Spawn<ExplosiveDynamicArmableServer>("C4Explosive", player.transform.position + Vector3.forward);
+        var c4 = ItemsWorld.Spawn<ExplosiveDynamicArmableServer>("C4Explosive", player.transform.position + Vector3.forward);
         var usable = c4.GetComponent<BaseUsableDevice>();
         var info = new uLink.NetworkMessageInfo(new uLink.NetworkPlayer(5), 0, 0, 0, usable.networkView);
         usable.StartTouch(player.GetComponent<WorldItemInteractServer>());
@@ -339,10 +317,10 @@ public class CombatTests
     [Fact]
     public void MeleeSwingsOnceAndGrantsRewoundHitClaims()
     {
-        CombatWorld.Host(23218);
+        Session.Host(23218);
         EquippedHandlerServer attacker = CombatWorld.Player(Vector3.zero);
         CombatWorld.Hold(attacker, EItemCode.StonePickaxe, 1);
-        var pickaxe = (MeleeWeaponItem)CombatWorld.Item(EItemCode.StonePickaxe);
+        var pickaxe = (MeleeWeaponItem)ItemsWorld.Item(EItemCode.StonePickaxe);
         pickaxe.AddEffect(CombatWorld.Damage(20f));
         var swing = (MeleeWeaponEquippedState)attacker.EquippedState;
 
@@ -371,11 +349,11 @@ public class CombatTests
     [Fact]
     public void ProxiesReplayShotsAndReloadsFromEquipEvents()
     {
-        CombatWorld.Host(23219);
+        Session.Host(23219);
         GameObject proxy = Object.Instantiate(Singleton<NetworkObjectPool>.Instance.GetPrefabConfig("Player").Proxy.Prefab.gameObject);
         proxy.SetActive(true);
         var handler = proxy.GetComponent<EquippedHandlerProxy>();
-        handler.EquipItem(0, new ItemInstance(CombatWorld.Item(EItemCode.BoltAction), 1), 3);
+        handler.EquipItem(0, new ItemInstance(ItemsWorld.Item(EItemCode.BoltAction), 1), 3);
         Animator animator = proxy.GetComponentInChildren<Animator>();
 
         new NetworkEventTriggerFire { SessionId = 3 }.Execute(proxy, EEventExecutionSource.StandardTickProxy, ENetworkEventExecutionTiming.OnTick);
@@ -389,9 +367,9 @@ public class CombatTests
     [Fact]
     public void OwnerFiresThePreloadedProjectileAndReloadsWhenEmpty()
     {
-        CombatWorld.Host(23220);
-        var gun = new ItemInstance(CombatWorld.Item(EItemCode.BoltAction), 1) { AuxData = 1 };
-        EquippedHandlerOwner owner = CombatWorld.Owner(gun, new ItemInstance(CombatWorld.Item(EItemCode.Bullet), 3));
+        Session.Host(23220);
+        var gun = new ItemInstance(ItemsWorld.Item(EItemCode.BoltAction), 1) { AuxData = 1 };
+        EquippedHandlerOwner owner = CombatWorld.Owner(gun, new ItemInstance(ItemsWorld.Item(EItemCode.Bullet), 3));
         GameObject bullet = Object.Instantiate(Singleton<NetworkObjectPool>.Instance.GetPrefabConfig("BulletProjectile").Owner.Prefab.gameObject);
         bullet.SetActive(true);
         ((GunItem)gun.Item).SetPreloadedProjectileOwner(owner, bullet.GetComponent<NetworkEntityManagerProjectileClient>());
@@ -410,7 +388,7 @@ public class CombatTests
     public void OwnerChargeFillsTheIndicatorUntilTheThrow()
     {
         TestWorld.Start();
-        EquippedHandlerOwner owner = CombatWorld.Owner(new ItemInstance(CombatWorld.Item(EItemCode.Dynamite), 2));
+        EquippedHandlerOwner owner = CombatWorld.Owner(new ItemInstance(ItemsWorld.Item(EItemCode.Dynamite), 2));
         Image fill = Singleton<ThrowChargeIndicator>.Instance.GetComponent<Image>();
         CombatWorld.Update(owner, 51, secondary: true);
         TestWorld.Frames(60);

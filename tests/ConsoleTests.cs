@@ -205,26 +205,6 @@ public class ConsoleTests
     }
 
     [Fact]
-    public void FreezeTimeHoldsTheTimeOfDayOnTheServerOnly()
-    {
-        TestWorld.Start();
-        TestWorld.Run("freezetime");
-        Assert.True(TestWorld.Logged("SetTime must be executed on the server!"));
-        TestWorld.Run("setbiome desert");
-        Assert.Equal(EBiomePreset.HotDesert, BiomeManager.Instance.OverridePreset);
-        TestWorld.Run("setbiome");
-        Assert.Equal(EBiomePreset.None, BiomeManager.Instance.OverridePreset);
-
-        TestWorld.Run("host 23009");
-        TestWorld.Frames(2);
-        TestWorld.Run("settime 0.25");
-        TestWorld.Run("freezetime");
-        System.Threading.Thread.Sleep(500);
-        TestWorld.Frames(2);
-        Assert.Equal(0.25f, Singleton<TimeManager>.Instance.GetCurrentGameTime().DayPercentage, 3);
-    }
-
-    [Fact]
     public void ItemWordsNeedAJoinedClientAndGiveOnlyToAdmins()
     {
         TestWorld.Start();
@@ -238,11 +218,7 @@ public class ConsoleTests
         GlobalItemManager items = Singleton<GlobalItemManager>.Instance;
         foreach (int player in new[] { 3, 4 })
         {
-            var stream = new uLink.BitStream(false);
-            stream.WriteBoolean(false);
-            stream.Write(1);
-            stream.Write(2);
-            Session.Call(items, "GiveItemRPC", player, new uLink.BitStream(stream._data, false));
+            Session.Call(items, "GiveItemRPC", player, ItemsWorld.Stream(false, 1, 2));
         }
         Assert.Contains(admin.GetComponent<Inventory>().Items, x => x != null && x.Item.ItemId == 1);
         Assert.DoesNotContain(guest.GetComponent<Inventory>().Items, x => x != null && x.Item.ItemId == 1);
@@ -265,8 +241,10 @@ public class ConsoleTests
         GameObject bob = Session.Join(4, 76561190000000050, "Bob");
         bob.transform.position = new Vector3(40, 0, 40);
         TestWorld.Run("teleport ann bob");
+        TestWorld.Run("teleport ann nobody");
         TestWorld.Frames(50);
         Assert.True(TestWorld.Logged("Teleported ann to bob"));
+        Assert.True(TestWorld.Logged("No player named nobody"));
         Assert.Equal(40f, ann.transform.position.x, 1);
         Assert.Equal(40f, ann.transform.position.z, 1);
 
@@ -323,8 +301,6 @@ public class ConsoleTests
         new GameObject("Empty").AddComponent<MeshFilter>();
         TestWorld.Run("find");
         Assert.True(TestWorld.Logged("Found missing mesh"));
-        TestWorld.Run("dumpleaks");
-        Assert.True(TestWorld.Logged("BitStream Counts"));
         TestWorld.Run("unloadassets");
         Assert.True(TestWorld.Logged("current Mono memory allocated"));
         TestWorld.Run("playerid");
@@ -333,8 +309,6 @@ public class ConsoleTests
         Assert.True(InstantDebug.IsDebug);
         TestWorld.Run("debug 2");
         Assert.True(TestWorld.Logged("Invalid use of debug"));
-        TestWorld.Run("dumpview 999");
-        Assert.True(TestWorld.Logged("Format: dumpview <viewsubid>"));
         TestWorld.Run("serverstatus");
         Assert.True(TestWorld.Logged("Not connected to a server"));
 
@@ -403,11 +377,7 @@ public class ConsoleTests
             int player = admin ? 3 : 4;
             GameObject entity = Session.Join(player, 76561190000000054 + (ulong)player, "p" + player, admin);
             Inventory inventory = entity.GetComponent<Inventory>();
-            var stream = new uLink.BitStream(false);
-            stream.WriteBoolean(false);
-            stream.Write(1);
-            stream.Write(2);
-            Session.Call(Singleton<GlobalItemManager>.Instance, "GiveItemRPC", player, new uLink.BitStream(stream._data, false));
+            Session.Call(Singleton<GlobalItemManager>.Instance, "GiveItemRPC", player, ItemsWorld.Stream(false, 1, 2));
             entity.transform.position = new Vector3(7, 0, 7);
             Session.Call(entity.GetComponent<PlayerServerRPCRouter>(), "SaveSpawnItems", player);
             Session.Call(entity.GetComponent<PlayerServerRPCRouter>(), "SaveSpawnpoint", player);

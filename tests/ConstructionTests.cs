@@ -11,7 +11,7 @@ public class ConstructionTests
 
     private static GameObject HostWithBuilder(int port)
     {
-        ItemsWorld.Host(port);
+        Session.Host(port);
         return ItemsWorld.Remote(5);
     }
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Assets.Scripts.Core;
 using Steamworks;
 using UnityEngine;
@@ -17,19 +16,12 @@ internal static class ItemsWorld
 
     public static GlobalItemManager Items => Singleton<GlobalItemManager>.Instance;
 
-    public static void Host(int port)
-    {
-        TestWorld.Start();
-        TestWorld.Run("host " + port);
-        TestWorld.Frames(2);
-    }
-
     /// <summary>
     /// The host's own player (owned by the server), for the console words a client types.
     /// </summary>
     public static GameObject Join(int port, bool admin = true)
     {
-        Host(port);
+        Session.Host(port);
         if (admin)
         {
             Singleton<GameManager>.Instance.SetAdmin(SteamId);
@@ -48,13 +40,9 @@ internal static class ItemsWorld
 
     private static GameObject Accept(uLink.NetworkPlayer player, CSteamID steamId, string name)
     {
-        typeof(GameManager).GetMethod("AcceptPlayer", BindingFlags.NonPublic | BindingFlags.Instance)
-            .Invoke(Singleton<GameManager>.Instance, new object[] { player, steamId, name });
-        TestWorld.Frames(2);
-        Singleton<ConstructionManager>.Instance.StructureBuildCompleted(Info(Singleton<ConstructionManager>.Instance.networkView, player));
-        TestWorld.Frames(5);
+        GameObject entity = Session.Join(player.id, steamId.m_SteamID, name);
         TestWorld.Log.Clear();
-        return GameManager.GetPlayerEntity(player);
+        return entity;
     }
 
     public static uLink.NetworkMessageInfo Info(uLink.NetworkView view, uLink.NetworkPlayer? sender = null)
@@ -115,9 +103,15 @@ internal static class ItemsWorld
         return Object.FindObjectsOfType<Inventory>().Single(x => x.name.StartsWith(prefix));
     }
 
-    public static T Spawn<T>(string prefab, Vector3 position) where T : Component
+    public static T Spawn<T>(string prefab, Vector3 position, uLink.NetworkPlayer owner = default(uLink.NetworkPlayer)) where T : Component
     {
-        return Singleton<NetworkManager>.Instance.NetInstantiate(prefab, position, Quaternion.identity, 0).GetComponent<T>();
+        return Singleton<NetworkManager>.Instance.NetInstantiate(owner, prefab, position, Quaternion.identity, 0).GetComponent<T>();
+    }
+
+    public static void Put(IStorable storage, int slot, EItemCode code, int count)
+    {
+        storage.Items[slot] = new ItemInstance(Item(code), count);
+        storage.Invalidate();
     }
 }
 
@@ -169,15 +163,6 @@ public class ItemsTests
     }
 
     [Fact]
-    public void GiveFromANonAdminIsIgnored()
-    {
-        GameObject player = ItemsWorld.Join(23101, admin: false);
-        TestWorld.Run("g 21 10");
-        TestWorld.Frames(5);
-        Assert.Equal(0, player.GetComponent<PlayerInventory>().Count(EItemCode.Wood));
-    }
-
-    [Fact]
     public void WhatDoesNotFitIsSpawnedAsAWorldItemThatTheUserPicksUp()
     {
         GameObject player = ItemsWorld.Join(23102);
@@ -202,7 +187,7 @@ public class ItemsTests
     [Fact]
     public void ItemTransitionsConsumeTheItemAndGiveTheResultOnceTheirTimeIsUp()
     {
-        ItemsWorld.Host(23103);
+        Session.Host(23103);
         GameObject player = ItemsWorld.Remote(5);
         PlayerInventory storage = player.GetComponent<PlayerInventory>();
         CoolantItem ice = new CoolantItem(0, "Items/Ice", "Ice").StackSize(10);
@@ -244,7 +229,7 @@ public class ItemsTests
     [Fact]
     public void RequestsOfOthersAreRefusedUntilTheyTouchTheStorageAndWhileDeadOrOutOfRange()
     {
-        ItemsWorld.Host(23105);
+        Session.Host(23105);
         GameObject other = ItemsWorld.Remote(5);
         PlayerInventory storage = other.GetComponent<PlayerInventory>();
         uLink.NetworkMessageInfo info = ItemsWorld.Info(other.GetComponent<uLink.NetworkView>(), new uLink.NetworkPlayer(5));
@@ -272,7 +257,7 @@ public class ItemsTests
     [Fact]
     public void SyncIsBatchedWhileSuspendedAndSavesRoundTrip()
     {
-        ItemsWorld.Host(23106);
+        Session.Host(23106);
         GameObject player = ItemsWorld.Remote(5);
         PlayerInventory storage = player.GetComponent<PlayerInventory>();
         int invalidated = 0;
@@ -292,7 +277,7 @@ public class ItemsTests
     [Fact]
     public void DeathDropsTakeTheBackpackSlotsAndWhatAlwaysDrops()
     {
-        ItemsWorld.Host(23107);
+        Session.Host(23107);
         GameObject player = ItemsWorld.Remote(5);
         PlayerInventory storage = player.GetComponent<PlayerInventory>();
         storage.Items[0] = new ItemInstance(ItemsWorld.Item(EItemCode.Spear), 1);
@@ -375,7 +360,7 @@ public class ItemsTests
     [Fact]
     public void AWorldBenchCraftsFromItsOwnStorageForTouchingPlayersOnly()
     {
-        ItemsWorld.Host(23115);
+        Session.Host(23115);
         GameObject player = ItemsWorld.Remote(5);
         Workbench bench = ItemsWorld.Spawn<Workbench>("Workbench", player.transform.position);
         IStorable storage = bench.GetComponent<IStorable>();
@@ -395,7 +380,7 @@ public class ItemsTests
     [Fact]
     public void DevicesAreUsedOnlyByTouchingPlayersAndExclusiveOnesByOneAtATime()
     {
-        ItemsWorld.Host(23111);
+        Session.Host(23111);
         GameObject first = ItemsWorld.Remote(5);
         GameObject second = ItemsWorld.Remote(6);
         BaseUsableDevice usable = ItemsWorld.Spawn<BaseUsableDevice>("StorageLocker", new Vector3(60f, 0f, 60f));
@@ -431,7 +416,7 @@ public class ItemsTests
     [Fact]
     public void HotbarAndMouseWheelPickTheHeldItemAndDropItemDropsIt()
     {
-        ItemsWorld.Host(23112);
+        Session.Host(23112);
         GameObject player = ItemsWorld.Remote(5);
         PlayerInventory storage = player.GetComponent<PlayerInventory>();
         EquippedHandlerServer handler = ItemsWorld.Equip(player, ItemsWorld.Item(EItemCode.Spear), 1);
@@ -464,7 +449,7 @@ public class ItemsTests
     [Fact]
     public void EatingTakesOneFromTheStackAfterItsCountdownAndAppliesItsEffects()
     {
-        ItemsWorld.Host(23113);
+        Session.Host(23113);
         GameObject player = ItemsWorld.Remote(5);
         ConsumableItem berry = new ConsumableItem(0, "Items/Berry", "Berry").StackSize(10);
         berry.AddEffect(new EntityEffectFluid(EEntityFluidEffectType.Infamy, EEntityEffectFluidModifierType.AddValuePure, 2f));
@@ -487,7 +472,7 @@ public class ItemsTests
     [Fact]
     public void AWornBackpackOpensMoreStorageUntilTakenOff()
     {
-        ItemsWorld.Host(23114);
+        Session.Host(23114);
         GameObject player = ItemsWorld.Remote(5);
         PlayerInventory storage = player.GetComponent<PlayerInventory>();
         var info = ItemsWorld.Info(player.GetComponent<uLink.NetworkView>(), new uLink.NetworkPlayer(5));

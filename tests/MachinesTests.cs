@@ -9,7 +9,7 @@ public class MachinesTests
 
     private static T Machine<T>(int port, string prefab, out GameObject user) where T : Component
     {
-        ItemsWorld.Host(port);
+        Session.Host(port);
         user = ItemsWorld.Remote(5);
         T machine = ItemsWorld.Spawn<T>(prefab, user.transform.position + Vector3.right);
         machine.GetComponent<BaseUsableDevice>().StartTouch(user.GetComponent<WorldItemInteractServer>());

@@ -175,5 +175,6 @@ public class PlatformTests
         string dump = TestWorld.Log.Single(x => x.StartsWith("Ref tracked behaviors"));
         Assert.Contains("Tag 9 : 1", dump);
         Assert.Contains("Generic Pools", dump);
+        Assert.True(TestWorld.Logged("BitStream Counts"));
     }
 }

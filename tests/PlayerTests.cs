@@ -24,31 +24,10 @@ public class PlayerTests
         };
     }
 
-    private static uLink.NetworkMessageInfo From(uLink.NetworkPlayer sender)
-    {
-        return new uLink.NetworkMessageInfo(sender, 0, 0, 0, null);
-    }
-
     private static void Host(int port)
     {
-        TestWorld.Start();
         Errors.Clear();
-        TestWorld.Run("host " + port);
-        TestWorld.Frames(2);
-    }
-
-    /// <summary>
-    /// What the join does once the licence check passes: GameManager accepts the player, the
-    /// client reports its structures built, and GameManager spawns its entity.
-    /// </summary>
-    private static GameObject Join(int player)
-    {
-        var client = new uLink.NetworkPlayer(player);
-        typeof(GameManager).GetMethod("AcceptPlayer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-            .Invoke(Singleton<GameManager>.Instance, new object[] { client, new Steamworks.CSteamID(SteamId(player)), "Tester" + player });
-        Singleton<ConstructionManager>.Instance.StructureBuildCompleted(From(client));
-        TestWorld.Frames(3);
-        return GameManager.GetPlayerEntity(client);
+        Session.Host(port);
     }
 
     private static ulong SteamId(int player)
@@ -70,17 +49,12 @@ public class PlayerTests
         var stream = new uLink.BitStream(false);
         stream.WriteInt32(player.GetComponent<NetworkEntityManagerBase>().EntityTime + ticksAhead);
         NetworkEntityManagerPlayerServer.WriteInput(stream, input);
-        player.GetComponent<PlayerServerRPCRouter>().C(new uLink.BitStream(stream._data, false), From(Owner(player)));
-    }
-
-    private static IEntityFluidEffect Stat(GameObject player, EEntityFluidEffectType type)
-    {
-        return player.GetComponent<EntityStats>().GetFluidEffect(type);
+        player.GetComponent<PlayerServerRPCRouter>().C(new uLink.BitStream(stream._data, false), ItemsWorld.Info(null, Owner(player)));
     }
 
     private static void Kill(GameObject player, GameObject killer = null)
     {
-        Stat(player, EEntityFluidEffectType.Damage).AddValue(-1000f, new EntityEffectSourceData { EntitySource = killer });
+        WorldTests.Stat(player, EEntityFluidEffectType.Damage).AddValue(-1000f, new EntityEffectSourceData { EntitySource = killer });
     }
 
     private static ItemInstance Hatchet()
@@ -92,14 +66,14 @@ public class PlayerTests
     public void JoinedPlayerWakesOnTheServer()
     {
         Host(23400);
-        GameObject player = Join(5);
+        GameObject player = CombatWorld.Join(5);
         TestWorld.Frames(50);
 
         Assert.NotNull(player);
         Assert.Equal(new uLink.NetworkPlayer(5), Owner(player));
         Assert.Equal(new Vector3(10f, 2f, 10f), player.transform.position);
         Assert.Equal("Tester5", player.GetComponent<PlayerStatManager>().AttachedIdentity.Name);
-        Assert.Equal(100f, Stat(player, EEntityFluidEffectType.Health).GetValue());
+        Assert.Equal(100f, WorldTests.Stat(player, EEntityFluidEffectType.Health).GetValue());
         Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors.Distinct().Take(5)));
     }
 
@@ -107,7 +81,7 @@ public class PlayerTests
     public void OwnerInputWalksAndSprintsThePlayer()
     {
         Host(23401);
-        GameObject player = Join(5);
+        GameObject player = CombatWorld.Join(5);
         var input = new InputControls { Forward = true, Sprint = true, DirectionVector = Vector3.forward };
         Send(player, 1, input);
         Vector3 start = player.transform.position;
@@ -123,7 +97,7 @@ public class PlayerTests
     public void CrouchToggleHoldsUntilJumpStandsUp()
     {
         Host(23402);
-        GameObject player = Join(5);
+        GameObject player = CombatWorld.Join(5);
         var motor = player.GetComponent<CharacterMotorSimple>();
         var look = new InputControls { DirectionVector = Vector3.forward };
         Send(player, 1, new InputControls { Crouch = true, DirectionVector = Vector3.forward });
@@ -143,13 +117,13 @@ public class PlayerTests
     public void HardLandingHurtsBreaksTheLegAndSlowsThePace(int port, float crouchVelocity, bool hurt)
     {
         Host(port);
-        GameObject player = Join(5);
+        GameObject player = CombatWorld.Join(5);
         var motor = player.GetComponent<CharacterMotorSimple>();
         motor.State.CrouchVelocity = crouchVelocity;
         motor.IntegrateSprings(NetworkEntityManagerBase.TickSize);
         TestWorld.Frames(50);
 
-        Assert.Equal(hurt, Stat(player, EEntityFluidEffectType.Health).GetValue() < 100f);
+        Assert.Equal(hurt, WorldTests.Stat(player, EEntityFluidEffectType.Health).GetValue() < 100f);
         Assert.Equal(hurt, player.GetComponent<EntityStats>().GetBinaryEffect(EEntityBinaryEffectType.BrokenLeg) != null);
         Assert.Equal(hurt ? 5f : 10f, motor.RunSpeed);
     }
@@ -158,14 +132,14 @@ public class PlayerTests
     public void DeadPlayerDropsTheBackpackAndRespawnsAtASpawnPoint()
     {
         Host(23405);
-        GameObject player = Join(5);
+        GameObject player = CombatWorld.Join(5);
         Singleton<GameManager>.Instance.ServerConfig.PlayerLootMode = EServerPlayerLootMode.BackpackOnly;
         var inventory = player.GetComponent<PlayerInventory>();
         inventory.GiveItemServer(Hatchet(), 0, 0);
         inventory.GiveItemServer(Hatchet(), 16, 16);
         player.transform.position = new Vector3(40f, -30f, 40f);
 
-        Singleton<GameManager>.Instance.KillPlayerServer(From(Owner(player)));
+        Singleton<GameManager>.Instance.KillPlayerServer(ItemsWorld.Info(null, Owner(player)));
         TestWorld.Frames(30);
         var stats = player.GetComponent<PlayerStatManager>();
         Assert.True(stats.Dead);
@@ -177,50 +151,30 @@ public class PlayerTests
         TestWorld.Frames(300);
         Assert.False(stats.Dead);
         Assert.Equal(new Vector3(10f, 2f, 10f), player.transform.position);
-        Assert.Equal(100f, Stat(player, EEntityFluidEffectType.Health).GetValue());
+        Assert.Equal(100f, WorldTests.Stat(player, EEntityFluidEffectType.Health).GetValue());
     }
 
     [Fact]
     public void KillerTakesInfamyFromAnInfamousVictim()
     {
         Host(23406);
-        GameObject victim = Join(5);
-        GameObject killer = Join(6);
+        GameObject victim = CombatWorld.Join(5);
+        GameObject killer = CombatWorld.Join(6);
         Singleton<GameManager>.Instance.ServerConfig.PlayerLootMode = EServerPlayerLootMode.BackpackOnlyWithInfamy;
-        Stat(victim, EEntityFluidEffectType.Infamy).SetValue(3f);
+        WorldTests.Stat(victim, EEntityFluidEffectType.Infamy).SetValue(3f);
 
         Kill(victim, killer);
         TestWorld.Frames(30);
 
-        Assert.Equal(2.2f, Stat(victim, EEntityFluidEffectType.Infamy).GetValue(), 3);
-        Assert.Equal(1f, Stat(killer, EEntityFluidEffectType.Infamy).GetValue(), 3);
-    }
-
-    [Theory]
-    [InlineData(23407, true)]
-    [InlineData(23408, false)]
-    public void OnlyAnAdminSavesItsSpawnPoint(int port, bool admin)
-    {
-        Host(port);
-        GameObject player = Join(5);
-        if (admin)
-        {
-            Singleton<GameManager>.Instance.SetAdmin(new Steamworks.CSteamID(SteamId(5)));
-        }
-        player.transform.position = new Vector3(50f, 20f, 50f);
-        player.GetComponent<PlayerServerRPCRouter>().SaveSpawnpoint(From(Owner(player)));
-
-        Kill(player);
-        TestWorld.Frames(330);
-
-        Assert.Equal(admin ? new Vector3(50f, 20f, 50f) : new Vector3(10f, 2f, 10f), player.transform.position);
+        Assert.Equal(2.2f, WorldTests.Stat(victim, EEntityFluidEffectType.Infamy).GetValue(), 3);
+        Assert.Equal(1f, WorldTests.Stat(killer, EEntityFluidEffectType.Infamy).GetValue(), 3);
     }
 
     [Fact]
     public void FallingOutOfTheWorldKills()
     {
         Host(23409);
-        GameObject player = Join(5);
+        GameObject player = CombatWorld.Join(5);
         player.transform.position = new Vector3(0f, -2100f, 0f);
         TestWorld.Frames(60);
 
@@ -231,9 +185,9 @@ public class PlayerTests
     public void FacepalmForcesThirdPersonAndEndsItself()
     {
         Host(23410);
-        GameObject player = Join(5);
+        GameObject player = CombatWorld.Join(5);
         var motor = player.GetComponent<CharacterMotorSimple>();
-        player.GetComponent<PlayerServerRPCRouter>().RPCStartEmote(EEmoteType.Facepalm, From(Owner(player)));
+        player.GetComponent<PlayerServerRPCRouter>().RPCStartEmote(EEmoteType.Facepalm, ItemsWorld.Info(null, Owner(player)));
         TestWorld.Frames(10);
         motor.ChangePerspective(EPerspective.FirstPerson);
         Assert.Equal(EPerspective.ThirdPerson, motor.State.Perspective);
@@ -246,17 +200,17 @@ public class PlayerTests
     public void SurrenderIgnoresAnEarlyEndAndFreesMovementAfterItsExit()
     {
         Host(23411);
-        GameObject player = Join(5);
+        GameObject player = CombatWorld.Join(5);
         var motor = player.GetComponent<CharacterMotorSimple>();
         var router = player.GetComponent<PlayerServerRPCRouter>();
-        router.RPCStartEmote(EEmoteType.Surrender, From(Owner(player)));
+        router.RPCStartEmote(EEmoteType.Surrender, ItemsWorld.Info(null, Owner(player)));
         TestWorld.Frames(1);
-        router.RPCEndEmote(From(Owner(player)));
+        router.RPCEndEmote(ItemsWorld.Info(null, Owner(player)));
         TestWorld.Frames(125);
         Assert.False(motor.CanMove);
         Assert.True(motor.State.IsCrouching);
 
-        router.RPCEndEmote(From(Owner(player)));
+        router.RPCEndEmote(ItemsWorld.Info(null, Owner(player)));
         TestWorld.Frames(1);
         Assert.False(motor.State.IsCrouching);
         Assert.False(motor.CanMove);
@@ -272,13 +226,13 @@ public class PlayerTests
     public void SkinChangeNeedsAnAdminOwnerAndAValidIndex(int port, bool admin, int sender, int skin, bool applied)
     {
         Host(port);
-        GameObject player = Join(5);
-        Join(6);
+        GameObject player = CombatWorld.Join(5);
+        CombatWorld.Join(6);
         if (admin)
         {
             Singleton<GameManager>.Instance.SetAdmin(new Steamworks.CSteamID(SteamId(sender)));
         }
-        player.GetComponent<PlayerServerRPCRouter>().ChangeSkinServer(skin, From(new uLink.NetworkPlayer(sender)));
+        player.GetComponent<PlayerServerRPCRouter>().ChangeSkinServer(skin, ItemsWorld.Info(null, new uLink.NetworkPlayer(sender)));
 
         var skins = player.GetComponent<SkinChanger>();
         Assert.Equal(applied, skins.SkinMeshPieces[0].sharedMaterial == skins.SkinMaterials[1]);
@@ -290,38 +244,21 @@ public class PlayerTests
     public void OnlyTheOwnerChangesItsBeard(int port, int sender, bool shown)
     {
         Host(port);
-        GameObject player = Join(5);
-        Join(6);
+        GameObject player = CombatWorld.Join(5);
+        CombatWorld.Join(6);
         Assert.Null(player.transform.Find("Body/Beard"));
 
-        player.GetComponent<PlayerServerRPCRouter>().ChangeBeardServer((int)ECharacterMeshBodyPartItem.Beard, 1, From(new uLink.NetworkPlayer(sender)));
+        player.GetComponent<PlayerServerRPCRouter>().ChangeBeardServer((int)ECharacterMeshBodyPartItem.Beard, 1, ItemsWorld.Info(null, new uLink.NetworkPlayer(sender)));
 
         Transform beard = player.transform.Find("Body/Beard");
         Assert.Equal(shown, beard != null && beard.gameObject.activeSelf);
     }
 
     [Fact]
-    public void TeleportWordMovesOnePlayerToAnother()
-    {
-        Host(23418);
-        GameObject from = Join(5);
-        GameObject to = Join(6);
-        to.transform.position = new Vector3(30f, 5f, -20f);
-
-        TestWorld.Run("teleport tester5 tester6");
-        TestWorld.Run("teleport tester5 nobody");
-        TestWorld.Frames(40);
-
-        Assert.Equal(to.transform.position, from.transform.position);
-        Assert.True(TestWorld.Logged("Teleported tester5 to tester6"));
-        Assert.True(TestWorld.Logged("No player named nobody"));
-    }
-
-    [Fact]
     public void TeleporterSendsAnEnteringPlayerToItsTarget()
     {
         Host(23419);
-        GameObject player = Join(5);
+        GameObject player = CombatWorld.Join(5);
         var pad = new GameObject("Teleporter");
         Teleporter teleporter = pad.AddComponent<Teleporter>();
         teleporter.TargetLocation = new GameObject("Target").transform;
@@ -374,7 +311,7 @@ public class PlayerTests
     private static GameObject ClientReady()
     {
         GameObject owner = ClientCopy(true);
-        Singleton<GameManager>.Instance.Accepted("map", From(uLink.NetworkPlayer.server));
+        Singleton<GameManager>.Instance.Accepted("map", ItemsWorld.Info(null, uLink.NetworkPlayer.server));
         Singleton<GameManager>.Instance.FocusedPlayer = owner;
         TestWorld.Frames(2);
         return owner;

@@ -34,6 +34,16 @@ internal static class Session
     }
 
     /// <summary>
+    /// A network object as the server's instantiate message makes it on this client.
+    /// </summary>
+    public static GameObject Arrive(string prefab, int id)
+    {
+        var view = new uLink.NetworkViewID(id, NetworkPlayer.server);
+        Net.INS(view, Singleton<NetworkObjectPool>.Instance.GetPrefabConfig(prefab).Identifier, Vector3.zero, Quaternion.identity, 0, Info(0));
+        return Net.FindView(view).gameObject;
+    }
+
+    /// <summary>
     /// A network prefab that the set-up pools on the server.
     /// </summary>
     public static string PooledPrefab()
@@ -391,9 +401,7 @@ public class SessionTests
     public void ProxyInterpolatesBetweenServerUpdates()
     {
         TestWorld.Start();
-        NetworkInstantiateConfigInternal player = Singleton<NetworkObjectPool>.Instance.GetPrefabConfig("Player");
-        Session.Net.INS(new uLink.NetworkViewID(40, NetworkPlayer.server), player.Identifier, Vector3.zero, Quaternion.identity, 0, Session.Info(0));
-        GameObject proxy = Session.Net.FindView(new uLink.NetworkViewID(40, NetworkPlayer.server)).gameObject;
+        GameObject proxy = Session.Arrive("Player", 40);
         var router = proxy.GetComponent<PlayerProxyRPCRouter>();
         foreach (int tick in new[] { 100, 110 })
         {
@@ -447,7 +455,7 @@ public class SessionTests
         Process master = Session.MasterServer(23030);
         try
         {
-            Func<MasterServerDataModel.GameRecord> listed = () =>
+            var listed = () =>
             {
                 var list = new MasterServerInterface.ReqObjListGames();
                 Await(MasterServerInterface.ListGames(list));
@@ -457,7 +465,7 @@ public class SessionTests
             TestWorld.Run("servername Test Game");
             TestWorld.Run("host 23031 zonetest");
             Assert.True(Session.WaitFor(() => listed()?.Name == "Test Game"));
-            MasterServerDataModel.GameRecord game = listed();
+            var game = listed();
             Assert.Equal(23031, game.Port);
             Assert.Equal("zonetest", game.Map);
             Assert.Equal(Guid.Empty, game.GameId);

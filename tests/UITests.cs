@@ -28,16 +28,17 @@ public class UITests
     /// <summary>
     /// A client with a display: the scene's sprite loader reads the icons.
     /// </summary>
-    private static void Display()
+    internal static void Display()
     {
         Singleton<GameManager>.Instance.HeadlessBuild = false;
         Singleton<SpriteResourceLoader>.Instance.Awake();
     }
 
     /// <summary>
-    /// The local player's entity as the owner's prefab holds it, owned by this peer and focused.
+    /// The local player's entity as the owner's prefab holds it (with its hand-craft bench), owned
+    /// by this peer and focused.
     /// </summary>
-    private static GameObject Player()
+    internal static GameObject Player()
     {
         var player = new GameObject("PlayerOwner");
         player.SetActive(false);
@@ -46,6 +47,7 @@ public class UITests
         player.AddComponent<EntityStats>().Builder = builder;
         player.AddComponent<CharacterMotorSimple>();
         player.AddComponent<PlayerInventory>();
+        player.AddComponent<WorkbenchLocal>();
         player.AddComponent<EquippedHandlerOwner>();
         player.AddComponent<PlayerStatManager>();
         player.AddComponent<PlayerHudManager>();
@@ -68,17 +70,6 @@ public class UITests
         Singleton<GameManager>.Instance.Accepted("DiemensLand", default(uLink.NetworkMessageInfo));
         Singleton<GameManager>.Instance.FocusedPlayer = player;
         TestWorld.Frames(1);
-    }
-
-    private static IItem Item(EItemCode code)
-    {
-        return Singleton<GlobalItemManager>.Instance.GetItem((int)code);
-    }
-
-    private static void Put(IStorable storage, int slot, EItemCode code, int count)
-    {
-        storage.Items[slot] = new ItemInstance(Item(code), count);
-        storage.Invalidate();
     }
 
     // J88
@@ -118,7 +109,7 @@ public class UITests
         Singleton<AlertManager>.Instance.ItemReceivedClient((int)EItemCode.Wood, 2);
         ItemReceivedAlertPanel panel = Object.FindObjectsOfType<ItemReceivedAlertPanel>().Single();
         Assert.Equal("Wood", panel.ItemNameText.text);
-        Assert.Equal(panel.RarityForegroundColors[(int)Item(EItemCode.Wood).GetItemRarity()], panel.ItemNameText.color);
+        Assert.Equal(panel.RarityForegroundColors[(int)ItemsWorld.Item(EItemCode.Wood).GetItemRarity()], panel.ItemNameText.color);
         Assert.Equal("Unknown", panel.ItemIcon.sprite.name);
         Assert.Equal("5", panel.CountText.text);
     }
@@ -134,14 +125,12 @@ public class UITests
         }
         Assert.Equal(20, Object.FindObjectsOfType<GenericAlertPanel>().Length);
 
-        TestWorld.Start();
-        TestWorld.Run("host 23501");
-        TestWorld.Frames(2);
+        Session.Host(23501);
         Display();
         Singleton<AlertManager>.Instance.GenericTextClient("Alerts/Seat Full");
         Singleton<AlertManager>.Instance.GenericTextNotificationServer("Alerts/Seat Full", uLink.NetworkPlayer.server);
         Assert.Empty(Object.FindObjectsOfType<GenericAlertPanel>());
-        Singleton<AlertManager>.Instance.ItemReceivedServer(Item(EItemCode.Stone), 2, uLink.NetworkPlayer.server);
+        Singleton<AlertManager>.Instance.ItemReceivedServer(ItemsWorld.Item(EItemCode.Stone), 2, uLink.NetworkPlayer.server);
         Assert.Equal("2", Object.FindObjectsOfType<ItemReceivedAlertPanel>().Single().CountText.text);
     }
 
@@ -266,13 +255,11 @@ public class UITests
     [Fact]
     public void InventoryWindowShowsBackpackSlotsAndDragDropAndSplitMoveItems()
     {
-        TestWorld.Start();
-        TestWorld.Run("host 23502");
-        TestWorld.Frames(2);
+        Session.Host(23502);
         Display();
         GameObject player = Player();
         PlayerInventory inventory = player.GetComponent<PlayerInventory>();
-        Put(inventory, 15, EItemCode.Stone, 10);
+        ItemsWorld.Put(inventory, 15, EItemCode.Stone, 10);
         Singleton<UIFocusManager>.Instance.ToggleMainMenu();
         TestWorld.Frames(1);
         Press("Inventory");
@@ -328,8 +315,8 @@ public class UITests
         Display();
         GameObject player = Player();
         PlayerInventory inventory = player.GetComponent<PlayerInventory>();
-        Put(inventory, 8, EItemCode.Beanie, 1);
-        Put(inventory, 2, EItemCode.Stone, 4);
+        ItemsWorld.Put(inventory, 8, EItemCode.Beanie, 1);
+        ItemsWorld.Put(inventory, 2, EItemCode.Stone, 4);
 
         Transform hotbarSlots = Find<Hotbar>("Hotbar").ItemSlots.transform;
         Assert.Equal(8, hotbarSlots.childCount);
@@ -352,7 +339,7 @@ public class UITests
         TestWorld.Start();
         Display();
         GameObject player = Player();
-        Put(player.GetComponent<PlayerInventory>(), 1, EItemCode.Wood, 7);
+        ItemsWorld.Put(player.GetComponent<PlayerInventory>(), 1, EItemCode.Wood, 7);
         TestWorld.Frames(1);
         ItemSlot slot = Find<Hotbar>("Hotbar").ItemSlots.transform.Find("HotbarSlot1").GetComponent<ItemSlot>();
         ItemTooltip tooltip = ItemTooltip.Instance;
@@ -530,9 +517,7 @@ public class UITests
     [Fact]
     public void ServerSendsTheJoiningPlayersStakes()
     {
-        TestWorld.Start();
-        TestWorld.Run("host 23503");
-        TestWorld.Frames(2);
+        Session.Host(23503);
         uLink.NetworkPlayer joining = uLink.NetworkPlayer.server;
         PlayerIdentity identity = Singleton<GameManager>.Instance.GetOrCreateIdentity(new Steamworks.CSteamID(76561198000000005), "Ann");
         Singleton<GameManager>.Instance.GetIdentityMap()[joining] = identity;
@@ -613,25 +598,14 @@ public class UITests
     {
         TestWorld.Start();
         var output = new System.Collections.Generic.List<string>();
-        System.Diagnostics.Process server = TestWorld.StartProgram("76561198000000002", "host 23510");
-        server.OutputDataReceived += (sender, line) => { lock (output) { output.Add(line.Data ?? string.Empty); } };
-        server.BeginOutputReadLine();
+        System.Diagnostics.Process server = Session.Client(output, "76561198000000002", "host 23510");
         try
         {
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (clock.Elapsed.TotalSeconds < 20 && !output.ToArray().Any(x => x.Contains("23510")))
-            {
-                Thread.Sleep(50);
-            }
+            Session.WaitFor(() => Session.Has(output, "23510"));
             MainMenuEvents menu = Singleton<MainMenuEvents>.Instance;
             Singleton<GameManager>.Instance.Connect("127.0.0.1", 23510);
             bool connected = false;
-            while (clock.Elapsed.TotalSeconds < 40 && !(connected && Singleton<GameManager>.Instance.GameState == EGameState.Ready))
-            {
-                connected |= Singleton<GameManager>.Instance.GameState == EGameState.Connected;
-                TestWorld.Frames(1);
-                Thread.Sleep(5);
-            }
+            Session.WaitFor(() => (connected |= Singleton<GameManager>.Instance.GameState == EGameState.Connected) && Singleton<GameManager>.Instance.GameState == EGameState.Ready);
             Assert.True(connected);
             Assert.Equal(EGameState.Ready, Singleton<GameManager>.Instance.GameState);
             Assert.True(Singleton<UIFocusManager>.Instance.IsMenuFocused());
@@ -640,7 +614,7 @@ public class UITests
         }
         finally
         {
-            server.Kill();
+            Session.Stop(server);
         }
     }
 

@@ -288,20 +288,6 @@ public class WorldTests
     }
 
     // J79
-    private static int Count(IStorable storage, EItemCode code)
-    {
-        int total = 0;
-        for (int i = 0; i < storage.Capacity; i++)
-        {
-            ItemInstance item = storage.GetSlot(i);
-            if (item != null && item.Item.ItemId == (int)code)
-            {
-                total += item.StackSize;
-            }
-        }
-        return total;
-    }
-
     private static void Mine(GameObject node, GameObject harvester, float amount)
     {
         var hit = new EntityEffectSourceData { EntitySource = harvester, Location = node.transform.position, HasLocation = true };
@@ -317,13 +303,13 @@ public class WorldTests
         var storage = Spawn("LootCache", new Vector3(2f, 0f, 0f)).GetComponent<Inventory>();
         // -250 against 100 per roll: two rolls of 5 to 10 stone.
         Mine(rock, storage.gameObject, -250f);
-        Assert.InRange(Count(storage, EItemCode.Stone), 10, 20);
+        Assert.InRange(storage.Count(EItemCode.Stone), 10, 20);
 
         // Out of reach the rolls are lost.
         storage.transform.position = new Vector3(5f, 0f, 0f);
-        int before = Count(storage, EItemCode.Stone);
+        int before = storage.Count(EItemCode.Stone);
         Mine(rock, storage.gameObject, -100f);
-        Assert.Equal(before, Count(storage, EItemCode.Stone));
+        Assert.Equal(before, storage.Count(EItemCode.Stone));
     }
 
     [Fact]
@@ -348,12 +334,12 @@ public class WorldTests
         usable.OnBeginUse(player.GetComponent<WorldItemInteractServer>());
         TestWorld.Frames(2);
         Assert.True(plant.activeInHierarchy);
-        Assert.Equal(0, Count(storage, EItemCode.MouldyOwrong));
+        Assert.Equal(0, storage.Count(EItemCode.MouldyOwrong));
 
         TestWorld.Frames(3000);
         usable.OnBeginUse(player.GetComponent<WorldItemInteractServer>());
         TestWorld.Frames(2);
-        Assert.InRange(Count(storage, EItemCode.MouldyOwrong), 1, 3);
+        Assert.InRange(storage.Count(EItemCode.MouldyOwrong), 1, 3);
         Assert.False(plant.activeInHierarchy);
     }
 }

@@ -251,11 +251,6 @@ public class GameManager : Singleton<GameManager>
 
     public void LoadServer(string saveName)
     {
-        if (!_isServerSession)
-        {
-            Debug.Log("Only the server can load a save");
-            return;
-        }
         Singleton<GameSerializer>.Instance.LoadServer(saveName);
     }
 

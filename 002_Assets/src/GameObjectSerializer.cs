@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Assets.Scripts.Core;
@@ -9,28 +8,8 @@ using UnityEngine;
 /// data of each IComponentSerializable on it, by type name, so a part the prefab no longer has is
 /// skipped on load.
 /// </summary>
-public class GameObjectSerializer : HurtMonoBehavior
+public class GameObjectSerializer : RefTrackedBehavior<GameObjectSerializer>
 {
-    private static readonly List<GameObjectSerializer> _all = new List<GameObjectSerializer>();
-
-    /// <summary>
-    /// The live list of active instances.
-    /// </summary>
-    public static List<GameObjectSerializer> GetAll()
-    {
-        return _all;
-    }
-
-    private void OnEnable()
-    {
-        _all.Add(this);
-    }
-
-    private void OnDisable()
-    {
-        _all.Remove(this);
-    }
-
     public void WriteObject(BinaryWriter writer)
     {
         writer.Write(networkView.ToPrefabString().Replace("(Clone)", string.Empty).Trim());

@@ -65,20 +65,20 @@ public class GameSerializer : Singleton<GameSerializer>
     /// Replaces the saved objects of the running server with those of the save and merges its
     /// players into the known ones.
     /// </summary>
-    public bool LoadServer(string saveName)
+    public void LoadServer(string saveName)
     {
         string path = GetSavePath(saveName);
         if (!File.Exists(path))
         {
             Debug.LogError("No save named " + saveName + " (" + path + ")");
-            return false;
+            return;
         }
         using (var reader = new BinaryReader(File.OpenRead(path)))
         {
             if (reader.ReadInt32() != SaveVersion)
             {
                 Debug.LogError("Save " + saveName + " has an unknown format");
-                return false;
+                return;
             }
             string map = reader.ReadString();
             int identityCount = reader.ReadInt32();
@@ -98,6 +98,5 @@ public class GameSerializer : Singleton<GameSerializer>
             }
             Debug.Log("Loaded " + objectCount + " objects of map " + map + " from " + path);
         }
-        return true;
     }
 }

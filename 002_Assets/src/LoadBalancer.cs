@@ -7,16 +7,29 @@ using UnityEngine;
 /// (ServerConfig.FrameBudget, console word loadbalancerframebudget) the rest wait for the next
 /// frame, which continues where this one stopped.
 /// </summary>
-public class LoadBalancer : Singleton<LoadBalancer>
+public class LoadBalancer : LoadBalancerBase<LoadBalancer>
 {
     private const int DefaultFrameBudget = 100;
 
+    protected override float GetFrameBudget()
+    {
+        return Singleton<GameManager>.HasInstance() ? Singleton<GameManager>.Instance.ServerConfig.FrameBudget : DefaultFrameBudget;
+    }
+}
+
+/// <summary>
+/// The round-robin of LoadBalancer and LoadBalancerGuaranteed, each its own singleton.
+/// </summary>
+public abstract class LoadBalancerBase<T> : Singleton<T> where T : LoadBalancerBase<T>
+{
     // Absorbs float rounding, so a period that is a whole number of frames is not a frame late.
     private const float TimeTolerance = 0.001f;
 
     private readonly List<ISlowUpdatable> _items = new List<ISlowUpdatable>();
     private readonly Dictionary<ISlowUpdatable, float> _lastUpdate = new Dictionary<ISlowUpdatable, float>();
     private int _cursor;
+
+    protected abstract float GetFrameBudget();
 
     public void RegisterItem(ISlowUpdatable item)
     {
@@ -64,10 +77,5 @@ public class LoadBalancer : Singleton<LoadBalancer>
                 spent += item.SlowUpdate(elapsed);
             }
         }
-    }
-
-    private static float GetFrameBudget()
-    {
-        return Singleton<GameManager>.HasInstance() ? Singleton<GameManager>.Instance.ServerConfig.FrameBudget : DefaultFrameBudget;
     }
 }

@@ -155,14 +155,7 @@ public class NetworkEntityManagerPlayerServer : NetworkEntityManagerBase
         object boxed = input;
         foreach (FieldInfo field in InputFields)
         {
-            object value = field.GetValue(boxed);
-            switch (value)
-            {
-                case bool b: stream.WriteBoolean(b); break;
-                case int i: stream.WriteInt32(i); break;
-                case float f: stream.WriteSingle(f); break;
-                default: stream.WriteVector3((Vector3)value); break;
-            }
+            stream.Write(field.GetValue(boxed));
         }
     }
 

@@ -19,7 +19,6 @@ public class VehicleAttachmentManager : MonoBehaviour, IPaintableMeshManager
         public bool IsDefault;
     }
 
-    public SuspensionGroupMapping[] SuspensionGroups = new SuspensionGroupMapping[0];
     public int[] PaintSlots = new int[0];
     public Color DefaultPaintColor = Color.white;
     public string DefaultMask = string.Empty;
@@ -88,19 +87,12 @@ public class VehicleAttachmentManager : MonoBehaviour, IPaintableMeshManager
     }
 
     /// <summary>
-    /// A slot without a mapping acts on every wheel.
+    /// A suspension part acts on every wheel, whatever its slot.
     /// </summary>
     public SuspensionGroupMapping GetSuspensionGroupMapping(int slot)
     {
-        foreach (var group in SuspensionGroups)
-        {
-            if (group.SlotNumber == slot)
-            {
-                return group;
-            }
-        }
         var motor = GetComponent<VehicleMotor4Wheel>();
-        var all = new SuspensionGroupMapping { SlotNumber = slot, WheelIndexList = new int[motor != null ? motor.WheelArray.Length : 0] };
+        var all = new SuspensionGroupMapping { WheelIndexList = new int[motor != null ? motor.WheelArray.Length : 0] };
         for (int i = 0; i < all.WheelIndexList.Length; i++)
         {
             all.WheelIndexList[i] = i;

@@ -1,5 +1,6 @@
 // Stand-in for Unity Analytics (UnityEngine.Cloud.Analytics) and the crash reporting plugin (UnityEngine.CrashLog): they accept and log.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Cloud.Analytics
 {
@@ -26,11 +27,7 @@ namespace UnityEngine.Cloud.Analytics
             {
                 return AnalyticsResult.NotInitialized;
             }
-            List<string> pairs = new List<string>();
-            foreach (KeyValuePair<string, object> pair in eventData ?? new Dictionary<string, object>())
-            {
-                pairs.Add(pair.Key + "=" + pair.Value);
-            }
+            IEnumerable<string> pairs = (eventData ?? new Dictionary<string, object>()).Select(pair => pair.Key + "=" + pair.Value);
             Debug.Log("Analytics event " + customEventName + " {" + string.Join(", ", pairs) + "}");
             return AnalyticsResult.Ok;
         }

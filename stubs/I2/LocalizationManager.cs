@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using Microsoft.VisualBasic.FileIO;
 
 namespace I2.Loc
 {
@@ -35,7 +36,15 @@ namespace I2.Loc
         /// </summary>
         public string Import_CSV(string category, string csvString, eSpreadsheetUpdateMode updateMode, char separator)
         {
-            List<string[]> rows = LocalizationReader.ReadCSV(csvString, separator);
+            List<string[]> rows;
+            try
+            {
+                rows = LocalizationReader.ReadCSV(csvString, separator);
+            }
+            catch (MalformedLineException e)
+            {
+                return "Bad Spreadsheet Format: " + e.Message;
+            }
             if (rows.Count == 0 || rows[0].Length < 2 || !rows[0][0].Trim().Equals("Key", StringComparison.OrdinalIgnoreCase))
             {
                 return "Bad Spreadsheet Format: the first column must be Key";
@@ -192,57 +201,11 @@ namespace I2.Loc
         internal static List<string[]> ReadCSV(string text, char separator)
         {
             List<string[]> rows = new List<string[]>();
-            List<string> row = new List<string>();
-            StringBuilder field = new StringBuilder();
-            bool quoted = false;
-            for (int i = 0; i < text.Length; i++)
+            using TextFieldParser parser = new TextFieldParser(new StringReader(text)) { HasFieldsEnclosedInQuotes = true, TrimWhiteSpace = false };
+            parser.SetDelimiters(separator.ToString());
+            while (!parser.EndOfData)
             {
-                char c = text[i];
-                if (quoted)
-                {
-                    if (c == '"' && i + 1 < text.Length && text[i + 1] == '"')
-                    {
-                        field.Append('"');
-                        i++;
-                    }
-                    else if (c == '"')
-                    {
-                        quoted = false;
-                    }
-                    else
-                    {
-                        field.Append(c);
-                    }
-                }
-                else if (c == '"')
-                {
-                    quoted = true;
-                }
-                else if (c == separator)
-                {
-                    row.Add(field.ToString());
-                    field.Clear();
-                }
-                else if (c == '\n' || c == '\r')
-                {
-                    if (c == '\r' && i + 1 < text.Length && text[i + 1] == '\n')
-                    {
-                        i++;
-                    }
-                    row.Add(field.ToString());
-                    field.Clear();
-                    rows.Add(row.ToArray());
-                    row.Clear();
-                }
-                else
-                {
-                    field.Append(c);
-                }
-            }
-            if (field.Length > 0 || row.Count > 0)
-            {
-                row.Add(field.ToString());
-                rows.Add(row.ToArray());
+                rows.Add(parser.ReadFields());
             }
             return rows;
         }

@@ -18,13 +18,9 @@ namespace RootMotion.FinalIK
     {
         public float IKRotationWeight = 1f;
         public Quaternion IKRotation = Quaternion.identity;
-        public Vector3 BendGoalPosition;
-        public float BendGoalWeight;
-
+        // There is no limb to bend.
         public void SetBendGoalPosition(Vector3 goalPosition, float weight)
         {
-            BendGoalPosition = goalPosition;
-            BendGoalWeight = weight;
         }
     }
 

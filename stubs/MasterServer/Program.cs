@@ -9,32 +9,9 @@ using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-public class GameRecord
-{
-    public Guid GameId { get; set; }
-    public Guid PublicGameId { get; set; }
-    public DateTime CreatedOn { get; set; }
-    public DateTime LastHeartBeat { get; set; }
-    public string Name { get; set; }
-    public int MaxPlayers { get; set; }
-    public int Port { get; set; }
-    public string Map { get; set; }
-    public int Mode { get; set; }
-    public int Tag { get; set; }
-    public bool HasPassword { get; set; }
-    public string IpAddress { get; set; }
-    public int CurrentPlayers { get; set; }
-    public int ServerVersion { get; set; }
-
-    [JsonIgnore]
-    public List<Guid> KickList = new List<Guid>();
-    [JsonIgnore]
-    public List<string> CommandList = new List<string>();
-}
-
 public static class Program
 {
-    private static readonly Dictionary<Guid, GameRecord> Games = new Dictionary<Guid, GameRecord>();
+    private static readonly Dictionary<Guid, MasterServerDataModel.GameRecord> Games = new Dictionary<Guid, MasterServerDataModel.GameRecord>();
     private static string _filesPath;
 
     public static void Main(string[] args)
@@ -90,11 +67,11 @@ public static class Program
 
         lock (Games)
         {
-            GameRecord game = null;
+            MasterServerDataModel.GameRecord game = null;
             switch (path)
             {
                 case "/api/Game/Create":
-                    game = new GameRecord
+                    game = new MasterServerDataModel.GameRecord
                     {
                         GameId = Guid.NewGuid(),
                         PublicGameId = Guid.NewGuid(),
@@ -103,7 +80,7 @@ public static class Program
                         IpAddress = request.RemoteEndPoint.Address.ToString()
                     };
                     Games[game.GameId] = game;
-                    Json(context, new { Game = game, Success = true, Message = "" });
+                    Json(context, new MasterServerDataModel.CreateGameResult { Game = game, Success = true, Message = "" });
                     return;
                 case "/api/Game/UpdateServer":
                     if (!FindGame(query["gameId"], out game))
@@ -120,7 +97,7 @@ public static class Program
                     game.HasPassword = string.Equals(query["hasPassword"], "true", StringComparison.OrdinalIgnoreCase);
                     game.ServerVersion = ParseInt(query["version"]);
                     game.LastHeartBeat = DateTime.UtcNow;
-                    Json(context, new { Game = game, Success = true, Message = "" });
+                    Json(context, new MasterServerDataModel.CreateGameResult { Game = game, Success = true, Message = "" });
                     return;
                 case "/api/Game/Close":
                     if (FindGame(query["gameId"], out game))
@@ -144,20 +121,17 @@ public static class Program
                     }
                     game.CurrentPlayers = ParseInt(query["playerCount"]);
                     game.LastHeartBeat = DateTime.UtcNow;
-                    Json(context, new { Success = true, Message = "", KickList = game.KickList, CommandList = game.CommandList });
-                    game.KickList = new List<Guid>();
-                    game.CommandList = new List<string>();
+                    // Nothing here queues kicks or commands for a game, so both lists are empty.
+                    Json(context, new MasterServerDataModel.HeartBeatResult { Success = true, Message = "", KickList = new List<Guid>(), CommandList = new List<string>() });
                     return;
                 case "/api/Game/JoinPlayer":
                     // The licence check: this replacement holds no licences, so every player is refused.
-                    Json(context, new
+                    Json(context, new MasterServerDataModel.PlayerJoinGameResult
                     {
                         PlayerId = ParseGuid(query["playerId"]),
                         GameId = ParseGuid(query["gameId"]),
                         Success = false,
-                        PlayerInGame = false,
-                        Message = "Licence check refused",
-                        Flags = 0
+                        Message = "Licence check refused"
                     });
                     return;
                 case "/api/Client/RefreshGame":
@@ -179,14 +153,14 @@ public static class Program
         Reply(context, 404, "Not found");
     }
 
-    private static JObject Public(GameRecord game)
+    private static JObject Public(MasterServerDataModel.GameRecord game)
     {
         JObject record = JObject.FromObject(game);
         record["GameId"] = Guid.Empty;
         return record;
     }
 
-    private static bool FindGame(string id, out GameRecord game)
+    private static bool FindGame(string id, out MasterServerDataModel.GameRecord game)
     {
         return Games.TryGetValue(ParseGuid(id), out game);
     }

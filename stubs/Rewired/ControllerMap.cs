@@ -40,9 +40,7 @@ namespace Rewired
         public ControllerType controllerType;
         public ControllerElementType elementType;
         public int elementIdentifierId;
-        public AxisRange axisRange;
         public KeyCode keyboardKey;
-        public ModifierKeyFlags modifierKeyFlags;
         public int actionId;
         public Pole axisContribution;
         public bool invert;
@@ -53,9 +51,7 @@ namespace Rewired
             this.controllerType = controllerType;
             this.elementType = elementType;
             this.elementIdentifierId = elementIdentifierId;
-            this.axisRange = axisRange;
             this.keyboardKey = keyboardKey;
-            this.modifierKeyFlags = modifierKeyFlags;
             this.actionId = actionId;
             this.axisContribution = axisContribution;
             this.invert = invert;

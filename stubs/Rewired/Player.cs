@@ -1,6 +1,7 @@
 // Stand-in for Rewired (input library): a player's buttons, input events and controller maps.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Rewired
@@ -20,14 +21,12 @@ namespace Rewired
 
     public struct InputActionEventData
     {
-        public readonly int playerId;
         public readonly string actionName;
         public readonly InputActionEventType eventType;
         private readonly bool _button;
 
-        internal InputActionEventData(int playerId, string actionName, InputActionEventType eventType, bool button)
+        internal InputActionEventData(string actionName, InputActionEventType eventType, bool button)
         {
-            this.playerId = playerId;
             this.actionName = actionName;
             this.eventType = eventType;
             _button = button;
@@ -56,12 +55,10 @@ namespace Rewired
         private readonly List<(Action<InputActionEventData> callback, UpdateLoopType loop, InputActionEventType type, string action)> _delegates =
             new List<(Action<InputActionEventData>, UpdateLoopType, InputActionEventType, string)>();
 
-        public readonly int id;
         public readonly ControllerHelper controllers = new ControllerHelper();
 
-        internal Player(int id)
+        internal Player()
         {
-            this.id = id;
         }
 
         public bool GetButton(string actionName)
@@ -113,7 +110,7 @@ namespace Rewired
 
         private void Fire(string actionName, InputActionEventType eventType, bool button)
         {
-            InputActionEventData data = new InputActionEventData(id, actionName, eventType, button);
+            InputActionEventData data = new InputActionEventData(actionName, eventType, button);
             foreach (var d in _delegates.ToArray())
             {
                 if (d.type == eventType && d.action == actionName)
@@ -144,16 +141,7 @@ namespace Rewired
                 LoadDefaultMaps(ControllerType.Mouse);
             }
 
-            internal IEnumerable<T> Maps<T>() where T : ControllerMap
-            {
-                foreach (ControllerMap map in _maps)
-                {
-                    if (map is T t)
-                    {
-                        yield return t;
-                    }
-                }
-            }
+            internal IEnumerable<T> Maps<T>() where T : ControllerMap => _maps.OfType<T>();
 
             public void LoadDefaultMaps(ControllerType controllerType)
             {
@@ -293,8 +281,8 @@ namespace Rewired
 
         internal PlayerSaveData(Player.MapHelper maps)
         {
-            keyboardMapSaveData = new List<KeyboardMap>(maps.Maps<KeyboardMap>()).ConvertAll(m => new KeyboardMapSaveData(m)).ToArray();
-            mouseMapSaveData = new List<MouseMap>(maps.Maps<MouseMap>()).ConvertAll(m => new MouseMapSaveData(m)).ToArray();
+            keyboardMapSaveData = maps.Maps<KeyboardMap>().Select(m => new KeyboardMapSaveData(m)).ToArray();
+            mouseMapSaveData = maps.Maps<MouseMap>().Select(m => new MouseMapSaveData(m)).ToArray();
         }
     }
 }

@@ -73,7 +73,7 @@ namespace Rewired
             {
                 if (!_players.TryGetValue(playerId, out Player player))
                 {
-                    _players[playerId] = player = new Player(playerId);
+                    _players[playerId] = player = new Player();
                 }
                 return player;
             }

@@ -1,6 +1,7 @@
 // Stand-in for Steamworks.NET: client API, callbacks and self-validating auth tickets.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Security.Cryptography;
 
 namespace Steamworks
@@ -25,28 +26,21 @@ namespace Steamworks
     // game server each have one, drained by their RunCallbacks.
     internal sealed class CallbackPump
     {
-        private readonly Dictionary<Type, List<Delegate>> _handlers = new Dictionary<Type, List<Delegate>>();
+        private readonly List<Delegate> _handlers = new List<Delegate>();
         private readonly Queue<Action> _pending = new Queue<Action>();
 
-        public void Register<T>(Callback<T>.DispatchDelegate handler)
+        public void Register(Delegate handler)
         {
-            if (!_handlers.TryGetValue(typeof(T), out List<Delegate> list))
-            {
-                _handlers[typeof(T)] = list = new List<Delegate>();
-            }
-            list.Add(handler);
+            _handlers.Add(handler);
         }
 
         public void Post<T>(T data)
         {
             _pending.Enqueue(() =>
             {
-                if (_handlers.TryGetValue(typeof(T), out List<Delegate> list))
+                foreach (Callback<T>.DispatchDelegate handler in _handlers.OfType<Callback<T>.DispatchDelegate>().ToArray())
                 {
-                    foreach (Delegate handler in list.ToArray())
-                    {
-                        ((Callback<T>.DispatchDelegate)handler)(data);
-                    }
+                    handler(data);
                 }
             });
         }
@@ -121,11 +115,8 @@ namespace Steamworks
 
     public static class SteamClient
     {
-        public static SteamAPIWarningMessageHook_t WarningMessageHook { get; private set; }
-
         public static void SetWarningMessageHook(SteamAPIWarningMessageHook_t pFunction)
         {
-            WarningMessageHook = pFunction;
         }
     }
 

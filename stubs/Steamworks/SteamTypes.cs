@@ -1,100 +1,21 @@
 // Stand-in for Steamworks.NET: ids, handles, result codes and callback data.
-using System;
 using System.Text;
 
 namespace Steamworks
 {
-    public struct CSteamID : IEquatable<CSteamID>
+    public record struct CSteamID(ulong m_SteamID)
     {
-        public ulong m_SteamID;
-
-        public CSteamID(ulong id)
-        {
-            m_SteamID = id;
-        }
-
-        public bool Equals(CSteamID other)
-        {
-            return m_SteamID == other.m_SteamID;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is CSteamID other && Equals(other);
-        }
-
-        public override int GetHashCode()
-        {
-            return m_SteamID.GetHashCode();
-        }
-
-        public static bool operator ==(CSteamID a, CSteamID b)
-        {
-            return a.m_SteamID == b.m_SteamID;
-        }
-
-        public static bool operator !=(CSteamID a, CSteamID b)
-        {
-            return a.m_SteamID != b.m_SteamID;
-        }
-
-        public override string ToString()
-        {
-            return m_SteamID.ToString();
-        }
+        public override string ToString() => m_SteamID.ToString();
     }
 
-    public struct HAuthTicket : IEquatable<HAuthTicket>
+    public record struct HAuthTicket(uint m_HAuthTicket)
     {
         public static readonly HAuthTicket Invalid = new HAuthTicket(0);
 
-        public uint m_HAuthTicket;
-
-        public HAuthTicket(uint value)
-        {
-            m_HAuthTicket = value;
-        }
-
-        public bool Equals(HAuthTicket other)
-        {
-            return m_HAuthTicket == other.m_HAuthTicket;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is HAuthTicket other && Equals(other);
-        }
-
-        public override int GetHashCode()
-        {
-            return m_HAuthTicket.GetHashCode();
-        }
-
-        public static bool operator ==(HAuthTicket a, HAuthTicket b)
-        {
-            return a.m_HAuthTicket == b.m_HAuthTicket;
-        }
-
-        public static bool operator !=(HAuthTicket a, HAuthTicket b)
-        {
-            return a.m_HAuthTicket != b.m_HAuthTicket;
-        }
-
-        public override string ToString()
-        {
-            return m_HAuthTicket.ToString();
-        }
+        public override string ToString() => m_HAuthTicket.ToString();
     }
 
-    public struct AppId_t
-    {
-        public uint m_AppId;
-
-        public AppId_t(uint value)
-        {
-            m_AppId = value;
-        }
-    }
+    public record struct AppId_t(uint m_AppId);
 
     public enum EResult
     {

@@ -21,7 +21,7 @@ namespace UnityEngine
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
             if (source is null)
             {
-                Object copy = Create(original.GetType());
+                var copy = (Object)Create(original.GetType());
                 CopyFields(original, copy, new Dictionary<Object, Object>());
                 copy.name = original.name + "(Clone)";
                 return copy;
@@ -93,19 +93,23 @@ namespace UnityEngine
             return go;
         }
 
-        private static Object Create(Type type)
+        private static object Create(Type type)
         {
             try
             {
-                return (Object)Activator.CreateInstance(type, true);
+                return Activator.CreateInstance(type, true);
             }
             catch (MissingMethodException)
             {
-                return (Object)RuntimeHelpers.GetUninitializedObject(type);
+                return RuntimeHelpers.GetUninitializedObject(type);
             }
         }
 
         private static bool IsEngineType(Type t) => t.Assembly == typeof(Object).Assembly;
+
+        // The fields of the project's types that Unity serialises.
+        private static bool IsSerialized(FieldInfo field) =>
+            !field.IsInitOnly && !field.IsDefined(typeof(NonSerializedAttribute), false) && (field.IsPublic || field.IsDefined(typeof(SerializeField), false));
 
         // What Unity's serialiser gives a new component of the project's: empty arrays and lists,
         // and new events and [Serializable] objects, where the field is still null.
@@ -115,7 +119,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo field in t.GetFields(AllInstance))
                 {
-                    if (field.IsInitOnly || field.GetValue(target) != null || field.IsDefined(typeof(NonSerializedAttribute), false) || !(field.IsPublic || field.IsDefined(typeof(SerializeField), false)))
+                    if (!IsSerialized(field) || field.GetValue(target) != null)
                     {
                         continue;
                     }
@@ -152,7 +156,7 @@ namespace UnityEngine
                 bool engine = IsEngineType(t);
                 foreach (FieldInfo field in t.GetFields(AllInstance))
                 {
-                    if (!engine && (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute), false) || !(field.IsPublic || field.IsDefined(typeof(SerializeField), false))))
+                    if (!engine && !IsSerialized(field))
                     {
                         continue;
                     }
@@ -211,14 +215,7 @@ namespace UnityEngine
             }
             if (type.IsDefined(typeof(SerializableAttribute), false) && !type.IsValueType && (IsEngineType(type) || !type.Assembly.FullName.StartsWith("System")))
             {
-                object copy = RuntimeHelpers.GetUninitializedObject(type);
-                try
-                {
-                    copy = Activator.CreateInstance(type, true);
-                }
-                catch (MissingMethodException)
-                {
-                }
+                object copy = Create(type);
                 CopyFields(value, copy, map, depth + 1);
                 return copy;
             }

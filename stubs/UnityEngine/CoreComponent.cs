@@ -54,45 +54,21 @@ namespace UnityEngine
             IsDestroyed = true;
         }
 
-        public bool CompareTag(string tag) => _gameObject.tag == tag;
-
         public Component GetComponent(Type type) => _gameObject.GetComponent(type);
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-
-        public Component GetComponent(string type) => _gameObject.GetComponent(type);
 
         public Component[] GetComponents(Type type) => _gameObject.GetComponents(type);
 
         public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
 
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) =>
-            _gameObject.GetComponentInChildren(type, includeInactive);
-
         public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) =>
-            _gameObject.GetComponentsInChildren(type, includeInactive);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
 
-        public Component GetComponentInParent(Type type) => _gameObject.GetComponentInParent(type);
-
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
 
-        public void SendMessage(string methodName) => _gameObject.SendMessage(methodName);
-
         public void SendMessage(string methodName, SendMessageOptions options) => _gameObject.SendMessage(methodName, options);
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
-            _gameObject.SendMessage(methodName, value, options);
-
-        public void BroadcastMessage(string methodName) => _gameObject.BroadcastMessage(methodName);
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => _gameObject.BroadcastMessage(methodName, options);
-
-        public void BroadcastMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
-            _gameObject.BroadcastMessage(methodName, value, options);
     }
 
     public class Behaviour : Component

@@ -8,7 +8,6 @@ namespace UnityEngine
     public enum LogType
     {
         Error = 0,
-        Assert = 1,
         Warning = 2,
         Log = 3,
         Exception = 4
@@ -24,8 +23,6 @@ namespace UnityEngine
 
         public static void LogWarning(object message) => Write(LogType.Warning, message);
 
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
-
         public static void LogError(object message) => Write(LogType.Error, message);
 
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
@@ -33,8 +30,6 @@ namespace UnityEngine
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
 
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
-
-        public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
 
         // No renderer: lines are drawn nowhere.
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f, bool depthTest = true)

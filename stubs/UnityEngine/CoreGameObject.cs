@@ -16,24 +16,12 @@ namespace UnityEngine
         // Set while the object is being destroyed: it counts as inactive but is not yet null.
         internal bool Destroying;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
             transform = new Transform();
             transform.Attach(this);
             EngineLoop.Register(this);
-        }
-
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type type in components)
-            {
-                AddComponent(type);
-            }
         }
 
         public Transform transform { get; private set; }
@@ -48,8 +36,6 @@ namespace UnityEngine
 
         public bool activeInHierarchy =>
             _activeSelf && !Destroying && !IsDestroyed && (transform.parent is null ? !IsAsset : transform.parent.gameObject.activeInHierarchy);
-
-        public bool CompareTag(string tag) => this.tag == tag;
 
         public void SetActive(bool value)
         {
@@ -86,11 +72,11 @@ namespace UnityEngine
                 }
                 return transform;
             }
-            foreach (Type required in RequiredTypes(type))
+            foreach (RequireComponent required in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                if (GetComponent(required) is null)
+                if (GetComponent(required.m_Type0) is null)
                 {
-                    AddComponent(required);
+                    AddComponent(required.m_Type0);
                 }
             }
             var component = (Component)Activator.CreateInstance(type, true);
@@ -98,31 +84,6 @@ namespace UnityEngine
             Cloner.FillSerialized(component);
             EngineLoop.Added(component);
             return component;
-        }
-
-        private static IEnumerable<Type> RequiredTypes(Type type)
-        {
-            foreach (object attribute in type.GetCustomAttributes(true))
-            {
-                if (attribute.GetType().Name != "RequireComponent")
-                {
-                    continue;
-                }
-                foreach (var field in attribute.GetType().GetFields())
-                {
-                    if (field.GetValue(attribute) is Type t)
-                    {
-                        yield return t;
-                    }
-                }
-                foreach (var property in attribute.GetType().GetProperties())
-                {
-                    if (property.PropertyType == typeof(Type) && property.GetValue(attribute) is Type t)
-                    {
-                        yield return t;
-                    }
-                }
-            }
         }
 
         public Component GetComponent(Type type) => ComponentList.FirstOrDefault(type.IsInstanceOfType);
@@ -188,26 +149,6 @@ namespace UnityEngine
             if (!EngineLoop.SendMessage(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
             {
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-            }
-        }
-
-        public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
-
-        public void BroadcastMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool received = false;
-            foreach (GameObject go in GetComponentsInChildren<Transform>(true).Select(t => t.gameObject))
-            {
-                if (go.activeInHierarchy)
-                {
-                    received |= EngineLoop.SendMessage(go, methodName, value);
-                }
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
             }
         }
 

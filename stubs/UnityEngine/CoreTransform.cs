@@ -175,8 +175,6 @@ namespace UnityEngine
             return _parent is null ? inParent : _parent.TransformVector(inParent);
         }
 
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
 
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)

@@ -20,7 +20,7 @@ namespace UnityEngine
     }
 
     // A coroutine that yields a WWW goes on once the request has finished.
-    public sealed class WWW : CustomYieldInstruction, IDisposable
+    public sealed class WWW : CustomYieldInstruction
     {
         private static readonly HttpClient _client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         private volatile bool _isDone;
@@ -55,13 +55,7 @@ namespace UnityEngine
 
         public string error { get; private set; }
 
-        public bool isDone => _isDone;
-
         public override bool keepWaiting => !_isDone;
-
-        public void Dispose()
-        {
-        }
 
         public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
 

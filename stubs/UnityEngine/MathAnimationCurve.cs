@@ -6,8 +6,6 @@ namespace UnityEngine
 {
     public enum WrapMode
     {
-        Default = 0,
-        Once = 1,
         Clamp = 1,
         Loop = 2,
         PingPong = 4,
@@ -67,8 +65,6 @@ namespace UnityEngine
                 _keys.Sort((a, b) => a.time.CompareTo(b.time));
             }
         }
-
-        public int length => _keys.Count;
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {

@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
@@ -25,7 +24,7 @@ namespace uLink
 
     // One peer per process: a server or a client. Each socket has a reader thread that queues what
     // arrives; the engine's NetworkPump runs it on the main thread. Frames are an Int32 length, then a
-    // kind byte: Hello (client: password, login data), Welcome (server: player id, server time),
+    // kind byte: Hello (client), Welcome (server: player id, server time),
     // Rpc (view id, name, flags, timestamp, arguments), Bye (server: reason).
     public static class Network
     {
@@ -37,7 +36,6 @@ namespace uLink
             public NetworkStream Stream;
             public int Session;
             public NetworkPlayer Player = NetworkPlayer.unassigned;
-            public byte[] LoginData;
             public bool Closed;
             public readonly NetworkStatistics Stats = new NetworkStatistics();
         }
@@ -54,7 +52,6 @@ namespace uLink
         private static readonly ConcurrentQueue<Action> _inbox = new ConcurrentQueue<Action>();
         private static readonly Dictionary<NetworkPlayer, Connection> _clients = new Dictionary<NetworkPlayer, Connection>();
         private static readonly List<BufferedRPC> _buffered = new List<BufferedRPC>();
-        private static readonly Dictionary<(Type, string), MethodInfo> _messageMethods = new Dictionary<(Type, string), MethodInfo>();
         private static TcpListener _listener;
         private static Connection _server;
         private static int _session;
@@ -68,13 +65,11 @@ namespace uLink
 
         internal static double ServerTimeOffset;
 
-        public static string incomingPassword = "";
+        private static NetworkPeerType _peerType;
 
-        public static NetworkPeerType peerType { get; private set; }
+        public static bool isServer => _peerType == NetworkPeerType.Server;
 
-        public static bool isServer => peerType == NetworkPeerType.Server;
-
-        public static bool isClient => peerType == NetworkPeerType.Client;
+        public static bool isClient => _peerType == NetworkPeerType.Client;
 
         public static NetworkPlayer player { get; private set; } = NetworkPlayer.unassigned;
 
@@ -85,7 +80,7 @@ namespace uLink
 
         public static NetworkConnectionError InitializeServer(int maxConnections, int port, bool useNat = false)
         {
-            if (peerType != NetworkPeerType.Disconnected)
+            if (_peerType != NetworkPeerType.Disconnected)
             {
                 return NetworkConnectionError.AlreadyConnectedToServer;
             }
@@ -101,7 +96,7 @@ namespace uLink
             }
             _listener = listener;
             Network.maxConnections = maxConnections;
-            peerType = NetworkPeerType.Server;
+            _peerType = NetworkPeerType.Server;
             player = NetworkPlayer.server;
             _nextPlayerId = 1;
             int session = _session;
@@ -123,19 +118,15 @@ namespace uLink
             return NetworkConnectionError.NoError;
         }
 
-        public static NetworkConnectionError Connect(string host, int remotePort) => Connect(host, remotePort, "");
-
-        public static NetworkConnectionError Connect(string host, int remotePort, string password, params object[] loginData)
+        public static NetworkConnectionError Connect(string host, int remotePort)
         {
-            if (peerType != NetworkPeerType.Disconnected)
+            if (_peerType != NetworkPeerType.Disconnected)
             {
                 return NetworkConnectionError.AlreadyConnectedToServer;
             }
-            peerType = NetworkPeerType.Connecting;
+            _peerType = NetworkPeerType.Connecting;
             var hello = new BitStream(false);
             hello.WriteByte(Hello);
-            hello.WriteString(password);
-            hello.WriteBytes(Serialize(loginData));
             int session = _session;
             StartThread(() =>
             {
@@ -172,11 +163,11 @@ namespace uLink
 
         public static void Disconnect()
         {
-            if (peerType == NetworkPeerType.Disconnected)
+            if (_peerType == NetworkPeerType.Disconnected)
             {
                 return;
             }
-            bool wasConnected = peerType != NetworkPeerType.Connecting;
+            bool wasConnected = _peerType != NetworkPeerType.Connecting;
             foreach (Connection connection in _clients.Values)
             {
                 SendBye(connection, NetworkConnectionError.NoError);
@@ -213,9 +204,6 @@ namespace uLink
         internal static bool IsConnected(NetworkPlayer target) =>
             isServer ? target.isServer || _clients.ContainsKey(target) : isClient && (target.isServer || target == player);
 
-        internal static BitStream GetLoginData(NetworkPlayer target) =>
-            isServer && _clients.TryGetValue(target, out Connection c) ? new BitStream(c.LoginData, false) : null;
-
         internal static byte[] Serialize(object[] args)
         {
             var stream = new BitStream(false);
@@ -228,7 +216,7 @@ namespace uLink
 
         internal static void SendRPC(NetworkView view, NetworkFlags flags, string name, NetworkPlayer target, byte[] args)
         {
-            if (target == player && peerType != NetworkPeerType.Disconnected)
+            if (target == player && _peerType != NetworkPeerType.Disconnected)
             {
                 view.Receive(name, args, new NetworkMessageInfo(player, NetworkTime.serverTime, NetworkTime.serverTime, flags, view));
             }
@@ -332,7 +320,6 @@ namespace uLink
                     connection.Stream.Write(bytes, 0, bytes.Length);
                 }
                 Interlocked.Add(ref connection.Stats.BytesOut, bytes.Length);
-                Interlocked.Increment(ref connection.Stats.PacketsOut);
             }
             catch (Exception)
             {
@@ -393,13 +380,13 @@ namespace uLink
             }
             else if (kind == Hello && isServer && connection.Player == NetworkPlayer.unassigned)
             {
-                Admit(connection, frame.ReadString(), frame.ReadBytes());
+                Admit(connection);
             }
-            else if (kind == Welcome && peerType == NetworkPeerType.Connecting)
+            else if (kind == Welcome && _peerType == NetworkPeerType.Connecting)
             {
                 player = new NetworkPlayer(frame.ReadInt32());
                 ServerTimeOffset = frame.Read<double>() - NetworkTime.localTime;
-                peerType = NetworkPeerType.Client;
+                _peerType = NetworkPeerType.Client;
                 SendToScripts("uLink_OnConnectedToServer");
             }
             else if (kind == Bye && !isServer)
@@ -418,19 +405,15 @@ namespace uLink
             }
         }
 
-        private static void Admit(Connection connection, string password, byte[] loginData)
+        private static void Admit(Connection connection)
         {
-            NetworkConnectionError refusal = (password ?? "") != (incomingPassword ?? "") ? NetworkConnectionError.InvalidPassword
-                : _clients.Count >= maxConnections ? NetworkConnectionError.TooManyConnectedPlayers
-                : NetworkConnectionError.NoError;
-            if (refusal != NetworkConnectionError.NoError)
+            if (_clients.Count >= maxConnections)
             {
-                SendBye(connection, refusal);
+                SendBye(connection, NetworkConnectionError.TooManyConnectedPlayers);
                 Close(connection);
                 return;
             }
             connection.Player = new NetworkPlayer(_nextPlayerId++);
-            connection.LoginData = loginData;
             _clients[connection.Player] = connection;
             var welcome = new BitStream(false);
             welcome.WriteByte(Welcome);
@@ -495,7 +478,7 @@ namespace uLink
             _clients.Clear();
             _buffered.Clear();
             _inbox.Clear();
-            peerType = NetworkPeerType.Disconnected;
+            _peerType = NetworkPeerType.Disconnected;
             player = NetworkPlayer.unassigned;
             ServerTimeOffset = 0;
         }
@@ -531,37 +514,15 @@ namespace uLink
         }
 
         // uLink's messages go to every active script that declares them.
-        private static void SendToScripts(string message, params object[] args)
+        private static void SendToScripts(string message, object value = null)
         {
             foreach (UnityEngine.MonoBehaviour script in UnityEngine.Object.FindObjectsOfType<UnityEngine.MonoBehaviour>())
             {
-                MethodInfo method = FindMessage(script.GetType(), message);
-                if (method == null || script == null)
+                if (script != null)
                 {
-                    continue;
-                }
-                try
-                {
-                    method.Invoke(script, method.GetParameters().Length == 0 ? null : args);
-                }
-                catch (TargetInvocationException e)
-                {
-                    Debug.LogError("uLink: " + message + " in " + script.name + " failed: " + e.InnerException);
+                    EngineLoop.CallMethod(script, message, value, out _);
                 }
             }
-        }
-
-        private static MethodInfo FindMessage(Type type, string name)
-        {
-            if (!_messageMethods.TryGetValue((type, name), out MethodInfo found))
-            {
-                for (Type t = type; t != null && found == null; t = t.BaseType)
-                {
-                    found = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                }
-                _messageMethods[(type, name)] = found;
-            }
-            return found;
         }
     }
 }

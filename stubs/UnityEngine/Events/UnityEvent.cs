@@ -37,8 +37,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => AddCall(call);
 
-        public void RemoveListener(UnityAction call) => RemoveCall(call);
-
         public void Invoke()
         {
             foreach (UnityAction call in CallsToInvoke())

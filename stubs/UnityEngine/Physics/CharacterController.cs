@@ -3,10 +3,7 @@ namespace UnityEngine
 {
     public enum CollisionFlags
     {
-        None = 0,
-        Sides = 1,
-        Above = 2,
-        Below = 4
+        None = 0
     }
 
     public class CharacterController : Collider

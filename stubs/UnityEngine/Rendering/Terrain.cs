@@ -24,7 +24,7 @@ namespace UnityEngine
     [Serializable]
     public class TerrainData : Object
     {
-        private float[,,] _alphamaps = new float[16, 16, 1];
+        private readonly float[,,] _alphamaps = new float[16, 16, 1];
 
         public Vector3 size = new Vector3(1000f, 600f, 1000f);
         public int heightmapResolution = 33;
@@ -51,28 +51,6 @@ namespace UnityEngine
                 }
             }
             return result;
-        }
-
-        // A map reaching past the held one, or with another layer count, starts a new map of the needed size.
-        public void SetAlphamaps(int x, int y, float[,,] map)
-        {
-            int height = Math.Max(alphamapHeight, y + map.GetLength(0));
-            int width = Math.Max(alphamapWidth, x + map.GetLength(1));
-            int layers = map.GetLength(2);
-            if (height != alphamapHeight || width != alphamapWidth || layers != alphamapLayers)
-            {
-                _alphamaps = new float[height, width, layers];
-            }
-            for (int j = 0; j < map.GetLength(0); j++)
-            {
-                for (int i = 0; i < map.GetLength(1); i++)
-                {
-                    for (int l = 0; l < layers; l++)
-                    {
-                        _alphamaps[y + j, x + i, l] = map[j, i, l];
-                    }
-                }
-            }
         }
 
         public void RefreshPrototypes()

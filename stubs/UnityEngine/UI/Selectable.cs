@@ -16,7 +16,7 @@ namespace UnityEngine.UI
         public ColorBlock colors { get; set; } = new ColorBlock { normalColor = Color.white };
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent
@@ -24,15 +24,6 @@ namespace UnityEngine.UI
         }
 
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-
-        // A left click on an active, enabled button raises onClick.
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left && isActiveAndEnabled)
-            {
-                onClick.Invoke();
-            }
-        }
     }
 
     public class Toggle : Selectable

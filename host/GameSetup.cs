@@ -9,7 +9,10 @@ using UnityEngine.EventSystems;
 /// </summary>
 public static partial class GameSetup
 {
-    public static void Build()
+    /// <summary>
+    /// headless: the server build (the player started with -batchmode), else a display build.
+    /// </summary>
+    public static void Build(bool headless)
     {
         var camera = new GameObject("Main Camera");
         camera.tag = "MainCamera";
@@ -17,7 +20,7 @@ public static partial class GameSetup
         camera.AddComponent<DeluxeEyeAdaptation>();
         camera.AddComponent<CameraManager>();
 
-        Manager<GameManager>(1).HeadlessBuild = true;
+        Manager<GameManager>(1).HeadlessBuild = headless;
         Manager<NetworkManager>(2);
         Manager<ConsoleManager>(3);
         Manager<ConstructionManager>(4, x => x.MagicalAnchorRaycastCollider = new GameObject("MagicalAnchor").AddComponent<SphereCollider>());

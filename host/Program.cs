@@ -10,7 +10,7 @@ public static class Program
 {
     public static void Main(string[] args)
     {
-        GameSetup.Build();
+        GameSetup.Build(Array.IndexOf(args, "-batchmode") >= 0);
         var lines = new BlockingCollection<string>();
         var reader = new Thread(() =>
         {

@@ -94,7 +94,7 @@ public class ClientSideTests
         silent.Start();
         Session.MapHosts(23700);
         var output = new List<string>();
-        Process server = Session.Client(output, "76561190000000701", "host 23701");
+        Process server = Session.Server(output, "76561190000000701", "host 23701");
         try
         {
             Assert.True(Session.WaitFor(() => Session.Has(output, "started on")), string.Join("\n", output));

@@ -44,7 +44,7 @@ public class OptionsTests
         DefaultControls();
         uLink.Network.Disconnect();
         EngineLoop.Reset();
-        GameSetup.Build();
+        GameSetup.Build(true);
         EngineLoop.RunFrame();
     }
 

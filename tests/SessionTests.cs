@@ -109,7 +109,20 @@ internal static class Session
     /// </summary>
     public static Process Client(List<string> output, string steamId, params string[] lines)
     {
-        Process process = TestWorld.StartProgram(steamId, lines);
+        return Start(output, steamId, false, lines);
+    }
+
+    /// <summary>
+    /// The start program as a dedicated server (-batchmode); its output is collected.
+    /// </summary>
+    public static Process Server(List<string> output, string steamId, params string[] lines)
+    {
+        return Start(output, steamId, true, lines);
+    }
+
+    private static Process Start(List<string> output, string steamId, bool headless, string[] lines)
+    {
+        Process process = TestWorld.StartProgram(steamId, headless, lines);
         process.OutputDataReceived += (s, e) => { lock (output) { output.Add(e.Data ?? string.Empty); } };
         process.BeginOutputReadLine();
         return process;

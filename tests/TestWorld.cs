@@ -24,7 +24,7 @@ public static class TestWorld
         Application.logMessageReceived += (condition, stackTrace, type) => Log.Add(condition);
     }
 
-    public static void Start()
+    public static void Start(bool headless = true)
     {
         uLink.Network.Disconnect();
         EngineLoop.Reset();
@@ -37,7 +37,7 @@ public static class TestWorld
             // The code's web hosts go to a closed port on this machine unless a test serves them.
             Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "masterserver.example=127.0.0.1:9,updates.example=127.0.0.1:9,team.example=127.0.0.1:9");
         }
-        GameSetup.Build();
+        GameSetup.Build(headless);
         EngineLoop.RunFrame();
         Log.Clear();
     }
@@ -58,13 +58,14 @@ public static class TestWorld
     }
 
     /// <summary>
-    /// The start program in another process, fed these lines on standard input; gives its output.
+    /// The start program in another process (headless: with -batchmode), fed these lines on
+    /// standard input; gives its output.
     /// </summary>
-    public static Process StartProgram(string steamId, params string[] lines)
+    public static Process StartProgram(string steamId, bool headless, params string[] lines)
     {
         string folder = Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
-        var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
+        var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll") + (headless ? " -batchmode" : string.Empty))
         {
             WorkingDirectory = folder,
             RedirectStandardInput = true,

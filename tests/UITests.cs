@@ -598,7 +598,7 @@ public class UITests
     {
         TestWorld.Start();
         var output = new System.Collections.Generic.List<string>();
-        System.Diagnostics.Process server = Session.Client(output, "76561198000000002", "host 23510");
+        System.Diagnostics.Process server = Session.Server(output, "76561198000000002", "host 23510");
         try
         {
             Session.WaitFor(() => Session.Has(output, "23510"));

@@ -62,6 +62,7 @@ public static partial class GameSetup
         server.AddComponent<EmoteManagerServer>();
         server.AddComponent<WorldItemInteractServer>();
         server.AddComponent<MemoryObject>();
+        server.AddComponent<BiomeObject>();
 
         GameObject owner = Prefab("PlayerOwner");
         PlayerBody(owner);
@@ -76,6 +77,8 @@ public static partial class GameSetup
         owner.AddComponent<WorldItemInteractClient>();
         owner.AddComponent<FPSInputController>();
         owner.AddComponent<PlayerHudManager>();
+        // The sky follows the biome at the focused player.
+        owner.AddComponent<BiomeObject>();
 
         GameObject proxy = Prefab("PlayerProxy");
         PlayerBody(proxy);

@@ -155,8 +155,7 @@ public class ClientSideTests
     [Fact]
     public void WorkbenchWindowListsRecipesByCategoryAndDrawsTheBenchesQueue()
     {
-        TestWorld.Start();
-        UITests.Display();
+        TestWorld.Start(false);
         GameObject player = UITests.Player();
         WorkbenchWindow window = BenchWindow();
         Workbench bench = Copy<Workbench>("Workbench");
@@ -235,8 +234,7 @@ public class ClientSideTests
     [Fact]
     public void FuelMachineWindowShowsEachMachinesSlotsBarsAndPowerVerb()
     {
-        TestWorld.Start();
-        UITests.Display();
+        TestWorld.Start(false);
         UITests.Player();
         GenericFuelMachineWindow window = FuelWindow();
         FridgeMachine fridge = Copy<FridgeMachine>("Fridge");
@@ -271,8 +269,7 @@ public class ClientSideTests
     [Fact]
     public void CampfireWindowShowsBurnAndHeatAndHidesTheToggleOfAFireThatCannotBePutOut()
     {
-        TestWorld.Start();
-        UITests.Display();
+        TestWorld.Start(false);
         UITests.Player();
         CampfireWindow window = Window<CampfireWindow>();
         Transform t = window.transform;
@@ -311,8 +308,7 @@ public class ClientSideTests
     [Fact]
     public void VehicleWindowSplitsGearFromCargoAndAppliesPaint()
     {
-        TestWorld.Start();
-        UITests.Display();
+        TestWorld.Start(false);
         UITests.Player();
         VehicleWindow window = Window<VehicleWindow>();
         Transform t = window.transform;
@@ -362,8 +358,7 @@ public class ClientSideTests
     [Fact]
     public void LookedAtThingShowsItsPromptAndUseFollowsTheButtonTimeoutAndRefusal()
     {
-        TestWorld.Start();
-        UITests.Display();
+        TestWorld.Start(false);
         WorldItemInteractClient user = UITests.Player().GetComponent<WorldItemInteractClient>();
         var item = Session.Arrive("WorldItem", 42).GetComponent<BaseUsableDeviceClient>();
         var data = new InteractionDisplayData { InteractionVerb = EInteractionVerb.ItemIconDefer, ItemIcon = EItemCode.Stone, ItemStackSize = 3 };

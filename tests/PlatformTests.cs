@@ -16,11 +16,9 @@ public class PlatformTests
     [Fact]
     public void SteamClientShowsTheServerInRichPresenceAndRunsJoinRequests()
     {
-        TestWorld.Start();
+        TestWorld.Start(false);
         SteamworksManagerClient steam = Singleton<SteamworksManagerClient>.Instance;
-        steam.IsHeadlessServer = false;
-        steam.Initialize();
-        Assert.True(TestWorld.Logged("Steam client Initialized"));
+        Assert.True(steam.InitializedClient);
         steam.ClientJoinedServer("127.0.0.1", 23601);
         Assert.Equal("+connect 127.0.0.1:23601", SteamFriends.RichPresence["connect"]);
         Assert.Equal("In a Server", SteamFriends.RichPresence["status"]);
@@ -135,15 +133,13 @@ public class PlatformTests
     [Fact]
     public void DumpedValuesShowInTheOverlayOfADisplayBuildWhileDebugIsOn()
     {
-        TestWorld.Start();
+        TestWorld.Start(false);
         Text output = Singleton<InstantDebug>.Instance.Output;
-        "headless".Dump(5);
-        Singleton<GameManager>.Instance.HeadlessBuild = false;
         "60 FPS".Dump(0, DebugLoggingLevel.High);
-        "Lost microphone".Dump(3, DebugLoggingLevel.High);
         "gone".Dump(4);
         "gone".Dump(4, DebugLoggingLevel.None);
         TestWorld.Run("debug 1");
+        "Lost microphone".Dump(3, DebugLoggingLevel.High);
         Assert.True(output.enabled);
         Assert.Equal("60 FPS\nLost microphone\n", output.text.Replace("\r", string.Empty));
         TestWorld.Run("debug 0");

@@ -25,9 +25,9 @@ internal static class Session
 
     public static uLink.NetworkMessageInfo Info(int sender) => new uLink.NetworkMessageInfo(new NetworkPlayer(sender), 0, 0, 0, null);
 
-    public static void Host(int port)
+    public static void Host(int port, bool headless = true)
     {
-        TestWorld.Start();
+        TestWorld.Start(headless);
         TestWorld.Run("host " + port);
         TestWorld.Frames(2);
         Assert.True(EGameState.Hosting == Game.State, string.Join("\n", TestWorld.Log));
@@ -195,6 +195,10 @@ public class SessionTests
         try
         {
             Assert.True(Session.WaitFor(() => Session.Has(output, "Licence check failed")), string.Join("\n", output));
+            // The start program is a display client: Steam's client and crash reporting started.
+            Assert.True(Session.Has(output, "Steam client Initialized"));
+            Assert.True(Session.Has(output, "Crash reporting started for project YOUR_UNITY_PROJECT_ID, version 18, user 76561190000000111"));
+            Assert.False(Session.Has(output, "Exception"), string.Join("\n", output));
             Assert.True(TestWorld.Logged("connected, authenticating"));
             Assert.True(Session.WaitFor(() => uLink.Network.connections.Length == 0));
             Assert.Equal(0, Session.Game.GetPlayerCount());

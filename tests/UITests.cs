@@ -26,15 +26,6 @@ public class UITests
     }
 
     /// <summary>
-    /// A client with a display: the scene's sprite loader reads the icons.
-    /// </summary>
-    internal static void Display()
-    {
-        Singleton<GameManager>.Instance.HeadlessBuild = false;
-        Singleton<SpriteResourceLoader>.Instance.Awake();
-    }
-
-    /// <summary>
     /// The local player's entity as the owner's prefab holds it (with its hand-craft bench), owned
     /// by this peer and focused.
     /// </summary>
@@ -103,8 +94,7 @@ public class UITests
     [Fact]
     public void ItemReceivedAlertShowsIconRarityColourNameAndTotal()
     {
-        TestWorld.Start();
-        Display();
+        TestWorld.Start(false);
         Singleton<AlertManager>.Instance.ItemReceivedClient((int)EItemCode.Wood, 3);
         Singleton<AlertManager>.Instance.ItemReceivedClient((int)EItemCode.Wood, 2);
         ItemReceivedAlertPanel panel = Object.FindObjectsOfType<ItemReceivedAlertPanel>().Single();
@@ -125,8 +115,7 @@ public class UITests
         }
         Assert.Equal(20, Object.FindObjectsOfType<GenericAlertPanel>().Length);
 
-        Session.Host(23501);
-        Display();
+        Session.Host(23501, false);
         Singleton<AlertManager>.Instance.GenericTextClient("Alerts/Seat Full");
         Singleton<AlertManager>.Instance.GenericTextNotificationServer("Alerts/Seat Full", uLink.NetworkPlayer.server);
         Assert.Empty(Object.FindObjectsOfType<GenericAlertPanel>());
@@ -255,8 +244,9 @@ public class UITests
     [Fact]
     public void InventoryWindowShowsBackpackSlotsAndDragDropAndSplitMoveItems()
     {
-        Session.Host(23502);
-        Display();
+        Session.Host(23502, false);
+        // Hosting with a display opened the console; nothing in the game closes it again.
+        Singleton<ConsoleUIManager>.Instance.Close();
         GameObject player = Player();
         PlayerInventory inventory = player.GetComponent<PlayerInventory>();
         ItemsWorld.Put(inventory, 15, EItemCode.Stone, 10);
@@ -311,8 +301,7 @@ public class UITests
     [Fact]
     public void CharacterSlotsAndHotbarShowThePlayersStorage()
     {
-        TestWorld.Start();
-        Display();
+        TestWorld.Start(false);
         GameObject player = Player();
         PlayerInventory inventory = player.GetComponent<PlayerInventory>();
         ItemsWorld.Put(inventory, 8, EItemCode.Beanie, 1);
@@ -336,8 +325,7 @@ public class UITests
     [Fact]
     public void TooltipShowsTheItemsPanelsAfterTheDelay()
     {
-        TestWorld.Start();
-        Display();
+        TestWorld.Start(false);
         GameObject player = Player();
         ItemsWorld.Put(player.GetComponent<PlayerInventory>(), 1, EItemCode.Wood, 7);
         TestWorld.Frames(1);

@@ -164,6 +164,21 @@ public class WorldTests
     }
 
     [Fact]
+    public void DisplayClientsSkyFollowsItsPlayersHeight()
+    {
+        TestWorld.Start(false);
+        // The server's replies to a joining client: its own player spawned, accepted, focused.
+        ushort prefab = Singleton<NetworkObjectPool>.Instance.GetPrefabConfig("Player").Identifier;
+        Singleton<NetworkManager>.Instance.OINS(new uLink.NetworkViewID(900, uLink.NetworkPlayer.server), prefab, new Vector3(0f, 250f, 0f), Quaternion.identity, 0, default(uLink.NetworkMessageInfo));
+        Singleton<GameManager>.Instance.Accepted("DiemensLand", default(uLink.NetworkMessageInfo));
+        Singleton<GameManager>.Instance.Spawned(900, default(uLink.NetworkMessageInfo));
+        TestWorld.Frames(10);
+        Assert.Equal(EGameState.ClientReady, Singleton<GameManager>.Instance.GameState);
+        Assert.Equal(0.25f, UnityEngine.Object.FindObjectOfType<TOD_Sky>().World.ZeroLevel);
+        Assert.False(TestWorld.Logged("Exception"), string.Join("\n", TestWorld.Log));
+    }
+
+    [Fact]
     public void SkyboxTurnsItselfOffWhileHosting()
     {
         TestWorld.Start();

@@ -59,6 +59,12 @@ namespace Steamworks
             _pending.Clear();
         }
 
+        public void Close()
+        {
+            _pending.Clear();
+            _handlers.Clear();
+        }
+
         public static readonly CallbackPump Client = new CallbackPump();
         public static readonly CallbackPump Server = new CallbackPump();
     }
@@ -101,9 +107,10 @@ namespace Steamworks
             CallbackPump.Client.Run();
         }
 
+        // The client's callbacks end with it; the next Init starts with none registered.
         public static void Shutdown()
         {
-            CallbackPump.Client.Clear();
+            CallbackPump.Client.Close();
         }
 
         /// <summary>Stand-in hook: posts data as if Steam sent it (e.g. a friend's join request).</summary>

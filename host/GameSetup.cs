@@ -16,6 +16,15 @@ public static partial class GameSetup
         camera.AddComponent<Camera>();
         camera.AddComponent<DeluxeEyeAdaptation>();
         camera.AddComponent<CameraManager>();
+        // The image effects the options switch; the one camera is both the world's and the weapons'.
+        camera.AddComponent<SSAOPro>();
+        camera.AddComponent<AmplifyMotionEffect>();
+        camera.AddComponent<SENaturalBloomAndDirtyLens>();
+        camera.AddComponent<TOD_Rays>();
+        camera.AddComponent<UnityStandardAssets.ImageEffects.Antialiasing>();
+        PostEffectManager postEffects = camera.AddComponent<PostEffectManager>();
+        postEffects.WorldCamera = camera.GetComponent<Camera>();
+        postEffects.WeaponCamera = camera.GetComponent<Camera>();
 
         Manager<GameManager>(1).HeadlessBuild = true;
         Manager<NetworkManager>(2);
@@ -36,6 +45,8 @@ public static partial class GameSetup
         Manager<SteamworksManagerClient>();
         Manager<ChatManager>(9);
         Manager<OptionsManager>(0, x => x.Mixer = new UnityEngine.Audio.AudioMixer());
+        Manager<TerrainSettingsManager>(0, x => x.gameObject.AddComponent<Terrain>().terrainData = new TerrainData());
+        Manager<PerformanceAnalyser>();
         Manager<InstantDebug>();
         Manager<EntityTracker>();
         Manager<MachineNetworkManager>();

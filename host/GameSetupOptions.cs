@@ -18,9 +18,17 @@ public static partial class GameSetup
         {
             player.gameObject.AddComponent<VoiceChatServer>();
             player.GetComponent<NetworkInstantiateConfig>().ProxyObject.AddComponent<VoiceChatWorker>();
+            // The owner's copy is the local player, which only a client (a display build) has.
+            GameObject owner = player.GetComponent<NetworkInstantiateConfig>().OwnerObject;
+            owner.AddComponent<CustomMicrophoneInputModule>();
+            owner.AddComponent<VoiceChatSender>();
         }
 
         BuildOptionsMenu();
+
+        // The scene's start-up reads the translation files before OptionsManager applies the saved
+        // language.
+        LocalizationUtilities.LoadTranslationsFromFile();
     }
 
     /// <summary>
@@ -37,6 +45,8 @@ public static partial class GameSetup
         menu.SoundToggle = Child<Toggle>("SoundTab", root.transform);
         menu.ControlsToggle = Child<Toggle>("ControlsTab", root.transform);
         menu.ResetControlsButton = Child<Button>("Reset", root.transform);
+        Child<Button>("Apply", root.transform).onClick.AddListener(menu.Apply);
+        Child<Button>("Close", root.transform).onClick.AddListener(menu.Close);
         menu.GraphicsContainer = new GameObject("Graphics");
         menu.GraphicsContainer.transform.SetParent(root.transform);
         menu.SoundContainer = new GameObject("Sound");
@@ -57,6 +67,14 @@ public static partial class GameSetup
         field.IncrementButton.gameObject.AddComponent<Image>();
         field.DecrementButton = Child<Button>("Previous", field.transform);
         field.DecrementButton.gameObject.AddComponent<Image>();
+        OptionsDropdown quality = Child<OptionsDropdown>("Quality", menu.GraphicsContainer.transform);
+        quality.GroupName = "Graphics";
+        quality.VariableName = "ShadowResolution";
+        DropdownMenu dropdown = quality.Menu = quality.gameObject.AddComponent<DropdownMenu>();
+        dropdown.CurrentOptionText = Child<Text>("Text", quality.transform);
+        dropdown.ClosedButton = Child("Closed", quality.transform);
+        dropdown.MenuContainer = Child("Options", quality.transform);
+        dropdown.DropdownButtonPrefab = Prefab<Button>("UI/DropdownButton", x => Child<Text>("Text", x.transform)).gameObject;
         OptionsSlider master = Child<OptionsSlider>("MasterVolume", menu.SoundContainer.transform);
         master.GroupName = "Sound";
         master.VariableName = "MasterVolume";

@@ -12,6 +12,7 @@ public static partial class GameSetup
         Prefabs.Add(PlayerPrefab());
         new GameObject("PlayerSpawnPoint").AddComponent<PlayerSpawnPoint>().transform.position = new Vector3(10f, 2f, 10f);
 
+        Manager<SkinnedMeshCombiner>();
         Manager<FirstPersonManager>(0, x => new GameObject("Arms").AddComponent<Animator>().transform.SetParent(x.transform, false));
         Manager<AudioClipManager>(0, x => x.SoundGroups = System.Array.ConvertAll((ESoundGroupType[])System.Enum.GetValues(typeof(ESoundGroupType)),
             type => new SoundGroupConfig { SoundType = type, Sounds = new[] { AudioClip.Create(type.ToString(), 4410, 1, 44100, false) } }));
@@ -29,6 +30,7 @@ public static partial class GameSetup
         GameObject bone = Child(ragdoll, "Body");
         bone.AddComponent<Rigidbody>();
         Beard(bone.transform);
+        Backpack(bone.transform);
         ragdoll.AddComponent<CharacterMeshManager>();
         var oneShot = new GameObject("PooledAudioSource");
         oneShot.SetActive(false);
@@ -88,6 +90,7 @@ public static partial class GameSetup
         proxy.AddComponent<DisplayProxyName>();
         proxy.AddComponent<RagdollManager>().TargetRoot = proxy.transform.Find("Body");
         proxy.AddComponent<SimpleProxyLod>();
+        proxy.AddComponent<SimpleClientLod>();
         proxy.GetComponent<NetworkView>().observed = proxy.AddComponent<PlayerProxyRPCRouter>();
 
         NetworkInstantiateConfig config = server.AddComponent<NetworkInstantiateConfig>();
@@ -118,6 +121,8 @@ public static partial class GameSetup
         third.transform.localPosition = new Vector3(0.5f, 0.3f, -3f);
         third.AddComponent<CamPosition>();
 
+        // Layer 17: the network characters that voice reaches.
+        player.layer = 17;
         player.AddComponent<CapsuleCollider>();
         Hitbox(player.transform, "Head", EHitboxItem.Head).transform.localPosition = new Vector3(0f, 1.7f, 0f);
         Hitbox(player.transform, "Chest", EHitboxItem.Chest).transform.localPosition = new Vector3(0f, 1.2f, 0f);
@@ -126,6 +131,7 @@ public static partial class GameSetup
         body.AddComponent<Animator>();
         SkinnedMeshRenderer skin = body.AddComponent<SkinnedMeshRenderer>();
         Beard(body.transform);
+        Backpack(body.transform);
 
         player.AddComponent<PlayerStatsBuilder>();
         player.AddComponent<EntityStats>().Builder = player.GetComponent<PlayerStatsBuilder>();
@@ -150,6 +156,16 @@ public static partial class GameSetup
         part.BodyPart = ECharacterMeshBodyPart.Beard;
         part.ItemCode = ECharacterMeshBodyPartItem.Beard;
         part.MaterialVariants = new[] { new Material(Shader.Find("Standard")), new Material(Shader.Find("Standard")) };
+    }
+
+    /// <summary>
+    /// The one attachment: the backpack, hidden until one is worn.
+    /// </summary>
+    private static void Backpack(Transform body)
+    {
+        GameObject backpack = Child(body.gameObject, "Backpack");
+        backpack.AddComponent<SkinnedMeshRenderer>();
+        backpack.AddComponent<RegisterCharacterMesh>().AttachmentCode = ECharacterMeshAttachment.Backpack;
     }
 
     private static HitboxIdentifier Hitbox(Transform player, string name, EHitboxItem item)

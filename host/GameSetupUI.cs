@@ -95,7 +95,11 @@ public static partial class GameSetup
         {
             x.gameObject.AddComponent<CanvasGroup>();
             Child<GridLayoutGroup>("Slots", x.transform);
-            Child<Scrollbar>("Scrollbar", x.transform);
+            Scrollbar scrollbar = Child<Scrollbar>("Scrollbar", x.transform);
+            // The wheel scrolls the window under the pointer; the bar dims while every slot fits.
+            x.gameObject.AddComponent<MouseDrivenScrollbar>().Scrollbar = scrollbar;
+            scrollbar.gameObject.AddComponent<CanvasGroup>();
+            scrollbar.gameObject.AddComponent<SmartScrollbar>();
             x.ItemSlot = slot.GetComponent<ItemSlot>();
             x.StartAtSlot = 15;
         });
@@ -198,6 +202,7 @@ public static partial class GameSetup
             x.CircleWipe = Child<Image>("Wipe", x.Root.transform);
             x.Icon = Child<Image>("Icon", x.Root.transform);
             x.InteractText = Child<Text>("Text", x.Root.transform);
+            x.InteractText.gameObject.AddComponent<TextAutoFit>().Bias = 10f;
         });
         Window<AlphaBanner>("AlphaBanner", canvas, x => Child<Text>("Text", x.transform));
         Window<ServerConnectionMonitor>("ServerConnectionMonitor", canvas, x =>
@@ -205,6 +210,8 @@ public static partial class GameSetup
             // Checks every 5 s.
             x.ThinksPerSecond = 0.2f;
             x.NotificationPanel = Child("Panel", x.transform, false);
+            x.NotificationPanel.AddComponent<Image>();
+            x.NotificationPanel.AddComponent<RandomAlpha>().Range = new Vector2(0.5f, 1f);
             x.TimeText = Child<Text>("Time", x.NotificationPanel.transform);
         });
 
@@ -295,6 +302,7 @@ public static partial class GameSetup
         {
             x.ItemSlot = slot.GetComponent<ItemSlot>();
             x.SelectionBox = Child("SelectionBox", x.transform);
+            x.SelectionBox.AddComponent<UILerp>().Local = true;
             x.ItemSlots = Child("Slots", x.transform);
             x.HotbarBackSprite = new Sprite();
         });

@@ -185,6 +185,11 @@ namespace Rewired
             {
                 return key.ToString();
             }
+            return MouseElementName(elementId);
+        }
+
+        internal static string MouseElementName(int elementId)
+        {
             return elementId >= 0 && elementId < MouseElementNames.Length ? MouseElementNames[elementId] : "Mouse Button " + elementId;
         }
     }

@@ -224,27 +224,66 @@ namespace Rewired
 
     public sealed class Keyboard
     {
+        private readonly List<KeyCode> _held = new List<KeyCode>();
+
         internal Keyboard()
         {
         }
 
-        // No keyboard is attached, so no key is ever caught.
+        /// <summary>
+        /// Stand-in hook (there is no keyboard): holds or lets go of a key.
+        /// </summary>
+        public void SetKey(KeyCode key, bool pressed)
+        {
+            _held.Remove(key);
+            if (pressed)
+            {
+                _held.Add(key);
+            }
+        }
+
+        // The first key held, if any.
         public ControllerPollingInfo PollForFirstKey()
         {
-            return new ControllerPollingInfo();
+            if (_held.Count == 0)
+            {
+                return new ControllerPollingInfo();
+            }
+            KeyCode key = _held[0];
+            return new ControllerPollingInfo { success = true, elementIdentifierId = (int)key, elementIdentifierName = key.ToString(), keyboardKey = key };
         }
     }
 
     public sealed class Mouse
     {
+        private readonly List<int> _held = new List<int>();
+
         internal Mouse()
         {
         }
 
-        // No mouse is attached, so no button is ever caught.
+        /// <summary>
+        /// Stand-in hook (there is no mouse): holds or lets go of a button by its element id
+        /// (3 left, 4 right, 5 middle).
+        /// </summary>
+        public void SetButton(int elementId, bool pressed)
+        {
+            _held.Remove(elementId);
+            if (pressed)
+            {
+                _held.Add(elementId);
+            }
+        }
+
+        // The first button held, if any.
         public ControllerPollingInfo PollForFirstButton()
         {
-            return new ControllerPollingInfo();
+            if (_held.Count == 0)
+            {
+                return new ControllerPollingInfo();
+            }
+            int id = _held[0];
+            return new ControllerPollingInfo { success = true, elementIdentifierId = id, elementIdentifierName = ControllerMap.MouseElementName(id) };
         }
     }
 

@@ -114,8 +114,8 @@ namespace UnityEngine
             IsQuitRequested = true;
         }
 
-        // No camera or microphone is ever granted.
-        public static bool HasUserAuthorization(UserAuthorization mode) => false;
+        // The microphone is granted.
+        public static bool HasUserAuthorization(UserAuthorization mode) => mode == UserAuthorization.Microphone;
 
         // Messages logged on other threads reach the handlers on the main thread, in the next frame.
         internal static void RaiseLog(string condition, string stackTrace, LogType type)

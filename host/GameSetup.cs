@@ -9,7 +9,10 @@ using UnityEngine.EventSystems;
 /// </summary>
 public static partial class GameSetup
 {
-    public static void Build()
+    /// <summary>
+    /// headless: the server build (the player started with -batchmode), else a display build.
+    /// </summary>
+    public static void Build(bool headless)
     {
         var camera = new GameObject("Main Camera");
         camera.tag = "MainCamera";
@@ -26,7 +29,7 @@ public static partial class GameSetup
         postEffects.WorldCamera = camera.GetComponent<Camera>();
         postEffects.WeaponCamera = camera.GetComponent<Camera>();
 
-        Manager<GameManager>(1).HeadlessBuild = true;
+        Manager<GameManager>(1).HeadlessBuild = headless;
         Manager<NetworkManager>(2);
         Manager<ConsoleManager>(3);
         Manager<ConstructionManager>(4, x => x.MagicalAnchorRaycastCollider = new GameObject("MagicalAnchor").AddComponent<SphereCollider>());

@@ -61,12 +61,11 @@ public static partial class GameSetup
         LanguagePickerOption language = Child<LanguagePickerOption>("Language", menu.GraphicsContainer.transform);
         language.GroupName = "Language";
         language.VariableName = "CurrentLanguage";
-        EnumField field = Child<EnumField>("Field", language.transform);
-        field.Output = Child<Text>("Text", field.transform);
-        field.IncrementButton = Child<Button>("Next", field.transform);
-        field.IncrementButton.gameObject.AddComponent<Image>();
-        field.DecrementButton = Child<Button>("Previous", field.transform);
-        field.DecrementButton.gameObject.AddComponent<Image>();
+        Field(language.transform);
+        OptionsIntEnum terrain = Child<OptionsIntEnum>("TerrainQuality", menu.GraphicsContainer.transform);
+        terrain.GroupName = "Graphics";
+        terrain.VariableName = "TerrainQuality";
+        Field(terrain.transform).Enum = new[] { "Options/Low", "Options/Medium", "Options/High" };
         OptionsDropdown quality = Child<OptionsDropdown>("Quality", menu.GraphicsContainer.transform);
         quality.GroupName = "Graphics";
         quality.VariableName = "ShadowResolution";
@@ -109,5 +108,19 @@ public static partial class GameSetup
             root.transform.SetParent(mainMenu.transform);
             mainMenu.OptionsMenu = menu;
         }
+    }
+
+    /// <summary>
+    /// An option's stepper: the shown entry and the next and previous buttons.
+    /// </summary>
+    private static EnumField Field(Transform option)
+    {
+        EnumField field = Child<EnumField>("Field", option);
+        field.Output = Child<Text>("Text", field.transform);
+        field.IncrementButton = Child<Button>("Next", field.transform);
+        field.IncrementButton.gameObject.AddComponent<Image>();
+        field.DecrementButton = Child<Button>("Previous", field.transform);
+        field.DecrementButton.gameObject.AddComponent<Image>();
+        return field;
     }
 }

@@ -22,10 +22,10 @@ public class OptionsTests
     /// <summary>
     /// Rewired's player lives as long as the process: each test starts from the default bindings.
     /// </summary>
-    internal static void Fresh()
+    internal static void Fresh(bool headless = true)
     {
         DefaultControls();
-        TestWorld.Start();
+        TestWorld.Start(headless);
     }
 
     private static void DefaultControls()
@@ -71,6 +71,11 @@ public class OptionsTests
     private static void Click(OptionsControlAssigner row, PointerEventData.InputButton button)
     {
         row.GetComponentInChildren<OptionsAssignerButton>().OnPointerClick(new PointerEventData(null) { button = button });
+    }
+
+    private static void Press(OptionsMenu menu, string button)
+    {
+        menu.transform.Find(button).GetComponent<Button>().onClick.Invoke();
     }
 
     private static string Mapping(string action)
@@ -137,23 +142,28 @@ public class OptionsTests
     }
 
     [Fact]
-    public void OptionsMenuAppliesEditsToPrefsMixerAndListeners()
+    public void OptionsMenuAppliesEditsToPrefsMixerEffectsAndTerrain()
     {
-        Fresh();
-        OptionsConfiguration applied = default;
-        Singleton<OptionsManager>.Instance.OnInvalidated.AddListener(x => applied = x);
+        Fresh(false);
+        SSAOPro ssaoEffect = Object.FindObjectOfType<SSAOPro>();
+        Terrain terrain = Object.FindObjectOfType<Terrain>();
+        Assert.True(ssaoEffect.enabled);
+        Assert.Equal(5f, terrain.heightmapPixelError);
         OptionsMenu menu = OpenOptions();
         Toggle ssao = menu.GraphicsContainer.transform.Find("SSAO/Toggle").GetComponent<Toggle>();
         Assert.True(ssao.isOn);
         ssao.isOn = false;
+        menu.GraphicsContainer.transform.Find("TerrainQuality/Field/Previous").GetComponent<Button>().onClick.Invoke();
         ShowTab(menu, menu.SoundToggle);
         menu.SoundContainer.GetComponentInChildren<InputField>().onEndEdit.Invoke("150");
         Assert.Equal(1, PlayerPrefs.GetInt("HWConfig_SSAOOn"));
 
-        menu.Apply();
+        Press(menu, "Apply");
         Assert.Equal(0, PlayerPrefs.GetInt("HWConfig_SSAOOn"));
+        Assert.Equal(1, PlayerPrefs.GetInt("HWConfig_TerrainQuality"));
         Assert.Equal(100f, PlayerPrefs.GetFloat("HWConfig_MasterVolume"));
-        Assert.False(applied.Graphics.SSAOOn);
+        Assert.False(ssaoEffect.enabled);
+        Assert.Equal(10f, terrain.heightmapPixelError);
         Assert.False(menu.gameObject.activeSelf);
     }
 
@@ -210,6 +220,38 @@ public class OptionsTests
         menu.Apply();
         Assert.Equal(string.Empty, Mapping("PrimaryFire"));
         Assert.Equal("E", Mapping("Use"));
+    }
+
+    [Fact]
+    public void ListeningCatchesAPressedKeyOrMouseButtonAndApplySavesIt()
+    {
+        Fresh();
+        OptionsMenu menu = OpenOptions();
+        ShowTab(menu, menu.ControlsToggle);
+        Player input = ReInput.players.GetPlayer(0);
+        Click(Row(menu, "Use"), PointerEventData.InputButton.Left);
+        TestWorld.Frames(1);
+        input.controllers.Keyboard.SetKey(KeyCode.F, true);
+        TestWorld.Frames(1);
+        input.controllers.Keyboard.SetKey(KeyCode.F, false);
+        Assert.False(menu.ControlManager.ListeningForMapping);
+        Click(Row(menu, "Primary Fire"), PointerEventData.InputButton.Left);
+        TestWorld.Frames(1);
+        input.controllers.Mouse.SetButton(5, true);
+        TestWorld.Frames(1);
+        input.controllers.Mouse.SetButton(5, false);
+        try
+        {
+            Press(menu, "Apply");
+            Assert.Equal("F", Mapping("Use"));
+            Assert.Contains("keyCode=\"F\"", PlayerPrefs.GetString("HWConfig_KeyboardMapping"));
+            // A mouse button is bound beside the action's other buttons.
+            Assert.Contains("Middle Mouse Button", PlayerPrefs.GetString("HWConfig_MouseMapping"));
+        }
+        finally
+        {
+            DefaultControls();
+        }
     }
 
     [Fact]

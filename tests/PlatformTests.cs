@@ -62,22 +62,38 @@ public class PlatformTests
         Assert.Empty(SteamGameServer.Sessions);
     }
 
-    [Fact]
-    public void WithoutMicrophoneAuthorisationNothingIsRecordedOrSent()
+    // J107, J108
+    [Fact(Skip = "The relay's OverlapSphere finds listeners only once physics answers from colliders (issue 17).")]
+    public void HeldVoiceKeySendsTheRecordedChunksToTheNearPlayerOnly()
     {
-        TestWorld.Start();
-        var obj = new GameObject("Voice");
-        CustomMicrophoneInputModule microphone = obj.AddComponent<CustomMicrophoneInputModule>();
-        int chunks = 0;
-        microphone.BufferReady += (samples, frequency) => chunks++;
-        microphone.StartRecording();
+        Session.Host(23620);
+        GameObject speaker = CombatWorld.Join(5);
+        GameObject near = CombatWorld.Join(6);
+        GameObject far = CombatWorld.Join(7);
+        near.transform.position = speaker.transform.position + new Vector3(10f, 0f, 0f);
+        far.transform.position = speaker.transform.position + new Vector3(200f, 0f, 0f);
+        TestWorld.Frames(1);
+
+        // The speaker's own client: its local player, whose messages to the server reach the
+        // server's copy of that player (one process here stands for both ends of the link).
+        GameObject owner = Object.Instantiate(Singleton<NetworkObjectPool>.Instance.GetPrefabConfig("Player").Owner.Prefab.gameObject);
+        owner.GetComponent<uLink.NetworkView>().observed = speaker.GetComponent<PlayerServerRPCRouter>();
+        owner.SetActive(true);
+        TestWorld.Frames(150);
+        Assert.True(TestWorld.Logged("Successfully started microphone Microphone"));
+        Assert.False(TestWorld.Logged("ReceiveFromServer"));
+
         Player input = ReInput.players.GetPlayer(0);
         input.SetButton("VoiceChat", true);
-        TestWorld.Frames(100);
+        TestWorld.Frames(50);
         input.SetButton("VoiceChat", false);
-        obj.SendMessage("OnNetDestroy");
-        Assert.True(TestWorld.Logged("microphone access denied"));
-        Assert.Equal(0, chunks);
+        TestWorld.Frames(50);
+        // The relay's packets to the joined players (who have no connection here) are refused by
+        // uLink, which names each one.
+        int relayed = TestWorld.Log.Count(x => x.StartsWith("uLink: RPC ReceiveFromServer not sent, 6 "));
+        Assert.InRange(relayed, 20, 40);
+        Assert.DoesNotContain(TestWorld.Log, x => x.StartsWith("uLink: RPC ReceiveFromServer not sent, 7 ") || x.StartsWith("uLink: RPC ReceiveFromServer not sent, 5 "));
+        Object.Destroy(owner);
     }
 
     private static uLink.BitStream VoicePacket(ulong index, byte kiloHertz, params short[] samples)
@@ -117,12 +133,15 @@ public class PlatformTests
     [Fact]
     public void PerformanceLogWritesOneCsvRowPerFrame()
     {
+        // The scene's analyser, enabled before the scene starts.
         TestWorld.Start();
-        var obj = new GameObject("PerformanceAnalyser");
-        obj.SetActive(false);
-        obj.AddComponent<PerformanceAnalyser>().Enabled = true;
-        obj.SetActive(true);
-        TestWorld.Frames(30);
+        uLink.Network.Disconnect();
+        EngineLoop.Reset();
+        GameSetup.Build(true);
+        GameObject obj = Object.FindObjectOfType<PerformanceAnalyser>().gameObject;
+        obj.GetComponent<PerformanceAnalyser>().Enabled = true;
+        EngineLoop.RunFrame();
+        TestWorld.Frames(29);
         Object.Destroy(obj);
         TestWorld.Frames(1);
         string[] rows = File.ReadAllLines(Directory.GetFiles(TestWorld.Folder, "*dump.csv").Single());

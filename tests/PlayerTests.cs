@@ -374,5 +374,14 @@ public class PlayerTests
         proxy.transform.position = new Vector3(20f, 0f, 0f);
         TestWorld.Frames(100);
         Assert.False(animation.UseLowLod);
+
+        // Beyond 600 m the body is not drawn at all.
+        SkinnedMeshRenderer skin = proxy.transform.Find("Body").GetComponent<SkinnedMeshRenderer>();
+        proxy.transform.position = new Vector3(700f, 0f, 0f);
+        TestWorld.Frames(300);
+        Assert.False(skin.enabled);
+        proxy.transform.position = new Vector3(20f, 0f, 0f);
+        TestWorld.Frames(300);
+        Assert.True(skin.enabled);
     }
 }

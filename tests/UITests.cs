@@ -394,29 +394,23 @@ public class UITests
     public void EnumFieldStepsThroughTranslatedEntriesWithinItsEnds()
     {
         TestWorld.Start();
-        var obj = new GameObject("Quality");
-        obj.SetActive(false);
-        EnumField field = obj.AddComponent<EnumField>();
-        field.Output = new GameObject("Output").AddComponent<Text>();
-        field.DecrementButton = new GameObject("Less").AddComponent<Button>();
-        field.DecrementButton.gameObject.AddComponent<Image>();
-        field.IncrementButton = new GameObject("More").AddComponent<Button>();
-        field.IncrementButton.gameObject.AddComponent<Image>();
-        field.Enum = new[] { "Options/Quality/Low", "Options/Quality/High" };
+        Singleton<MainMenuEvents>.Instance.OpenOptions();
+        TestWorld.Frames(1);
+        EnumField field = Singleton<MainMenuEvents>.Instance.OptionsMenu.GraphicsContainer.transform.Find("TerrainQuality/Field").GetComponent<EnumField>();
         int changes = 0;
         field.OnValueChanged.AddListener(x => changes++);
-        obj.SetActive(true);
-        TestWorld.Frames(1);
-        Assert.Equal("Low", field.Output.text);
-        Assert.False(field.DecrementButton.gameObject.activeSelf);
-
-        field.IncrementButton.onClick.Invoke();
-        field.IncrementButton.onClick.Invoke();
-        TestWorld.Frames(1);
-        Assert.Equal((1, 1), (field.Value, changes));
         Assert.Equal("High", field.Output.text);
         Assert.False(field.IncrementButton.gameObject.activeSelf);
-        Assert.True(field.DecrementButton.gameObject.activeSelf);
+
+        for (int i = 0; i < 3; i++)
+        {
+            field.DecrementButton.onClick.Invoke();
+        }
+        TestWorld.Frames(1);
+        Assert.Equal((0, 2), (field.Value, changes));
+        Assert.Equal("Low", field.Output.text);
+        Assert.False(field.DecrementButton.gameObject.activeSelf);
+        Assert.True(field.IncrementButton.gameObject.activeSelf);
 
         Assert.Null(Singleton<UIReferenceTracker>.Instance.GetUiComponent<Hotbar>("NoSuchWindow"));
         Assert.True(TestWorld.Logged("Could not find object of string NoSuchWindow"));
@@ -721,20 +715,23 @@ public class UITests
         Assert.Equal("Missing Thing", LocalizationUtilities.TryTranslation("UITest/Deep/Missing Thing"));
         Assert.Equal(string.Empty, LocalizationUtilities.TryTranslation(null));
 
+        // The next start reads the file beside the data folder before it applies the saved language,
+        // which only the file has.
         Directory.CreateDirectory(Path.Combine(TestWorld.Folder, "Translations"));
-        File.WriteAllText(Path.Combine(TestWorld.Folder, "Translations", "ui.csv"), "Key,English,French\nUITest/Greeting,Hello,Bonjour\n");
-        LocalizationUtilities.LoadTranslationsFromFile();
-        Assert.Equal("Hello", LocalizationUtilities.TryTranslation("UITest/Greeting"));
-
+        File.WriteAllText(Path.Combine(TestWorld.Folder, "Translations", "ui.csv"), "Key,English,Pirate\nUITest/Greeting,Hello,Ahoy\n");
+        PlayerPrefs.SetString("HWConfig_Language", "Pirate");
         var term = new LocalizedTerm("UITest/Greeting");
-        Assert.Equal("Hello", term.String);
-        Assert.True(term.Valid);
         try
         {
-            LocalizationManager.CurrentLanguage = "French";
+            uLink.Network.Disconnect();
+            EngineLoop.Reset();
+            GameSetup.Build(true);
+            EngineLoop.RunFrame();
+            Assert.Equal("Pirate", LocalizationManager.CurrentLanguage);
+            Assert.Equal("Ahoy", LocalizationUtilities.TryTranslation("UITest/Greeting"));
             Assert.False(term.Valid);
             term.Recalculate();
-            Assert.Equal("Bonjour", term.String);
+            Assert.Equal("Ahoy", term.String);
             Assert.True(term.Valid);
         }
         finally

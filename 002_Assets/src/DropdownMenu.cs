@@ -29,7 +29,9 @@ public class DropdownMenu : MonoBehaviour, IPointerClickHandler, IEventSystemHan
 			string text = this.Options[i];
 			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.DropdownButtonPrefab);
 			gameObject.transform.SetParent(this.MenuContainer.transform);
-			Text componentInChildren = gameObject.GetComponentInChildren<Text>();
+			// The container was just hidden, so the copy's label is searched for among inactive
+			// objects too.
+			Text componentInChildren = gameObject.GetComponentInChildren<Text>(true);
 			componentInChildren.text = text;
 			Button component = gameObject.GetComponent<Button>();
 			// A per-iteration copy, so each listener gets its own index instead of the loop

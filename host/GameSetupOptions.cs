@@ -18,9 +18,17 @@ public static partial class GameSetup
         {
             player.gameObject.AddComponent<VoiceChatServer>();
             player.GetComponent<NetworkInstantiateConfig>().ProxyObject.AddComponent<VoiceChatWorker>();
+            // The owner's copy is the local player, which only a client (a display build) has.
+            GameObject owner = player.GetComponent<NetworkInstantiateConfig>().OwnerObject;
+            owner.AddComponent<CustomMicrophoneInputModule>();
+            owner.AddComponent<VoiceChatSender>();
         }
 
         BuildOptionsMenu();
+
+        // The scene's start-up reads the translation files before OptionsManager applies the saved
+        // language.
+        LocalizationUtilities.LoadTranslationsFromFile();
     }
 
     /// <summary>
@@ -37,6 +45,8 @@ public static partial class GameSetup
         menu.SoundToggle = Child<Toggle>("SoundTab", root.transform);
         menu.ControlsToggle = Child<Toggle>("ControlsTab", root.transform);
         menu.ResetControlsButton = Child<Button>("Reset", root.transform);
+        Child<Button>("Apply", root.transform).onClick.AddListener(menu.Apply);
+        Child<Button>("Close", root.transform).onClick.AddListener(menu.Close);
         menu.GraphicsContainer = new GameObject("Graphics");
         menu.GraphicsContainer.transform.SetParent(root.transform);
         menu.SoundContainer = new GameObject("Sound");
@@ -51,12 +61,19 @@ public static partial class GameSetup
         LanguagePickerOption language = Child<LanguagePickerOption>("Language", menu.GraphicsContainer.transform);
         language.GroupName = "Language";
         language.VariableName = "CurrentLanguage";
-        EnumField field = Child<EnumField>("Field", language.transform);
-        field.Output = Child<Text>("Text", field.transform);
-        field.IncrementButton = Child<Button>("Next", field.transform);
-        field.IncrementButton.gameObject.AddComponent<Image>();
-        field.DecrementButton = Child<Button>("Previous", field.transform);
-        field.DecrementButton.gameObject.AddComponent<Image>();
+        Field(language.transform);
+        OptionsIntEnum terrain = Child<OptionsIntEnum>("TerrainQuality", menu.GraphicsContainer.transform);
+        terrain.GroupName = "Graphics";
+        terrain.VariableName = "TerrainQuality";
+        Field(terrain.transform).Enum = new[] { "Options/Low", "Options/Medium", "Options/High" };
+        OptionsDropdown quality = Child<OptionsDropdown>("Quality", menu.GraphicsContainer.transform);
+        quality.GroupName = "Graphics";
+        quality.VariableName = "ShadowResolution";
+        DropdownMenu dropdown = quality.Menu = quality.gameObject.AddComponent<DropdownMenu>();
+        dropdown.CurrentOptionText = Child<Text>("Text", quality.transform);
+        dropdown.ClosedButton = Child("Closed", quality.transform);
+        dropdown.MenuContainer = Child("Options", quality.transform);
+        dropdown.DropdownButtonPrefab = Prefab<Button>("UI/DropdownButton", x => Child<Text>("Text", x.transform)).gameObject;
         OptionsSlider master = Child<OptionsSlider>("MasterVolume", menu.SoundContainer.transform);
         master.GroupName = "Sound";
         master.VariableName = "MasterVolume";
@@ -91,5 +108,19 @@ public static partial class GameSetup
             root.transform.SetParent(mainMenu.transform);
             mainMenu.OptionsMenu = menu;
         }
+    }
+
+    /// <summary>
+    /// An option's stepper: the shown entry and the next and previous buttons.
+    /// </summary>
+    private static EnumField Field(Transform option)
+    {
+        EnumField field = Child<EnumField>("Field", option);
+        field.Output = Child<Text>("Text", field.transform);
+        field.IncrementButton = Child<Button>("Next", field.transform);
+        field.IncrementButton.gameObject.AddComponent<Image>();
+        field.DecrementButton = Child<Button>("Previous", field.transform);
+        field.DecrementButton.gameObject.AddComponent<Image>();
+        return field;
     }
 }

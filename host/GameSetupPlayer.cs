@@ -10,7 +10,7 @@ public static partial class GameSetup
     private static void BuildPlayer()
     {
         Prefabs.Add(PlayerPrefab());
-        new GameObject("PlayerSpawnPoint").AddComponent<PlayerSpawnPoint>().transform.position = new Vector3(10f, 2f, 10f);
+        new GameObject("PlayerSpawnPoint").AddComponent<PlayerSpawnPoint>().transform.position = new Vector3(10f, 0f, 10f);
 
         Manager<FirstPersonManager>(0, x => new GameObject("Arms").AddComponent<Animator>().transform.SetParent(x.transform, false));
         Manager<AudioClipManager>(0, x => x.SoundGroups = System.Array.ConvertAll((ESoundGroupType[])System.Enum.GetValues(typeof(ESoundGroupType)),
@@ -118,7 +118,10 @@ public static partial class GameSetup
         third.transform.localPosition = new Vector3(0.5f, 0.3f, -3f);
         third.AddComponent<CamPosition>();
 
-        player.AddComponent<CapsuleCollider>();
+        // The body on the characters' layer (17), the hitboxes on their own (14): the motor's and the
+        // interaction's casts leave both out.
+        player.layer = 17;
+        player.AddComponent<CapsuleCollider>().center = Vector3.up;
         Hitbox(player.transform, "Head", EHitboxItem.Head).transform.localPosition = new Vector3(0f, 1.7f, 0f);
         Hitbox(player.transform, "Chest", EHitboxItem.Chest).transform.localPosition = new Vector3(0f, 1.2f, 0f);
 
@@ -129,7 +132,7 @@ public static partial class GameSetup
 
         player.AddComponent<PlayerStatsBuilder>();
         player.AddComponent<EntityStats>().Builder = player.GetComponent<PlayerStatsBuilder>();
-        player.AddComponent<CharacterController>();
+        player.AddComponent<CharacterController>().center = Vector3.up;
         player.AddComponent<CharacterControllerFast>();
         player.AddComponent<CharacterMotorSimple>().PlayerCamera = pivot.transform;
         player.AddComponent<CharacterMeshManager>();
@@ -155,7 +158,8 @@ public static partial class GameSetup
     private static HitboxIdentifier Hitbox(Transform player, string name, EHitboxItem item)
     {
         GameObject box = Child(player.gameObject, name);
-        box.AddComponent<SphereCollider>();
+        box.layer = 14;
+        box.AddComponent<SphereCollider>().radius = item == EHitboxItem.Head ? 0.15f : 0.3f;
         HitboxIdentifier hitbox = box.AddComponent<HitboxIdentifier>();
         hitbox.Item = item;
         return hitbox;

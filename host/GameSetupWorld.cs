@@ -2,7 +2,7 @@ using Assets.Scripts.Core;
 using UnityEngine;
 
 /// <summary>
-/// The scene's World objects and network prefabs: sky, wind, biome points, weather zones, creatures,
+/// The scene's World objects and network prefabs: ground, sky, wind, biome points, weather zones, creatures,
 /// a resource node, a plant, a loot cache and a vehicle.
 /// </summary>
 public static partial class GameSetup
@@ -10,6 +10,12 @@ public static partial class GameSetup
     private static void BuildWorld()
     {
         new GameObject("Sky Dome").AddComponent<TOD_Sky>();
+        // The ground: its top at y 0, on the terrain layer (21) that the code casts against.
+        var ground = new GameObject("Ground") { layer = 21 };
+        BoxCollider land = ground.AddComponent<BoxCollider>();
+        land.center = new Vector3(0f, -5f, 0f);
+        land.size = new Vector3(8000f, 10f, 8000f);
+        ground.AddComponent<GroundMarker>();
         Manager<WindManager>(0, x => x.gameObject.AddComponent<WindZone>());
         Manager<SkyboxManager>();
         BiomePoint(EBiomePreset.StartingCoast, Vector3.zero);
@@ -143,7 +149,11 @@ public static partial class GameSetup
     {
         GameObject server = NetPrefab("Roach");
         server.AddComponent<Rigidbody>().mass = 500f;
-        server.AddComponent<MeshCollider>();
+        // The body on the vehicles' layer (16), its floor at the wheels' centres.
+        server.layer = 16;
+        BoxCollider body = server.AddComponent<BoxCollider>();
+        body.center = new Vector3(0f, 0.5f, 0f);
+        body.size = new Vector3(2f, 1f, 4f);
         server.AddComponent<NetworkEntityManagerEventsOnly>();
         server.AddComponent<NetworkCullCellTrackerServerOwned>();
         RestrictedInventory storage = server.AddComponent<RestrictedInventory>();

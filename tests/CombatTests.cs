@@ -376,6 +376,9 @@ public class CombatTests
 
         CombatWorld.Update(owner, 15);
         Assert.NotEqual(string.Empty, Singleton<EquipmentContextHUD>.Instance.ContextText.text);
+        // One movement tick puts the fire position at the eyes, clear of the ground.
+        TestWorld.Frames(1);
+        owner.GetComponent<NetMovementClientOwner>().Tick();
         CombatWorld.Update(owner, 1, primary: true);
         Assert.Equal(0, gun.AuxData);
         TestWorld.Frames(3);

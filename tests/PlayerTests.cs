@@ -71,7 +71,7 @@ public class PlayerTests
 
         Assert.NotNull(player);
         Assert.Equal(new uLink.NetworkPlayer(5), Owner(player));
-        Assert.Equal(new Vector3(10f, 2f, 10f), player.transform.position);
+        Assert.Equal(new Vector3(10f, 0f, 10f), player.transform.position);
         Assert.Equal("Tester5", player.GetComponent<PlayerStatManager>().AttachedIdentity.Name);
         Assert.Equal(100f, WorldTests.Stat(player, EEntityFluidEffectType.Health).GetValue());
         Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors.Distinct().Take(5)));
@@ -88,8 +88,9 @@ public class PlayerTests
         Send(player, 20, input);
 
         Assert.True(player.transform.position.z > start.z + 0.3f);
-        // No ground in this world: the player falls while it walks.
-        Assert.True(player.transform.position.y < start.y);
+        // It stands on the ground and walks on it.
+        Assert.True(player.GetComponent<CharacterMotorSimple>().State.IsGrounded);
+        Assert.InRange(player.transform.position.y, 0f, 0.25f);
         Assert.True(player.GetComponent<CharacterMotorSimple>().State.IsSprinting);
     }
 
@@ -108,7 +109,8 @@ public class PlayerTests
         Send(player, 1, new InputControls { Jump = true, DirectionVector = Vector3.forward });
         Send(player, 1, look);
         Assert.False(motor.State.IsCrouching);
-        Assert.True(motor.CurrentVelocity.y < 0f);
+        // Standing up took the jump: it stays on the ground.
+        Assert.Equal(0f, motor.CurrentVelocity.y);
     }
 
     [Theory]
@@ -150,7 +152,7 @@ public class PlayerTests
 
         TestWorld.Frames(300);
         Assert.False(stats.Dead);
-        Assert.Equal(new Vector3(10f, 2f, 10f), player.transform.position);
+        Assert.Equal(new Vector3(10f, 0f, 10f), player.transform.position);
         Assert.Equal(100f, WorldTests.Stat(player, EEntityFluidEffectType.Health).GetValue());
     }
 

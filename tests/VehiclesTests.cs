@@ -26,7 +26,7 @@ public class VehiclesTests
         Use(roach, driver);
         Assert.Same(driver, seat.Passenger);
         Assert.Same(roach.transform, driver.transform.parent);
-        Assert.Equal(new Vector3(0f, 1f, 0f), driver.transform.position);
+        Assert.True(roach.transform.position + Vector3.up == driver.transform.position);
         Assert.Same(seat, driver.GetComponent<CharacterMotorSimple>().InsideVehicle);
 
         Use(roach, late);

@@ -75,6 +75,7 @@ namespace UnityEngine
                 }
             }
             RunPhase("FixedUpdate");
+            Physics.Simulate(Time.fixedDeltaTime);
             RunPhase("Update");
             RunCoroutines(false);
             RunInvokes();

@@ -9,5 +9,7 @@ namespace UnityEngine
         public Collider collider;
 
         public Transform transform => collider == null ? null : collider.transform;
+
+        public Rigidbody rigidbody => collider == null ? null : collider.attachedRigidbody;
     }
 }

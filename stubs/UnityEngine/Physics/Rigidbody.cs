@@ -1,4 +1,7 @@
-// Stand-in for Unity's engine (UnityEngine): Rigidbody holding its state; forces change the velocity, no simulation runs.
+// Stand-in for Unity's engine (UnityEngine): Rigidbody; forces change the velocity, and in the fixed step
+// a non-kinematic body falls by its velocity under gravity and rests on the collider below.
+using System.Linq;
+
 namespace UnityEngine
 {
     public enum ForceMode
@@ -11,6 +14,9 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
+        // Every body made; the destroyed ones are dropped in the physics step.
+        internal static readonly System.Collections.Generic.List<Rigidbody> All = new System.Collections.Generic.List<Rigidbody>();
+
         public Vector3 velocity;
         public Vector3 angularVelocity;
         public float mass = 1f;
@@ -18,7 +24,12 @@ namespace UnityEngine
         public float maxDepenetrationVelocity = 1e10f;
         private bool _sleeping;
 
-        // There is no simulation, so the body's pose is the transform's.
+        public Rigidbody()
+        {
+            All.Add(this);
+        }
+
+        // The body's pose is the transform's.
         public Vector3 position
         {
             get { return transform.position; }
@@ -78,6 +89,50 @@ namespace UnityEngine
             }
             float falloff = explosionRadius > 0f ? 1f - distance / explosionRadius : 1f;
             AddForce(away.normalized * explosionForce * falloff, mode);
+        }
+
+        // One fixed step: the body's solid colliders (a box by its corners; a body without colliders
+        // by its position) move by the velocity. Something below stops it and it rests asleep;
+        // anything else takes the velocity into it.
+        internal void Fall(float deltaTime)
+        {
+            velocity += Physics.gravity * deltaTime;
+            var shape = new System.Collections.Generic.List<(Vector3, Vector3, float)>();
+            foreach (Collider collider in GetComponentsInChildren<Collider>().Where(c => c.Live && !c.isTrigger && c.attachedRigidbody == this))
+            {
+                if (!collider.GetShape(out Shape part))
+                {
+                    continue;
+                }
+                if (!part.IsBox)
+                {
+                    shape.Add((part.A, part.B, part.Radius));
+                    continue;
+                }
+                for (int corner = 0; corner < 8; corner++)
+                {
+                    var local = new Vector3(corner % 2 == 0 ? -1f : 1f, corner / 2 % 2 == 0 ? -1f : 1f, corner / 4 == 0 ? -1f : 1f);
+                    Vector3 point = part.Center + part.Rotation * Vector3.Scale(local, part.Half);
+                    shape.Add((point, point, 0f));
+                }
+            }
+            if (shape.Count == 0)
+            {
+                shape.Add((transform.position, transform.position, 0f));
+            }
+            if (!Physics.Move(transform, shape.ToArray(), velocity * deltaTime, c => c.attachedRigidbody == this, out RaycastHit stop))
+            {
+                return;
+            }
+            if (stop.normal.y > 0.7f)
+            {
+                velocity = Vector3.zero;
+                _sleeping = true;
+            }
+            else
+            {
+                velocity -= stop.normal * Mathf.Min(0f, Vector3.Dot(velocity, stop.normal));
+            }
         }
 
         public Vector3 GetPointVelocity(Vector3 worldPoint)

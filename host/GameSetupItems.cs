@@ -111,13 +111,22 @@ public static partial class GameSetup
     {
         GameObject obj = Storage<Inventory>(NetPrefab(name), capacity);
         obj.AddComponent<Rigidbody>();
+        // On the world items' layer (13), which the look ray takes.
+        obj.layer = 13;
+        SphereCollider shape = obj.AddComponent<SphereCollider>();
+        shape.center = new Vector3(0f, 0.3f, 0f);
+        shape.radius = 0.3f;
         obj.GetComponent<Inventory>().DestroyOnEmpty = true;
         obj.AddComponent<WorldItemUsableServer>();
         obj.AddComponent<NetMovementServerRigidBody>();
         obj.AddComponent<NetworkEntityManagerWorldItemServer>();
 
         GameObject proxy = Prefab(name + "Proxy");
-        proxy.AddComponent<Rigidbody>();
+        proxy.AddComponent<Rigidbody>().isKinematic = true;
+        proxy.layer = 13;
+        SphereCollider shown = proxy.AddComponent<SphereCollider>();
+        shown.center = shape.center;
+        shown.radius = shape.radius;
         proxy.AddComponent<Inventory>().DefaultCapacity = capacity;
         proxy.AddComponent<BaseUsableDeviceClient>();
         proxy.AddComponent<NetMovementRigidBodyProxy>();
@@ -145,6 +154,9 @@ public static partial class GameSetup
     private static GameObject Dynamic(string name, EItemCode refund)
     {
         GameObject obj = NetPrefab(name);
+        // A 1 m block on the devices' layer (27).
+        obj.layer = 27;
+        obj.AddComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
         obj.AddComponent<BaseUsableDevice>();
         DynamicStructureManager structure = obj.AddComponent<DynamicStructureManager>();
         structure.RemovalAttachmentPoint = Point(EStructureAttachmentPointType.RemovalPoint, 0, 1, 0, 0);
@@ -189,6 +201,13 @@ public static partial class GameSetup
     private static uLink.NetworkView Ghost<T>(string name, EStructureAttachmentPointType type, string passive, string active) where T : ConstructionPrefab
     {
         GameObject obj = NetPrefab(name);
+        // A kinematic trigger on the triggers' layer (12): what it meets makes it invalid.
+        obj.layer = 12;
+        BoxCollider space = obj.AddComponent<BoxCollider>();
+        space.isTrigger = true;
+        space.center = new Vector3(0f, 0.5f, 0f);
+        space.size = new Vector3(1.9f, 0.9f, 1.9f);
+        obj.AddComponent<Rigidbody>().isKinematic = true;
         T ghost = obj.AddComponent<T>();
         ghost.GhostVersion = Child(obj, "Ghost");
         ghost.GhostInvalidVersion = Child(obj, "GhostInvalid");

@@ -65,7 +65,9 @@ public static partial class GameSetup
     private static GameObject Animal(string name, ELootConfig loot, float health)
     {
         GameObject server = NetPrefab(name);
-        server.AddComponent<CapsuleCollider>();
+        // On the creatures' layer (19).
+        server.layer = 19;
+        server.AddComponent<CapsuleCollider>().center = Vector3.up;
         var builder = Stats<EntityStatsBuilderAnimalNode>(server);
         builder.InitialParametersBuilder.Parameters = new[]
         {
@@ -136,6 +138,8 @@ public static partial class GameSetup
     private static uLink.NetworkView LootCache()
     {
         GameObject server = NetPrefab("LootCache");
+        server.layer = 27;
+        server.AddComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
         server.AddComponent<BaseUsableDevice>();
         server.AddComponent<Inventory>().DefaultCapacity = 10;
         return server.GetComponent<uLink.NetworkView>();

@@ -377,13 +377,12 @@ public class ClientSideTests
             user.Think(ref input);
             return popup.Root.activeSelf;
         };
-        System.Action touch = () =>
-        {
-            // What the look ray does on hitting it.
-            typeof(WorldItemInteractClient).GetField("_lastTouch", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(user, Time.time);
-            Invoke(user, "BeginTouch", item);
-        };
+        // In view, 2 m ahead of the eyes: the look ray touches it on each think.
+        Transform eyes = user.GetComponentInChildren<Assets.Scripts.Core.CamPivot>().transform;
+        item.transform.position = eyes.position + eyes.forward * 2f;
+        System.Action touch = () => think(false);
 
+        Assert.False(popup.Root.activeSelf);
         touch();
         Assert.True(popup.Root.activeSelf);
         Assert.EndsWith("(3)", popup.InteractText.text);
@@ -399,9 +398,12 @@ public class ClientSideTests
         Assert.True(think(true) && think(true));
         Assert.False(think(false));
 
+        // Looked away from, it is let go after the timeout.
         touch();
+        item.transform.position += eyes.right;
         TestWorld.Frames(30);
         Assert.False(think(false));
+        item.transform.position -= eyes.right;
 
         touch();
         think(true);

@@ -399,4 +399,27 @@ public class CombatTests
         CombatWorld.Update(owner, 1);
         Assert.Equal(0f, fill.fillAmount);
     }
+
+    // J61, J63
+    [Fact]
+    public void ServerSwingAndFlownBulletHitTheTargetInTheirPath()
+    {
+        Session.Host(23221);
+        EquippedHandlerServer attacker = CombatWorld.Player(Vector3.zero);
+        CombatWorld.Hold(attacker, EItemCode.StonePickaxe, 1);
+        ((MeleeWeaponItem)ItemsWorld.Item(EItemCode.StonePickaxe)).AddEffect(CombatWorld.Damage(20f));
+        GameObject target = CombatWorld.Player(new Vector3(0f, 0f, 1.5f), 8).gameObject;
+        float full = CombatWorld.Health(target.transform);
+        CombatWorld.Think(attacker, 12, primary: true);
+        float swung = CombatWorld.Health(target.transform);
+        Assert.True(swung < full);
+
+        // Shot by a creature of the server's, the bullet meets the target's hitbox in flight.
+        GameObject shigi = ItemsWorld.Spawn<AnimalStatManager>("Shigi", new Vector3(0f, 0f, 20f)).gameObject;
+        var bullet = ItemsWorld.Spawn<NetworkEntityManagerProjectileServer>("BulletProjectile", Vector3.zero);
+        bullet.GetImpactBehavior().EntityEffects = new List<IEntityEffect> { CombatWorld.Damage(30f) };
+        bullet.Launch(new Vector3(0f, 1.2f, 10f), Quaternion.identity, Vector3.back * 100f, shigi);
+        TestWorld.Frames(10);
+        Assert.True(CombatWorld.Health(target.transform) < swung);
+    }
 }

@@ -260,4 +260,14 @@ public class ConstructionTests
         usable.AU(ItemsWorld.Info(door.networkView, new uLink.NetworkPlayer(6)));
         Assert.False(door.IsOpen);
     }
+
+    // J42
+    [Fact]
+    public void FoundationGhostValidatesJustAboveTheGround()
+    {
+        Session.Host(23260);
+        var ghost = ItemsWorld.Spawn<ConstructionPrefabFoundation>("FoundationConstructionItem", Vector3.zero);
+        Assert.True(ghost.ValidatePosition(new Vector3(0f, 0.5f, 0f), Quaternion.identity));
+        Assert.False(ghost.ValidatePosition(new Vector3(0f, 5f, 0f), Quaternion.identity));
+    }
 }

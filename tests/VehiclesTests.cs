@@ -93,4 +93,15 @@ public class VehiclesTests
         TestWorld.Frames(2);
         Assert.Equal(0f, motor.Throttle);
     }
+
+    // J69
+    [Fact]
+    public void WheelsOfAVehicleOnTheGroundAreGroundedAndPushBack()
+    {
+        WorldTests.Host(23331);
+        var motor = WorldTests.Spawn("Roach", Vector3.zero).GetComponent<VehicleMotor4Wheel>();
+        TestWorld.Frames(3);
+        Assert.All(motor.WheelArray, x => Assert.True(x.Output.IsGrounded && x.Output.SuspensionForceAmount > 0f));
+        Assert.True(motor.GetComponent<Rigidbody>().velocity.y > 0f);
+    }
 }

@@ -26,7 +26,7 @@ public class VehiclesTests
         Use(roach, driver);
         Assert.Same(driver, seat.Passenger);
         Assert.Same(roach.transform, driver.transform.parent);
-        Assert.Equal(new Vector3(0f, 1f, 0f), driver.transform.position);
+        Assert.True(roach.transform.position + Vector3.up == driver.transform.position);
         Assert.Same(seat, driver.GetComponent<CharacterMotorSimple>().InsideVehicle);
 
         Use(roach, late);
@@ -92,5 +92,16 @@ public class VehiclesTests
         seat.SendInput(ref forward);
         TestWorld.Frames(2);
         Assert.Equal(0f, motor.Throttle);
+    }
+
+    // J69
+    [Fact]
+    public void WheelsOfAVehicleOnTheGroundAreGroundedAndPushBack()
+    {
+        WorldTests.Host(23331);
+        var motor = WorldTests.Spawn("Roach", Vector3.zero).GetComponent<VehicleMotor4Wheel>();
+        TestWorld.Frames(3);
+        Assert.All(motor.WheelArray, x => Assert.True(x.Output.IsGrounded && x.Output.SuspensionForceAmount > 0f));
+        Assert.True(motor.GetComponent<Rigidbody>().velocity.y > 0f);
     }
 }

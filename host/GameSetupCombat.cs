@@ -79,6 +79,8 @@ public static partial class GameSetup
         }
         server.AddComponent<MemoryObject>();
         server.AddComponent<AttachmentAsyncScanner>();
+        // A charge that is killed goes off.
+        Stats<EntityStatsBuilderMachine>(server).Health = 100f;
         ExplosiveDynamicObjectServer explosive;
         if (armable)
         {
@@ -93,7 +95,11 @@ public static partial class GameSetup
         }
         explosive.DamageStructures = true;
         explosive.DamageFalloff = AnimationCurve.Linear(0f, 1f, 1f, 0f);
-        return Pooled(server, client);
+        NetworkView view = Pooled(server, client);
+        // A reused C4 would keep its armed state and its use handlers: only dynamite's server
+        // copy is reset on reuse.
+        server.GetComponent<NetworkInstantiateConfig>().PoolServer = !armable;
+        return view;
     }
 
     /// <summary>

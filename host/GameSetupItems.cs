@@ -11,7 +11,15 @@ public static partial class GameSetup
     {
         Manager<RuntimeAssetManager>();
         Manager<AttachmentProximityManager>();
-        Manager<ConstructionBrowserWindow>(0, x => x.Panel = new GameObject("ConstructionBrowserPanel"));
+        Manager<ConstructionBrowserWindow>(0, x =>
+        {
+            x.Panel = new GameObject("ConstructionBrowserPanel");
+            foreach (EConstructionPrefab piece in System.Enum.GetValues(typeof(EConstructionPrefab)))
+            {
+                UnityEngine.UI.Button button = Child(x.Panel, piece.ToString()).AddComponent<UnityEngine.UI.Button>();
+                button.onClick.AddListener(() => x.SelectPrefab((int)piece));
+            }
+        });
         Singleton<ConstructionManager>.Instance.OwnershipCellVisualisation = Manager<OwnershipCellVisuasiation>();
 
         Prefabs.Add(WorldItemPrefab("WorldItem", 1));
@@ -33,6 +41,41 @@ public static partial class GameSetup
         Prefabs.Add(Ghost<ConstructionPrefab>("WallConstructionItem", EStructureAttachmentPointType.Wall, "Wall", null));
         Prefabs.Add(Ghost<RemovalConstructionItem>("RemovalConstructionItem", EStructureAttachmentPointType.RemovalPoint, null, null));
         Prefabs.Add(Ghost<ConstructionPrefabOwnershipStake>("OwnershipStakeConstructionItem", EStructureAttachmentPointType.Disabled, null, "OwnershipStake"));
+        // The other pieces: walls and doorways stand on wall points, trusses on top of walls, floors
+        // on trusses and floors, ramps and roofs on trusses; doorways offer a door point, garage
+        // doorways a garage door point, each with its removal point in the lintel.
+        Passive<ConstructionPrefabFoundation>("RampFoundation", EStructureAttachmentPointType.AdjacentFoundation, Point(EStructureAttachmentPointType.RemovalPoint, 0, 0.25f, 0, 0));
+        foreach (string wall in new[] { "MetalWall", "StoneWall" })
+        {
+            Passive<ConstructionPrefab>(wall, EStructureAttachmentPointType.Wall,
+                Point(EStructureAttachmentPointType.RemovalPoint, 0, 1, 0, 0), Point(EStructureAttachmentPointType.Wall, 0, 2, 0, 0));
+        }
+        Passive<ConstructionPrefab>("ShortWall", EStructureAttachmentPointType.Wall,
+            Point(EStructureAttachmentPointType.RemovalPoint, 0, 0.5f, 0, 0), Point(EStructureAttachmentPointType.Wall, 0, 1, 0, 0));
+        foreach (string material in new[] { "Wooden", "Metal", "Stone" })
+        {
+            Passive<ConstructionPrefab>("Doorway" + material, EStructureAttachmentPointType.Wall, Point(EStructureAttachmentPointType.RemovalPoint, 0, 1.75f, 0, 0),
+                Point(EStructureAttachmentPointType.Door, 0, 0, 0, 0), Point(EStructureAttachmentPointType.Wall, 0, 2, 0, 0));
+            Passive<ConstructionPrefab>("GarageDoorway" + material, EStructureAttachmentPointType.Wall, Point(EStructureAttachmentPointType.RemovalPoint, 0, 1.75f, 0, 0),
+                Point(EStructureAttachmentPointType.GarageDoor, 0, 0, 0, 0), Point(EStructureAttachmentPointType.Wall, 0, 2, 0, 0));
+        }
+        Passive<ConstructionPrefab>("Truss", EStructureAttachmentPointType.Wall, Point(EStructureAttachmentPointType.RemovalPoint, 0, 0.1f, 0, 0),
+            Point(EStructureAttachmentPointType.AdjacentTruss, 0, 0.2f, 0, 0), Point(EStructureAttachmentPointType.AdjacentFloor, 0, 0.2f, 1, 0));
+        Passive<ConstructionPrefab>("Floor", EStructureAttachmentPointType.AdjacentFloor, Point(EStructureAttachmentPointType.RemovalPoint, 0, 0.05f, 0, 0),
+            Point(EStructureAttachmentPointType.AdjacentFloor, 2, 0, 0, 0), Point(EStructureAttachmentPointType.AdjacentFloor, -2, 0, 0, 0),
+            Point(EStructureAttachmentPointType.AdjacentFloor, 0, 0, 2, 0), Point(EStructureAttachmentPointType.AdjacentFloor, 0, 0, -2, 0));
+        foreach (string top in new[] { "RampTruss", "SteepRampTruss", "Roof" })
+        {
+            Passive<ConstructionPrefab>(top, EStructureAttachmentPointType.AdjacentTruss, Point(EStructureAttachmentPointType.RemovalPoint, 0, 1, 1, 0));
+        }
+        foreach (string door in new[] { "MetalDoor", "StoneDoor" })
+        {
+            Prefabs.Add(Ghost<ConstructionPrefabAirPlacement>(door + "DynamicConstructionItem", EStructureAttachmentPointType.Door, null, door));
+        }
+        foreach (string material in new[] { "Wood", "Metal", "Stone" })
+        {
+            Prefabs.Add(Ghost<ConstructionPrefabAirPlacement>("GarageDoor" + material + "DynamicConstructionItem", EStructureAttachmentPointType.GarageDoor, null, "GarageDoor" + material));
+        }
         foreach (string placeable in new[] { "Workbench", "Campfire", "FirePit", "StorageLocker", "Blastfurnace", "Fridge", "AutomaticDrill" })
         {
             Prefabs.Add(Ghost<ConstructionPrefabGroundPlacement>(placeable + "ConstructionItem", EStructureAttachmentPointType.Disabled, null, placeable));
@@ -44,8 +87,11 @@ public static partial class GameSetup
         stake.AddComponent<OwnershipStake>();
         Prefabs.Add(stake.GetComponent<uLink.NetworkView>());
 
-        Prefabs.Add(Storage<Inventory>(Dynamic("StorageLocker", EItemCode.StorageLocker), 30).GetComponent<uLink.NetworkView>());
+        GameObject locker = Storage<Inventory>(Dynamic("StorageLocker", EItemCode.StorageLocker), 30);
+        Usable(locker, "VehicleWindow");
+        Prefabs.Add(locker.GetComponent<uLink.NetworkView>());
         GameObject bench = Storage<Inventory>(Dynamic("Workbench", EItemCode.Workbench), 10);
+        Usable(bench, "WorkbenchWindow");
         Workbench workbench = bench.AddComponent<Workbench>();
         workbench.Blade = Child(bench, "Blade").transform;
         workbench.SawDustParticles = Child(bench, "SawDust").AddComponent<ParticleSystem>();
@@ -57,12 +103,19 @@ public static partial class GameSetup
             CampfireMachine campfire = fire.AddComponent<CampfireMachine>();
             campfire.SmokeParticleSystem = Child(fire, "Smoke").AddComponent<ParticleSystem>();
             campfire.FireAudio = fire.AddComponent<AudioSource>();
+            Usable(fire, "CampfireWindow");
+            if (name == "Campfire")
+            {
+                // A campfire burns down: once out, it drops what it holds and is gone.
+                fire.AddComponent<DestroyWhenUnpowered>();
+            }
             Effector(fire, 10f);
             Prefabs.Add(fire.GetComponent<uLink.NetworkView>());
         }
 
         GameObject fridge = Machine<CoolantSlotInventory>("Fridge", EItemCode.Fridge);
         fridge.AddComponent<FridgeMachine>().RefrigerationTemperature = -5f;
+        Usable(fridge, "GenericFuelMachineWindow");
         Effector(fridge, 3f);
         Prefabs.Add(fridge.GetComponent<uLink.NetworkView>());
 
@@ -75,18 +128,35 @@ public static partial class GameSetup
         driller.OffButton = Child(drill, "OffButton").AddComponent<OnOffButton>();
         driller.ParticleSystem = Child(drill, "Impact").AddComponent<ImpactSetParticleEffect>();
         driller.HydraulicSource = driller.ImpactSource = driller.PingSource = drill.AddComponent<AudioSource>();
+        Usable(drill, "GenericFuelMachineWindow");
         Prefabs.Add(drill.GetComponent<uLink.NetworkView>());
 
         GameObject torch = Dynamic("Torch", EItemCode.None);
         torch.AddComponent<FireTorchServer>();
         Child(torch, "Light").AddComponent<Light>();
         torch.AddComponent<AudioSource>();
+        torch.AddComponent<BaseUsableDeviceClient>();
         FireTorchClient flames = torch.AddComponent<FireTorchClient>();
         flames.Flames = Child(torch, "Flames").AddComponent<ParticleSystem>();
         flames.Sparks = Child(torch, "Sparks").AddComponent<ParticleSystem>();
         Prefabs.Add(torch.GetComponent<uLink.NetworkView>());
 
-        GameObject door = Dynamic("WoodDoor", EItemCode.None);
+        foreach (string name in new[] { "WoodDoor", "MetalDoor", "StoneDoor" })
+        {
+            Prefabs.Add(DoubleDoor(name));
+        }
+        foreach (string material in new[] { "Wood", "Metal", "Stone" })
+        {
+            Prefabs.Add(GarageDoor("GarageDoor" + material));
+        }
+    }
+
+    /// <summary>
+    /// Two leaves swinging open about their hinges; the teleporters carry walkers through.
+    /// </summary>
+    private static uLink.NetworkView DoubleDoor(string name)
+    {
+        GameObject door = Dynamic(name, EItemCode.None);
         DoubleDoorServer doors = door.AddComponent<DoubleDoorServer>();
         doors.LeftSide = Child(door, "Left").transform;
         doors.RightSide = Child(door, "Right").transform;
@@ -100,7 +170,58 @@ public static partial class GameSetup
         doors.RightSideRotationOpen = -90f;
         doors.UpdateNavMesh = true;
         doors.Bounds = new Bounds(Vector3.up, new Vector3(2f, 2f, 2f));
-        Prefabs.Add(door.GetComponent<uLink.NetworkView>());
+        door.AddComponent<AudioSource>();
+        door.AddComponent<BaseUsableDeviceClient>();
+        DoubleDoorClient shown = door.AddComponent<DoubleDoorClient>();
+        shown.LeftSide = doors.LeftSide;
+        shown.RightSide = doors.RightSide;
+        shown.DoorCollider = doors.DoorCollider;
+        shown.LeftDoorCollider = doors.LeftDoorCollider;
+        shown.RightDoorCollider = doors.RightDoorCollider;
+        shown.LeftSideRotationOpen = doors.LeftSideRotationOpen;
+        shown.RightSideRotationOpen = doors.RightSideRotationOpen;
+        ServerPartOnly(door, doors);
+        return door.GetComponent<uLink.NetworkView>();
+    }
+
+    /// <summary>
+    /// One leaf rolling up about its top edge.
+    /// </summary>
+    private static uLink.NetworkView GarageDoor(string name)
+    {
+        GameObject door = Dynamic(name, EItemCode.None);
+        GameObject leaf = Child(door, "Door");
+        leaf.AddComponent<MeshCollider>();
+        GarageDoorServer garage = door.AddComponent<GarageDoorServer>();
+        garage.Door = leaf.transform;
+        garage.RotationOpen = -90f;
+        garage.Teleporter = Child(door, "Teleporter");
+        garage.Bounds = new Bounds(Vector3.up, new Vector3(4f, 2f, 2f));
+        door.AddComponent<AudioSource>();
+        door.AddComponent<BaseUsableDeviceClient>();
+        GarageDoorClient shown = door.AddComponent<GarageDoorClient>();
+        shown.Door = garage.Door;
+        shown.RotationOpen = garage.RotationOpen;
+        ServerPartOnly(door, garage);
+        return door.GetComponent<uLink.NetworkView>();
+    }
+
+    /// <summary>
+    /// The part that holds the server's authority goes from a client's copy.
+    /// </summary>
+    private static void ServerPartOnly(GameObject obj, Component server)
+    {
+        RemoveOnNetwork remove = obj.AddComponent<RemoveOnNetwork>();
+        remove.RemoveWhenClient = true;
+        remove.ComponentsToDestroy = new[] { server };
+    }
+
+    /// <summary>
+    /// On a client, using the device opens the named window.
+    /// </summary>
+    private static void Usable(GameObject obj, string window)
+    {
+        obj.AddComponent<GenericDeviceUsableInterfaceClient>().WindowName = window;
     }
 
     /// <summary>
@@ -121,7 +242,9 @@ public static partial class GameSetup
         proxy.AddComponent<Inventory>().DefaultCapacity = capacity;
         proxy.AddComponent<BaseUsableDeviceClient>();
         proxy.AddComponent<NetMovementRigidBodyProxy>();
-        proxy.AddComponent<NetworkEntityManagerWorldItemProxy>();
+        MeshRenderer mesh = Child(proxy, "Mesh").AddComponent<MeshRenderer>();
+        mesh.enabled = false;
+        proxy.AddComponent<NetworkEntityManagerWorldItemProxy>().Renderer = mesh;
         proxy.GetComponent<uLink.NetworkView>().observed = proxy.AddComponent<WorldItemRPCRouter>();
         Resources.Register("NetworkPrefabs/" + proxy.name, proxy);
         obj.GetComponent<NetworkInstantiateConfig>().ProxyObject = proxy;
@@ -216,8 +339,21 @@ public static partial class GameSetup
         ConstructionAttachment piece = obj.AddComponent<ConstructionAttachment>();
         piece.LocalAttachmentPoints = new[] { local };
         piece.AttachmentPoints = points;
+        // Shown after its build puff; each peer copies it locally, so it fakes the spawn.
+        Child(obj, "Mesh").AddComponent<MeshRenderer>();
+        obj.AddComponent<DisableRenderForTime>().EnableTime = 1f;
+        obj.AddComponent<FakeNetworkInstantiate>();
         Resources.Register(name, obj);
         return piece;
+    }
+
+    /// <summary>
+    /// A passive piece and the ghost that builds it, named after it.
+    /// </summary>
+    private static void Passive<T>(string name, EStructureAttachmentPointType type, params AttachmentPoint[] points) where T : ConstructionPrefab
+    {
+        Attachments.Add(Piece(name, Point(type, 0, 0, 0, 0), points));
+        Prefabs.Add(Ghost<T>(name + "ConstructionItem", type, name, null));
     }
 
     private static AttachmentPoint Point(EStructureAttachmentPointType type, float x, float y, float z, float yaw)

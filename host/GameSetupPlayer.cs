@@ -53,7 +53,9 @@ public static partial class GameSetup
         server.AddComponent<NetMovementServerPlayerOwned>();
         server.GetComponent<NetworkView>().observed = server.AddComponent<PlayerServerRPCRouter>();
         server.AddComponent<NetworkCullCellTrackerPlayerOwned>();
-        server.AddComponent<PlayerInventory>();
+        PlayerInventory loot = server.AddComponent<PlayerInventory>();
+        loot.StartingLoot = new[] { EItemCode.ConstructionHammer };
+        loot.StartingItemLootConfig = ELootConfig.ConsumableLootCrate;
         server.AddComponent<WorkbenchLocal>();
         server.AddComponent<EquippedHandlerServer>().EquiptmentSlots = GearSlots;
         server.AddComponent<HitboxHistoryManager>();

@@ -118,6 +118,7 @@ public static partial class GameSetup
             x.Count = Child<Text>("Count", x.Icon.transform);
         });
         Window<ItemTooltip>("ItemTooltip", canvas, TooltipPanels);
+        MachineWindows(canvas, slot);
         Manager<UIReferenceTracker>(0, x =>
         {
             x.Mappings.Add(new UIReferenceTracker.StringGameobjectPair { String = "Hotbar", GameObject = hotbar.gameObject });
@@ -218,6 +219,136 @@ public static partial class GameSetup
         effects.AddComponent<RadiationAmbientEffect>();
         effects.AddComponent<HeatAmbientEffect>();
         effects.AddComponent<HealthAmbientEffect>()._lutEffect = camera.GetComponent<AmplifyColorEffect>();
+    }
+
+    /// <summary>
+    /// The windows of the devices a player uses: workbench, campfire, fuel machines and vehicle,
+    /// each shown through its canvas group and found by its class name.
+    /// </summary>
+    private static void MachineWindows(Transform canvas, GameObject slot)
+    {
+        Window<WorkbenchWindow>("WorkbenchWindow", canvas, x =>
+        {
+            Transform t = x.transform;
+            x.gameObject.AddComponent<CanvasGroup>();
+            Child<ItemDragRedirect>("Drop", t);
+            x.CategoryContainer = Child("Categories", t);
+            x.CategoryTemplate = ButtonTemplate("CategoryTemplate", t);
+            x.RecipeContainer = Child("Recipes", t);
+            x.RecipeTemplate = ButtonTemplate("RecipeTemplate", t);
+            x.ForceRecipePosition = x.RecipeContainer.AddComponent<ForcePosition>();
+            x.QueueContainer = Child("Queue", t);
+            x.QueueTemplate = Prefab<WorkbenchQueueItemDisplay>("UI/WorkbenchQueueItem", row =>
+            {
+                row.ItemName = Child<Text>("Name", row.transform);
+                row.ItemIcon = Shown(row.transform);
+                row.Ingredients = new DisplaySlot[6];
+                for (int i = 0; i < row.Ingredients.Length; i++)
+                {
+                    row.Ingredients[i] = Shown(row.transform);
+                }
+                row.CancelButton = Child<Button>("Cancel", row.transform);
+                row.Slider = Child<Slider>("Progress", row.transform);
+            }).gameObject;
+            x.RequiredMats = new DisplaySlot[4];
+            for (int i = 0; i < x.RequiredMats.Length; i++)
+            {
+                x.RequiredMats[i] = Shown(t);
+            }
+            x.TargetItemSprite = Shown(t);
+            Child<Button>("Craft", t).onClick.AddListener(x.CraftButtonPressed);
+            x.StoragePanel = Child("Storage", t);
+            x.StorageSlots = new ItemSlot[10];
+            for (int i = 0; i < x.StorageSlots.Length; i++)
+            {
+                x.StorageSlots[i] = SlotCopy(slot, x.StoragePanel.transform, i);
+            }
+        });
+        Window<CampfireWindow>("CampfireWindow", canvas, x =>
+        {
+            Transform t = x.transform;
+            x.gameObject.AddComponent<CanvasGroup>();
+            x.TitleText = Child<Text>("Title", t);
+            x.BurnBar = Child<Slider>("Burn", t);
+            x.TemperatureBar = Child<Slider>("Temperature", t);
+            x.TemperatureBar.maxValue = 1000f;
+            x.TemperatureText = Child<Text>("TemperatureText", t);
+            x.FuelSlot = SlotCopy(slot, t, 0);
+            x.StorageSlots = new ItemSlot[5];
+            for (int i = 0; i < x.StorageSlots.Length; i++)
+            {
+                x.StorageSlots[i] = SlotCopy(slot, t, i + 1);
+            }
+            x.ToggleButton = Child<Button>("Toggle", t);
+            x.LightButtonText = Child<Text>("Text", x.ToggleButton.transform);
+            x.ToggleButton.onClick.AddListener(x.TogglePower);
+        });
+        Window<GenericFuelMachineWindow>("GenericFuelMachineWindow", canvas, x =>
+        {
+            Transform t = x.transform;
+            x.gameObject.AddComponent<CanvasGroup>();
+            x.ItemSlotPrefab = x.FuelSlotPrefab = x.CoolantSlotPrefab = slot;
+            x.WindowText = Child<Text>("Title", t);
+            x.SlotContainer = Child("MachineSlots", t).transform;
+            x.ItemSlotContainer = Child("Slots", t).transform;
+            x.BarContainer = Child("Bars", t).transform;
+            x.TogglePowerButton = Child<Button>("Toggle", t);
+            Child<Text>("Text", x.TogglePowerButton.transform);
+            x.TogglePowerButton.onClick.AddListener(x.TogglePower);
+            x.MachineDisplayBarPrefab = Prefab<MachineDisplayBar>("UI/MachineDisplayBar", p =>
+            {
+                p.Label = Child<Text>("Label", p.transform);
+                p.Value = Child<Text>("Value", p.transform);
+                p.Slider = Child<Slider>("Slider", p.transform);
+                p.Background = Child<Image>("Background", p.Slider.transform);
+                p.SliderHandle = Child<Image>("Handle", p.Slider.transform);
+            }).gameObject;
+        });
+        // Gear slots 0 to 2 (engine, gearbox, suspension) and the cargo tab.
+        Window<VehicleWindow>("VehicleWindow", canvas, x =>
+        {
+            Transform t = x.transform;
+            x.gameObject.AddComponent<CanvasGroup>();
+            x.EquipmentContainer = Child("Equipment", t).transform;
+            for (int i = 0; i < 3; i++)
+            {
+                SlotCopy(slot, x.EquipmentContainer, i);
+                Shown(x.EquipmentContainer).SlotNumber = i;
+            }
+            Child<Button>("Paint", x.EquipmentContainer).onClick.AddListener(x.ApplyPaint);
+            x.InventoryContainer = Child("Cargo", t).transform;
+            x.ItemSlotParent = Child("Slots", x.InventoryContainer).transform;
+            x.ItemSlotPrefab = slot;
+            x.NoInventoryText = Child<Text>("Empty", x.InventoryContainer).transform;
+            x.EquipmentToggle = Child<Toggle>("EquipmentTab", t);
+            x.EquipmentToggle.onValueChanged.AddListener(on => { if (on) x.OpenEquipment(); });
+            x.InventoryToggle = Child<Toggle>("CargoTab", t);
+            x.InventoryToggle.onValueChanged.AddListener(on => { if (on) x.OpenInventory(); });
+        });
+    }
+
+    /// <summary>
+    /// An inactive button with its label, copied for each entry of a list.
+    /// </summary>
+    private static GameObject ButtonTemplate(string name, Transform parent)
+    {
+        Button button = Child<Button>(name, parent);
+        Child<Text>("Text", button.transform);
+        button.gameObject.SetActive(false);
+        return button.gameObject;
+    }
+
+    /// <summary>
+    /// A read-only slot: the item's icon with its count.
+    /// </summary>
+    private static DisplaySlot Shown(Transform parent)
+    {
+        DisplaySlot shown = Child<DisplaySlot>("DisplaySlot", parent);
+        ItemSprite sprite = Child<ItemSprite>("ItemSprite", shown.transform);
+        sprite.Sprite = sprite.gameObject.AddComponent<Image>();
+        sprite.Count = Child<Text>("Count", sprite.transform, false);
+        shown.ItemSprite = sprite;
+        return shown;
     }
 
     /// <summary>

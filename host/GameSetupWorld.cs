@@ -132,6 +132,7 @@ public static partial class GameSetup
         GameObject server = NetPrefab("LootCache");
         server.AddComponent<BaseUsableDevice>();
         server.AddComponent<Inventory>().DefaultCapacity = 10;
+        server.AddComponent<GiveLootOnSpawn>().LootConfig = ELootConfig.ConsumableLootCrate;
         return server.GetComponent<uLink.NetworkView>();
     }
 
@@ -182,9 +183,18 @@ public static partial class GameSetup
         server.AddComponent<VehicleStatManager>();
         server.AddComponent<VehiclePlayerAnimator>();
         server.AddComponent<VehicleClientSimple>();
-        var usable = server.AddComponent<VehicleUsable>();
+        // Using the body opens its storage; the driver's door is a usable of its own, with its own
+        // network view.
+        server.AddComponent<BaseUsableDevice>();
+        server.AddComponent<GenericDeviceUsableInterfaceClient>().WindowName = "VehicleWindow";
+        GameObject door = Child(server, "DriverDoor");
+        door.transform.localPosition = new Vector3(-1f, 1f, 0f);
+        door.AddComponent<SphereCollider>();
+        var usable = door.AddComponent<VehicleUsable>();
         usable.TargetObject = seat;
         usable.InteractionVerb = EInteractionVerb.Drive;
+        door.AddComponent<BaseUsableDeviceClient>();
+        server.AddComponent<NestedNetworkViews>().ChildObjects = new[] { door };
         return server.GetComponent<uLink.NetworkView>();
     }
 }

@@ -20,35 +20,12 @@ public class ClientSideTests
         target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
     }
 
-    private static GameObject Node(string name, Transform parent = null)
-    {
-        var obj = new GameObject(name);
-        obj.AddComponent<RectTransform>();
-        obj.transform.SetParent(parent);
-        return obj;
-    }
-
-    private static T Ui<T>(string name, Transform parent = null) where T : Component
-    {
-        return Node(name, parent).AddComponent<T>();
-    }
-
     /// <summary>
-    /// A scene window: shown through its canvas group and found by its class name.
+    /// The scene's window of this class, as the UI reference tracker finds it.
     /// </summary>
     private static T Window<T>() where T : Component
     {
-        T window = Ui<T>(typeof(T).Name);
-        window.gameObject.AddComponent<CanvasGroup>();
-        Singleton<UIReferenceTracker>.Instance.Mappings.Add(new UIReferenceTracker.StringGameobjectPair { String = typeof(T).Name, GameObject = window.gameObject });
-        return window;
-    }
-
-    private static DisplaySlot Shown(Transform parent)
-    {
-        DisplaySlot slot = Ui<DisplaySlot>("Shown", parent);
-        slot.ItemSprite = Ui<Image>("Sprite", slot.transform).gameObject.AddComponent<ItemSprite>();
-        return slot;
+        return Singleton<UIReferenceTracker>.Instance.GetUiComponent<T>(typeof(T).Name);
     }
 
     private static EItemCode? Code(DisplaySlot slot)
@@ -56,33 +33,9 @@ public class ClientSideTests
         return (EItemCode?)slot.ItemSprite.Item?.Item.ItemId;
     }
 
-    private static ItemSlot Slot(Transform parent, int number)
-    {
-        ItemSlot slot = Object.Instantiate(Resources.Load<GameObject>("UI/ItemSlot")).GetComponent<ItemSlot>();
-        slot.transform.SetParent(parent);
-        slot.SlotNumber = number;
-        return slot;
-    }
-
-    /// <summary>
-    /// An inactive button template with its label.
-    /// </summary>
-    private static GameObject Template(string name)
-    {
-        Button button = Ui<Button>(name);
-        Ui<Text>("Text", button.transform);
-        button.gameObject.SetActive(false);
-        return button.gameObject;
-    }
-
     private static string Label(Transform button)
     {
         return button.GetComponentInChildren<Text>().text;
-    }
-
-    private static T Copy<T>(string prefab) where T : Component
-    {
-        return Object.Instantiate(Resources.Load<GameObject>(prefab)).GetComponent<T>();
     }
 
     // J28
@@ -122,30 +75,6 @@ public class ClientSideTests
         }
     }
 
-    private static WorkbenchWindow BenchWindow()
-    {
-        WorkbenchWindow window = Window<WorkbenchWindow>();
-        Transform t = window.transform;
-        Ui<ItemDragRedirect>("Drop", t);
-        window.CategoryContainer = Node("Categories", t);
-        window.CategoryTemplate = Template("Category");
-        window.RecipeContainer = Node("Recipes", t);
-        window.RecipeTemplate = Template("Recipe");
-        window.ForceRecipePosition = window.RecipeContainer.AddComponent<ForcePosition>();
-        window.QueueContainer = Node("Queue", t);
-        WorkbenchQueueItemDisplay row = Ui<WorkbenchQueueItemDisplay>("Row");
-        row.ItemIcon = Shown(row.transform);
-        row.Ingredients = Enumerable.Range(0, 6).Select(x => Shown(row.transform)).ToArray();
-        row.CancelButton = Ui<Button>("Cancel", row.transform);
-        row.Slider = Ui<Slider>("Progress", row.transform);
-        window.QueueTemplate = row.gameObject;
-        window.RequiredMats = Enumerable.Range(0, 4).Select(x => Shown(t)).ToArray();
-        window.TargetItemSprite = Shown(t);
-        window.StoragePanel = Node("Storage", t);
-        window.StorageSlots = new[] { Slot(window.StoragePanel.transform, 0), Slot(window.StoragePanel.transform, 1) };
-        return window;
-    }
-
     private static List<string> Shown(GameObject container)
     {
         return container.transform.Cast<Transform>().Where(x => x.gameObject.activeSelf).Select(Label).ToList();
@@ -158,11 +87,11 @@ public class ClientSideTests
         TestWorld.Start();
         UITests.Display();
         GameObject player = UITests.Player();
-        WorkbenchWindow window = BenchWindow();
-        Workbench bench = Copy<Workbench>("Workbench");
+        WorkbenchWindow window = Window<WorkbenchWindow>();
+        Workbench bench = Session.Arrive("Workbench", 41).GetComponent<Workbench>();
         ItemsWorld.Put(bench.GetComponent<Inventory>(), 0, EItemCode.Flint, 4);
         TestWorld.Frames(1);
-        window.Open(bench.gameObject);
+        bench.GetComponent<GenericDeviceUsableInterfaceClient>().OnStartUse();
         Assert.Equal(1f, window.GetComponent<CanvasGroup>().alpha);
         Assert.Equal(new[] { "Tools", "Materials", "Ammo", "Weapons" }, Shown(window.CategoryContainer).Take(4));
         Assert.Equal(bench.RecipeDefinitions.Count(x => x.Category == "UI/WorkbenchCategories/Tools"), Shown(window.RecipeContainer).Count);
@@ -204,28 +133,6 @@ public class ClientSideTests
         Assert.False(window.IsOpen);
     }
 
-    private static GenericFuelMachineWindow FuelWindow()
-    {
-        GenericFuelMachineWindow window = Window<GenericFuelMachineWindow>();
-        Transform t = window.transform;
-        window.ItemSlotPrefab = window.FuelSlotPrefab = window.CoolantSlotPrefab = Resources.Load<GameObject>("UI/ItemSlot");
-        window.SlotContainer = Node("MachineSlots", t).transform;
-        window.ItemSlotContainer = Node("Slots", t).transform;
-        window.BarContainer = Node("Bars", t).transform;
-        window.TogglePowerButton = Ui<Button>("Toggle", t);
-        Ui<Text>("Text", window.TogglePowerButton.transform);
-        window.WindowText = Ui<Text>("Title", t);
-        MachineDisplayBar bar = Ui<MachineDisplayBar>("Bar");
-        bar.Label = Ui<Text>("Label", bar.transform);
-        bar.Value = Ui<Text>("Value", bar.transform);
-        bar.Background = Ui<Image>("Background", bar.transform);
-        bar.SliderHandle = Ui<Image>("Handle", bar.transform);
-        bar.Slider = Ui<Slider>("Slider", bar.transform);
-        bar.gameObject.SetActive(false);
-        window.MachineDisplayBarPrefab = bar.gameObject;
-        return window;
-    }
-
     private static string[] Texts(Component container)
     {
         return container.GetComponentsInChildren<Text>().Select(x => x.text).ToArray();
@@ -238,11 +145,11 @@ public class ClientSideTests
         TestWorld.Start();
         UITests.Display();
         UITests.Player();
-        GenericFuelMachineWindow window = FuelWindow();
-        FridgeMachine fridge = Copy<FridgeMachine>("Fridge");
+        GenericFuelMachineWindow window = Window<GenericFuelMachineWindow>();
+        FridgeMachine fridge = Session.Arrive("Fridge", 41).GetComponent<FridgeMachine>();
         ItemsWorld.Put(fridge.GetComponent<Inventory>(), 0, EItemCode.CrudeCoolant, 2);
         TestWorld.Frames(1);
-        window.Open(fridge.gameObject);
+        fridge.GetComponent<GenericDeviceUsableInterfaceClient>().OnStartUse();
         Session.Call(fridge, "UpdateStateClient", 0, ItemsWorld.Stream(true, 2.5f, -3f));
         TestWorld.Frames(2);
         Assert.EndsWith("FRIDGE", window.WindowText.text);
@@ -251,12 +158,12 @@ public class ClientSideTests
         Assert.EndsWith("TURN OFF", Texts(window.TogglePowerButton).Single());
         Assert.Equal(2, window.SlotContainer.GetComponentInChildren<ItemSlot>().Item.StackSize);
         Assert.Equal(new[] { 1, 2, 3, 4, 5 }, window.ItemSlotContainer.GetComponentsInChildren<ItemSlot>().Select(x => x.SlotNumber));
-        window.Close();
+        fridge.GetComponent<GenericDeviceUsableInterfaceClient>().OnEndUse();
 
         // The drill reuses the bars; the fridge's coolant slot is hidden for its fuel slot.
-        DrillMachine drill = Copy<DrillMachine>("AutomaticDrill");
+        DrillMachine drill = Session.Arrive("AutomaticDrill", 42).GetComponent<DrillMachine>();
         TestWorld.Frames(1);
-        window.Open(drill.gameObject);
+        drill.GetComponent<GenericDeviceUsableInterfaceClient>().OnStartUse();
         Session.Call(drill, "DrillMachineUpdateStateClient", 0, ItemsWorld.Stream(false, false, 40f, 1f));
         TestWorld.Frames(2);
         Assert.EndsWith("DRILL", window.WindowText.text);
@@ -275,20 +182,10 @@ public class ClientSideTests
         UITests.Display();
         UITests.Player();
         CampfireWindow window = Window<CampfireWindow>();
-        Transform t = window.transform;
-        window.BurnBar = Ui<Slider>("Burn", t);
-        window.TemperatureBar = Ui<Slider>("Heat", t);
-        window.TemperatureBar.maxValue = 1000f;
-        window.FuelSlot = Slot(t, 0);
-        window.StorageSlots = new[] { Slot(t, 1), Slot(t, 2) };
-        window.LightButtonText = Ui<Text>("Light", t);
-        window.TemperatureText = Ui<Text>("HeatText", t);
-        window.TitleText = Ui<Text>("Title", t);
-        window.ToggleButton = Ui<Button>("Toggle", t);
-        CampfireMachine fire = Copy<CampfireMachine>("Campfire");
+        CampfireMachine fire = Session.Arrive("Campfire", 41).GetComponent<CampfireMachine>();
         ItemsWorld.Put(fire.GetComponent<Inventory>(), 0, EItemCode.Wood, 3);
         TestWorld.Frames(1);
-        window.Open(fire.gameObject);
+        fire.GetComponent<GenericDeviceUsableInterfaceClient>().OnStartUse();
         Assert.Equal("CAMPFIRE", window.TitleText.text);
         Assert.Equal(3, window.FuelSlot.Item.StackSize);
         Assert.Equal("LIGHT", window.LightButtonText.text);
@@ -303,7 +200,7 @@ public class ClientSideTests
         fire.Extinguishable = false;
         TestWorld.Frames(1);
         Assert.False(window.ToggleButton.gameObject.activeSelf);
-        window.Close();
+        fire.GetComponent<GenericDeviceUsableInterfaceClient>().OnEndUse();
         Assert.Equal(0f, window.GetComponent<CanvasGroup>().alpha);
     }
 
@@ -315,45 +212,31 @@ public class ClientSideTests
         UITests.Display();
         UITests.Player();
         VehicleWindow window = Window<VehicleWindow>();
-        Transform t = window.transform;
-        window.EquipmentContainer = Node("Equipment", t).transform;
-        ItemSlot engineSlot = Slot(window.EquipmentContainer, 0);
-        DisplaySlot engineShown = Shown(window.EquipmentContainer);
-        window.InventoryContainer = Node("Cargo", t).transform;
-        window.ItemSlotParent = Node("Slots", window.InventoryContainer).transform;
-        window.ItemSlotPrefab = Resources.Load<GameObject>("UI/ItemSlot");
-        window.NoInventoryText = Node("Empty", window.InventoryContainer).transform;
-        window.EquipmentToggle = Ui<Toggle>("GearTab", t);
-        window.InventoryToggle = Ui<Toggle>("CargoTab", t);
+        ItemSlot engineSlot = window.EquipmentContainer.GetComponentsInChildren<ItemSlot>().Single(x => x.SlotNumber == 0);
+        DisplaySlot engineShown = window.EquipmentContainer.GetComponentsInChildren<DisplaySlot>().Single(x => x.SlotNumber == 0);
         GameObject roach = Session.Arrive("Roach", 41);
-        // What the vehicle prefab would hold (not in the scene set-up yet): its client look and
-        // its three gear slots before the cargo.
-        roach.AddComponent<VehicleClientSimple>();
-        typeof(Inventory).GetField("_startingFreeSlots", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(roach.GetComponent<Inventory>(), 3);
         IStorable storage = roach.GetComponent<IStorable>();
-        PaintItem paint = new PaintItem(0, "Items/Red Paint", "RedPaint", null).Color(Color.red);
-        ItemsWorld.Items.RegisterItem(paint);
         ItemsWorld.Put(storage, 0, EItemCode.RoachEngine, 1);
-        storage.Items[5] = new ItemInstance(paint, 1);
+        ItemsWorld.Put(storage, 5, EItemCode.RedPaint, 1);
         TestWorld.Frames(1);
 
-        window.Open(roach);
+        roach.GetComponent<GenericDeviceUsableInterfaceClient>().OnStartUse();
         Assert.Equal(EItemCode.RoachEngine, (EItemCode)engineSlot.Item.Item.ItemId);
         Assert.Equal(EItemCode.RoachEngine, Code(engineShown));
         Assert.True(window.EquipmentContainer.gameObject.activeSelf && !window.InventoryContainer.gameObject.activeSelf);
         Assert.Equal(new Pathfinding.Int2(0, 2), storage.AutomoveRestriction);
-        window.OpenInventory();
+        window.InventoryToggle.isOn = true;
         ItemSlot[] cargo = window.ItemSlotParent.GetComponentsInChildren<ItemSlot>();
         Assert.Equal(Enumerable.Range(3, 7), cargo.Select(x => x.SlotNumber));
         Assert.Equal("ItemSlot005", cargo[2].name);
-        Assert.Same(paint, cargo[2].Item.Item);
+        Assert.Equal(EItemCode.RedPaint, (EItemCode)cargo[2].Item.Item.ItemId);
         Assert.False(window.NoInventoryText.gameObject.activeSelf);
         Assert.Equal(new Pathfinding.Int2(3, int.MaxValue), storage.AutomoveRestriction);
 
         Material body = roach.GetComponent<VehicleAttachmentManager>().RegisterPaintableMaterial(new Material((Shader)null));
-        window.ApplyPaint();
+        window.EquipmentContainer.Find("Paint").GetComponent<Button>().onClick.Invoke();
         Assert.Equal(Color.red, body.GetColor("_PaintColor0"));
-        window.Close();
+        roach.GetComponent<GenericDeviceUsableInterfaceClient>().OnEndUse();
         ItemsWorld.Put(storage, 0, EItemCode.RoachGearbox, 1);
         Assert.Equal(EItemCode.RoachEngine, Code(engineShown));
     }

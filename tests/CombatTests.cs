@@ -22,7 +22,7 @@ internal static class CombatWorld
 
     public static EquippedHandlerServer Player(Vector3 position, int owner = 7)
     {
-        return ItemsWorld.Spawn<EquippedHandlerServer>("Player", position, new uLink.NetworkPlayer(owner));
+        return Session.Unpacked(ItemsWorld.Spawn<EquippedHandlerServer>("Player", position, new uLink.NetworkPlayer(owner)).gameObject).GetComponent<EquippedHandlerServer>();
     }
 
     /// <summary>
@@ -310,8 +310,15 @@ public class CombatTests
 
         usable.AU(info);
         TestWorld.Frames(260);
-        Assert.False(c4.gameObject.activeSelf);
+        Assert.True(c4 == null);
         Assert.Equal(1, player.GetComponent<PlayerInventory>().CountItem((int)EItemCode.C4Explosive));
+
+        // The next charge comes unarmed; one that is killed goes off.
+        var next = ItemsWorld.Spawn<ExplosiveDynamicArmableServer>("C4Explosive", Vector3.zero);
+        Assert.False(next.IsArmed);
+        StatsWorld.Hit(next.GetComponent<EntityStats>(), EEntityFluidEffectType.Damage, -500f);
+        TestWorld.Frames(40);
+        Assert.True(next == null);
     }
 
     [Fact]

@@ -127,7 +127,7 @@ public class ItemsTests
             Assert.True(items.GetItem((int)code) != null, code + " missing");
         }
         Assert.Null(items.GetItem(0));
-        Assert.Equal((int)EItemCode.RoachSuspension, items.MaxStaticItemId());
+        Assert.Equal((int)EItemCode.RoachStripesMask, items.MaxStaticItemId());
         Assert.Equal("WorldItem", ItemsWorld.Item(EItemCode.Stone).GetWorldPrefabName());
         Assert.Equal(255, ItemsWorld.Item(EItemCode.Stone).MaxStackSize);
         foreach (EItemCode code in new[] { EItemCode.Wood, EItemCode.Coal, EItemCode.Gasoline })
@@ -187,18 +187,16 @@ public class ItemsTests
     [Fact]
     public void ItemTransitionsConsumeTheItemAndGiveTheResultOnceTheirTimeIsUp()
     {
+        // Wood kept in a fire's heat burns to ash, one at a time.
         Session.Host(23103);
-        GameObject player = ItemsWorld.Remote(5);
-        PlayerInventory storage = player.GetComponent<PlayerInventory>();
-        CoolantItem ice = new CoolantItem(0, "Items/Ice", "Ice").StackSize(10);
-        ice.AddResourceTransition(new EntityStatResourceTransition { RequiredDuration = 3, ResultItemId = (int)EItemCode.CrudeCoolant, TransitionStack = true });
-        ItemsWorld.Items.RegisterItem(ice);
-        storage.GiveItemServer(new ItemInstance(ice, 4));
-        TestWorld.Frames(100);
-        Assert.Equal(4, storage.CountItem(ice.ItemId));
-        TestWorld.Frames(150);
-        Assert.Equal(0, storage.CountItem(ice.ItemId));
-        Assert.Equal(4, storage.Count(EItemCode.CrudeCoolant));
+        IStorable fire = ItemsWorld.Spawn<FuelSlotInventory>("FirePit", Vector3.zero);
+        ItemsWorld.Put(fire, 1, EItemCode.Wood, 2);
+        fire.GetEntityStats().GetFluidEffect(EEntityFluidEffectType.BodyTemperature).SetValue(250f, EntityEffectSourceData.None);
+        TestWorld.Frames(1000);
+        Assert.Equal(2, fire.Count(EItemCode.Wood));
+        TestWorld.Frames(600);
+        Assert.Equal(1, fire.Count(EItemCode.Wood));
+        Assert.Equal(1, fire.Count(EItemCode.Ash));
     }
 
     [Fact]
@@ -302,11 +300,12 @@ public class ItemsTests
         storage.GiveStartingLoot();
         Assert.Equal(12, storage.Count(EItemCode.Flint));
 
-        Inventory crate = ItemsWorld.Spawn<Inventory>("WorldItemCache", Vector3.zero);
-        crate.StartingLoot = new[] { EItemCode.Arrow, EItemCode.Bow };
-        crate.GiveStartingLoot();
-        Assert.Equal(255, crate.Count(EItemCode.Arrow));
-        Assert.Equal(1, crate.Count(EItemCode.Bow));
+        // A new player gets the prefab's starting loot; a loot cache rolls its own on spawn.
+        PlayerInventory fresh = ItemsWorld.Spawn<PlayerInventory>("Player", Vector3.zero, new uLink.NetworkPlayer(9));
+        Assert.Equal(1, fresh.Count(EItemCode.ConstructionHammer));
+        Assert.InRange(fresh.Count(EItemCode.MouldyOwrong), 1, 3);
+        Inventory cache = ItemsWorld.Spawn<Inventory>("LootCache", Vector3.zero);
+        Assert.InRange(cache.Count(EItemCode.MouldyOwrong), 1, 3);
     }
 
     [Fact]
@@ -451,10 +450,9 @@ public class ItemsTests
     {
         Session.Host(23113);
         GameObject player = ItemsWorld.Remote(5);
-        ConsumableItem berry = new ConsumableItem(0, "Items/Berry", "Berry").StackSize(10);
-        berry.AddEffect(new EntityEffectFluid(EEntityFluidEffectType.Infamy, EEntityEffectFluidModifierType.AddValuePure, 2f));
-        ItemsWorld.Items.RegisterItem(berry);
-        EquippedHandlerServer handler = ItemsWorld.Equip(player, berry, 3);
+        IEntityFluidEffect health = player.GetComponent<EntityStats>().GetFluidEffect(EEntityFluidEffectType.Health);
+        health.SetValue(50f, EntityEffectSourceData.None);
+        EquippedHandlerServer handler = ItemsWorld.Equip(player, ItemsWorld.Item(EItemCode.MouldyOwrong), 3);
         var input = new InputControls { Primary = true };
         for (int i = 0; i < 14; i++)
         {
@@ -466,7 +464,7 @@ public class ItemsTests
             handler.UpdateEquiptment(0.1f, ref input);
         }
         Assert.Equal(2, handler.GetEquippedItem().StackSize);
-        Assert.Equal(2f, player.GetComponent<EntityStats>().GetFluidEffect(EEntityFluidEffectType.Infamy).GetValue());
+        Assert.Equal(55f, health.GetValue());
     }
 
     [Fact]

@@ -108,6 +108,7 @@ public class MachinesTests
         usable.AU(ItemsWorld.Info(torch.networkView, User));
         Assert.True(torch.IsOn);
         Assert.True(torch.GetComponent<FireTorchClient>().IsLit);
+        Assert.Equal(EInteractionVerb.Off, torch.GetComponent<BaseUsableDeviceClient>().DisplayData.InteractionVerb);
         TestWorld.Run("settime 0.5");
         TestWorld.Frames(200);
         Assert.False(torch.IsOn);
@@ -166,8 +167,7 @@ public class MachinesTests
     [Fact]
     public void AMachineThatDestroysWhenUnpoweredDropsItsStorageOnceItGoesOut()
     {
-        CampfireMachine fire = Machine<CampfireMachine>(23137, "FirePit", out GameObject user);
-        fire.gameObject.AddComponent<DestroyWhenUnpowered>();
+        CampfireMachine fire = Machine<CampfireMachine>(23137, "Campfire", out GameObject user);
         ItemsWorld.Give(fire.GetComponent<IStorable>(), EItemCode.Wood, 1);
         ItemsWorld.Give(fire.GetComponent<IStorable>(), EItemCode.Stone, 4);
         TestWorld.Frames(60);

@@ -83,7 +83,18 @@ internal static class Session
         TestWorld.Frames(3);
         Call(Singleton<ConstructionManager>.Instance, "StructureBuildCompleted", player);
         TestWorld.Frames(2);
-        return GameManager.GetPlayerEntity(new NetworkPlayer(player));
+        return Unpacked(GameManager.GetPlayerEntity(new NetworkPlayer(player)));
+    }
+
+    /// <summary>
+    /// The tests start a player with an empty backpack, not with the prefab's starting loot.
+    /// </summary>
+    public static GameObject Unpacked(GameObject player)
+    {
+        PlayerInventory inventory = player.GetComponent<PlayerInventory>();
+        Array.Clear(inventory.Items, 0, inventory.Items.Length);
+        inventory.Invalidate();
+        return player;
     }
 
     /// <summary>

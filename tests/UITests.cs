@@ -229,15 +229,9 @@ public class UITests
     {
         TestWorld.Start();
         GameObject player = Player();
-        var windowObject = new GameObject("CrateWindow");
-        InteractionWindowBase window = windowObject.AddComponent<InteractionWindowBase>();
-        Singleton<UIReferenceTracker>.Instance.Mappings.Add(new UIReferenceTracker.StringGameobjectPair { String = "CrateWindow", GameObject = windowObject });
-        var device = new GameObject("Crate");
-        device.SetActive(false);
-        device.AddComponent<Inventory>();
-        device.AddComponent<GenericDeviceUsableInterfaceClient>().WindowName = "CrateWindow";
-        device.SetActive(true);
+        GameObject device = Session.Arrive("StorageLocker", 41);
         TestWorld.Frames(1);
+        InteractionWindowBase window = Singleton<UIReferenceTracker>.Instance.GetUiComponent<InteractionWindowBase>(device.GetComponent<GenericDeviceUsableInterfaceClient>().WindowName);
 
         device.GetComponent<GenericDeviceUsableInterfaceClient>().OnStartUse();
         Assert.True(window.IsOpen);

@@ -9,7 +9,7 @@ public class VehiclesTests
 {
     private static void Use(GameObject vehicle, GameObject player)
     {
-        vehicle.GetComponent<VehicleUsable>().OnBeginUse(player.GetComponent<WorldItemInteractServer>());
+        vehicle.GetComponentInChildren<VehicleUsable>().OnBeginUse(player.GetComponent<WorldItemInteractServer>());
         TestWorld.Frames(60);
     }
 
@@ -22,6 +22,10 @@ public class VehiclesTests
         GameObject driver = WorldTests.Rider(7, new Vector3(3f, 0f, 0f));
         GameObject late = WorldTests.Rider(8, new Vector3(-3f, 0f, 0f));
         var seat = roach.GetComponent<VehicleController4Wheel>();
+        // The driver's door has a network view of its own, which follows the vehicle's cell.
+        uLink.NetworkView door = roach.transform.Find("DriverDoor").GetComponent<uLink.NetworkView>();
+        Assert.NotEqual(roach.GetComponent<uLink.NetworkView>().viewID, door.viewID);
+        Assert.Same(door, Singleton<NetworkManager>.Instance.FindView(door.viewID));
 
         Use(roach, driver);
         Assert.Same(driver, seat.Passenger);

@@ -35,7 +35,7 @@ public class WorldTests
     {
         GameObject player = Singleton<NetworkManager>.Instance.NetInstantiate(new uLink.NetworkPlayer(client), "Player", position, Quaternion.identity, GameManager.GetSceneTime());
         TestWorld.Frames(2);
-        return player;
+        return Session.Unpacked(player);
     }
 
     internal static IEntityFluidEffect Stat(GameObject entity, EEntityFluidEffectType type)

@@ -102,5 +102,7 @@ public enum EItemCode
     MediumArmorBoots,
     RoachEngine,
     RoachGearbox,
-    RoachSuspension
+    RoachSuspension,
+    RedPaint,
+    RoachStripesMask
 }

@@ -283,6 +283,7 @@ public class EntityStats : RefTrackedBehavior<EntityStats>, ISlowUpdatable {
                 def.ReadFromOwnerStream(stream);
                 item = new BinaryEffectInstance(this, def);
                 item.ExpireTime = stream.ReadSingle();
+                _binaryEffects[type] = item;
             }
         }
 

@@ -15,7 +15,7 @@ public static class StaticItemBuilder
 
         EItemCode[] resources =
         {
-            EItemCode.Stone, EItemCode.Flint, EItemCode.Clay, EItemCode.LimeStone, EItemCode.Lime, EItemCode.Amber,
+            EItemCode.Stone, EItemCode.Flint, EItemCode.Clay, EItemCode.Lime, EItemCode.Amber,
             EItemCode.Magnet, EItemCode.Ash, EItemCode.ShapedIron, EItemCode.ShapedMetal2, EItemCode.ShapedMetal3,
             EItemCode.ShapedMetal4, EItemCode.Leather, EItemCode.AnimalFat, EItemCode.AnimalTendon, EItemCode.ArcticPelt,
             EItemCode.SasquachPelt, EItemCode.Feather1, EItemCode.Feather2, EItemCode.WoodPlank, EItemCode.WeakString,
@@ -23,13 +23,16 @@ public static class StaticItemBuilder
         };
         foreach (EItemCode code in resources)
             items.Add(new ResourceItem((int)code, Key(code), code.ToString()).StackSize(FullStack));
+        // Limestone kept in a furnace's heat burns to lime.
+        items.Add(new ResourceItem((int)EItemCode.LimeStone, Key(EItemCode.LimeStone), "LimeStone").StackSize(FullStack).AddResourceTransition(Burns(500f, EItemCode.Lime)));
 
         // Burn speed is items per second, so wood lasts 5 s in a fire; temperatures in degrees.
-        items.Add(Fuel(EItemCode.Wood, 0.2f, 300f));
+        items.Add(Fuel(EItemCode.Wood, 0.2f, 300f).AddResourceTransition(Burns(200f, EItemCode.Ash)));
         items.Add(Fuel(EItemCode.Coal, 0.1f, 500f));
         items.Add(Fuel(EItemCode.Gasoline, 0.5f, 700f));
         items.Add(new CoolantItem((int)EItemCode.CrudeCoolant, Key(EItemCode.CrudeCoolant), "CrudeCoolant").StackSize(FullStack).SetCoolantSpeed(0.05f).SetCoolantTemp(-20f));
-        items.Add(new ConsumableItem((int)EItemCode.MouldyOwrong, Key(EItemCode.MouldyOwrong), "MouldyOwrong").StackSize(FullStack));
+        items.Add(new ConsumableItem((int)EItemCode.MouldyOwrong, Key(EItemCode.MouldyOwrong), "MouldyOwrong").StackSize(FullStack)
+            .AddEffect(new EntityEffectFluid(EEntityFluidEffectType.Health, EEntityEffectFluidModifierType.AddValuePure, 5f)));
 
         foreach (EItemCode code in new[] { EItemCode.StonePickaxe, EItemCode.IronPick, EItemCode.QualityIronPick, EItemCode.MondiniumPick, EItemCode.SteelPick })
             items.Add(new MeleeWeaponItem((int)code, Key(code), code.ToString()).AddEffect(Hit(EEntityFluidEffectType.MineHealth)));
@@ -99,6 +102,9 @@ public static class StaticItemBuilder
             .MeshAttachment(EVehicleAttachment.Gearbox).GearCount(3));
         items.Add(new VehicleAttachmentSuspensionItem((int)EItemCode.RoachSuspension, Key(EItemCode.RoachSuspension), "RoachSuspension").SlotType(ESlotType.Suspension)
             .Stiffness(20000f).DampRate(2000f).Distance(0.3f));
+        // Paint for the vehicles' paint slot and a mask for the roach's.
+        items.Add(new PaintItem((int)EItemCode.RedPaint, Key(EItemCode.RedPaint), "RedPaint", "WorldItem").Color(UnityEngine.Color.red));
+        items.Add(new PaintMaskItem((int)EItemCode.RoachStripesMask, Key(EItemCode.RoachStripesMask), "RoachStripesMask", "WorldItem").Mask("RoachStripes"));
 
         return items;
     }
@@ -111,6 +117,14 @@ public static class StaticItemBuilder
     private static FuelItem Fuel(EItemCode code, float burnSpeed, float burnTemperature)
     {
         return new FuelItem((int)code, Key(code), code.ToString()).StackSize(FullStack).SetBurnSpeed(burnSpeed).SetBurnTemp(burnTemperature);
+    }
+
+    /// <summary>
+    /// Turns into the result after 30 s in storage at or above the temperature.
+    /// </summary>
+    private static EntityStatResourceTransition Burns(float temperature, EItemCode result)
+    {
+        return new EntityStatResourceTransition { SourceEffectType = EEntityFluidEffectType.BodyTemperature, MinValue = temperature, RequiredDuration = 30f, ResultItemId = (int)result };
     }
 
     private static GunItem Gun(GunItem gun, EItemCode ammo, ESoundGroupType fireSound)

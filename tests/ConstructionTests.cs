@@ -187,6 +187,28 @@ public class ConstructionTests
         ConstructionPrefab ghost = Object.FindObjectsOfType<ConstructionPrefab>().Single();
         Assert.StartsWith("WallConstructionItem", ghost.name);
         Assert.True(ghost.UseResourceCost);
+
+        // Each piece the browser offers comes as the event its button sends.
+        foreach (EConstructionPrefab piece in System.Enum.GetValues(typeof(EConstructionPrefab)))
+        {
+            handler.AddEquipNetworkEvent(new NetworkEventChangeConstructionPrefab { Prefab = piece });
+            handler.UpdateEquiptment(0.2f, ref input);
+            TestWorld.Frames(2);
+            handler.UpdateEquiptment(0.2f, ref input);
+            Assert.StartsWith(piece + "(", Object.FindObjectsOfType<ConstructionPrefab>().Single().name);
+        }
+        Assert.False(TestWorld.Logged("Exception"));
+    }
+
+    [Fact]
+    public void TrussesGoOnWallsAndFloorsOnTrusses()
+    {
+        GameObject builder = HostWithBuilder(23119);
+        ItemsWorld.Give(builder.GetComponent<PlayerInventory>(), EItemCode.WoodPlank, 20);
+        Manager.GetStructureCellManager(new Vector3(4f, 0f, 4f)).AttachPassiveObject("Wall", new Vector3(4f, 0f, 4f), Quaternion.identity);
+        Assert.True(Ghost<ConstructionPrefab>("TrussConstructionItem", new Vector3(4f, 2f, 4f)).Deploy());
+        Assert.True(Ghost<ConstructionPrefab>("FloorConstructionItem", new Vector3(4f, 2.2f, 5f)).Deploy());
+        Assert.True(Registered(EStructureAttachmentPointType.AdjacentFloor, 6f, 2.2f, 5f));
     }
 
     [Fact]
@@ -259,5 +281,31 @@ public class ConstructionTests
         Assert.True(door.IsOpen);
         usable.AU(ItemsWorld.Info(door.networkView, new uLink.NetworkPlayer(6)));
         Assert.False(door.IsOpen);
+
+        GarageDoorServer garage = ItemsWorld.Spawn<GarageDoorServer>("GarageDoorWood", new Vector3(45f, 0f, 46f));
+        garage.GetComponent<BaseUsableDevice>().StartTouch(other.GetComponent<WorldItemInteractServer>());
+        garage.GetComponent<BaseUsableDevice>().AU(ItemsWorld.Info(garage.networkView, new uLink.NetworkPlayer(6)));
+        Assert.True(garage.IsOpen);
+        TestWorld.Frames(110);
+        Assert.True(Mathf.Abs(Mathf.DeltaAngle(garage.Door.localEulerAngles.x, -90f)) < 1f);
+    }
+
+    [Fact]
+    public void AClientsDoorSwingsAsTheServerSays()
+    {
+        TestWorld.Start();
+        GameObject door = Session.Arrive("WoodDoor", 41);
+        TestWorld.Frames(1);
+        Assert.Null(door.GetComponent<DoubleDoorServer>());
+        var shown = door.GetComponent<DoubleDoorClient>();
+        shown.DOP(true);
+        TestWorld.Frames(10);
+        Assert.True(Mathf.Abs(Mathf.DeltaAngle(shown.LeftSide.localEulerAngles.y, 90f)) < 1f);
+        Assert.Equal(EInteractionVerb.DoorOpen, door.GetComponent<BaseUsableDeviceClient>().DisplayData.InteractionVerb);
+
+        GameObject garage = Session.Arrive("GarageDoorMetal", 42);
+        garage.GetComponent<GarageDoorClient>().DOP(true);
+        TestWorld.Frames(10);
+        Assert.True(Mathf.Abs(Mathf.DeltaAngle(garage.transform.Find("Door").localEulerAngles.x, -90f)) < 1f);
     }
 }

@@ -209,6 +209,13 @@ public class EntityStatsTests
         Assert.Equal(2500f, StatsWorld.Value(owner, EEntityFluidEffectType.Health));
         Assert.Equal(10f, owner.GetBinaryEffect(EEntityBinaryEffectType.Bleeding).ExpireTime);
 
+        // A save of the same layout restores the binary effect on the server.
+        var save = new uLink.BitStream(false);
+        server.WriteOwnerUpdate(save, true);
+        EntityStats restored = StatsWorld.Entity<EntityStatsBuilderMachine>();
+        restored.ReadSaveDataServer(new uLink.BitStream(save._data, false));
+        Assert.Equal(10f, restored.GetBinaryEffect(EEntityBinaryEffectType.Bleeding).ExpireTime);
+
         server.RemoveBinaryEffect(EEntityBinaryEffectType.Bleeding);
         server.WriteOwnerUpdate(stream);
         owner.ReadOwnerUpdate(stream);

@@ -200,6 +200,22 @@ public class ItemsTests
     }
 
     [Fact]
+    public void ADroppedItemShowsOnClientsOnceTheServersFirstUpdateComes()
+    {
+        TestWorld.Start();
+        GameObject item = Session.Arrive("WorldItem", 41);
+        Renderer shown = item.GetComponentInChildren<Renderer>();
+        TestWorld.Frames(2);
+        Assert.False(shown.enabled);
+        var stream = new uLink.BitStream(false);
+        stream.WriteInt32(100);
+        stream.WriteVector3(new Vector3(3f, 0f, 3f));
+        stream.WriteQuaternion(Quaternion.identity);
+        Session.Call(item.GetComponent<NetworkEntityManagerWorldItemProxy>(), "R", 0, new uLink.BitStream(stream._data, false));
+        Assert.True(shown.enabled);
+    }
+
+    [Fact]
     public void ClientRequestsSplitMoveAndDropThroughThePlayersRouter()
     {
         GameObject player = ItemsWorld.Join(23104);

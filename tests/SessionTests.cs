@@ -437,25 +437,17 @@ public class SessionTests
     [Fact]
     public void ObjectsAreStrippedByRole()
     {
+        // A door's client copy drops the server's part; the server keeps it.
         TestWorld.Start();
-        var serverOnly = new GameObject("ServerOnly");
-        serverOnly.AddComponent<RemoveOnNetwork>().RemoveWhenServer = true;
-        var partly = new GameObject("Partly");
-        Light light = partly.AddComponent<Light>();
-        var remove = partly.AddComponent<RemoveOnNetwork>();
-        remove.RemoveWhenServer = true;
-        remove.ComponentsToDestroy = new Component[] { light };
-        var replayer = new GameObject("Replayer");
-        MeshRenderer renderer = replayer.AddComponent<MeshRenderer>();
-        replayer.AddComponent<DisableRenderForTime>().EnableTime = 1f;
-        replayer.AddComponent<FakeNetworkInstantiate>();
-        TestWorld.Frames(2);
-        Assert.False(renderer.enabled);
+        Assert.Null(Session.Arrive("WoodDoor", 41).GetComponent<DoubleDoorServer>());
+        Session.Host(23029);
+        Assert.NotNull(Session.Net.NetInstantiate("WoodDoor", Vector3.zero, Quaternion.identity, 0).GetComponent<DoubleDoorServer>());
 
-        TestWorld.Run("host 23029");
+        // A built piece is copied locally, fakes its spawn and shows a second later.
+        Singleton<ConstructionManager>.Instance.GetStructureCellManager(new Vector3(10f, 0f, 10f)).AttachPassiveObject("Foundation", new Vector3(10f, 0f, 10f), Quaternion.identity);
         TestWorld.Frames(2);
-        Assert.True(serverOnly == null);
-        Assert.True(partly != null && partly.GetComponent<Light>() == null);
+        Renderer renderer = UnityEngine.Object.FindObjectOfType<ConstructionAttachment>().GetComponentInChildren<Renderer>();
+        Assert.False(renderer.enabled);
         TestWorld.Frames(50);
         Assert.True(renderer.enabled);
     }

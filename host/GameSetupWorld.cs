@@ -195,6 +195,10 @@ public static partial class GameSetup
         usable.InteractionVerb = EInteractionVerb.Drive;
         door.AddComponent<BaseUsableDeviceClient>();
         server.AddComponent<NestedNetworkViews>().ChildObjects = new[] { door };
+        // The server keeps the vehicle's cell; a client's copy drops that tracker.
+        RemoveOnNetwork remove = server.AddComponent<RemoveOnNetwork>();
+        remove.RemoveWhenClient = true;
+        remove.ComponentsToDestroy = new Component[] { server.GetComponent<NetworkCullCellTrackerServerOwned>() };
         return server.GetComponent<uLink.NetworkView>();
     }
 }

@@ -239,6 +239,8 @@ public class ClientSideTests
         roach.GetComponent<GenericDeviceUsableInterfaceClient>().OnEndUse();
         ItemsWorld.Put(storage, 0, EItemCode.RoachGearbox, 1);
         Assert.Equal(EItemCode.RoachEngine, Code(engineShown));
+        // The client's copy runs none of the server's cell tracking.
+        Assert.Null(roach.GetComponent<NetworkCullCellTrackerServerOwned>());
     }
 
     // J84

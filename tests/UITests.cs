@@ -199,9 +199,8 @@ public class UITests
         Assert.True(hud.GetAutoMoveTarget(backpack, 20, out target, out min, out max));
         Assert.Equal((backpack, 0, 7), (target, min, max));
 
-        var box = new GameObject("Box");
-        Inventory container = box.AddComponent<Inventory>();
-        var window = new GameObject("Window").AddComponent<InteractionWindowBase>();
+        Inventory container = Session.Arrive("StorageLocker", 41).GetComponent<Inventory>();
+        var window = Singleton<UIReferenceTracker>.Instance.GetUiComponent<VehicleWindow>("VehicleWindow");
         hud.InteractionWindowOpened(window, container);
         Assert.True(hud.GetAutoMoveTarget(backpack, 20, out target, out min, out max));
         Assert.Equal((container, 0, container.Capacity - 1), (target, min, max));
@@ -214,7 +213,7 @@ public class UITests
         Assert.Equal((backpack, 14, backpack.Capacity - 1), (target, min, max));
 
         // A close from a window that is no longer current leaves the newer one's storage.
-        hud.InteractionWindowClosed(new GameObject("Old").AddComponent<InteractionWindowBase>());
+        hud.InteractionWindowClosed(Singleton<UIReferenceTracker>.Instance.GetUiComponent<CampfireWindow>("CampfireWindow"));
         hud.CloseAll();
         hud.GetAutoMoveTarget(backpack, 20, out target, out min, out max);
         Assert.Equal(container, target);

@@ -12,6 +12,7 @@ public static partial class GameSetup
         WireEffects(Singleton<EffectManager>.Instance);
         Prefabs.Add(Projectile<BulletProjectileImpactBehavior>("BulletProjectile"));
         Prefabs.Add(Projectile<ReclaimableProjectileImpactBehavior>("ArrowProjectile"));
+        Prefabs.Add(Spit("TokarSpit", "TokarPoison"));
         Prefabs.Add(Explosive("Dynamite", false));
         Prefabs.Add(Explosive("C4Explosive", true));
     }
@@ -62,6 +63,23 @@ public static partial class GameSetup
     }
 
     /// <summary>
+    /// A creature's spit: it falls as the ranged attack aims it, and leaves the named object where it
+    /// lands.
+    /// </summary>
+    private static NetworkView Spit(string name, string leaves)
+    {
+        NetworkView spit = Projectile<SpawningProjectileImpactBehavior>(name);
+        spit.GetComponent<NetworkEntityManagerProjectileServer>().GravityVector = new Vector3(0f, -25f, 0f);
+        foreach (GameObject obj in new[] { spit.gameObject, spit.GetComponent<NetworkInstantiateConfig>().ProxyObject })
+        {
+            var impact = obj.GetComponent<SpawningProjectileImpactBehavior>();
+            impact.SpawnedObject = leaves;
+            impact.AlignmentUpVector = Vector3.forward;
+        }
+        return spit;
+    }
+
+    /// <summary>
     /// A thrown charge: dynamite arms itself on spawn, C4 is armed and diffused by holding use.
     /// Both strip structure attachments near them when they go off. Every peer shows the armed
     /// state, so the server's copy has the client part too.
@@ -107,5 +125,22 @@ public static partial class GameSetup
         config.OwnerObject = client;
         config.ProxyObject = client;
         return server.GetComponent<NetworkView>();
+    }
+}
+
+/// <summary>
+/// What a creature's attack does to a player it reaches: the creature AI's part, which hands the
+/// attack behaviour its effects.
+/// </summary>
+public class CreatureAttackEffects : UnityEngine.MonoBehaviour
+{
+    public float Damage = 10f;
+
+    private void Awake()
+    {
+        gameObject.GetComponentByInterface<ICreatureAttackBehavior>().EntityEffects = new System.Collections.Generic.List<IEntityEffect>
+        {
+            new EntityEffectFluid(EEntityFluidEffectType.CreatureToPlayerDamage, EEntityEffectFluidModifierType.AddValueWithMods, -Damage)
+        };
     }
 }

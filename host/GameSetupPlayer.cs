@@ -127,6 +127,7 @@ public static partial class GameSetup
 
         GameObject body = Child(player, "Body");
         body.AddComponent<Animator>();
+        PinIK(body);
         SkinnedMeshRenderer skin = body.AddComponent<SkinnedMeshRenderer>();
         Beard(body.transform);
 
@@ -140,6 +141,20 @@ public static partial class GameSetup
         skins.SkinMeshPieces = new[] { skin };
         skins.SkinMaterials = System.Array.ConvertAll(new[] { "Skin0", "Skin1", "Skin2" }, x => new Material(Shader.Find("Standard")) { name = x });
         skins.BeardCodes = new[] { ECharacterMeshBodyPartItem.Beard, ECharacterMeshBodyPartItem.Moustache };
+    }
+
+    /// <summary>
+    /// The left hand pinned to the held prop by IK; on a server it also closes each tick's hitbox
+    /// history once the pose is final.
+    /// </summary>
+    private static void PinIK(GameObject body)
+    {
+        body.AddComponent<RootMotion.FinalIK.LimbIK>();
+        SetPinIKTargets pin = body.AddComponent<SetPinIKTargets>();
+        pin.Wrist = Child(body, "WristL").transform;
+        pin.PinTransform = Child(pin.Wrist.gameObject, "Pin").transform;
+        pin.PropTarget = Child(body, "PropL").transform;
+        pin.BendGoalTransform = Child(body, "ElbowGoalL").transform;
     }
 
     /// <summary>
@@ -160,6 +175,7 @@ public static partial class GameSetup
         GameObject box = Child(player.gameObject, name);
         box.layer = 14;
         box.AddComponent<SphereCollider>().radius = item == EHitboxItem.Head ? 0.15f : 0.3f;
+        box.AddComponent<EntityStatsTriggerProxy>();
         HitboxIdentifier hitbox = box.AddComponent<HitboxIdentifier>();
         hitbox.Item = item;
         return hitbox;

@@ -1,9 +1,10 @@
+using System.Linq;
 using Assets.Scripts.Core;
 using UnityEngine;
 
 /// <summary>
 /// The scene's World objects and network prefabs: ground, sky, wind, biome points, weather zones, creatures,
-/// a resource node, a plant, a loot cache and a vehicle.
+/// resource nodes, plants, a loot cache, a vehicle, the spawners that fill the world and a teleporter.
 /// </summary>
 public static partial class GameSetup
 {
@@ -16,6 +17,7 @@ public static partial class GameSetup
         land.center = new Vector3(0f, -5f, 0f);
         land.size = new Vector3(8000f, 10f, 8000f);
         ground.AddComponent<GroundMarker>();
+        ground.AddComponent<Terrain>().terrainData = new TerrainData();
         Manager<WindManager>(0, x => x.gameObject.AddComponent<WindZone>());
         Manager<SkyboxManager>();
         BiomePoint(EBiomePreset.StartingCoast, Vector3.zero);
@@ -30,6 +32,15 @@ public static partial class GameSetup
         Prefabs.Add(OwrongPlant());
         Prefabs.Add(LootCache());
         Prefabs.Add(Roach());
+        Prefabs.Add(Tokar());
+        Prefabs.Add(TokarPoison());
+        Prefabs.Add(Rafaga());
+        Prefabs.Add(Fir());
+        Prefabs.Add(Cotton());
+        Prefabs.Add(ExplodableRock());
+        Prefabs.Add(ClayBlock());
+        Spawners();
+        Teleporter(new Vector3(-20f, 0f, 20f), new Vector3(-200f, 1f, 200f));
     }
 
     private static void BiomePoint(EBiomePreset biome, Vector3 position)
@@ -62,7 +73,7 @@ public static partial class GameSetup
     /// <summary>
     /// The server side of an animal: stats, death and loot, tracking, perception, biome effects.
     /// </summary>
-    private static GameObject Animal(string name, ELootConfig loot, float health)
+    private static GameObject Animal(string name, ELootConfig loot, float health, ESoundGroupType attackSound, ESoundGroupType alertSound)
     {
         GameObject server = NetPrefab(name);
         // On the creatures' layer (19).
@@ -84,28 +95,59 @@ public static partial class GameSetup
         proxy.AddComponent<AnimalStatManagerClient>();
         proxy.AddComponent<RafagaAnimationInputs>();
         proxy.AddComponent<CreatureSetRandomParams>();
-        Child(proxy, "Body").AddComponent<Animator>();
+        GameObject body = Child(proxy, "Body");
+        proxy.GetComponent<RafagaAnimationInputs>().Animator = body.AddComponent<Animator>();
+        body.AddComponent<CreatureAnimationEventSoundManager>();
+        var sounds = proxy.AddComponent<CreatureSoundManager>();
+        sounds.Source = proxy.AddComponent<AudioSource>();
+        sounds.AttackSound = attackSound;
+        sounds.AlertSound = alertSound;
         server.GetComponent<NetworkInstantiateConfig>().ProxyObject = proxy;
         return server;
     }
 
+    /// <summary>
+    /// On a client the dead animal's body gives way to a pooled ragdoll of its kind.
+    /// </summary>
+    private static void Ragdoll(GameObject server, EPooledObjectType type)
+    {
+        GameObject proxy = server.GetComponent<NetworkInstantiateConfig>().ProxyObject;
+        RagdollManager ragdolls = proxy.AddComponent<RagdollManager>();
+        ragdolls.RagdollType = type;
+        ragdolls.TargetRoot = proxy.transform.Find("Body");
+
+        GameObjectPool pool = Singleton<GameObjectPool>.Instance;
+        if (pool.Prefabs.Length <= (int)type)
+        {
+            System.Array.Resize(ref pool.Prefabs, (int)type + 1);
+        }
+        var doll = new GameObject(type.ToString());
+        doll.SetActive(false);
+        Child(doll, "Body").AddComponent<Rigidbody>();
+        pool.Prefabs[(int)type] = doll;
+    }
+
     private static uLink.NetworkView Shigi()
     {
-        GameObject server = Animal("Shigi", ELootConfig.Shigi, 100f);
+        GameObject server = Animal("Shigi", ELootConfig.Shigi, 100f, ESoundGroupType.ShigiSqueak, ESoundGroupType.ShigiClick);
         server.GetComponent<NetworkInstantiateConfig>().PoolServer = true;
         var attack = server.AddComponent<MeleeCreatureAttackBehavior>();
         attack.AttackSpherePosition = new Vector3(0f, 0.5f, 1f);
         attack.AttackSphereRadius = 1f;
+        server.AddComponent<CreatureAttackEffects>().Damage = 10f;
+        Ragdoll(server, EPooledObjectType.ShigiRagdoll);
         return server.GetComponent<uLink.NetworkView>();
     }
 
     private static uLink.NetworkView Yeti()
     {
-        GameObject server = Animal("Yeti", ELootConfig.Yeti, 800f);
+        GameObject server = Animal("Yeti", ELootConfig.Yeti, 800f, ESoundGroupType.YetiAttack, ESoundGroupType.YetiIdle);
         var attack = server.AddComponent<RangedCreatureAttackBehavior>();
         attack.Projectile = "YetiRock";
         attack.LaunchPosition = new Vector3(0f, 2f, 0.5f);
         attack.InaccuracyRange = 2f;
+        server.AddComponent<CreatureAttackEffects>().Damage = 30f;
+        Ragdoll(server, EPooledObjectType.YetiRagdoll);
         return server.GetComponent<uLink.NetworkView>();
     }
 
@@ -119,12 +161,150 @@ public static partial class GameSetup
         return server.GetComponent<uLink.NetworkView>();
     }
 
+    /// <summary>
+    /// A small animal that spits poison: where the spit lands, a poison zone opens.
+    /// </summary>
+    private static uLink.NetworkView Tokar()
+    {
+        GameObject server = Animal("Tokar", ELootConfig.Tokar, 60f, ESoundGroupType.TokarSpit, ESoundGroupType.TokarAlert);
+        var attack = server.AddComponent<RangedCreatureAttackBehavior>();
+        attack.Projectile = "TokarSpit";
+        attack.LaunchPosition = new Vector3(0f, 0.5f, 0.5f);
+        attack.InaccuracyRange = 2f;
+        server.AddComponent<CreatureAttackEffects>().Damage = 5f;
+        Ragdoll(server, EPooledObjectType.TokarRagdoll);
+        return server.GetComponent<uLink.NetworkView>();
+    }
+
+    /// <summary>
+    /// The server's zone poisons and hurts whoever is inside, fading over its life; clients show
+    /// it through a projector.
+    /// </summary>
+    private static uLink.NetworkView TokarPoison()
+    {
+        GameObject server = NetPrefab("TokarPoison");
+        var trigger = server.AddComponent<SphereCollider>();
+        trigger.radius = 3f;
+        trigger.isTrigger = true;
+        var hurt = server.AddComponent<EffectZoneBuilderFluidEffect>();
+        hurt.FluidEffectType = EEntityFluidEffectType.Health;
+        hurt.ModifierType = EEntityEffectFluidModifierType.Continuous;
+        hurt.Value = -5f;
+        server.AddComponent<EffectZoneBuilderBinaryEffect>().EffectType = EEntityBinaryEffectType.Poisoned;
+        server.AddComponent<EffectZone>();
+        server.AddComponent<TokarPoison>().WeightOverLifetime = AnimationCurve.Linear(0f, 1f, 1f, 0f);
+
+        GameObject proxy = NetPrefab("TokarPoisonProxy");
+        Child(proxy, "Decal").AddComponent<Projector>().material = new Material(Shader.Find("Standard"));
+        proxy.AddComponent<TokarPoison>().WeightOverLifetime = AnimationCurve.Linear(0f, 1f, 1f, 0f);
+        server.GetComponent<NetworkInstantiateConfig>().ProxyObject = proxy;
+        return server.GetComponent<uLink.NetworkView>();
+    }
+
+    /// <summary>
+    /// A flyer: it moves through the aerial motor, and its animation flaps.
+    /// </summary>
+    private static uLink.NetworkView Rafaga()
+    {
+        GameObject server = Animal("Rafaga", ELootConfig.Rafaga, 50f, ESoundGroupType.RafagaKar, ESoundGroupType.RafagaKar);
+        server.AddComponent<CharacterControllerAerial>();
+        server.AddComponent<CharacterMotorAerialSimple>();
+        return server.GetComponent<uLink.NetworkView>();
+    }
+
     private static uLink.NetworkView Rock()
     {
         GameObject server = NetPrefab("Rock");
+        SphereCollider shape = server.AddComponent<SphereCollider>();
+        shape.center = Vector3.up;
+        shape.radius = 1f;
+        Surface(server, EMaterialType.Stone);
         Stats<EntityStatsBuilderResourceNode>(server);
         server.AddComponent<ResourceNode>().LootConfig = ELootConfig.PlainRock;
+        server.AddComponent<RockResourceNode>();
         return server.GetComponent<uLink.NetworkView>();
+    }
+
+    /// <summary>
+    /// Mined with a pickaxe for wood; it burns and overheats as a plant does.
+    /// </summary>
+    private static uLink.NetworkView Fir()
+    {
+        GameObject server = NetPrefab("Fir");
+        CapsuleCollider trunk = server.AddComponent<CapsuleCollider>();
+        trunk.center = new Vector3(0f, 5f, 0f);
+        trunk.height = 10f;
+        Surface(server, EMaterialType.Wood);
+        Stats<EntityStatsBuilderFir>(server).InitialParametersBuilder.Parameters = new[]
+        {
+            new InitParamPair { Key = "ComfortableTemperatureMin", Value = -40f }, new InitParamPair { Key = "ComfortableTemperatureMax", Value = 60f },
+            new InitParamPair { Key = "IgnitionPoint", Value = 90f }
+        };
+        var node = server.AddComponent<ResourceNode>();
+        node.LootConfig = ELootConfig.Tree;
+        node.Indestructable = true;
+        server.AddComponent<PlantStatManager>();
+        return server.GetComponent<uLink.NetworkView>();
+    }
+
+    /// <summary>
+    /// A plant picked by hand for its fibre.
+    /// </summary>
+    private static uLink.NetworkView Cotton()
+    {
+        GameObject server = NetPrefab("Cotton");
+        server.AddComponent<CapsuleCollider>().center = Vector3.up;
+        Stats<EntityStatsBuilderVegetation>(server).InitialParametersBuilder.Parameters = new[] { new InitParamPair { Key = "IgnitionPoint", Value = 200f } };
+        server.AddComponent<PlantStatManager>();
+        server.AddComponent<BaseUsableDevice>();
+        server.AddComponent<LootOnPickup>().LootConfig = ELootConfig.Cotton;
+        return server.GetComponent<uLink.NetworkView>();
+    }
+
+    /// <summary>
+    /// A boulder that gives all its loot at once when broken, settled on the ground beneath it.
+    /// </summary>
+    private static uLink.NetworkView ExplodableRock()
+    {
+        GameObject server = NetPrefab("ExplodableRock");
+        SphereCollider shape = server.AddComponent<SphereCollider>();
+        shape.center = Vector3.up;
+        shape.radius = 2f;
+        Surface(server, EMaterialType.Stone);
+        Stats<EntityStatsBuilderResourceNodeOneRoll>(server);
+        server.AddComponent<ResourceNodeOneRoll>().LootConfig = ELootConfig.ExplodableRock1;
+        server.AddComponent<RockResourceNode>();
+        var align = server.AddComponent<AlignToCommonHits>();
+        align.Points = new[] { new Vector3(1f, 1f, 0f), new Vector3(-1f, 1f, 0f), new Vector3(0f, 1f, 1f), new Vector3(0f, 1f, -1f) };
+        align.Mask = 1 << 21;
+        align.RayDistance = 3f;
+        return server.GetComponent<uLink.NetworkView>();
+    }
+
+    /// <summary>
+    /// A clay deposit that grows back: mined out, it stays and refills.
+    /// </summary>
+    private static uLink.NetworkView ClayBlock()
+    {
+        GameObject server = NetPrefab("ClayBlock");
+        server.AddComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
+        Surface(server, EMaterialType.Dirt);
+        Stats<EntityStatsBuilderRenewableResourceNode>(server);
+        var node = server.AddComponent<ResourceNode>();
+        node.LootConfig = ELootConfig.ClayBlock;
+        node.Indestructable = true;
+        server.AddComponent<AlignToSurface>().Mask = 1 << 21;
+        return server.GetComponent<uLink.NetworkView>();
+    }
+
+    /// <summary>
+    /// What a tool meets: a pickaxe's mining effect is the good hit.
+    /// </summary>
+    private static void Surface(GameObject obj, EMaterialType material)
+    {
+        var config = obj.AddComponent<MaterialConfig>();
+        config.Material = material;
+        config.MinableEffect = EEntityFluidEffectType.MineHealth;
     }
 
     private static uLink.NetworkView OwrongPlant()
@@ -142,6 +322,8 @@ public static partial class GameSetup
         server.AddComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
         server.AddComponent<BaseUsableDevice>();
         server.AddComponent<Inventory>().DefaultCapacity = 10;
+        Stats<EntityStatsBuilderMachine>(server);
+        server.AddComponent<CommonStatManager>();
         return server.GetComponent<uLink.NetworkView>();
     }
 
@@ -200,5 +382,50 @@ public static partial class GameSetup
         usable.TargetObject = seat;
         usable.InteractionVerb = EInteractionVerb.Drive;
         return server.GetComponent<uLink.NetworkView>();
+    }
+
+    /// <summary>
+    /// The server's spawners: loot caches at their points, a shigi herd, rocks and trees around the
+    /// start, cotton by its probability over the terrain.
+    /// </summary>
+    private static void Spawners()
+    {
+        var loot = new GameObject("LootSpawner").AddComponent<LootSpawner>();
+        loot.Spawns.Add(new LootSpawner.LootProbablityPair { LootConfig = ELootConfig.CommonLootCrate, Probability = 1f, CacheObject = Prefabs.Find(x => x.name == "LootCache").gameObject });
+        foreach (Vector3 point in new[] { new Vector3(30f, 2f, 30f), new Vector3(-30f, 2f, 30f), new Vector3(30f, 2f, -30f) })
+        {
+            new GameObject("LootSpawnPoint").AddComponent<LootSpawnPoint>().transform.position = point;
+        }
+
+        var herd = new GameObject("ShigiSpawner").AddComponent<MultiSpawner>();
+        herd.Objects = new[] { Prefabs.Find(x => x.name == "Shigi").gameObject };
+        herd.Spawns.Add(new MultiSpawner.Spawn { Position = new Vector3(100f, 0f, 100f), Range = 40f });
+        herd.SpawnedLimit = 5f;
+
+        var nodes = new GameObject("ResourceSpawner").AddComponent<ResourceSpawner>();
+        nodes.Objects = new[] { "Fir", "Rock", "ExplodableRock", "ClayBlock" }.Select(name => Prefabs.Find(x => x.name == name).gameObject).ToArray();
+        nodes.UseRange = true;
+        nodes.SpawnRange = 200f;
+        nodes.SpawnedLimit = 20f;
+
+        var plants = new GameObject("CottonSpawner").AddComponent<ProbabilityBasedResourceSpawner>();
+        plants.Object = Prefabs.Find(x => x.name == "Cotton").gameObject;
+        plants.SpawnOnStart = true;
+    }
+
+    /// <summary>
+    /// A pad whose trigger sends whoever walks in to the target.
+    /// </summary>
+    private static void Teleporter(Vector3 position, Vector3 target)
+    {
+        var pad = new GameObject("Teleporter");
+        pad.transform.position = position;
+        var trigger = pad.AddComponent<BoxCollider>();
+        trigger.center = Vector3.up;
+        trigger.size = new Vector3(2f, 2f, 2f);
+        trigger.isTrigger = true;
+        var destination = new GameObject("TeleporterTarget");
+        destination.transform.position = target;
+        pad.AddComponent<Teleporter>().TargetLocation = destination.transform;
     }
 }

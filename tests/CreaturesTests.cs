@@ -152,4 +152,81 @@ public class CreaturesTests
         Assert.True(moved.x > 0f && moved.z > 0f);
         Assert.InRange(moved.magnitude, 0.15f, 0.25f);
     }
+
+    // J71
+    [Fact]
+    public void ShigiBiteHurtsAPlayerInReach()
+    {
+        WorldTests.Host(23325);
+        GameObject player = CombatWorld.Player(new Vector3(0f, 0f, 1.2f)).gameObject;
+        var shigi = WorldTests.Spawn("Shigi", Vector3.zero).GetComponent<MeleeCreatureAttackBehavior>();
+        float full = CombatWorld.Health(player.transform);
+        shigi.BeginConstantAttack();
+        TestWorld.Frames(5);
+        shigi.EndConstantAttack();
+        Assert.Equal(full - 10f, CombatWorld.Health(player.transform));
+    }
+
+    // J70: the client is held at the licence check by a master server that never answers; the
+    // server's RPC is called as uLink would call it.
+    [Fact]
+    public void AnimalDiesIntoARagdollOnAClient()
+    {
+        var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 23326);
+        silent.Start();
+        Session.MapHosts(23326);
+        var output = new System.Collections.Generic.List<string>();
+        System.Diagnostics.Process server = Session.Client(output, "76561190000000326", "host 23327");
+        try
+        {
+            Assert.True(Session.WaitFor(() => Session.Has(output, "started on")), string.Join("\n", output));
+            TestWorld.Start();
+            TestWorld.Run("connect 127.0.0.1:23327");
+            Assert.True(Session.WaitFor(() => uLink.Network.isClient));
+            GameObject shigi = Session.Arrive("Shigi", 900);
+            shigi.transform.position = new Vector3(5f, 0f, 5f);
+            shigi.GetComponent<AnimalStatManagerClient>().RPCDie(new Vector3(0f, 0f, 3f));
+
+            Rigidbody doll = Object.FindObjectsOfType<Rigidbody>().Single(x => x.transform.parent.name.StartsWith("ShigiRagdoll"));
+            Assert.True(Vector3.Distance(new Vector3(5f, 0f, 5f), doll.transform.position) < 0.01f);
+            Assert.Equal(-1000f, shigi.transform.Find("Body").localPosition.y);
+            Assert.True(shigi.GetComponentInChildren<Animator>().GetBool("Dead"));
+        }
+        finally
+        {
+            Session.MapHosts(0);
+            silent.Stop();
+            Session.Stop(server);
+        }
+    }
+
+    // J73: the engine calls an animation's events on the animated body by name.
+    [Fact]
+    public void AttackAnimationPlaysTheCreaturesAttackSound()
+    {
+        TestWorld.Start();
+        var proxy = (GameObject)Object.Instantiate(Resources.Load("ShigiProxy"));
+        TestWorld.Frames(1);
+        proxy.transform.Find("Body").gameObject.SendMessage("Attack");
+        AudioSource voice = proxy.GetComponent<CreatureSoundManager>().GetAudioSource();
+        Assert.True(voice.isPlaying);
+        Assert.Equal("ShigiSqueak", voice.clip.name);
+    }
+
+    // J80
+    [Fact]
+    public void FlyerFliesThroughItsAerialMotor()
+    {
+        WorldTests.Host(23328);
+        var flyer = WorldTests.Spawn("Rafaga", new Vector3(0f, 20f, 0f)).GetComponent<CharacterMotorAerialSimple>();
+        flyer.AimTarget = Vector3.forward;
+        for (int i = 0; i < 20; i++)
+        {
+            flyer.InputControls = new InputControls { Forward = true };
+            flyer.Simulate(NetworkEntityManagerBase.TickSize);
+        }
+        // It speeds up along its aim and sinks while it does not flap.
+        Assert.True(flyer.transform.position.z > 0.1f, flyer.transform.position.ToString());
+        Assert.True(flyer.transform.position.y < 20f);
+    }
 }

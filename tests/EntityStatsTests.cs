@@ -251,42 +251,21 @@ public class EntityStatsTests
         Assert.Equal(10, dropped.CountItem((int)EItemCode.Wood));
     }
 
+    // J58, J64
     [Fact]
-    public void EffectZonesApplyOnEnterAndRemoveWhenTheLastColliderLeaves()
+    public void TokarSpitOpensAPoisonZoneThatHoldsWhileThePlayerIsInside()
     {
-        TestWorld.Start();
-        TestWorld.Run("host 23205");
-        var zone = new GameObject("Poison");
-        zone.SetActive(false);
-        zone.AddComponent<SphereCollider>().isTrigger = true;
-        zone.AddComponent<EffectZoneBuilderFluidEffect>().Value = 40f;
-        EffectZone effects = zone.AddComponent<EffectZone>();
-        TokarPoison poison = zone.AddComponent<TokarPoison>();
-        poison.WeightOverLifetime = AnimationCurve.Linear(0f, 1f, 1f, 0f);
-        zone.SetActive(true);
-        EntityStats machine = StatsWorld.Entity<EntityStatsBuilderMachine>();
-        Collider body = machine.gameObject.AddComponent<SphereCollider>();
-        var part = new GameObject("Part");
-        part.transform.SetParent(machine.transform);
-        Collider partCollider = part.AddComponent<SphereCollider>();
-        part.AddComponent<EntityStatsTriggerProxy>();
-        IEntityFluidEffect outside = machine.GetFluidEffect(EEntityFluidEffectType.ExternalTemperature);
+        Session.Host(23205);
+        EntityStats player = CombatWorld.Player(new Vector3(0f, 0f, 10f)).GetComponent<EntityStats>();
+        var tokar = WorldTests.Spawn("Tokar", Vector3.zero).GetComponent<RangedCreatureAttackBehavior>();
+        tokar.PreAttack(player.transform.position, Vector3.zero);
+        tokar.AttackServer(player.transform.position, Vector3.zero);
+        Assert.True(Session.WaitFor(() => player.GetBinaryEffect(EEntityBinaryEffectType.Poisoned) != null, 10));
+        Assert.NotNull(Object.FindObjectOfType<EffectZone>());
 
-        effects.OnTriggerEnter(body);
-        effects.OnTriggerEnter(partCollider);
-        Assert.Equal(40f, outside.GetValue());
-        effects.OnTriggerExit(body);
-        Assert.Equal(40f, outside.GetValue());
-        effects.OnTriggerExit(partCollider);
-        Assert.Equal(0f, outside.GetValue());
-
-        // Half way through its life the poison weighs half.
-        poison.SlowUpdate(poison.Lifetime / 2f);
-        effects.OnTriggerEnter(body);
-        Assert.Equal(20f, outside.GetValue());
-        Object.Destroy(zone);
-        TestWorld.Frames(1);
-        Assert.Equal(0f, outside.GetValue());
+        player.transform.position += new Vector3(30f, 0f, 0f);
+        TestWorld.Frames(5);
+        Assert.Null(player.GetBinaryEffect(EEntityBinaryEffectType.Poisoned));
     }
 
     [Fact]

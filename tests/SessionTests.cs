@@ -160,16 +160,18 @@ public class SessionTests
         Session.Host(23020);
         GameObject first = Session.Net.NetInstantiate(Session.PooledPrefab().ToUpper(), new Vector3(1, 2, 3), Quaternion.identity, 0);
         uLink.NetworkView view = first.GetComponent<uLink.NetworkView>();
-        Assert.Equal(11, view.viewID.id);
+        // Past the scene's fixed ids (1-10) and what the world's spawners placed on hosting.
+        int id = view.viewID.id;
+        Assert.True(id > 10);
         Assert.Equal(new Vector3(1, 2, 3), first.transform.position);
         Assert.Same(view, Session.Net.FindView(view.viewID));
 
         Session.Net.NetDestroy(view);
         Assert.False(first.activeSelf);
-        Assert.Null(Session.Net.FindView(new uLink.NetworkViewID(11, NetworkPlayer.server)));
+        Assert.Null(Session.Net.FindView(new uLink.NetworkViewID(id, NetworkPlayer.server)));
         GameObject second = Session.Net.NetInstantiate(Session.PooledPrefab(), Vector3.zero, Quaternion.identity, 0);
         Assert.Same(first, second);
-        Assert.NotEqual(11, second.GetComponent<uLink.NetworkView>().viewID.id);
+        Assert.NotEqual(id, second.GetComponent<uLink.NetworkView>().viewID.id);
         Assert.Null(Session.Net.NetInstantiate("NoSuchPrefab", Vector3.zero, Quaternion.identity, 0));
     }
 

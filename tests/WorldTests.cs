@@ -342,4 +342,80 @@ public class WorldTests
         Assert.InRange(storage.Count(EItemCode.MouldyOwrong), 1, 3);
         Assert.False(plant.activeInHierarchy);
     }
+
+    [Fact]
+    public void PickaxeSwingsAtATreeGiveItsWood()
+    {
+        Host(23314);
+        EquippedHandlerServer player = CombatWorld.Player(Vector3.zero);
+        CombatWorld.Hold(player, EItemCode.StonePickaxe, 1);
+        Spawn("Fir", new Vector3(0f, 0f, 1.5f));
+        // 25 a swing against 100 a roll: the fifth swing rolls the tree's wood.
+        for (int i = 0; i < 5; i++)
+        {
+            CombatWorld.Think(player, 20, primary: true);
+            CombatWorld.Think(player, 1);
+        }
+        Assert.InRange(player.GetStorage().CountItem((int)EItemCode.Wood), 8, 15);
+    }
+
+    [Fact]
+    public void BrokenBoulderGivesAllItsLootAtOnce()
+    {
+        Host(23315);
+        EquippedHandlerServer player = CombatWorld.Player(Vector3.zero);
+        CombatWorld.Hold(player, EItemCode.StonePickaxe, 1);
+        GameObject boulder = Spawn("ExplodableRock", new Vector3(0f, 0f, 2.5f));
+        for (int i = 0; i < 16; i++)
+        {
+            CombatWorld.Think(player, 20, primary: true);
+            CombatWorld.Think(player, 1);
+        }
+        TestWorld.Frames(5);
+        Assert.InRange(player.GetStorage().CountItem((int)EItemCode.Stone), 10, 20);
+        Assert.False(boulder.activeInHierarchy);
+    }
+
+    [Fact]
+    public void PickedCottonGivesItsFibreAndIsGone()
+    {
+        Host(23316);
+        GameObject player = CombatWorld.Join(5);
+        GameObject cotton = Spawn("Cotton", player.transform.position + Vector3.forward);
+        var usable = cotton.GetComponent<BaseUsableDevice>();
+        usable.StartTouch(player.GetComponent<WorldItemInteractServer>());
+        usable.AU(new uLink.NetworkMessageInfo(new uLink.NetworkPlayer(5), 0, 0, 0, usable.networkView));
+        TestWorld.Frames(2);
+        Assert.InRange(player.GetComponent<PlayerInventory>().CountItem((int)EItemCode.WeakString), 1, 3);
+        Assert.False(cotton.activeInHierarchy);
+    }
+
+    // J78
+    [Fact]
+    public void SpawnersFillTheWorldOnTheGroundOnceAPlayerIsIn()
+    {
+        Host(23317);
+        CombatWorld.Join(5);
+        TestWorld.Frames(3200);
+        Transform[] caches = UnityEngine.Object.FindObjectsOfType<BaseUsableDevice>().Where(x => x.name.StartsWith("LootCache")).Select(x => x.transform).ToArray();
+        Assert.NotEmpty(caches);
+        Assert.All(caches, x => Assert.Contains(RefTrackedBehavior<LootSpawnPoint>.GetAll(), p => Vector3.Distance(p.transform.position, x.position) < 2.1f));
+        Assert.All(caches, x => Assert.True(x.GetComponent<Inventory>().Count(EItemCode.Wood) + x.GetComponent<Inventory>().Count(EItemCode.Stone) > 0));
+        Assert.InRange(UnityEngine.Object.FindObjectOfType<MultiSpawner>().GetSpawnedCount(), 1, 5);
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<ResourceNode>(), x => x.name.StartsWith("Fir"));
+        Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<LootOnPickup>());
+        Assert.All(UnityEngine.Object.FindObjectsOfType<EntityStats>().Where(x => x.transform.parent != null), x => Assert.InRange(x.transform.position.y, -0.01f, 0.51f));
+    }
+
+    // J87
+    [Fact]
+    public void PlayerWalkingIntoTheTeleporterArrivesAtItsTarget()
+    {
+        Host(23318);
+        GameObject player = CombatWorld.Join(5);
+        player.transform.position = UnityEngine.Object.FindObjectOfType<Teleporter>().transform.position;
+        // The server ticks an idle player itself once its input is 0.5 s old.
+        TestWorld.Frames(60);
+        Assert.True(Vector3.Distance(new Vector3(-200f, 1f, 200f), player.transform.position) < 1.5f, player.transform.position.ToString());
+    }
 }

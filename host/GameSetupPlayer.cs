@@ -141,7 +141,10 @@ public static partial class GameSetup
         Backpack(body.transform);
 
         player.AddComponent<PlayerStatsBuilder>();
-        player.AddComponent<EntityStats>().Builder = player.GetComponent<PlayerStatsBuilder>();
+        EntityStats stats = player.AddComponent<EntityStats>();
+        stats.Builder = player.GetComponent<PlayerStatsBuilder>();
+        // The player's stats (time alive, respawn cool-down, zones' drains) tick on their own.
+        stats.TickSelf = true;
         player.AddComponent<CharacterController>().center = Vector3.up;
         player.AddComponent<CharacterControllerFast>();
         player.AddComponent<CharacterMotorSimple>().PlayerCamera = pivot.transform;

@@ -56,13 +56,20 @@ public static partial class GameSetup
     private static uLink.NetworkView Weather(string name, EWeatherPreset type)
     {
         GameObject server = NetPrefab(name);
-        server.AddComponent<SphereCollider>().radius = 150f;
+        var area = server.AddComponent<SphereCollider>();
+        area.radius = 150f;
+        area.isTrigger = true;
+        // The zone drifts over the world on the server; its body lets the still world meet its trigger.
+        server.AddComponent<Rigidbody>().isKinematic = true;
+        server.AddComponent<SimpleWander>();
         var zone = server.AddComponent<WeatherEffectorServer>();
         zone.WeatherType = type;
         zone.LifeTimeRange = new Vector2(300f, 600f);
 
         GameObject proxy = NetPrefab(name + "Proxy");
-        proxy.AddComponent<SphereCollider>().radius = 150f;
+        var shownArea = proxy.AddComponent<SphereCollider>();
+        shownArea.radius = 150f;
+        shownArea.isTrigger = true;
         var shown = proxy.AddComponent<WeatherEffectorClient>();
         shown.WeatherType = type;
         shown.LifeTimeRange = zone.LifeTimeRange;

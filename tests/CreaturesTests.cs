@@ -143,12 +143,13 @@ public class CreaturesTests
     }
 
     [Fact]
-    public void WanderDriftsTowardPositiveXAndZ()
+    public void WeatherZoneWandersTowardPositiveXAndZ()
     {
-        TestWorld.Start();
-        var wanderer = new GameObject("Wanderer").AddComponent<SimpleWander>();
+        WorldTests.Host(23329);
+        Transform zone = WorldTests.Spawn("Rain", Vector3.zero).transform;
+        Vector3 start = zone.position;
         TestWorld.Frames(20);
-        Vector3 moved = wanderer.transform.position;
+        Vector3 moved = zone.position - start;
         Assert.True(moved.x > 0f && moved.z > 0f);
         Assert.InRange(moved.magnitude, 0.15f, 0.25f);
     }

@@ -269,6 +269,10 @@ public class EntityStatsTests
         tokar.AttackServer(player.transform.position, Vector3.zero);
         Assert.True(Session.WaitFor(() => player.GetBinaryEffect(EEntityBinaryEffectType.Poisoned) != null, 10));
         Assert.NotNull(Object.FindObjectOfType<EffectZone>());
+        IEntityFluidEffect health = player.GetFluidEffect(EEntityFluidEffectType.Health);
+        float before = health.GetValue();
+        TestWorld.Frames(60);
+        Assert.True(health.GetValue() < before);
 
         player.transform.position += new Vector3(30f, 0f, 0f);
         TestWorld.Frames(5);

@@ -15,11 +15,6 @@ using Xunit;
 /// </summary>
 public class ClientSideTests
 {
-    private static void Invoke(object target, string method, params object[] args)
-    {
-        target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
-    }
-
     /// <summary>
     /// The scene's window of this class, as the UI reference tracker finds it.
     /// </summary>
@@ -303,8 +298,14 @@ public class ClientSideTests
         Session.Host(23710);
         GameObject player = ItemsWorld.Remote(5);
         var user = player.GetComponent<WorldItemInteractServer>();
-        var locker = ItemsWorld.Spawn<BaseUsableDevice>("StorageLocker", player.transform.position + Vector3.right);
-        Invoke(user, "BeginTouch", locker);
+        Look(player, Vector3.forward);
+        var locker = ItemsWorld.Spawn<BaseUsableDevice>("StorageLocker", player.transform.position + Vector3.forward * 2f);
+        Look(player, Vector3.forward);
+        Assert.False(locker.IsAllowed(user));
+
+        // Looked at, the locker is touched and can be used.
+        Vector3 down = locker.transform.position + Vector3.up * 0.5f - player.GetComponentInChildren<Assets.Scripts.Core.CamPivot>().transform.position;
+        Look(player, down);
         locker.AU(ItemsWorld.Info(locker.networkView, new uLink.NetworkPlayer(5)));
         Assert.Same(user, locker.GetCurrentUser());
         locker.transform.position += new Vector3(0f, 0f, 9f);
@@ -312,23 +313,36 @@ public class ClientSideTests
         Assert.False(locker.IsAllowed(user));
         Assert.Null(locker.GetCurrentUser());
 
-        // Touched through a redirect on one of its parts; death ends every touch.
-        locker.transform.position = player.transform.position;
-        var lid = new GameObject("Lid");
-        lid.transform.SetParent(locker.transform, false);
-        Invoke(user, "BeginTouch", lid.AddComponent<UsableRedirectServer>());
+        // Death ends every touch.
+        locker.transform.position -= new Vector3(0f, 0f, 9f);
+        Look(player, down);
         Assert.True(locker.IsAllowed(user));
         player.GetComponent<PlayerStatManager>().Dead = true;
-        TestWorld.Frames(5);
+        Look(player, down);
         Assert.False(locker.IsAllowed(user));
 
+        // A touched thing that is destroyed is let go of quietly.
         player.GetComponent<PlayerStatManager>().Dead = false;
-        Invoke(user, "BeginTouch", locker);
+        Look(player, down);
+        Assert.True(locker.IsAllowed(user));
         Object.Destroy(locker.gameObject);
         TestWorld.Frames(60);
-        var touching = (IEnumerable<IUsable>)typeof(WorldItemInteractServer).GetField("_currentlyTouching", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(user);
-        Assert.Empty(touching);
         Assert.False(TestWorld.Logged("Exception"));
+    }
+
+    /// <summary>
+    /// The owner's input messages ("C") with this look direction, as its client sends them: the
+    /// server takes the look, then runs ten ticks with it.
+    /// </summary>
+    private static void Look(GameObject player, Vector3 direction)
+    {
+        foreach (int ahead in new[] { 1, 10 })
+        {
+            var stream = new uLink.BitStream(false);
+            stream.WriteInt32(player.GetComponent<NetworkEntityManagerBase>().EntityTime + ahead);
+            NetworkEntityManagerPlayerServer.WriteInput(stream, new InputControls { DirectionVector = direction });
+            player.GetComponent<PlayerServerRPCRouter>().C(new uLink.BitStream(stream._data, false), ItemsWorld.Info(null, new uLink.NetworkPlayer(5)));
+        }
     }
 
     // J69

@@ -284,9 +284,7 @@ public class ConsoleTests
         TestWorld.Run("changename Alice");
         Assert.False(PlayerPrefs.HasKey("PlayerName"));
 
-        var other = new GameObject("Other");
-        other.AddComponent<uLink.NetworkView>().SetViewID(new uLink.NetworkViewID(50, new NetworkPlayer(3)), new NetworkPlayer(3));
-        CharacterAnimationInputs inputs = other.AddComponent<CharacterAnimationInputs>();
+        CharacterAnimationInputs inputs = Session.Arrive("Player", 50).GetComponent<CharacterAnimationInputs>();
         TestWorld.Run("lowlod 1");
         Assert.True(inputs.UseLowLod);
         Assert.True(TestWorld.Logged("players to Low lod"));

@@ -34,12 +34,21 @@ internal static class Session
     }
 
     /// <summary>
-    /// A network object as the server's instantiate message makes it on this client.
+    /// A network object as the server's instantiate message makes it on this client (owned: the
+    /// owner's instantiate, which makes the owner's copy).
     /// </summary>
-    public static GameObject Arrive(string prefab, int id)
+    public static GameObject Arrive(string prefab, int id, bool owned = false)
     {
         var view = new uLink.NetworkViewID(id, NetworkPlayer.server);
-        Net.INS(view, Singleton<NetworkObjectPool>.Instance.GetPrefabConfig(prefab).Identifier, Vector3.zero, Quaternion.identity, 0, Info(0));
+        ushort identifier = Singleton<NetworkObjectPool>.Instance.GetPrefabConfig(prefab).Identifier;
+        if (owned)
+        {
+            Net.OINS(view, identifier, Vector3.zero, Quaternion.identity, 0, Info(0));
+        }
+        else
+        {
+            Net.INS(view, identifier, Vector3.zero, Quaternion.identity, 0, Info(0));
+        }
         return Net.FindView(view).gameObject;
     }
 

@@ -26,29 +26,25 @@ public class UITests
     }
 
     /// <summary>
-    /// The local player's entity as the owner's prefab holds it (with its hand-craft bench), owned
-    /// by this peer and focused.
+    /// The local player's entity as the server's owner instantiate makes it on this client, which
+    /// focuses it. A host gets no owner instantiate: there its pool makes the owner's copy, owned
+    /// by the host.
     /// </summary>
     internal static GameObject Player()
     {
-        var player = new GameObject("PlayerOwner");
-        player.SetActive(false);
-        player.AddComponent<uLink.NetworkView>().SetViewID(new uLink.NetworkViewID(900, uLink.Network.player), uLink.Network.player);
-        EntityStatsBuilder builder = player.AddComponent<EntityStatsBuilder>();
-        player.AddComponent<EntityStats>().Builder = builder;
-        player.AddComponent<CharacterMotorSimple>();
-        player.AddComponent<PlayerInventory>();
-        player.AddComponent<WorkbenchLocal>();
-        player.AddComponent<EquippedHandlerOwner>();
-        player.AddComponent<PlayerStatManager>();
-        player.AddComponent<PlayerHudManager>();
-        var pivot = new GameObject("CamPivot");
-        pivot.AddComponent<CamPivot>();
-        pivot.transform.SetParent(player.transform, false);
-        new GameObject("CamPosition").AddComponent<CamPosition>().transform.SetParent(pivot.transform, false);
-        player.AddComponent<WorldItemInteractClient>();
-        player.SetActive(true);
-        Singleton<GameManager>.Instance.FocusedPlayer = player;
+        GameObject player;
+        if (uLink.Network.isServer)
+        {
+            PooledNetworkObjectConfig owner = Singleton<NetworkObjectPool>.Instance.GetPrefabConfig("Player").Owner;
+            var args = new uLink.NetworkInstantiateArgs(Vector3.zero, Quaternion.identity, new uLink.NetworkViewID(900, uLink.Network.player), uLink.Network.player,
+                0, "PlayerProxy", "PlayerOwner", "Player", null, null, 0, false, null);
+            player = Singleton<NetworkObjectPool>.Instance.CreateInstance(owner, args).gameObject;
+            player.SendMessage("OnNetInstantiate", SendMessageOptions.DontRequireReceiver);
+        }
+        else
+        {
+            player = Session.Arrive("Player", 900, true);
+        }
         TestWorld.Frames(1);
         return player;
     }
@@ -496,19 +492,10 @@ public class UITests
         uLink.NetworkPlayer joining = uLink.NetworkPlayer.server;
         PlayerIdentity identity = Singleton<GameManager>.Instance.GetOrCreateIdentity(new Steamworks.CSteamID(76561198000000005), "Ann");
         Singleton<GameManager>.Instance.GetIdentityMap()[joining] = identity;
-        foreach (string name in new[] { "Home", "Theirs" })
-        {
-            var stake = new GameObject(name);
-            stake.SetActive(false);
-            stake.transform.position = new Vector3(3, 0, 4);
-            OwnershipStake ownership = stake.AddComponent<OwnershipStake>();
-            stake.SetActive(true);
-            ownership.TerritoryName = name;
-            if (name == "Home")
-            {
-                ownership.AuthorizedPlayers.Add(identity);
-            }
-        }
+        OwnershipStake home = ItemsWorld.Spawn<OwnershipStake>("OwnershipStake", new Vector3(3, 0, 4));
+        home.TerritoryName = "Home";
+        home.Authorize(identity, null);
+        ItemsWorld.Spawn<OwnershipStake>("OwnershipStake", new Vector3(83, 0, 4)).TerritoryName = "Theirs";
         BeaconSyncRecorder recorder = Singleton<EffectManagerServer>.Instance.gameObject.AddComponent<BeaconSyncRecorder>();
         Singleton<EffectManagerServer>.Instance.networkView.observed = recorder;
         Singleton<EffectManagerServer>.Instance.InitialiseClient(joining);

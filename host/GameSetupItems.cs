@@ -28,45 +28,51 @@ public static partial class GameSetup
         Prefabs.Add(NetPrefab("ExposedPipeEffectObject").AddComponent<ExposedPipeEffect>().GetComponent<uLink.NetworkView>());
 
         // Passive pieces: a 2 m foundation and a 2 m wall, with their removal points.
-        Attachments.Add(Piece("Foundation", Point(EStructureAttachmentPointType.AdjacentFoundation, 0, 0, 0, 0),
+        Attachments.Add(Solid(Piece("Foundation", Point(EStructureAttachmentPointType.AdjacentFoundation, 0, 0, 0, 0),
             Point(EStructureAttachmentPointType.RemovalPoint, 0, 0.25f, 0, 0),
             Point(EStructureAttachmentPointType.AdjacentFoundation, 2, 0, 0, 0), Point(EStructureAttachmentPointType.AdjacentFoundation, -2, 0, 0, 0),
             Point(EStructureAttachmentPointType.AdjacentFoundation, 0, 0, 2, 0), Point(EStructureAttachmentPointType.AdjacentFoundation, 0, 0, -2, 0),
             Point(EStructureAttachmentPointType.Wall, 1, 0.25f, 0, 90), Point(EStructureAttachmentPointType.Wall, -1, 0.25f, 0, 90),
-            Point(EStructureAttachmentPointType.Wall, 0, 0.25f, 1, 0), Point(EStructureAttachmentPointType.Wall, 0, 0.25f, -1, 0)));
-        Attachments.Add(Piece("Wall", Point(EStructureAttachmentPointType.Wall, 0, 0, 0, 0),
-            Point(EStructureAttachmentPointType.RemovalPoint, 0, 1, 0, 0), Point(EStructureAttachmentPointType.Wall, 0, 2, 0, 0)));
+            Point(EStructureAttachmentPointType.Wall, 0, 0.25f, 1, 0), Point(EStructureAttachmentPointType.Wall, 0, 0.25f, -1, 0)), new Vector3(2f, 0.25f, 2f)));
+        Attachments.Add(Solid(Piece("Wall", Point(EStructureAttachmentPointType.Wall, 0, 0, 0, 0),
+            Point(EStructureAttachmentPointType.RemovalPoint, 0, 1, 0, 0), Point(EStructureAttachmentPointType.Wall, 0, 2, 0, 0)), new Vector3(2f, 2f, 0.2f)));
 
         Prefabs.Add(Ghost<ConstructionPrefabFoundation>("FoundationConstructionItem", EStructureAttachmentPointType.AdjacentFoundation, "Foundation", null));
         Prefabs.Add(Ghost<ConstructionPrefab>("WallConstructionItem", EStructureAttachmentPointType.Wall, "Wall", null));
-        Prefabs.Add(Ghost<RemovalConstructionItem>("RemovalConstructionItem", EStructureAttachmentPointType.RemovalPoint, null, null));
+        uLink.NetworkView removal = Ghost<RemovalConstructionItem>("RemovalConstructionItem", EStructureAttachmentPointType.RemovalPoint, null, null);
+        // It reaches into the piece it takes away, which must not make it invalid.
+        removal.GetComponent<BoxCollider>().enabled = false;
+        Prefabs.Add(removal);
         Prefabs.Add(Ghost<ConstructionPrefabOwnershipStake>("OwnershipStakeConstructionItem", EStructureAttachmentPointType.Disabled, null, "OwnershipStake"));
         // The other pieces: walls and doorways stand on wall points, trusses on top of walls, floors
         // on trusses and floors, ramps and roofs on trusses; doorways offer a door point, garage
         // doorways a garage door point, each with its removal point in the lintel.
-        Passive<ConstructionPrefabFoundation>("RampFoundation", EStructureAttachmentPointType.AdjacentFoundation, Point(EStructureAttachmentPointType.RemovalPoint, 0, 0.25f, 0, 0));
+        Passive<ConstructionPrefabFoundation>("RampFoundation", EStructureAttachmentPointType.AdjacentFoundation, new Vector3(2f, 0.25f, 2f), 0f,
+            Point(EStructureAttachmentPointType.RemovalPoint, 0, 0.25f, 0, 0));
         foreach (string wall in new[] { "MetalWall", "StoneWall" })
         {
-            Passive<ConstructionPrefab>(wall, EStructureAttachmentPointType.Wall,
+            Passive<ConstructionPrefab>(wall, EStructureAttachmentPointType.Wall, new Vector3(2f, 2f, 0.2f), 0f,
                 Point(EStructureAttachmentPointType.RemovalPoint, 0, 1, 0, 0), Point(EStructureAttachmentPointType.Wall, 0, 2, 0, 0));
         }
-        Passive<ConstructionPrefab>("ShortWall", EStructureAttachmentPointType.Wall,
+        Passive<ConstructionPrefab>("ShortWall", EStructureAttachmentPointType.Wall, new Vector3(2f, 1f, 0.2f), 0f,
             Point(EStructureAttachmentPointType.RemovalPoint, 0, 0.5f, 0, 0), Point(EStructureAttachmentPointType.Wall, 0, 1, 0, 0));
         foreach (string material in new[] { "Wooden", "Metal", "Stone" })
         {
-            Passive<ConstructionPrefab>("Doorway" + material, EStructureAttachmentPointType.Wall, Point(EStructureAttachmentPointType.RemovalPoint, 0, 1.75f, 0, 0),
+            // Solid only in the lintel over the opening.
+            Passive<ConstructionPrefab>("Doorway" + material, EStructureAttachmentPointType.Wall, new Vector3(2f, 0.5f, 0.2f), 1.5f, Point(EStructureAttachmentPointType.RemovalPoint, 0, 1.75f, 0, 0),
                 Point(EStructureAttachmentPointType.Door, 0, 0, 0, 0), Point(EStructureAttachmentPointType.Wall, 0, 2, 0, 0));
-            Passive<ConstructionPrefab>("GarageDoorway" + material, EStructureAttachmentPointType.Wall, Point(EStructureAttachmentPointType.RemovalPoint, 0, 1.75f, 0, 0),
+            Passive<ConstructionPrefab>("GarageDoorway" + material, EStructureAttachmentPointType.Wall, new Vector3(2f, 0.5f, 0.2f), 1.5f, Point(EStructureAttachmentPointType.RemovalPoint, 0, 1.75f, 0, 0),
                 Point(EStructureAttachmentPointType.GarageDoor, 0, 0, 0, 0), Point(EStructureAttachmentPointType.Wall, 0, 2, 0, 0));
         }
-        Passive<ConstructionPrefab>("Truss", EStructureAttachmentPointType.Wall, Point(EStructureAttachmentPointType.RemovalPoint, 0, 0.1f, 0, 0),
+        Passive<ConstructionPrefab>("Truss", EStructureAttachmentPointType.Wall, new Vector3(2f, 0.2f, 0.2f), 0f, Point(EStructureAttachmentPointType.RemovalPoint, 0, 0.1f, 0, 0),
             Point(EStructureAttachmentPointType.AdjacentTruss, 0, 0.2f, 0, 0), Point(EStructureAttachmentPointType.AdjacentFloor, 0, 0.2f, 1, 0));
-        Passive<ConstructionPrefab>("Floor", EStructureAttachmentPointType.AdjacentFloor, Point(EStructureAttachmentPointType.RemovalPoint, 0, 0.05f, 0, 0),
+        Passive<ConstructionPrefab>("Floor", EStructureAttachmentPointType.AdjacentFloor, new Vector3(2f, 0.1f, 2f), 0f, Point(EStructureAttachmentPointType.RemovalPoint, 0, 0.05f, 0, 0),
             Point(EStructureAttachmentPointType.AdjacentFloor, 2, 0, 0, 0), Point(EStructureAttachmentPointType.AdjacentFloor, -2, 0, 0, 0),
             Point(EStructureAttachmentPointType.AdjacentFloor, 0, 0, 2, 0), Point(EStructureAttachmentPointType.AdjacentFloor, 0, 0, -2, 0));
+        // Ramps and roofs slope, which no plain box fits: they stay without a solid.
         foreach (string top in new[] { "RampTruss", "SteepRampTruss", "Roof" })
         {
-            Passive<ConstructionPrefab>(top, EStructureAttachmentPointType.AdjacentTruss, Point(EStructureAttachmentPointType.RemovalPoint, 0, 1, 1, 0));
+            Passive<ConstructionPrefab>(top, EStructureAttachmentPointType.AdjacentTruss, Vector3.zero, 0f, Point(EStructureAttachmentPointType.RemovalPoint, 0, 1, 1, 0));
         }
         foreach (string door in new[] { "MetalDoor", "StoneDoor" })
         {
@@ -80,7 +86,12 @@ public static partial class GameSetup
         {
             Prefabs.Add(Ghost<ConstructionPrefabGroundPlacement>(placeable + "ConstructionItem", EStructureAttachmentPointType.Disabled, null, placeable));
         }
-        Prefabs.Add(Ghost<ConstructionPrefabGeneralSurfacePlacement>("TorchConstructionItem", EStructureAttachmentPointType.Torch, null, "Torch"));
+        uLink.NetworkView torchGhost = Ghost<ConstructionPrefabGeneralSurfacePlacement>("TorchConstructionItem", EStructureAttachmentPointType.Torch, null, "Torch");
+        // Turned to face out of the surface it is fixed to, the torch takes a little space in front.
+        BoxCollider bracket = torchGhost.GetComponent<BoxCollider>();
+        bracket.center = new Vector3(0f, 0f, 0.25f);
+        bracket.size = new Vector3(0.2f, 0.2f, 0.3f);
+        Prefabs.Add(torchGhost);
         Prefabs.Add(Ghost<ConstructionPrefabAirPlacement>("WoodDoorDynamicConstructionItem", EStructureAttachmentPointType.Door, null, "WoodDoor"));
 
         GameObject stake = Dynamic("OwnershipStake", EItemCode.OwnershipStake);
@@ -324,12 +335,14 @@ public static partial class GameSetup
     private static uLink.NetworkView Ghost<T>(string name, EStructureAttachmentPointType type, string passive, string active) where T : ConstructionPrefab
     {
         GameObject obj = NetPrefab(name);
-        // A kinematic trigger on the triggers' layer (12): what it meets makes it invalid.
+        // A kinematic trigger on the triggers' layer (12): what it meets makes it invalid. For a
+        // solid piece it fills most of the piece, so the pieces beside it stay out of it.
         obj.layer = 12;
         BoxCollider space = obj.AddComponent<BoxCollider>();
         space.isTrigger = true;
-        space.center = new Vector3(0f, 0.5f, 0f);
-        space.size = new Vector3(1.9f, 0.9f, 1.9f);
+        BoxCollider piece = passive == null ? null : Resources.Load<GameObject>(passive).GetComponent<BoxCollider>();
+        space.center = piece != null ? piece.center : new Vector3(0f, 0.5f, 0f);
+        space.size = piece != null ? piece.size * 0.8f : new Vector3(1.9f, 0.9f, 1.9f);
         obj.AddComponent<Rigidbody>().isKinematic = true;
         T ghost = obj.AddComponent<T>();
         ghost.GhostVersion = Child(obj, "Ghost");
@@ -369,10 +382,28 @@ public static partial class GameSetup
     /// <summary>
     /// A passive piece and the ghost that builds it, named after it.
     /// </summary>
-    private static void Passive<T>(string name, EStructureAttachmentPointType type, params AttachmentPoint[] points) where T : ConstructionPrefab
+    private static void Passive<T>(string name, EStructureAttachmentPointType type, Vector3 solid, float bottom, params AttachmentPoint[] points) where T : ConstructionPrefab
     {
-        Attachments.Add(Piece(name, Point(type, 0, 0, 0, 0), points));
+        ConstructionAttachment piece = Piece(name, Point(type, 0, 0, 0, 0), points);
+        if (solid != Vector3.zero)
+        {
+            Solid(piece, solid, bottom);
+        }
+        Attachments.Add(piece);
         Prefabs.Add(Ghost<T>(name + "ConstructionItem", type, name, null));
+    }
+
+    /// <summary>
+    /// A built piece is a box of this size over its pivot (from bottom up), on the built structures'
+    /// layer (22) that walkers, shots and the surface ghosts' look ray meet.
+    /// </summary>
+    private static ConstructionAttachment Solid(ConstructionAttachment piece, Vector3 size, float bottom = 0f)
+    {
+        piece.gameObject.layer = 22;
+        BoxCollider box = piece.gameObject.AddComponent<BoxCollider>();
+        box.size = size;
+        box.center = new Vector3(0f, bottom + size.y / 2f, 0f);
+        return piece;
     }
 
     private static AttachmentPoint Point(EStructureAttachmentPointType type, float x, float y, float z, float yaw)

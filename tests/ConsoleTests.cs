@@ -4,7 +4,6 @@ using Assets.Scripts.Core;
 using Steamworks;
 using UnityEngine;
 using Xunit;
-using NetworkPlayer = uLink.NetworkPlayer;
 
 public class ConsoleTests
 {

@@ -318,4 +318,21 @@ public class ConstructionTests
         Assert.True(ghost.ValidatePosition(new Vector3(0f, 0.5f, 0f), Quaternion.identity));
         Assert.False(ghost.ValidatePosition(new Vector3(0f, 5f, 0f), Quaternion.identity));
     }
+
+    // J42
+    [Fact]
+    public void SurfaceGhostGoesOnTheBuiltPieceInView()
+    {
+        HostWithBuilder(23261);
+        Manager.GetStructureCellManager(new Vector3(4f, 0f, 4f)).AttachPassiveObject("Wall", new Vector3(4f, 0f, 4f), Quaternion.identity);
+        ConstructionPrefab ghost = Singleton<NetworkManager>.Instance.NetInstantiate(Builder, "TorchConstructionItem", Vector3.zero, Quaternion.identity, 0).GetComponent<ConstructionPrefab>();
+        ghost.UpdateGhostData(new Vector3(4f, 1.6f, 2f), Vector3.forward, 0);
+        // On the wall's near face, turned out of it.
+        Assert.True((ghost.transform.position - new Vector3(4f, 1.6f, 3.9f)).magnitude < 0.01f);
+        Assert.True(Vector3.Angle(ghost.transform.forward, Vector3.back) < 0.1f);
+        TestWorld.Frames(3);
+        ghost.UseResourceCost = false;
+        Assert.True(ghost.Deploy());
+        Assert.True((Object.FindObjectsOfType<FireTorchServer>().Single().transform.position - new Vector3(4f, 1.6f, 3.9f)).magnitude < 0.01f);
+    }
 }

@@ -169,14 +169,20 @@ public static partial class GameSetup
     {
         GameObject door = Dynamic(name, EItemCode.None);
         DoubleDoorServer doors = door.AddComponent<DoubleDoorServer>();
-        doors.LeftSide = Child(door, "Left").transform;
-        doors.RightSide = Child(door, "Right").transform;
+        // Leaves 1 m wide and 1.5 m high, filling a doorway from their hinges at its sides.
+        UsableRedirectServer left = Leaf(door, "Left", new Vector3(-1f, 0f, 0f), new Vector3(0.5f, 0.75f, 0f), new Vector3(1f, 1.5f, 0.1f));
+        UsableRedirectServer right = Leaf(door, "Right", new Vector3(1f, 0f, 0f), new Vector3(-0.5f, 0.75f, 0f), new Vector3(1f, 1.5f, 0.1f));
+        doors.LeftSide = left.transform;
+        doors.RightSide = right.transform;
         doors.LeftDoorTeleporter = Child(door, "LeftTeleporter");
         doors.RightDoorTeleporter = Child(door, "RightTeleporter");
         doors.ClosedTeleporter = Child(door, "ClosedTeleporter");
         doors.DoorCollider = door.AddComponent<MeshCollider>();
-        doors.LeftDoorCollider = doors.LeftSide.gameObject.AddComponent<MeshCollider>();
-        doors.RightDoorCollider = doors.RightSide.gameObject.AddComponent<MeshCollider>();
+        doors.LeftDoorCollider = left.GetComponent<MeshCollider>();
+        doors.RightDoorCollider = right.GetComponent<MeshCollider>();
+        // The leaves' colliders are the open door's: off while it is closed.
+        doors.LeftDoorCollider.enabled = false;
+        doors.RightDoorCollider.enabled = false;
         doors.LeftSideRotationOpen = 90f;
         doors.RightSideRotationOpen = -90f;
         doors.UpdateNavMesh = true;
@@ -191,7 +197,7 @@ public static partial class GameSetup
         shown.RightDoorCollider = doors.RightDoorCollider;
         shown.LeftSideRotationOpen = doors.LeftSideRotationOpen;
         shown.RightSideRotationOpen = doors.RightSideRotationOpen;
-        ServerPartOnly(door, doors);
+        ServerPartOnly(door, doors, left, right);
         return door.GetComponent<uLink.NetworkView>();
     }
 
@@ -201,8 +207,8 @@ public static partial class GameSetup
     private static uLink.NetworkView GarageDoor(string name)
     {
         GameObject door = Dynamic(name, EItemCode.None);
-        GameObject leaf = Child(door, "Door");
-        leaf.AddComponent<MeshCollider>();
+        // 2 m wide and 1.5 m high, hinged at a doorway's top.
+        UsableRedirectServer leaf = Leaf(door, "Door", new Vector3(0f, 1.5f, 0f), new Vector3(0f, -0.75f, 0f), new Vector3(2f, 1.5f, 0.1f));
         GarageDoorServer garage = door.AddComponent<GarageDoorServer>();
         garage.Door = leaf.transform;
         garage.RotationOpen = -90f;
@@ -213,18 +219,33 @@ public static partial class GameSetup
         GarageDoorClient shown = door.AddComponent<GarageDoorClient>();
         shown.Door = garage.Door;
         shown.RotationOpen = garage.RotationOpen;
-        ServerPartOnly(door, garage);
+        ServerPartOnly(door, garage, leaf);
         return door.GetComponent<uLink.NetworkView>();
     }
 
     /// <summary>
-    /// The part that holds the server's authority goes from a client's copy.
+    /// A door's moving leaf on the devices' layer (27), hinged here: its collider is the box of its
+    /// mesh, and looking at it touches the door.
     /// </summary>
-    private static void ServerPartOnly(GameObject obj, Component server)
+    private static UsableRedirectServer Leaf(GameObject door, string name, Vector3 hinge, Vector3 center, Vector3 size)
+    {
+        GameObject leaf = Child(door, name);
+        leaf.layer = 27;
+        leaf.transform.localPosition = hinge;
+        leaf.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(center, size) };
+        leaf.AddComponent<MeshCollider>();
+        leaf.AddComponent<UsableRedirectClient>();
+        return leaf.AddComponent<UsableRedirectServer>();
+    }
+
+    /// <summary>
+    /// The parts that hold the server's authority go from a client's copy.
+    /// </summary>
+    private static void ServerPartOnly(GameObject obj, params Component[] server)
     {
         RemoveOnNetwork remove = obj.AddComponent<RemoveOnNetwork>();
         remove.RemoveWhenClient = true;
-        remove.ComponentsToDestroy = new[] { server };
+        remove.ComponentsToDestroy = server;
     }
 
     /// <summary>

@@ -289,6 +289,12 @@ public class ClientSideTests
         Object.Destroy(item.gameObject);
         TestWorld.Frames(1);
         Assert.False(think(false));
+
+        // A door's leaf, beside the block the door stands on, hands the look to its door.
+        Transform garage = Session.Arrive("GarageDoorWood", 43).transform;
+        garage.rotation = Quaternion.LookRotation(eyes.forward);
+        garage.position = eyes.position + eyes.forward * 2f - garage.rotation * new Vector3(0.8f, 1f, 0f);
+        Assert.True(think(false));
     }
 
     // J84
@@ -328,6 +334,26 @@ public class ClientSideTests
         Object.Destroy(locker.gameObject);
         TestWorld.Frames(60);
         Assert.False(TestWorld.Logged("Exception"));
+    }
+
+    // J84
+    [Fact]
+    public void LookingAtADoorsLeafTouchesTheDoorWhoseUseOpensIt()
+    {
+        Session.Host(23712);
+        GameObject player = ItemsWorld.Remote(5);
+        var user = player.GetComponent<WorldItemInteractServer>();
+        Look(player, Vector3.forward);
+        var garage = ItemsWorld.Spawn<GarageDoorServer>("GarageDoorWood", player.transform.position + Vector3.forward * 2f);
+        garage.GetComponent<DynamicStructureManager>().OwnerIdentity = user.OwnerIdentity;
+        var usable = garage.GetComponent<BaseUsableDevice>();
+
+        // Beside the block the door stands on, the look ray meets only the leaf, which hands the
+        // touch to the door.
+        Look(player, garage.transform.position + new Vector3(0.8f, 1f, 0f) - player.GetComponentInChildren<Assets.Scripts.Core.CamPivot>().transform.position);
+        Assert.True(usable.IsAllowed(user));
+        usable.AU(ItemsWorld.Info(garage.networkView, new uLink.NetworkPlayer(5)));
+        Assert.True(garage.IsOpen);
     }
 
     /// <summary>

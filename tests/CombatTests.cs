@@ -223,8 +223,8 @@ public class CombatTests
 
         var second = ItemsWorld.Spawn<BulletProjectileImpactBehavior>("BulletProjectile", Vector3.zero);
         second.EntityEffects = bullet.EntityEffects;
-        var rock = new GameObject("Rock");
-        Assert.Equal(Vector3.zero, second.ImpactServer(new HitInfo { Transform = rock.transform }, velocity, shooter));
+        Transform ground = Object.FindObjectOfType<GroundMarker>().transform;
+        Assert.Equal(Vector3.zero, second.ImpactServer(new HitInfo { Transform = ground }, velocity, shooter));
         Assert.True(second.IsDone());
     }
 
@@ -243,8 +243,8 @@ public class CombatTests
         TestWorld.Frames(2);
         var arrow = Object.FindObjectsOfType<ReclaimableProjectileImpactBehavior>().Single(x => x.transform.position.z > 1f);
 
-        var ground = new GameObject("Ground");
-        arrow.ImpactServer(new HitInfo { Transform = ground.transform, Point = new Vector3(0, 0, 20) }, Vector3.forward * 40f, player.gameObject);
+        Transform ground = Object.FindObjectOfType<GroundMarker>().transform;
+        arrow.ImpactServer(new HitInfo { Transform = ground, Point = new Vector3(0, 0, 20) }, Vector3.forward * 40f, player.gameObject);
         Assert.True(arrow.IsDone());
         TestWorld.Frames(1);
         Inventory left = Object.FindObjectsOfType<Inventory>().Single(x => x.name.StartsWith("WorldItem"));

@@ -241,16 +241,14 @@ public class EntityStatsTests
     {
         TestWorld.Start();
         TestWorld.Run("host 23204");
-        EntityStats plant = StatsWorld.Entity<EntityStatsBuilderVegetation>(default(Vector3), x => x.InitialParametersBuilder.Parameters = new[] { new InitParamPair { Key = "IgnitionPoint", Value = 300f } });
-        PlantStatManager dying = plant.gameObject.AddComponent<PlantStatManager>();
+        EntityStats plant = WorldTests.Spawn("Cotton", default(Vector3)).GetComponent<EntityStats>();
+        PlantStatManager dying = plant.GetComponent<PlantStatManager>();
         plant.GetFluidEffect(EEntityFluidEffectType.BodyTemperature).SetValue(95f);
         plant.SlowUpdate(1f);
         Assert.True(dying.Dead);
 
-        EntityStats machine = StatsWorld.Entity<EntityStatsBuilderMachine>(new Vector3(5, 0, 0));
-        Inventory storage = machine.gameObject.AddComponent<Inventory>();
-        machine.gameObject.AddComponent<CommonStatManager>();
-        TestWorld.Frames(1);
+        EntityStats machine = WorldTests.Spawn("LootCache", new Vector3(5, 0, 0)).GetComponent<EntityStats>();
+        Inventory storage = machine.GetComponent<Inventory>();
         storage.GiveItemServer(new ItemInstance(Singleton<GlobalItemManager>.Instance.GetItem((int)EItemCode.Wood), 10));
         machine.HandleEvent(new EntityEventData { EventType = EEntityEventType.Explode });
         TestWorld.Frames(5);

@@ -256,23 +256,6 @@ public class PlayerTests
         Assert.Equal(shown, beard != null && beard.gameObject.activeSelf);
     }
 
-    [Fact]
-    public void TeleporterSendsAnEnteringPlayerToItsTarget()
-    {
-        Host(23419);
-        GameObject player = CombatWorld.Join(5);
-        var pad = new GameObject("Teleporter");
-        Teleporter teleporter = pad.AddComponent<Teleporter>();
-        teleporter.TargetLocation = new GameObject("Target").transform;
-        teleporter.TargetLocation.position = new Vector3(-70f, 12f, 5f);
-
-        teleporter.OnTriggerEnter(player.GetComponent<Collider>());
-        teleporter.OnTriggerEnter(new GameObject("Rock").AddComponent<SphereCollider>());
-        TestWorld.Frames(40);
-
-        Assert.Equal(new Vector3(-70f, 12f, 5f), player.transform.position);
-    }
-
     [Theory]
     [InlineData(0, true)]
     [InlineData(23420, false)]

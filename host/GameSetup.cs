@@ -32,7 +32,9 @@ public static partial class GameSetup
         Manager<GameManager>(1).HeadlessBuild = headless;
         Manager<NetworkManager>(2);
         Manager<ConsoleManager>(3);
-        Manager<ConstructionManager>(4, x => x.MagicalAnchorRaycastCollider = new GameObject("MagicalAnchor").AddComponent<SphereCollider>());
+        // The construction's own raycast collider sits on the ghosts' layer (12), which no world cast
+        // includes, so it stands in nobody's way at the origin.
+        Manager<ConstructionManager>(4, x => x.MagicalAnchorRaycastCollider = new GameObject("MagicalAnchor") { layer = 12 }.AddComponent<SphereCollider>());
         Manager<TimeManager>(5);
         Manager<AlertManager>(6);
         Manager<GlobalItemManager>(7);

@@ -49,8 +49,10 @@ public static partial class GameSetup
     /// </summary>
     private static NetworkView PlayerPrefab()
     {
+        // The server simulates every player on the cheap casts; it plays no footsteps, so needs no
+        // ground material.
         GameObject server = Prefab("Player");
-        PlayerBody(server);
+        PlayerBody<CharacterControllerFast>(server);
         server.AddComponent<NetworkEntityManagerPlayerServer>();
         server.AddComponent<NetMovementServerPlayerOwned>();
         server.GetComponent<NetworkView>().observed = server.AddComponent<PlayerServerRPCRouter>();
@@ -68,8 +70,10 @@ public static partial class GameSetup
         server.AddComponent<MemoryObject>();
         server.AddComponent<BiomeObject>();
 
+        // The owner moves its one player on the character controller, which also names the ground
+        // for its footsteps.
         GameObject owner = Prefab("PlayerOwner");
-        PlayerBody(owner);
+        PlayerBody<CharacterControllerSlow>(owner);
         owner.AddComponent<NetMovementClientOwner>();
         owner.AddComponent<PlayerInventory>();
         owner.AddComponent<WorkbenchLocal>();
@@ -84,8 +88,10 @@ public static partial class GameSetup
         // The sky follows the biome at the focused player.
         owner.AddComponent<BiomeObject>();
 
+        // A proxy is placed by the server's updates and only asks its controller for the ground
+        // under its footsteps.
         GameObject proxy = Prefab("PlayerProxy");
-        PlayerBody(proxy);
+        PlayerBody<CharacterControllerSuperFast>(proxy);
         proxy.AddComponent<NetworkEntityManagerPlayerProxy>();
         proxy.AddComponent<NetMovementProxy>();
         proxy.AddComponent<EquippedHandlerProxy>().EquiptmentSlots = GearSlots;
@@ -115,9 +121,10 @@ public static partial class GameSetup
     }
 
     /// <summary>
-    /// What every variant has: stats, the motor, the camera points and the dressed body.
+    /// What every variant has: stats, the motor with its controller, the camera points and the
+    /// dressed body.
     /// </summary>
-    private static void PlayerBody(GameObject player)
+    private static void PlayerBody<TController>(GameObject player) where TController : Component
     {
         GameObject pivot = Child(player, "CamPivot");
         pivot.transform.localPosition = new Vector3(0f, 1.6f, 0f);
@@ -146,7 +153,7 @@ public static partial class GameSetup
         // The player's stats (time alive, respawn cool-down, zones' drains) tick on their own.
         stats.TickSelf = true;
         player.AddComponent<CharacterController>().center = Vector3.up;
-        player.AddComponent<CharacterControllerFast>();
+        player.AddComponent<TController>();
         player.AddComponent<CharacterMotorSimple>().PlayerCamera = pivot.transform;
         player.AddComponent<CharacterMeshManager>();
         SkinChanger skins = player.AddComponent<SkinChanger>();

@@ -383,8 +383,10 @@ public class CombatTests
 
         CombatWorld.Update(owner, 15);
         Assert.NotEqual(string.Empty, Singleton<EquipmentContextHUD>.Instance.ContextText.text);
-        // One movement tick puts the fire position at the eyes, clear of the ground.
+        // Standing on the ground (no landing dips the view), one movement tick puts the fire
+        // position at the eyes.
         TestWorld.Frames(1);
+        owner.GetComponent<CharacterMotorSimple>().IsGrounded = true;
         owner.GetComponent<NetMovementClientOwner>().Tick();
         CombatWorld.Update(owner, 1, primary: true);
         Assert.Equal(0, gun.AuxData);

@@ -302,6 +302,31 @@ public class PlayerTests
         return owner;
     }
 
+    // J80
+    [Fact]
+    public void OwnerWalksOnItsCharacterControllerUntilARockStopsIt()
+    {
+        TestWorld.Start();
+        GameObject owner = ClientReady();
+        GameObject rock = Object.Instantiate(Resources.Load<GameObject>("Rock"));
+        rock.SetActive(true);
+        rock.transform.position = new Vector3(0f, 0f, 3f);
+        var motor = owner.GetComponent<CharacterMotorSimple>();
+        for (int i = 0; i < 40; i++)
+        {
+            motor.InputControls = new InputControls { Forward = true, DirectionVector = Vector3.forward };
+            owner.GetComponent<NetMovementClientOwner>().Tick();
+        }
+        Assert.InRange(owner.transform.position.z, 1f, 1.55f);
+        Assert.InRange(owner.transform.position.y, -0.01f, 0.1f);
+        Assert.True(motor.State.IsGrounded);
+
+        // Standing on the rock, its surface is the footsteps' ground.
+        owner.transform.position = new Vector3(0f, 2f, 3f);
+        owner.GetComponent<NetMovementClientOwner>().Tick();
+        Assert.Equal(EMaterialType.Stone, owner.GetComponent<CharacterControllerSlow>().GetGroundedMaterial());
+    }
+
     [Fact]
     public void AmbientSoundIsMutedUntilTheClientIsReady()
     {

@@ -1,5 +1,6 @@
 // Stand-in for Unity's engine (UnityEngine): CharacterController, a capsule collider along Y that Move
-// slides along the solid colliders of other objects, reporting which sides it touched.
+// slides along the solid colliders of other objects, reporting which sides it touched
+// and sending OnControllerColliderHit for each.
 namespace UnityEngine
 {
     public enum CollisionFlags
@@ -35,6 +36,7 @@ namespace UnityEngine
                 {
                     break;
                 }
+                gameObject.SendMessage("OnControllerColliderHit", new ControllerColliderHit { normal = stop.normal }, SendMessageOptions.DontRequireReceiver);
                 flags |= stop.normal.y > 0.7f ? CollisionFlags.Below : stop.normal.y < -0.7f ? CollisionFlags.Above : CollisionFlags.Sides;
                 motion -= transform.position - start;
                 motion -= stop.normal * Vector3.Dot(motion, stop.normal);

@@ -55,7 +55,9 @@ public static partial class GameSetup
     /// </summary>
     private static uLink.NetworkView Weather(string name, EWeatherPreset type)
     {
+        // Walk-through triggers on layer 24, which the movement casts leave out.
         GameObject server = NetPrefab(name);
+        server.layer = 24;
         var area = server.AddComponent<SphereCollider>();
         area.radius = 150f;
         area.isTrigger = true;
@@ -67,6 +69,7 @@ public static partial class GameSetup
         zone.LifeTimeRange = new Vector2(300f, 600f);
 
         GameObject proxy = NetPrefab(name + "Proxy");
+        proxy.layer = 24;
         var shownArea = proxy.AddComponent<SphereCollider>();
         shownArea.radius = 150f;
         shownArea.isTrigger = true;
@@ -439,7 +442,8 @@ public static partial class GameSetup
     /// </summary>
     private static void Teleporter(Vector3 position, Vector3 target)
     {
-        var pad = new GameObject("Teleporter");
+        // On the walk-through triggers' layer (24).
+        var pad = new GameObject("Teleporter") { layer = 24 };
         pad.transform.position = position;
         var trigger = pad.AddComponent<BoxCollider>();
         trigger.center = Vector3.up;

@@ -428,9 +428,16 @@ public class WorldTests
     {
         Host(23318);
         GameObject player = CombatWorld.Join(5);
-        player.transform.position = UnityEngine.Object.FindObjectOfType<Teleporter>().transform.position;
-        // The server ticks an idle player itself once its input is 0.5 s old.
-        TestWorld.Frames(60);
-        Assert.True(Vector3.Distance(new Vector3(-200f, 1f, 200f), player.transform.position) < 1.5f, player.transform.position.ToString());
+        player.transform.position = UnityEngine.Object.FindObjectOfType<Teleporter>().transform.position - new Vector3(0f, 0f, 3f);
+        // The owner walks forward a tick at a time: the pad is no wall, its trigger sends the walker on.
+        for (int i = 0; i < 20; i++)
+        {
+            var stream = new uLink.BitStream(false);
+            stream.WriteInt32(player.GetComponent<NetworkEntityManagerBase>().EntityTime + 1);
+            NetworkEntityManagerPlayerServer.WriteInput(stream, new InputControls { Forward = true, DirectionVector = Vector3.forward });
+            Session.Call(player.GetComponent<PlayerServerRPCRouter>(), "C", 5, new uLink.BitStream(stream._data, false));
+            TestWorld.Frames(1);
+        }
+        Assert.True(Vector3.Distance(new Vector3(-200f, 1f, 200f), player.transform.position) < 5f, player.transform.position.ToString());
     }
 }

@@ -76,6 +76,24 @@ public static partial class GameSetup
         var shown = proxy.AddComponent<WeatherEffectorClient>();
         shown.WeatherType = type;
         shown.LifeTimeRange = zone.LifeTimeRange;
+        // What a client shows of the zone, each by the focused player's weight in it: falling
+        // particles around the player, the zone's sound, fog on the camera and its wind; a rain
+        // storm also strikes lightning.
+        bool rain = type == EWeatherPreset.Rain;
+        GameObject particles = Child(proxy, "Particles");
+        particles.AddComponent<ParticleSystem>();
+        particles.AddComponent<SkyboxClientEffectSimpleParticle>().FollowPlayer = true;
+        Child(proxy, "Sound").AddComponent<SkyboxClientEffectAudio>().Clip = AudioClip.Create(name, 4410, 1, 44100, false);
+        Child(proxy, "Fog").AddComponent<SkyboxClientEffectGlobalFog>().FogColor = rain ? new Color(0.5f, 0.5f, 0.55f) : new Color(0.84f, 0.71f, 0.42f);
+        Child(proxy, "Wind").AddComponent<SkyboxClientEffectWind>().Wind = new Vector3(rain ? 2f : 8f, 0f, 0f);
+        if (rain)
+        {
+            GameObject lightning = Child(proxy, "Lightning");
+            lightning.transform.localPosition = new Vector3(0f, 100f, 0f);
+            lightning.AddComponent<Light>();
+            lightning.AddComponent<AudioSource>();
+            lightning.AddComponent<SkyboxClientEffectLightning>();
+        }
         server.GetComponent<NetworkInstantiateConfig>().ProxyObject = proxy;
         return server.GetComponent<uLink.NetworkView>();
     }

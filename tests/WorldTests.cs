@@ -265,6 +265,24 @@ public class WorldTests
     }
 
     [Fact]
+    public void RainOverAClientShowsItsEffectsAndPushesWind()
+    {
+        TestWorld.Start(false);
+        Session.Arrive("Player", 900, owned: true);
+        Singleton<GameManager>.Instance.Accepted("DiemensLand", default(uLink.NetworkMessageInfo));
+        Singleton<GameManager>.Instance.Spawned(900, default(uLink.NetworkMessageInfo));
+        var rain = Session.Arrive("Rain", 901).GetComponent<WeatherEffectorClient>();
+        rain.RPCServerSyncClient(7, (float)uLink.NetworkTime.serverTime - 150f, default(uLink.NetworkMessageInfo));
+        TestWorld.Frames(1000);
+        Assert.True(Singleton<WindManager>.Instance.GetComponent<WindZone>().windMain > 1f);
+        Assert.True(Camera.main.GetComponent<LegacyGlobalFog>().enabled);
+        Assert.True(rain.GetComponentInChildren<ParticleSystem>().emissionRate > 1f);
+        Assert.Contains(Singleton<Non3DSoundManager>.Instance.GetComponents<AudioSource>(), x => x.clip != null && x.clip.name == "Rain");
+        // A strike leaves the lightning's light on.
+        Assert.True(rain.GetComponentInChildren<Light>().enabled);
+    }
+
+    [Fact]
     public void WeatherZoneEndsAfterItsDuration()
     {
         Host(23306);

@@ -246,5 +246,8 @@ public class PlayerStatsBuilder : EntityStatsBuilder
         // A stake respawn adds to the time; it cools back down at the server's configured speed.
         float cooldown = Singleton<GameManager>.HasInstance() ? Singleton<GameManager>.Instance.ServerConfig.RespawnTimeCooldownSpeed : 1f;
         entity.AddFluidEffect(EEntityFluidEffectType.RespawnTime, new StandardEntityFluidEffect(BaseRespawnTime, -cooldown).MinValue(BaseRespawnTime).SetResetOnSpawn(false));
+        // The weather's inputs while a zone covers the player: rain's dampness, a storm's wind.
+        entity.AddFluidEffect(EEntityFluidEffectType.Dampness, new StandardEntityFluidEffect(0f, 0f).VelocityStat());
+        entity.AddFluidEffect(EEntityFluidEffectType.Wind, new StandardEntityFluidEffect(0f, 0f).VelocityStat());
     }
 }

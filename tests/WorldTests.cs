@@ -249,6 +249,17 @@ public class WorldTests
     }
 
     [Fact]
+    public void RainWetsAPlayerUnderIt()
+    {
+        Host(23319);
+        GameObject player = CombatWorld.Join(5);
+        var rain = Spawn("Rain", player.transform.position + new Vector3(75f, 0f, 0f)).GetComponent<WeatherEffectorServer>();
+        rain.TimeAlive = rain.TotalDuration / 2f;
+        TestWorld.Frames(60);
+        Assert.Equal(0.05f, Stat(player, EEntityFluidEffectType.Dampness).GetValue(), 3);
+    }
+
+    [Fact]
     public void ClientZoneDrawsTheServersDurationAndWindFromTheSeed()
     {
         Host(23313);

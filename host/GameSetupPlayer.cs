@@ -87,6 +87,7 @@ public static partial class GameSetup
         owner.AddComponent<PlayerHudManager>();
         // The sky follows the biome at the focused player.
         owner.AddComponent<BiomeObject>();
+        BiomeParticles(owner);
 
         // A proxy is placed by the server's updates and only asks its controller for the ground
         // under its footsteps.

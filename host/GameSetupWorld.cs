@@ -51,6 +51,16 @@ public static partial class GameSetup
     }
 
     /// <summary>
+    /// Dust about the player that shows while it is in the desert.
+    /// </summary>
+    private static void BiomeParticles(GameObject player)
+    {
+        GameObject dust = Child(player, "BiomeParticles");
+        dust.AddComponent<ParticleSystem>();
+        dust.AddComponent<BiomeDrivenParticleEffect>().Biomes = new System.Collections.Generic.List<EBiomePreset> { EBiomePreset.HotDesert };
+    }
+
+    /// <summary>
     /// A weather zone: the server applies its effects, the clients show it.
     /// </summary>
     private static uLink.NetworkView Weather(string name, EWeatherPreset type)

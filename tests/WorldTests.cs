@@ -230,6 +230,23 @@ public class WorldTests
         Assert.Equal(-5f, Stat(animal, EEntityFluidEffectType.ExternalTemperature).GetVelocity(), 2);
     }
 
+    [Fact]
+    public void BiomeParticlesFollowThePlayersBiome()
+    {
+        TestWorld.Start(false);
+        TestWorld.Run("setbiome");
+        GameObject owner = Session.Arrive("Player", 900, owned: true);
+        var dust = owner.GetComponentInChildren<BiomeDrivenParticleEffect>();
+        owner.transform.position = new Vector3(1000f, 0f, 0f);
+        TestWorld.Frames(60);
+        Assert.Equal(1f, dust.LastAmount, 2);
+        Assert.True(dust.GetComponent<ParticleSystem>().enableEmission);
+
+        owner.transform.position = new Vector3(10f, 0f, 10f);
+        TestWorld.Frames(60);
+        Assert.Equal(0f, dust.GetComponent<ParticleSystem>().emissionRate);
+    }
+
     // J77
     [Fact]
     public void SandstormHeatsEntitiesInsideUntilTheyDie()

@@ -291,11 +291,16 @@ public static partial class GameSetup
     private static uLink.NetworkView Cotton()
     {
         GameObject server = NetPrefab("Cotton");
+        // On the world items' layer (13): the look ray takes it, walkers pass through.
+        server.layer = 13;
         server.AddComponent<CapsuleCollider>().center = Vector3.up;
         Stats<EntityStatsBuilderVegetation>(server).InitialParametersBuilder.Parameters = new[] { new InitParamPair { Key = "IgnitionPoint", Value = 200f } };
         server.AddComponent<PlantStatManager>();
-        server.AddComponent<BaseUsableDevice>();
-        server.AddComponent<LootOnPickup>().LootConfig = ELootConfig.Cotton;
+        var usable = server.AddComponent<BaseUsableDevice>();
+        var pickup = server.AddComponent<LootOnPickup>();
+        pickup.LootConfig = ELootConfig.Cotton;
+        server.AddComponent<BaseUsableDeviceClient>();
+        ServerPartOnly(server, usable, pickup);
         return server.GetComponent<uLink.NetworkView>();
     }
 
@@ -348,8 +353,16 @@ public static partial class GameSetup
     private static uLink.NetworkView OwrongPlant()
     {
         GameObject server = NetPrefab("OwrongPlant");
-        server.AddComponent<GrowingPlantServer>().GrowTime = 60f;
-        server.AddComponent<GrowingPlantUsable>();
+        // On the world items' layer (13): the look ray takes it, walkers pass through.
+        server.layer = 13;
+        SphereCollider shape = server.AddComponent<SphereCollider>();
+        shape.center = new Vector3(0f, 0.5f, 0f);
+        shape.radius = 0.5f;
+        var plant = server.AddComponent<GrowingPlantServer>();
+        plant.GrowTime = 60f;
+        var usable = server.AddComponent<GrowingPlantUsable>();
+        server.AddComponent<BaseUsableDeviceClient>();
+        ServerPartOnly(server, plant, usable);
         return server.GetComponent<uLink.NetworkView>();
     }
 

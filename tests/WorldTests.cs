@@ -43,6 +43,31 @@ public class WorldTests
         return entity.GetComponent<EntityStats>().GetFluidEffect(type);
     }
 
+    /// <summary>
+    /// Player 5's input message ("C") as its client sends it: the server runs to that many ticks
+    /// ahead with the input it had, then takes this one.
+    /// </summary>
+    private static void Input(GameObject player, int ahead, InputControls input)
+    {
+        var stream = new uLink.BitStream(false);
+        stream.WriteInt32(player.GetComponent<NetworkEntityManagerBase>().EntityTime + ahead);
+        NetworkEntityManagerPlayerServer.WriteInput(stream, input);
+        Session.Call(player.GetComponent<PlayerServerRPCRouter>(), "C", 5, new uLink.BitStream(stream._data, false));
+    }
+
+    /// <summary>
+    /// Player 5 looks at the thing and presses Use on it.
+    /// </summary>
+    private static void LookAndUse(GameObject player, GameObject thing)
+    {
+        var look = new InputControls { DirectionVector = thing.GetComponent<Collider>().bounds.center - player.GetComponentInChildren<CamPivot>().transform.position };
+        Input(player, 1, look);
+        Input(player, 10, look);
+        var usable = thing.GetComponent<BaseUsableDevice>();
+        usable.AU(new uLink.NetworkMessageInfo(new uLink.NetworkPlayer(5), 0, 0, 0, usable.networkView));
+        TestWorld.Frames(2);
+    }
+
     // J8
     [Fact]
     public void SetTimeThenTimeShowsTheTimeOfDay()
@@ -385,23 +410,21 @@ public class WorldTests
     }
 
     [Fact]
-    public void RipePlantIsHarvestedOnce()
+    public void RipePlantIsHarvestedOnceByLookAndUse()
     {
         Host(23312);
-        GameObject plant = Spawn("OwrongPlant", Vector3.zero);
-        GameObject player = Rider(7, new Vector3(1f, 0f, 0f));
+        GameObject player = CombatWorld.Join(5);
+        GameObject plant = Spawn("OwrongPlant", player.transform.position + Vector3.forward * 2f);
         var storage = player.GetComponentByInterface<IStorable>();
-        var usable = plant.GetComponent<GrowingPlantUsable>();
-        usable.OnBeginUse(player.GetComponent<WorldItemInteractServer>());
-        TestWorld.Frames(2);
+        LookAndUse(player, plant);
         Assert.True(plant.activeInHierarchy);
         Assert.Equal(0, storage.Count(EItemCode.MouldyOwrong));
 
         TestWorld.Frames(3000);
-        usable.OnBeginUse(player.GetComponent<WorldItemInteractServer>());
-        TestWorld.Frames(2);
+        LookAndUse(player, plant);
         Assert.InRange(storage.Count(EItemCode.MouldyOwrong), 1, 3);
         Assert.False(plant.activeInHierarchy);
+        Assert.False(TestWorld.Logged("Player denied permission"));
     }
 
     [Fact]
@@ -438,15 +461,12 @@ public class WorldTests
     }
 
     [Fact]
-    public void PickedCottonGivesItsFibreAndIsGone()
+    public void CottonPickedByLookAndUseGivesItsFibreAndIsGone()
     {
         Host(23316);
         GameObject player = CombatWorld.Join(5);
-        GameObject cotton = Spawn("Cotton", player.transform.position + Vector3.forward);
-        var usable = cotton.GetComponent<BaseUsableDevice>();
-        usable.StartTouch(player.GetComponent<WorldItemInteractServer>());
-        usable.AU(new uLink.NetworkMessageInfo(new uLink.NetworkPlayer(5), 0, 0, 0, usable.networkView));
-        TestWorld.Frames(2);
+        GameObject cotton = Spawn("Cotton", player.transform.position + Vector3.forward * 2f);
+        LookAndUse(player, cotton);
         Assert.InRange(player.GetComponent<PlayerInventory>().CountItem((int)EItemCode.WeakString), 1, 3);
         Assert.False(cotton.activeInHierarchy);
     }
@@ -478,10 +498,7 @@ public class WorldTests
         // The owner walks forward a tick at a time: the pad is no wall, its trigger sends the walker on.
         for (int i = 0; i < 20; i++)
         {
-            var stream = new uLink.BitStream(false);
-            stream.WriteInt32(player.GetComponent<NetworkEntityManagerBase>().EntityTime + 1);
-            NetworkEntityManagerPlayerServer.WriteInput(stream, new InputControls { Forward = true, DirectionVector = Vector3.forward });
-            Session.Call(player.GetComponent<PlayerServerRPCRouter>(), "C", 5, new uLink.BitStream(stream._data, false));
+            Input(player, 1, new InputControls { Forward = true, DirectionVector = Vector3.forward });
             TestWorld.Frames(1);
         }
         Assert.True(Vector3.Distance(new Vector3(-200f, 1f, 200f), player.transform.position) < 5f, player.transform.position.ToString());

@@ -278,9 +278,8 @@ public static partial class GameSetup
             new InitParamPair { Key = "ComfortableTemperatureMin", Value = -40f }, new InitParamPair { Key = "ComfortableTemperatureMax", Value = 60f },
             new InitParamPair { Key = "IgnitionPoint", Value = 90f }
         };
-        var node = server.AddComponent<ResourceNode>();
-        node.LootConfig = ELootConfig.Tree;
-        node.Indestructable = true;
+        // Mined out, its wood pool raises Die, and the fir goes as a dead plant does.
+        server.AddComponent<ResourceNode>().LootConfig = ELootConfig.Tree;
         server.AddComponent<PlantStatManager>();
         return server.GetComponent<uLink.NetworkView>();
     }

@@ -201,7 +201,7 @@ public class WorldTests
         TestWorld.Frames(10);
         Assert.Equal(EGameState.ClientReady, Singleton<GameManager>.Instance.GameState);
         Assert.Equal(0.25f, UnityEngine.Object.FindObjectOfType<TOD_Sky>().World.ZeroLevel);
-        Assert.False(TestWorld.Logged("Exception"), string.Join("\n", TestWorld.Log));
+        Assert.False(TestWorld.Logged("Exception"));
     }
 
     [Fact]
@@ -407,6 +407,17 @@ public class WorldTests
         Mine(rock, storage.gameObject, -400f);
         TestWorld.Frames(10);
         Assert.True(rock == null || !rock.activeInHierarchy);
+    }
+
+    [Fact]
+    public void MinedOutFirIsGone()
+    {
+        Host(23320);
+        GameObject fir = Spawn("Fir", Vector3.zero);
+        var storage = Spawn("LootCache", new Vector3(1f, 0f, 0f)).GetComponent<Inventory>();
+        Mine(fir, storage.gameObject, -1000f);
+        Assert.False(fir.activeInHierarchy);
+        Assert.False(TestWorld.Logged("Exception"));
     }
 
     [Fact]

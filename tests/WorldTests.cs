@@ -410,17 +410,6 @@ public class WorldTests
     }
 
     [Fact]
-    public void MinedOutFirIsGone()
-    {
-        Host(23320);
-        GameObject fir = Spawn("Fir", Vector3.zero);
-        var storage = Spawn("LootCache", new Vector3(1f, 0f, 0f)).GetComponent<Inventory>();
-        Mine(fir, storage.gameObject, -1000f);
-        Assert.False(fir.activeInHierarchy);
-        Assert.False(TestWorld.Logged("Exception"));
-    }
-
-    [Fact]
     public void RipePlantIsHarvestedOnceByLookAndUse()
     {
         Host(23312);
@@ -439,19 +428,22 @@ public class WorldTests
     }
 
     [Fact]
-    public void PickaxeSwingsAtATreeGiveItsWood()
+    public void AxeSwingsFellAFirForItsWood()
     {
         Host(23314);
         EquippedHandlerServer player = CombatWorld.Player(Vector3.zero);
-        CombatWorld.Hold(player, EItemCode.StonePickaxe, 1);
-        Spawn("Fir", new Vector3(0f, 0f, 1.5f));
-        // 25 a swing against 100 a roll: the fifth swing rolls the tree's wood.
-        for (int i = 0; i < 5; i++)
+        CombatWorld.Hold(player, EItemCode.StoneHatchet, 1);
+        GameObject fir = Spawn("Fir", new Vector3(0f, 0f, 1.5f));
+        // 25 a swing against 100 a roll and 1000 of wood: nine rolls, and the fortieth swing fells it.
+        for (int i = 0; i < 40; i++)
         {
             CombatWorld.Think(player, 20, primary: true);
             CombatWorld.Think(player, 1);
         }
-        Assert.InRange(player.GetStorage().CountItem((int)EItemCode.Wood), 8, 15);
+        TestWorld.Frames(60);
+        Assert.InRange(player.GetStorage().CountItem((int)EItemCode.Wood), 9 * 8, 9 * 15);
+        Assert.False(fir.activeInHierarchy);
+        Assert.False(TestWorld.Logged("Exception"));
     }
 
     [Fact]

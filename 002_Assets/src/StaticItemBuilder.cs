@@ -38,8 +38,9 @@ public static class StaticItemBuilder
             items.Add(new MeleeWeaponItem((int)code, Key(code), code.ToString()).AddEffect(Hit(EEntityFluidEffectType.MineHealth)));
         foreach (EItemCode code in new[] { EItemCode.Spear, EItemCode.SpearGreen, EItemCode.SpearIce, EItemCode.SpearMolten })
             items.Add(new SpearItem((int)code, Key(code), code.ToString()).AddEffect(Hit(EEntityFluidEffectType.Damage)));
+        // An axe works on a tree's wood, the fir's MineHealth pool.
         foreach (EItemCode code in new[] { EItemCode.StoneHatchet, EItemCode.IronAxe, EItemCode.GoldAxe })
-            items.Add(new MeleeWeaponItem((int)code, Key(code), code.ToString()).SetPrimaryEffect(EEntityFluidEffectType.WoodHealth).AddEffect(Hit(EEntityFluidEffectType.WoodHealth)));
+            items.Add(new MeleeWeaponItem((int)code, Key(code), code.ToString()).AddEffect(Hit(EEntityFluidEffectType.MineHealth)));
 
         foreach (EItemCode code in new[] { EItemCode.Bow, EItemCode.PowerBow, EItemCode.PowerBow2 })
             items.Add(Gun(new BowItem((int)code, Key(code), code.ToString()), EItemCode.Arrow, ESoundGroupType.BowFire).ProjectilePrefab("ArrowProjectile"));

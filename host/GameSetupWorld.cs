@@ -309,8 +309,9 @@ public static partial class GameSetup
     private static uLink.NetworkView ExplodableRock()
     {
         GameObject server = NetPrefab("ExplodableRock");
+        // Built Z-up: the alignment below turns the boulder's Z to the ground's normal.
         SphereCollider shape = server.AddComponent<SphereCollider>();
-        shape.center = Vector3.up;
+        shape.center = Vector3.forward;
         shape.radius = 2f;
         Surface(server, EMaterialType.Stone);
         Stats<EntityStatsBuilderResourceNodeOneRoll>(server);
@@ -329,7 +330,8 @@ public static partial class GameSetup
     private static uLink.NetworkView ClayBlock()
     {
         GameObject server = NetPrefab("ClayBlock");
-        server.AddComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
+        // Built Z-up: the alignment below turns the block's Z to the ground's normal.
+        server.AddComponent<BoxCollider>().center = new Vector3(0f, 0f, 0.5f);
         Surface(server, EMaterialType.Dirt);
         Stats<EntityStatsBuilderRenewableResourceNode>(server);
         var node = server.AddComponent<ResourceNode>();

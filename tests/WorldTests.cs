@@ -464,6 +464,16 @@ public class WorldTests
     }
 
     [Fact]
+    public void AlignedBoulderAndClayStandInsideTheirColliders()
+    {
+        Host(23321);
+        Transform boulder = Spawn("ExplodableRock", new Vector3(5f, 0f, 5f)).transform;
+        Transform clay = Spawn("ClayBlock", new Vector3(-5f, 0f, 5f)).transform;
+        Assert.True(Vector3.Distance(boulder.position + Vector3.up, boulder.GetComponent<Collider>().bounds.center) < 0.01f);
+        Assert.True(Vector3.Distance(clay.position + Vector3.up * 0.5f, clay.GetComponent<Collider>().bounds.center) < 0.01f);
+    }
+
+    [Fact]
     public void CottonPickedByLookAndUseGivesItsFibreAndIsGone()
     {
         Host(23316);

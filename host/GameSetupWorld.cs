@@ -264,7 +264,7 @@ public static partial class GameSetup
     }
 
     /// <summary>
-    /// Mined with a pickaxe for wood; it burns and overheats as a plant does.
+    /// Felled with an axe, or mined with a pickaxe, for wood; it burns and overheats as a plant does.
     /// </summary>
     private static uLink.NetworkView Fir()
     {
@@ -342,7 +342,7 @@ public static partial class GameSetup
     }
 
     /// <summary>
-    /// What a tool meets: a pickaxe's mining effect is the good hit.
+    /// What a tool meets: the mining effect of a pickaxe or an axe is the good hit.
     /// </summary>
     private static void Surface(GameObject obj, EMaterialType material)
     {

@@ -24,7 +24,12 @@ public static partial class GameSetup
 
         Prefabs.Add(WorldItemPrefab("WorldItem", 1));
         Prefabs.Add(WorldItemPrefab("WorldItemCache", 50));
-        Prefabs.Add(NetPrefab("StructureManager").AddComponent<StructureManager>().GetComponent<uLink.NetworkView>());
+        // Every player holds every cell's structure manager before its pieces are sent to it.
+        GameObject structures = NetPrefab("StructureManager");
+        structures.AddComponent<StructureManager>();
+        structures.GetComponent<NetworkInstantiateConfig>().AddToDefaultGroup = true;
+        structures.GetComponent<NetworkInstantiateConfig>().RequiresInstantSpawn = true;
+        Prefabs.Add(structures.GetComponent<uLink.NetworkView>());
         Prefabs.Add(NetPrefab("ExposedPipeEffectObject").AddComponent<ExposedPipeEffect>().GetComponent<uLink.NetworkView>());
 
         // Passive pieces: a 2 m foundation and a 2 m wall, with their removal points.
@@ -99,9 +104,11 @@ public static partial class GameSetup
         Prefabs.Add(stake.GetComponent<uLink.NetworkView>());
 
         GameObject locker = Storage<Inventory>(Dynamic("StorageLocker", EItemCode.StorageLocker), 30);
+        Stats<EntityStatsBuilderMachine>(locker);
         Usable(locker, "VehicleWindow");
         Prefabs.Add(locker.GetComponent<uLink.NetworkView>());
         GameObject bench = Storage<Inventory>(Dynamic("Workbench", EItemCode.Workbench), 10);
+        Stats<EntityStatsBuilderMachine>(bench);
         Usable(bench, "WorkbenchWindow");
         Workbench workbench = bench.AddComponent<Workbench>();
         workbench.Blade = Child(bench, "Blade").transform;
@@ -114,11 +121,18 @@ public static partial class GameSetup
             CampfireMachine campfire = fire.AddComponent<CampfireMachine>();
             campfire.SmokeParticleSystem = Child(fire, "Smoke").AddComponent<ParticleSystem>();
             campfire.FireAudio = fire.AddComponent<AudioSource>();
+            campfire.FireAudio.clip = Clip(name + "Fire");
             Usable(fire, "CampfireWindow");
             if (name == "Campfire")
             {
-                // A campfire burns down: once out, it drops what it holds and is gone.
+                // A campfire burns down: once out, it drops what it holds and is gone, so it
+                // cannot be put out.
                 fire.AddComponent<DestroyWhenUnpowered>();
+                campfire.Extinguishable = false;
+            }
+            else
+            {
+                campfire.WindowTitle = name == "FirePit" ? "Machines/Fire Pit" : "Machines/Blast Furnace";
             }
             Effector(fire, 10f);
             Prefabs.Add(fire.GetComponent<uLink.NetworkView>());
@@ -126,6 +140,14 @@ public static partial class GameSetup
 
         GameObject fridge = Machine<CoolantSlotInventory>("Fridge", EItemCode.Fridge);
         fridge.AddComponent<FridgeMachine>().RefrigerationTemperature = -5f;
+        // Its usable swings the door open on the clients while someone uses it.
+        Object.DestroyImmediate(fridge.GetComponent<BaseUsableDevice>());
+        fridge.AddComponent<GenericDeviceUsableInterfaceServer>().HasOpenAnimation = true;
+        fridge.AddComponent<AudioSource>();
+        FridgeInteractionVisuals swing = fridge.AddComponent<FridgeInteractionVisuals>();
+        swing.Door = Child(fridge, "Door").transform;
+        swing.OpeningSound = Clip("FridgeOpen");
+        swing.ClosingSound = Clip("FridgeClose");
         Usable(fridge, "GenericFuelMachineWindow");
         Effector(fridge, 3f);
         Prefabs.Add(fridge.GetComponent<uLink.NetworkView>());
@@ -145,7 +167,7 @@ public static partial class GameSetup
         GameObject torch = Dynamic("Torch", EItemCode.None);
         torch.AddComponent<FireTorchServer>();
         Child(torch, "Light").AddComponent<Light>();
-        torch.AddComponent<AudioSource>();
+        torch.AddComponent<AudioSource>().clip = Clip("TorchFire");
         torch.AddComponent<BaseUsableDeviceClient>();
         FireTorchClient flames = torch.AddComponent<FireTorchClient>();
         flames.Flames = Child(torch, "Flames").AddComponent<ParticleSystem>();
@@ -190,6 +212,8 @@ public static partial class GameSetup
         door.AddComponent<AudioSource>();
         door.AddComponent<BaseUsableDeviceClient>();
         DoubleDoorClient shown = door.AddComponent<DoubleDoorClient>();
+        shown.OpenSound = Clip(name + "Open");
+        shown.CloseSound = Clip(name + "Close");
         shown.LeftSide = doors.LeftSide;
         shown.RightSide = doors.RightSide;
         shown.DoorCollider = doors.DoorCollider;
@@ -217,6 +241,8 @@ public static partial class GameSetup
         door.AddComponent<AudioSource>();
         door.AddComponent<BaseUsableDeviceClient>();
         GarageDoorClient shown = door.AddComponent<GarageDoorClient>();
+        shown.MoveSound = Clip(name + "Move");
+        shown.ClunkSound = Clip(name + "Clunk");
         shown.Door = garage.Door;
         shown.RotationOpen = garage.RotationOpen;
         ServerPartOnly(door, garage, leaf);
@@ -263,6 +289,8 @@ public static partial class GameSetup
     private static uLink.NetworkView WorldItemPrefab(string name, int capacity)
     {
         GameObject obj = Storage<Inventory>(NetPrefab(name), capacity);
+        // The stats its items' transitions read.
+        Stats<EntityStatsBuilderMachine>(obj);
         obj.AddComponent<Rigidbody>();
         // On the world items' layer (13), which the look ray takes.
         obj.layer = 13;
@@ -328,6 +356,9 @@ public static partial class GameSetup
     {
         GameObject obj = Storage<T>(Dynamic(name, refund), 6);
         Stats<EntityStatsBuilderMachine>(obj);
+        // Tracked, so the fires' heat finds it, and under the weather.
+        obj.AddComponent<MemoryObject>();
+        obj.AddComponent<BiomeObject>();
         return obj;
     }
 
@@ -341,6 +372,14 @@ public static partial class GameSetup
         stats.Builder = builder;
         stats.TickSelf = true;
         return builder;
+    }
+
+    /// <summary>
+    /// A blank placeholder sound, as the audio clip manager's groups have.
+    /// </summary>
+    private static AudioClip Clip(string name)
+    {
+        return AudioClip.Create(name, 4410, 1, 44100, false);
     }
 
     private static void Effector(GameObject obj, float range)
@@ -376,6 +415,8 @@ public static partial class GameSetup
         {
             foundation.GroundcastPositions = new[] { Child(obj, "Cast1").transform, Child(obj, "Cast2").transform, Child(obj, "Cast3").transform };
             foundation.PositiveGroundCastDistance = 1f;
+            // The first foundation stands where the builder looks, with no attachment point in view.
+            foundation.IsSeedItem = true;
         }
         if (ghost is ConstructionPrefabGroundPlacement ground)
         {

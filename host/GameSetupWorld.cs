@@ -325,13 +325,19 @@ public static partial class GameSetup
     private static uLink.NetworkView LootCache()
     {
         GameObject server = NetPrefab("LootCache");
-        server.layer = 27;
-        server.AddComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
-        server.AddComponent<BaseUsableDevice>();
-        server.AddComponent<Inventory>().DefaultCapacity = 10;
+        // A client's copy is the same crate without the server's loot roll.
+        GameObject proxy = NetPrefab("LootCacheProxy");
+        foreach (GameObject copy in new[] { server, proxy })
+        {
+            copy.layer = 27;
+            copy.AddComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
+            copy.AddComponent<BaseUsableDevice>();
+            copy.AddComponent<Inventory>().DefaultCapacity = 10;
+            Stats<EntityStatsBuilderMachine>(copy);
+            copy.AddComponent<CommonStatManager>();
+        }
         server.AddComponent<GiveLootOnSpawn>().LootConfig = ELootConfig.ConsumableLootCrate;
-        Stats<EntityStatsBuilderMachine>(server);
-        server.AddComponent<CommonStatManager>();
+        server.GetComponent<NetworkInstantiateConfig>().ProxyObject = proxy;
         return server.GetComponent<uLink.NetworkView>();
     }
 

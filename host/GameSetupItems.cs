@@ -151,6 +151,7 @@ public static partial class GameSetup
         fridge.AddComponent<AudioSource>();
         FridgeInteractionVisuals swing = fridge.AddComponent<FridgeInteractionVisuals>();
         swing.Door = Child(fridge, "Door").transform;
+        swing.RotationSpeed = 90f;
         swing.OpeningSound = Clip("FridgeOpen");
         swing.ClosingSound = Clip("FridgeClose");
         Usable(fridge, "GenericFuelMachineWindow");

@@ -188,12 +188,17 @@ public class ClientSideTests
         Assert.Equal("EXTINGUISH", window.LightButtonText.text);
         Assert.Equal(0.5f, window.BurnBar.value, 3);
         Assert.Equal((300f).ToString("F"), window.TemperatureText.text);
-        Assert.True(window.ToggleButton.gameObject.activeSelf);
-        fire.Extinguishable = false;
-        TestWorld.Frames(1);
+        // A campfire burns down and cannot be put out; a fire pit can.
         Assert.False(window.ToggleButton.gameObject.activeSelf);
         fire.GetComponent<GenericDeviceUsableInterfaceClient>().OnEndUse();
         Assert.Equal(0f, window.GetComponent<CanvasGroup>().alpha);
+        CampfireMachine pit = Session.Arrive("FirePit", 42).GetComponent<CampfireMachine>();
+        TestWorld.Frames(1);
+        pit.GetComponent<GenericDeviceUsableInterfaceClient>().OnStartUse();
+        Session.Call(pit, "UpdateStateClient", 0, ItemsWorld.Stream(true, 0f, 300f));
+        TestWorld.Frames(1);
+        Assert.Equal("FIRE PIT", window.TitleText.text);
+        Assert.True(window.ToggleButton.gameObject.activeSelf);
     }
 
     // J68

@@ -300,12 +300,15 @@ public class ConstructionTests
         var shown = door.GetComponent<DoubleDoorClient>();
         shown.DOP(true);
         TestWorld.Frames(10);
+        Assert.True(door.GetComponent<AudioSource>().isPlaying);
         Assert.True(Mathf.Abs(Mathf.DeltaAngle(shown.LeftSide.localEulerAngles.y, 90f)) < 1f);
         Assert.Equal(EInteractionVerb.DoorOpen, door.GetComponent<BaseUsableDeviceClient>().DisplayData.InteractionVerb);
 
         GameObject garage = Session.Arrive("GarageDoorMetal", 42);
         garage.GetComponent<GarageDoorClient>().DOP(true);
-        TestWorld.Frames(10);
+        TestWorld.Frames(2);
+        Assert.True(garage.GetComponent<AudioSource>().isPlaying);
+        TestWorld.Frames(8);
         Assert.True(Mathf.Abs(Mathf.DeltaAngle(garage.transform.Find("Door").localEulerAngles.x, -90f)) < 1f);
     }
 
@@ -317,6 +320,21 @@ public class ConstructionTests
         var ghost = ItemsWorld.Spawn<ConstructionPrefabFoundation>("FoundationConstructionItem", Vector3.zero);
         Assert.True(ghost.ValidatePosition(new Vector3(0f, 0.5f, 0f), Quaternion.identity));
         Assert.False(ghost.ValidatePosition(new Vector3(0f, 5f, 0f), Quaternion.identity));
+    }
+
+    // J42
+    [Fact]
+    public void TheFirstFoundationIsPlacedByLookOnBareGround()
+    {
+        GameObject builder = HostWithBuilder(23262);
+        ItemsWorld.Give(builder.GetComponent<PlayerInventory>(), EItemCode.WoodPlank, 5);
+        ConstructionPrefab ghost = Singleton<NetworkManager>.Instance.NetInstantiate(Builder, "FoundationConstructionItem", Vector3.zero, Quaternion.identity, 0).GetComponent<ConstructionPrefab>();
+        Vector3 eye = new Vector3(10f, 1.6f, 10f);
+        ghost.UpdateGhostData(eye, (new Vector3(10f, 0.5f, 14f) - eye).normalized, 0);
+        TestWorld.Frames(3);
+        Assert.True((ghost.transform.position - new Vector3(10f, 0.5f, 14f)).magnitude < 0.01f);
+        Assert.True(ghost.Deploy());
+        Assert.True(Registered(EStructureAttachmentPointType.Wall, 11f, 0.75f, 14f) || Registered(EStructureAttachmentPointType.Wall, 9f, 0.75f, 14f));
     }
 
     // J42

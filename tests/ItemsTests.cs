@@ -184,19 +184,34 @@ public class ItemsTests
         Assert.True(dropped == null);
     }
 
+    // J31
     [Fact]
     public void ItemTransitionsConsumeTheItemAndGiveTheResultOnceTheirTimeIsUp()
     {
-        // Wood kept in a fire's heat burns to ash, one at a time.
+        // Wood kept in a lit fire pit's heat burns to ash, one at a time, while coal keeps it lit.
         Session.Host(23103);
-        IStorable fire = ItemsWorld.Spawn<FuelSlotInventory>("FirePit", Vector3.zero);
+        CampfireMachine pit = ItemsWorld.Spawn<CampfireMachine>("FirePit", Vector3.zero);
+        IStorable fire = pit.GetComponent<IStorable>();
+        ItemsWorld.Put(fire, 0, EItemCode.Coal, 10);
         ItemsWorld.Put(fire, 1, EItemCode.Wood, 2);
-        fire.GetEntityStats().GetFluidEffect(EEntityFluidEffectType.BodyTemperature).SetValue(250f, EntityEffectSourceData.None);
-        TestWorld.Frames(1000);
+        pit.SetPowered(true);
+        TestWorld.Frames(1500);
         Assert.Equal(2, fire.Count(EItemCode.Wood));
-        TestWorld.Frames(600);
+        TestWorld.Frames(900);
+        Assert.True(pit.GetPowered());
         Assert.Equal(1, fire.Count(EItemCode.Wood));
         Assert.Equal(1, fire.Count(EItemCode.Ash));
+    }
+
+    // J31
+    [Fact]
+    public void WoodInALockerOrADroppedBagRaisesNothing()
+    {
+        Session.Host(23116);
+        ItemsWorld.Give(ItemsWorld.Spawn<Inventory>("StorageLocker", new Vector3(5f, 0f, 5f)), EItemCode.Wood, 3);
+        ItemsWorld.Give(ItemsWorld.Spawn<Inventory>("WorldItem", new Vector3(-5f, 0f, 5f)), EItemCode.Wood, 3);
+        TestWorld.Frames(1200);
+        Assert.False(TestWorld.Logged("Exception"), string.Join("\n", TestWorld.Log));
     }
 
     [Fact]

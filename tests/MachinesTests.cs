@@ -58,6 +58,54 @@ public class MachinesTests
         Assert.True(TestWorld.Logged("Fire went out due to wind"));
     }
 
+    // J31
+    [Fact]
+    public void RainPutsOutAFire()
+    {
+        CampfireMachine fire = Machine<CampfireMachine>(23138, "FirePit", out GameObject user);
+        ItemsWorld.Give(fire.GetComponent<IStorable>(), EItemCode.Coal, 10);
+        fire.SetPowered(true);
+        // At its height, 75 m from the middle of the shower.
+        WeatherEffectorServer rain = WorldTests.Spawn("Rain", fire.transform.position + new Vector3(75f, 0f, 0f)).GetComponent<WeatherEffectorServer>();
+        rain.TimeAlive = rain.TotalDuration / 2f;
+        TestWorld.Frames(2000);
+        Assert.False(fire.GetPowered());
+        Assert.True(TestWorld.Logged("Fire went out due to water"));
+    }
+
+    // J48
+    [Fact]
+    public void ExtinguishPutsOutAPitButNotACampfireThatBurnsDown()
+    {
+        CampfireMachine pit = Machine<CampfireMachine>(23139, "FirePit", out GameObject user);
+        CampfireMachine campfire = ItemsWorld.Spawn<CampfireMachine>("Campfire", user.transform.position + Vector3.left);
+        foreach (CampfireMachine fire in new[] { pit, campfire })
+        {
+            ItemsWorld.Give(fire.GetComponent<IStorable>(), EItemCode.Coal, 5);
+            fire.SetPowered(true);
+            fire.SetPowered(false);
+        }
+        TestWorld.Frames(60);
+        Assert.False(pit.GetPowered());
+        Assert.True(campfire != null && campfire.GetPowered());
+        Assert.Equal(4, campfire.GetComponent<IStorable>().Count(EItemCode.Coal));
+    }
+
+    // J49
+    [Fact]
+    public void AFridgesDoorSwingsOpenOnUseAndShutsAfter()
+    {
+        TestWorld.Start();
+        FridgeInteractionVisuals fridge = Session.Arrive("Fridge", 41).GetComponent<FridgeInteractionVisuals>();
+        fridge.StartUseClientVisual();
+        TestWorld.Frames(60);
+        Assert.Equal(-45f, Mathf.DeltaAngle(0f, fridge.Door.localEulerAngles.y), 1);
+        Assert.True(fridge.GetComponent<AudioSource>().isPlaying);
+        fridge.EndUseClientVisual();
+        TestWorld.Frames(60);
+        Assert.Equal(0f, Mathf.DeltaAngle(0f, fridge.Door.localEulerAngles.y), 1);
+    }
+
     [Fact]
     public void AFridgeUsesCoolantAndCoolsItself()
     {
@@ -108,6 +156,8 @@ public class MachinesTests
         usable.AU(ItemsWorld.Info(torch.networkView, User));
         Assert.True(torch.IsOn);
         Assert.True(torch.GetComponent<FireTorchClient>().IsLit);
+        TestWorld.Frames(1);
+        Assert.True(torch.GetComponent<AudioSource>().isPlaying);
         Assert.Equal(EInteractionVerb.Off, torch.GetComponent<BaseUsableDeviceClient>().DisplayData.InteractionVerb);
         TestWorld.Run("settime 0.5");
         TestWorld.Frames(200);

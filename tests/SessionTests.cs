@@ -334,6 +334,59 @@ public class SessionTests
         }
     }
 
+    // J25, J24
+    [Fact]
+    public void AJoiningClientGetsThePiecesBuiltBeforeAndWhileItIsThere()
+    {
+        // A master server that never answers holds the licence check; the test accepts the client.
+        var silent = new TcpListener(IPAddress.Loopback, 23033);
+        silent.Start();
+        Session.MapHosts(23033);
+        var output = new List<string>();
+        Process client = null;
+        try
+        {
+            Session.Host(23034);
+            ConstructionManager construction = Singleton<ConstructionManager>.Instance;
+            construction.GetStructureCellManager(new Vector3(10f, 0f, 10f)).AttachPassiveObject("Foundation", new Vector3(10f, 0f, 10f), Quaternion.identity);
+            client = Session.Client(output, "76561190000000119", "connect 127.0.0.1:23034");
+            Assert.True(Session.WaitFor(() => Session.Has(output, "Auth ticket")));
+            Session.WaitFor(() => false, 1);
+            typeof(GameManager).GetMethod("AcceptPlayer", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(Session.Game, new object[] { uLink.Network.connections[0], new CSteamID(76561190000000119), "ann" });
+            Assert.True(Session.WaitFor(() => Session.Game.GetIdentity(76561190000000119).IsLoaded), string.Join("\n", output));
+            // The client built the one cell's pieces it was sent ("." a structure manager).
+            lock (output)
+            {
+                Assert.Contains(".", output);
+            }
+            // A piece far away, in a cell whose manager is spawned while the client is there.
+            construction.GetStructureCellManager(new Vector3(1000f, 0f, 1000f)).AttachPassiveObject("Foundation", new Vector3(1000f, 0f, 1000f), Quaternion.identity);
+            Assert.False(Session.WaitFor(() => Session.Has(output, "RPCStructureCommand for unknown"), 5), string.Join("\n", output));
+        }
+        finally
+        {
+            Session.MapHosts(0);
+            silent.Stop();
+            if (client != null)
+            {
+                Session.Stop(client);
+            }
+        }
+    }
+
+    // J34, J24
+    [Fact]
+    public void ALootCacheArrivesOnAClientWithoutRollingLoot()
+    {
+        TestWorld.Start();
+        GameObject cache = Session.Arrive("LootCache", 41);
+        TestWorld.Frames(2);
+        Assert.NotNull(cache.GetComponent<Inventory>());
+        Assert.Null(cache.GetComponent<GiveLootOnSpawn>());
+        Assert.False(TestWorld.Logged("Can't give items from client to server"), string.Join("\n", TestWorld.Log));
+    }
+
     [Fact]
     public void BufferedRpcsAreKeptForLateJoinersUntilRemoved()
     {

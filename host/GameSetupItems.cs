@@ -120,9 +120,6 @@ public static partial class GameSetup
             GameObject fire = Machine<FuelSlotInventory>(name, (EItemCode)System.Enum.Parse(typeof(EItemCode), name));
             // A lit fire heats itself to its fuel's temperature within seconds.
             fire.GetComponent<EntityStatsBuilderMachine>().BodyTemperatureChaseSpeed = 20f;
-            // Its block reaches a little into the ground, so the rain's roof check from its base
-            // starts inside it and passes over it.
-            fire.GetComponent<BoxCollider>().center = new Vector3(0f, 0.45f, 0f);
             CampfireMachine campfire = fire.AddComponent<CampfireMachine>();
             campfire.SmokeParticleSystem = Child(fire, "Smoke").AddComponent<ParticleSystem>();
             campfire.FireAudio = fire.AddComponent<AudioSource>();

@@ -96,17 +96,17 @@ public class EntityStatsTests
         wet.Apply(machine, EHitboxItem.None, 1f);
         machine.SlowUpdate(1f);
         Assert.NotNull(machine.GetBinaryEffect(EEntityBinaryEffectType.Wet));
-        Assert.Equal(0.99f, machine.GetFluidEffect(EEntityFluidEffectType.Dampness).GetVelocity(), 4);
+        Assert.Equal(0.7f, machine.GetFluidEffect(EEntityFluidEffectType.Dampness).GetVelocity(), 4);
 
         machine.SlowUpdate(1.5f);
         Assert.Null(machine.GetBinaryEffect(EEntityBinaryEffectType.Wet));
-        Assert.Equal(-0.01f, machine.GetFluidEffect(EEntityFluidEffectType.Dampness).GetVelocity(), 4);
+        Assert.Equal(-0.3f, machine.GetFluidEffect(EEntityFluidEffectType.Dampness).GetVelocity(), 4);
 
         // Wet again after drying off: the effect stays until its own time is up.
         wet.Apply(machine, EHitboxItem.None, 1f);
         machine.SlowUpdate(0.5f);
         Assert.NotNull(machine.GetBinaryEffect(EEntityBinaryEffectType.Wet));
-        Assert.Equal(0.99f, machine.GetFluidEffect(EEntityFluidEffectType.Dampness).GetVelocity(), 4);
+        Assert.Equal(0.7f, machine.GetFluidEffect(EEntityFluidEffectType.Dampness).GetVelocity(), 4);
     }
 
     [Fact]

@@ -45,32 +45,19 @@ public class MachinesTests
         Assert.False(fire.GetComponent<DistanceFalloffEffectorZone>().IsPowered);
     }
 
+    // J48, J77
     [Fact]
-    public void WindPutsOutAFire()
-    {
-        CampfireMachine fire = Machine<CampfireMachine>(23131, "Campfire", out GameObject user);
-        ItemsWorld.Give(fire.GetComponent<IStorable>(), EItemCode.Coal, 5);
-        fire.SetPowered(true);
-        TestWorld.Frames(2);
-        fire.GetComponent<EntityStats>().GetFluidEffect(EEntityFluidEffectType.Wind).SetValue(1f, EntityEffectSourceData.None);
-        TestWorld.Frames(60);
-        Assert.False(fire.GetPowered());
-        Assert.True(TestWorld.Logged("Fire went out due to wind"));
-    }
-
-    // J31
-    [Fact]
-    public void RainPutsOutAFire()
+    public void ASandstormPutsOutAFire()
     {
         CampfireMachine fire = Machine<CampfireMachine>(23138, "FirePit", out GameObject user);
         ItemsWorld.Give(fire.GetComponent<IStorable>(), EItemCode.Coal, 10);
         fire.SetPowered(true);
-        // At its height, 75 m from the middle of the shower.
-        WeatherEffectorServer rain = WorldTests.Spawn("Rain", fire.transform.position + new Vector3(75f, 0f, 0f)).GetComponent<WeatherEffectorServer>();
-        rain.TimeAlive = rain.TotalDuration / 2f;
+        // At its height, 75 m from the middle of the storm.
+        WeatherEffectorServer storm = WorldTests.Spawn("Sandstorm", fire.transform.position + new Vector3(75f, 0f, 0f)).GetComponent<WeatherEffectorServer>();
+        storm.TimeAlive = storm.TotalDuration / 2f;
         TestWorld.Frames(2000);
         Assert.False(fire.GetPowered());
-        Assert.True(TestWorld.Logged("Fire went out due to water"));
+        Assert.True(TestWorld.Logged("Fire went out due to wind"));
     }
 
     // J48

@@ -32,10 +32,9 @@ public class EntityStatsBuilderMachine : EntityStatsBuilder
         entity.AddFluidEffect(EEntityFluidEffectType.BodyTemperature, new StandardEntityFluidEffect(18f, 0f).MaxValue(3600f).MinValue(-459.67f)
             .AddEventTrigger(new FluidEventTriggerDefinition().SetupStartEvent(EEntityEventType.Die, null).SetHighPriority().SetupMinValue(HeatTolerance)));
         entity.AddFluidEffect(EEntityFluidEffectType.OilStorage, new StandardEntityFluidEffect(0f, 0f).MaxValue(10f).MinValue(0f));
-        // Wind falls 0.3 per unit toward 0, so a full 1 clears in about 3.3 units; dampness falls
-        // 0.01, slower than rain (up to 0.05) wets it.
+        // Wind and dampness fall 0.3 per unit toward 0, so a full 1 clears in about 3.3 units.
         entity.AddFluidEffect(EEntityFluidEffectType.Wind, new StandardEntityFluidEffect(0f, -0.3f).MinValue(0f).MaxValue(1f));
-        entity.AddFluidEffect(EEntityFluidEffectType.Dampness, new StandardEntityFluidEffect(0f, -0.01f).MinValue(0f).MaxValue(1f));
+        entity.AddFluidEffect(EEntityFluidEffectType.Dampness, new StandardEntityFluidEffect(0f, -0.3f).MinValue(0f).MaxValue(1f));
         // Routed through Damage, so radial hits also raise Damaged.
         entity.AddFluidEffect(EEntityFluidEffectType.RadialDamageProxy, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
     }

@@ -311,13 +311,13 @@ public static partial class GameSetup
                 p.SliderHandle = Child<Image>("Handle", p.Slider.transform);
             }).gameObject;
         });
-        // Gear slots 0 to 2 (engine, gearbox, suspension) and the cargo tab.
+        // Gear slots 0 to 4 (engine, gearbox, suspension, paint, paint mask) and the cargo tab.
         Window<VehicleWindow>("VehicleWindow", canvas, x =>
         {
             Transform t = x.transform;
             x.gameObject.AddComponent<CanvasGroup>();
             x.EquipmentContainer = Child("Equipment", t).transform;
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < 5; i++)
             {
                 SlotCopy(slot, x.EquipmentContainer, i);
                 Shown(x.EquipmentContainer).SlotNumber = i;

@@ -336,38 +336,22 @@ public static partial class GameSetup
     }
 
     /// <summary>
-    /// A four-wheeled vehicle: gear slots 0 (engine), 1 (gearbox) and 2 (suspension), cargo in the
-    /// rest of its storage, the driver's seat on the body.
+    /// A four-wheeled vehicle: gear slots 0 (engine), 1 (gearbox), 2 (suspension), 3 (paint) and 4
+    /// (paint mask), cargo in the rest of its storage, the driver's seat on the body. The server
+    /// drives it; a client's copy follows the server's updates and shows its parts and paint.
     /// </summary>
     private static uLink.NetworkView Roach()
     {
         GameObject server = NetPrefab("Roach");
-        server.AddComponent<Rigidbody>().mass = 500f;
-        // The body on the vehicles' layer (16), its floor at the wheels' centres.
-        server.layer = 16;
-        BoxCollider body = server.AddComponent<BoxCollider>();
-        body.center = new Vector3(0f, 0.5f, 0f);
-        body.size = new Vector3(2f, 1f, 4f);
-        server.AddComponent<NetworkEntityManagerEventsOnly>();
+        VehicleController4Wheel seat = RoachBody(server);
+        server.AddComponent<NetMovementServerRigidBody>();
+        server.AddComponent<NetworkEntityManagerWorldItemServer>();
         server.AddComponent<NetworkCullCellTrackerServerOwned>();
-        RestrictedInventory storage = server.AddComponent<RestrictedInventory>();
-        storage.DefaultCapacity = 10;
-        storage.Restrictions = new[]
-        {
-            new RestrictedInventory.SlotRestriction { SlotNumber = 0, SlotType = ESlotType.Engine },
-            new RestrictedInventory.SlotRestriction { SlotNumber = 1, SlotType = ESlotType.Gearbox },
-            new RestrictedInventory.SlotRestriction { SlotNumber = 2, SlotType = ESlotType.Suspension }
-        };
-        // Cargo starts after the three gear slots (a serialised field of the prefab).
-        typeof(Inventory).GetField("_startingFreeSlots", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(storage, 3);
         Stats<EntityStatsBuilderRoach>(server);
-        GameObject engine = Child(server, "Engine");
-        engine.AddComponent<MeshRenderer>();
-        engine.AddComponent<RegisterVehicleMesh>().AttachmentCode = EVehicleAttachment.Engine;
-        server.AddComponent<VehicleAttachmentManager>();
-        var gear = server.AddComponent<EquippedHandlerServer>();
-        gear.EquiptmentSlots = new[] { 0, 1, 2 };
-        gear.UsesEquippedItem = false;
+        // Weather reaches it: rain's dampness changes its traction.
+        server.AddComponent<BiomeObject>();
+        server.AddComponent<EquippedHandlerServer>().EquiptmentSlots = RoachGearSlots;
+        server.GetComponent<EquippedHandlerServer>().UsesEquippedItem = false;
         var wheels = new CustomWheelCollider[4];
         for (int i = 0; i < wheels.Length; i++)
         {
@@ -381,28 +365,73 @@ public static partial class GameSetup
             wheels[i].AxleSibling = wheels[i ^ 1];
         }
         server.AddComponent<VehicleMotor4Wheel>().WheelArray = wheels;
-        var seat = server.AddComponent<VehicleController4Wheel>();
-        seat.SeatOffset = new Vector3(0f, 1f, 0f);
         server.AddComponent<VehicleStatManager>();
-        server.AddComponent<VehiclePlayerAnimator>();
-        server.AddComponent<VehicleClientSimple>();
         // Using the body opens its storage; the driver's door is a usable of its own, with its own
         // network view.
         server.AddComponent<BaseUsableDevice>();
-        server.AddComponent<GenericDeviceUsableInterfaceClient>().WindowName = "VehicleWindow";
-        GameObject door = Child(server, "DriverDoor");
-        door.transform.localPosition = new Vector3(-1f, 1f, 0f);
-        door.AddComponent<SphereCollider>();
-        var usable = door.AddComponent<VehicleUsable>();
+        var usable = server.transform.Find("DriverDoor").gameObject.AddComponent<VehicleUsable>();
         usable.TargetObject = seat;
         usable.InteractionVerb = EInteractionVerb.Drive;
-        door.AddComponent<BaseUsableDeviceClient>();
-        server.AddComponent<NestedNetworkViews>().ChildObjects = new[] { door };
-        // The server keeps the vehicle's cell; a client's copy drops that tracker.
-        RemoveOnNetwork remove = server.AddComponent<RemoveOnNetwork>();
-        remove.RemoveWhenClient = true;
-        remove.ComponentsToDestroy = new Component[] { server.GetComponent<NetworkCullCellTrackerServerOwned>() };
+
+        GameObject proxy = NetPrefab("RoachProxy");
+        RoachBody(proxy);
+        // The server moves it; its updates place the copy.
+        proxy.GetComponent<Rigidbody>().isKinematic = true;
+        proxy.AddComponent<NetMovementRigidBodyProxy>();
+        proxy.AddComponent<NetworkEntityManagerWorldItemProxy>().Renderer = proxy.transform.Find("Body").GetComponent<Renderer>();
+        proxy.AddComponent<EquippedHandlerProxy>().EquiptmentSlots = RoachGearSlots;
+        server.GetComponent<NetworkInstantiateConfig>().ProxyObject = proxy;
         return server.GetComponent<uLink.NetworkView>();
+    }
+
+    private static readonly int[] RoachGearSlots = { 0, 1, 2, 3, 4 };
+
+    /// <summary>
+    /// What each copy of the vehicle holds: its body, storage, part and paint meshes, seat, door and
+    /// the parts that open its window.
+    /// </summary>
+    private static VehicleController4Wheel RoachBody(GameObject obj)
+    {
+        obj.AddComponent<Rigidbody>().mass = 500f;
+        // The body on the vehicles' layer (16), its floor at the wheels' centres.
+        obj.layer = 16;
+        BoxCollider body = obj.AddComponent<BoxCollider>();
+        body.center = new Vector3(0f, 0.5f, 0f);
+        body.size = new Vector3(2f, 1f, 4f);
+        RestrictedInventory storage = obj.AddComponent<RestrictedInventory>();
+        storage.DefaultCapacity = 10;
+        storage.Restrictions = new[]
+        {
+            new RestrictedInventory.SlotRestriction { SlotNumber = 0, SlotType = ESlotType.Engine },
+            new RestrictedInventory.SlotRestriction { SlotNumber = 1, SlotType = ESlotType.Gearbox },
+            new RestrictedInventory.SlotRestriction { SlotNumber = 2, SlotType = ESlotType.Suspension },
+            new RestrictedInventory.SlotRestriction { SlotNumber = 3, SlotType = ESlotType.Paint },
+            new RestrictedInventory.SlotRestriction { SlotNumber = 4, SlotType = ESlotType.RoachPaintMask }
+        };
+        // Cargo starts after the five gear slots (a serialised field of the prefab).
+        typeof(Inventory).GetField("_startingFreeSlots", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(storage, 5);
+        // The painted shell: its material takes the paint slot's colour (channel 0) and the mask.
+        MeshRenderer shell = Child(obj, "Body").AddComponent<MeshRenderer>();
+        shell.sharedMaterial = new Material(Shader.Find("Standard"));
+        shell.gameObject.AddComponent<RegisterVehicleMesh>().PaintableMaterials = new Renderer[] { shell };
+        GameObject engine = Child(obj, "Engine");
+        engine.AddComponent<MeshRenderer>();
+        engine.AddComponent<RegisterVehicleMesh>().AttachmentCode = EVehicleAttachment.Engine;
+        obj.AddComponent<VehicleAttachmentManager>().PaintSlots = new[] { 3 };
+        var seat = obj.AddComponent<VehicleController4Wheel>();
+        seat.SeatOffset = new Vector3(0f, 1f, 0f);
+        obj.AddComponent<VehiclePlayerAnimator>();
+        obj.AddComponent<VehicleClientSimple>();
+        obj.AddComponent<GenericDeviceUsableInterfaceClient>().WindowName = "VehicleWindow";
+        // The driver's door sticks out of the body's left side, on the vehicles' layer that the
+        // look rays take.
+        GameObject door = Child(obj, "DriverDoor");
+        door.layer = 16;
+        door.transform.localPosition = new Vector3(-1f, 1f, 0f);
+        door.AddComponent<SphereCollider>();
+        door.AddComponent<BaseUsableDeviceClient>();
+        obj.AddComponent<NestedNetworkViews>().ChildObjects = new[] { door };
+        return seat;
     }
 
     /// <summary>

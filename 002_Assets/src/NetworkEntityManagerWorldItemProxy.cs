@@ -101,4 +101,9 @@ public class NetworkEntityManagerWorldItemProxy : NetworkEntityManagerBase {
 	public void CUR(uLink.BitStream stream, uLink.NetworkMessageInfo info) {
 		 TicksPerUpdate = stream.ReadByte();
 	}
+
+	[uLink.RPC]
+	public void NE(uLink.BitStream stream, uLink.NetworkMessageInfo info) {
+		ReceiveEvent(stream, info);
+	}
 }

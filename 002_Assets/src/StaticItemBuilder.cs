@@ -99,9 +99,13 @@ public static class StaticItemBuilder
         items.Add(new VehicleAttachmentEngineItem((int)EItemCode.RoachEngine, Key(EItemCode.RoachEngine), "RoachEngine").SlotType(ESlotType.Engine)
             .MeshAttachment(EVehicleAttachment.Engine).AddEffect(new EntityEffectFluid(EEntityFluidEffectType.EnginePower, EEntityEffectFluidModifierType.Continuous, 1500f)));
         items.Add(new VehicleAttachmentGearBoxItem((int)EItemCode.RoachGearbox, Key(EItemCode.RoachGearbox), "RoachGearbox").SlotType(ESlotType.Gearbox)
-            .MeshAttachment(EVehicleAttachment.Gearbox).GearCount(3));
+            .MeshAttachment(EVehicleAttachment.Gearbox).GearCount(3)
+            .AddEffect(new EntityEffectFluid(EEntityFluidEffectType.TopSpeed, EEntityEffectFluidModifierType.Continuous, 15f)));
+        // A traction of 120 is the motor's full grip; the turn speed is in degrees a second.
         items.Add(new VehicleAttachmentSuspensionItem((int)EItemCode.RoachSuspension, Key(EItemCode.RoachSuspension), "RoachSuspension").SlotType(ESlotType.Suspension)
-            .Stiffness(20000f).DampRate(2000f).Distance(0.3f));
+            .Stiffness(20000f).DampRate(2000f).Distance(0.3f)
+            .AddEffect(new EntityEffectFluid(EEntityFluidEffectType.Traction, EEntityEffectFluidModifierType.Continuous, 120f))
+            .AddEffect(new EntityEffectFluid(EEntityFluidEffectType.TurnSpeed, EEntityEffectFluidModifierType.Continuous, 45f)));
         // Paint for the vehicles' paint slot and a mask for the roach's.
         items.Add(new PaintItem((int)EItemCode.RedPaint, Key(EItemCode.RedPaint), "RedPaint", "WorldItem").Color(UnityEngine.Color.red));
         items.Add(new PaintMaskItem((int)EItemCode.RoachStripesMask, Key(EItemCode.RoachStripesMask), "RoachStripesMask", "WorldItem").Mask("RoachStripes"));

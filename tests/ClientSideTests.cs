@@ -215,16 +215,16 @@ public class ClientSideTests
         Assert.Equal(EItemCode.RoachEngine, (EItemCode)engineSlot.Item.Item.ItemId);
         Assert.Equal(EItemCode.RoachEngine, Code(engineShown));
         Assert.True(window.EquipmentContainer.gameObject.activeSelf && !window.InventoryContainer.gameObject.activeSelf);
-        Assert.Equal(new Pathfinding.Int2(0, 2), storage.AutomoveRestriction);
+        Assert.Equal(new Pathfinding.Int2(0, 4), storage.AutomoveRestriction);
         window.InventoryToggle.isOn = true;
         ItemSlot[] cargo = window.ItemSlotParent.GetComponentsInChildren<ItemSlot>();
-        Assert.Equal(Enumerable.Range(3, 7), cargo.Select(x => x.SlotNumber));
-        Assert.Equal("ItemSlot005", cargo[2].name);
-        Assert.Equal(EItemCode.RedPaint, (EItemCode)cargo[2].Item.Item.ItemId);
+        Assert.Equal(Enumerable.Range(5, 5), cargo.Select(x => x.SlotNumber));
+        Assert.Equal("ItemSlot005", cargo[0].name);
+        Assert.Equal(EItemCode.RedPaint, (EItemCode)cargo[0].Item.Item.ItemId);
         Assert.False(window.NoInventoryText.gameObject.activeSelf);
-        Assert.Equal(new Pathfinding.Int2(3, int.MaxValue), storage.AutomoveRestriction);
+        Assert.Equal(new Pathfinding.Int2(5, int.MaxValue), storage.AutomoveRestriction);
 
-        Material body = roach.GetComponent<VehicleAttachmentManager>().RegisterPaintableMaterial(new Material((Shader)null));
+        Material body = roach.transform.Find("Body").GetComponent<Renderer>().material;
         window.EquipmentContainer.Find("Paint").GetComponent<Button>().onClick.Invoke();
         Assert.Equal(Color.red, body.GetColor("_PaintColor0"));
         roach.GetComponent<GenericDeviceUsableInterfaceClient>().OnEndUse();

@@ -13,42 +13,71 @@ public class VehiclesTests
         TestWorld.Frames(60);
     }
 
-    // J67
-    [Fact]
-    public void PlayerTakesTheFreeSeatAndLeavesWithVelocity()
+    /// <summary>
+    /// The owner's input messages ("C") as client 5 sends them: the server takes the input, then
+    /// runs ten ticks with it.
+    /// </summary>
+    private static void Send(GameObject player, InputControls input)
     {
-        WorldTests.Host(23330);
-        GameObject roach = WorldTests.Spawn("Roach", Vector3.zero);
-        GameObject driver = WorldTests.Rider(7, new Vector3(3f, 0f, 0f));
-        GameObject late = WorldTests.Rider(8, new Vector3(-3f, 0f, 0f));
-        var seat = roach.GetComponent<VehicleController4Wheel>();
-        // The driver's door has a network view of its own, which follows the vehicle's cell.
-        uLink.NetworkView door = roach.transform.Find("DriverDoor").GetComponent<uLink.NetworkView>();
-        Assert.NotEqual(roach.GetComponent<uLink.NetworkView>().viewID, door.viewID);
-        Assert.Same(door, Singleton<NetworkManager>.Instance.FindView(door.viewID));
-
-        Use(roach, driver);
-        Assert.Same(driver, seat.Passenger);
-        Assert.Same(roach.transform, driver.transform.parent);
-        Assert.True(roach.transform.position + Vector3.up == driver.transform.position);
-        Assert.Same(seat, driver.GetComponent<CharacterMotorSimple>().InsideVehicle);
-
-        Use(roach, late);
-        Assert.Same(driver, seat.Passenger);
-        Assert.Null(late.transform.parent);
-
-        var entity = driver.GetComponent<NetworkEntityManagerBase>();
-        entity.AddEvent(new NetworkEventExitVehicle
+        foreach (int ahead in new[] { 1, 10 })
         {
-            Vehicle = roach.GetComponent<uLink.NetworkView>(),
-            Velocity = new Vector3(0f, 0f, 5f),
-            ExecutionTime = entity.EntityTime + Singleton<GameManager>.Instance.NetEventFutureTickOffset
-        }, true, 25);
-        TestWorld.Frames(60);
+            var stream = new uLink.BitStream(false);
+            stream.WriteInt32(player.GetComponent<NetworkEntityManagerBase>().EntityTime + ahead);
+            NetworkEntityManagerPlayerServer.WriteInput(stream, input);
+            player.GetComponent<PlayerServerRPCRouter>().C(new uLink.BitStream(stream._data, false), ItemsWorld.Info(null, new uLink.NetworkPlayer(5)));
+        }
+    }
+
+    // J67, J69, J22
+    [Fact]
+    public void PlayerGetsInByTheDoorDrivesSteersAndGetsOutWhileAClientFollows()
+    {
+        Session.Host(23330);
+        GameObject player = ItemsWorld.Remote(5);
+        GameObject roach = WorldTests.Spawn("Roach", player.transform.position + new Vector3(3f, 0f, 0f));
+        TestWorld.Run("stockvehicles");
+        // It settles on its wheels.
+        TestWorld.Frames(150);
+        ItemsWorld.Put(roach.GetComponent<Inventory>(), 5, EItemCode.Gasoline, 2);
+        var seat = roach.GetComponent<VehicleController4Wheel>();
+        Transform door = roach.transform.Find("DriverDoor");
+
+        // The look ray meets the driver's door, whose use seats the player.
+        Send(player, new InputControls { DirectionVector = door.position - player.GetComponentInChildren<Assets.Scripts.Core.CamPivot>().transform.position });
+        door.GetComponent<VehicleUsable>().AU(ItemsWorld.Info(door.GetComponent<uLink.NetworkView>(), new uLink.NetworkPlayer(5)));
+        TestWorld.Frames(20);
+        Assert.Same(player, seat.Passenger);
+
+        // The fitted vehicle drives and turns; the server's updates are kept for a client.
+        Vector3 start = roach.transform.position;
+        var updates = new System.Collections.Generic.List<byte[]>();
+        for (int i = 0; i < 20; i++)
+        {
+            Send(player, new InputControls { DirectionVector = Vector3.forward, Forward = true, StrafeRight = i >= 10 });
+            TestWorld.Frames(5);
+            var update = new uLink.BitStream(false);
+            update.WriteInt32(roach.GetComponent<NetworkEntityManagerBase>().EntityTime);
+            roach.GetComponent<NetMovementServerRigidBody>().WriteProxyUpdate(update);
+            updates.Add(update._data);
+        }
+        Assert.True(roach.transform.position.z - start.z > 2f, "moved " + (roach.transform.position - start));
+        Assert.True(roach.GetComponent<Rigidbody>().angularVelocity.y > 0.1f);
+
+        // Use gets the rider out beside the vehicle, unharmed.
+        Send(player, new InputControls { DirectionVector = Vector3.forward, Use = true });
+        TestWorld.Frames(100);
         Assert.Null(seat.Passenger);
-        Assert.Null(driver.transform.parent);
-        Assert.Null(driver.GetComponent<CharacterMotorSimple>().InsideVehicle);
-        Assert.Equal(new Vector3(0f, 0f, 5f), driver.GetComponent<CharacterMotorSimple>().CurrentVelocity);
+        Assert.Null(player.transform.parent);
+
+        // A client's copy follows those updates.
+        Vector3 end = roach.transform.position;
+        TestWorld.Start();
+        GameObject shown = Session.Arrive("Roach", 41);
+        foreach (byte[] update in updates)
+        {
+            Session.Call(shown.GetComponent<NetworkEntityManagerWorldItemProxy>(), "P", 0, new uLink.BitStream(update, false));
+        }
+        Assert.True(Session.WaitFor(() => (shown.transform.position - end).magnitude < 0.5f, 10), "shown at " + shown.transform.position + ", server at " + end);
     }
 
     // J68

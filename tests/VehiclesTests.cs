@@ -1,3 +1,4 @@
+using System.Linq;
 using Assets.Scripts.Core;
 using UnityEngine;
 using Xunit;
@@ -106,10 +107,8 @@ public class VehiclesTests
         TestWorld.Frames(2);
         Assert.Equal(0f, motor.Throttle);
 
-        var engine = new VehicleAttachmentEngineItem(9001, "Items/Engine", "Engine").MeshAttachment(EVehicleAttachment.Engine)
-            .AddEffect(new EntityEffectFluid(EEntityFluidEffectType.EnginePower, EEntityEffectFluidModifierType.Continuous, 1500f));
-        Fit(storage, 0, engine);
-        Fit(storage, 1, new VehicleAttachmentGearBoxItem(9002, "Items/Gearbox", "Gearbox").GearCount(3));
+        Fit(storage, 0, ItemsWorld.Item(EItemCode.RoachEngine));
+        Fit(storage, 1, ItemsWorld.Item(EItemCode.RoachGearbox));
         Assert.Equal(1500f, motor.ThrottleTorque);
         Assert.Equal(3, motor.GearCount);
         Assert.True(roach.transform.Find("Engine").GetComponent<Renderer>().enabled);
@@ -125,6 +124,35 @@ public class VehiclesTests
         seat.SendInput(ref forward);
         TestWorld.Frames(2);
         Assert.Equal(0f, motor.Throttle);
+    }
+
+    // J37, J68, J71
+    [Fact]
+    public void PaintAndMaskInTheGearSlotsShowOnAClientsCopy()
+    {
+        // Stocked, the vehicle's paint and mask slots take the red paint and the stripes.
+        WorldTests.Host(23332);
+        var storage = WorldTests.Spawn("Roach", Vector3.zero).GetComponent<Inventory>();
+        TestWorld.Run("stockvehicles");
+        Assert.Equal(EItemCode.RedPaint, (EItemCode)storage.Items[3].Item.ItemId);
+        Assert.Equal(EItemCode.RoachStripesMask, (EItemCode)storage.Items[4].Item.ItemId);
+
+        // Their gear events ("NE", as the server sends them) paint a client's copy.
+        TestWorld.Start();
+        GameObject roach = Session.Arrive("Roach", 41);
+        Material shell = roach.transform.Find("Body").GetComponent<Renderer>().material;
+        var types = typeof(NetworkEvent).Assembly.GetTypes().Where(x => x.IsSubclassOf(typeof(NetworkEvent)) && !x.IsAbstract)
+            .OrderBy(x => x.FullName, System.StringComparer.Ordinal).ToList();
+        foreach (EItemCode code in new[] { EItemCode.RedPaint, EItemCode.RoachStripesMask })
+        {
+            var stream = new uLink.BitStream(false);
+            stream.WriteInt32(100);
+            stream.WriteByte((byte)types.IndexOf(typeof(NetworkEventEquipGear)));
+            new NetworkEventEquipGear { SlotNumber = code == EItemCode.RedPaint ? 3 : 4, EquippedItem = new ItemInstance(ItemsWorld.Item(code), 1), ExecutionTime = -1 }.WriteStream(stream);
+            Session.Call(roach.GetComponent<NetworkEntityManagerWorldItemProxy>(), "NE", 0, new uLink.BitStream(stream._data, false));
+        }
+        Assert.Equal(Color.red, shell.GetColor("_PaintColor0"));
+        Assert.NotNull(shell.GetTexture("_PaintMask"));
     }
 
     // J69

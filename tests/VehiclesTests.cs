@@ -155,6 +155,19 @@ public class VehiclesTests
         Assert.NotNull(shell.GetTexture("_PaintMask"));
     }
 
+    // J77
+    [Fact]
+    public void AStormOverTheVehicleReachesItsStats()
+    {
+        WorldTests.Host(23333);
+        TestWorld.Run("settime 0.5");
+        GameObject roach = WorldTests.Spawn("Roach", new Vector3(75f, 0f, 0f));
+        var storm = WorldTests.Spawn("Sandstorm", Vector3.zero).GetComponent<WeatherEffectorServer>();
+        storm.TimeAlive = storm.TotalDuration / 2f;
+        TestWorld.Frames(60);
+        Assert.Equal(10f, WorldTests.Stat(roach, EEntityFluidEffectType.ExternalTemperature).GetVelocity(), 2);
+    }
+
     // J69
     [Fact]
     public void WheelsOfAVehicleOnTheGroundAreGroundedAndPushBack()

@@ -350,8 +350,9 @@ public static partial class GameSetup
         Stats<EntityStatsBuilderRoach>(server);
         // Weather reaches it: rain's dampness changes its traction.
         server.AddComponent<BiomeObject>();
-        server.AddComponent<EquippedHandlerServer>().EquiptmentSlots = RoachGearSlots;
-        server.GetComponent<EquippedHandlerServer>().UsesEquippedItem = false;
+        var gear = server.AddComponent<EquippedHandlerServer>();
+        gear.EquiptmentSlots = new[] { 0, 1, 2, 3, 4 };
+        gear.UsesEquippedItem = false;
         var wheels = new CustomWheelCollider[4];
         for (int i = 0; i < wheels.Length; i++)
         {
@@ -379,12 +380,10 @@ public static partial class GameSetup
         proxy.GetComponent<Rigidbody>().isKinematic = true;
         proxy.AddComponent<NetMovementRigidBodyProxy>();
         proxy.AddComponent<NetworkEntityManagerWorldItemProxy>().Renderer = proxy.transform.Find("Body").GetComponent<Renderer>();
-        proxy.AddComponent<EquippedHandlerProxy>().EquiptmentSlots = RoachGearSlots;
+        proxy.AddComponent<EquippedHandlerProxy>().EquiptmentSlots = gear.EquiptmentSlots;
         server.GetComponent<NetworkInstantiateConfig>().ProxyObject = proxy;
         return server.GetComponent<uLink.NetworkView>();
     }
-
-    private static readonly int[] RoachGearSlots = { 0, 1, 2, 3, 4 };
 
     /// <summary>
     /// What each copy of the vehicle holds: its body, storage, part and paint meshes, seat, door and

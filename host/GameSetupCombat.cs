@@ -70,6 +70,7 @@ public static partial class GameSetup
     {
         NetworkView spit = Projectile<SpawningProjectileImpactBehavior>(name);
         spit.GetComponent<NetworkEntityManagerProjectileServer>().GravityVector = new Vector3(0f, -25f, 0f);
+        spit.GetComponent<NetworkInstantiateConfig>().ProxyObject.GetComponent<NetworkEntityManagerProjectileClient>().GravityVector = new Vector3(0f, -25f, 0f);
         foreach (GameObject obj in new[] { spit.gameObject, spit.GetComponent<NetworkInstantiateConfig>().ProxyObject })
         {
             var impact = obj.GetComponent<SpawningProjectileImpactBehavior>();

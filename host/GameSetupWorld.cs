@@ -110,7 +110,33 @@ public static partial class GameSetup
         sounds.AttackSound = attackSound;
         sounds.AlertSound = alertSound;
         server.GetComponent<NetworkInstantiateConfig>().ProxyObject = proxy;
+
+        // The head, heart and stomach that the builder's hits are bound to stand out of the body's
+        // front on both copies: a client claims its hits on them, the server checks the claim
+        // against their history.
+        foreach (GameObject obj in new[] { server, proxy })
+        {
+            Hitbox(obj.transform, "Head", EHitboxItem.Head).transform.localPosition = new Vector3(0f, 1.6f, 0.6f);
+            Hitbox(obj.transform, "Heart", EHitboxItem.Heart).transform.localPosition = new Vector3(0f, 1.1f, 0.5f);
+            Hitbox(obj.transform, "Stomach", EHitboxItem.Stomach).transform.localPosition = new Vector3(0f, 0.6f, 0.5f);
+        }
+        server.AddComponent<HitboxHistoryManager>();
         return server;
+    }
+
+    /// <summary>
+    /// A thrown attack: the server loads and launches the projectile and tells the proxies which
+    /// one it loaded (RPC PP), so that they launch their copy the same way.
+    /// </summary>
+    private static void RangedAttack(GameObject server, string projectile, Vector3 launchPosition)
+    {
+        foreach (GameObject obj in new[] { server, server.GetComponent<NetworkInstantiateConfig>().ProxyObject })
+        {
+            var attack = obj.AddComponent<RangedCreatureAttackBehavior>();
+            attack.Projectile = projectile;
+            attack.LaunchPosition = launchPosition;
+            attack.InaccuracyRange = 2f;
+        }
     }
 
     /// <summary>
@@ -149,23 +175,26 @@ public static partial class GameSetup
     private static uLink.NetworkView Yeti()
     {
         GameObject server = Animal("Yeti", ELootConfig.Yeti, 800f, ESoundGroupType.YetiAttack, ESoundGroupType.YetiIdle);
-        var attack = server.AddComponent<RangedCreatureAttackBehavior>();
-        attack.Projectile = "YetiRock";
-        attack.LaunchPosition = new Vector3(0f, 2f, 0.5f);
-        attack.InaccuracyRange = 2f;
+        RangedAttack(server, "YetiRock", new Vector3(0f, 2f, 0.5f));
         server.AddComponent<CreatureAttackEffects>().Damage = 30f;
         Ragdoll(server, EPooledObjectType.YetiRagdoll);
         return server.GetComponent<uLink.NetworkView>();
     }
 
+    /// <summary>
+    /// The yeti's rock flies undamped on the arc its thrower aims for, on the server and on the
+    /// clients' copies.
+    /// </summary>
     private static uLink.NetworkView YetiRock()
     {
-        GameObject server = NetPrefab("YetiRock");
-        var flight = server.AddComponent<NetworkEntityManagerProjectileServer>();
+        uLink.NetworkView rock = Projectile<RockProjectileImpactBehaviour>("YetiRock");
+        var flight = rock.GetComponent<NetworkEntityManagerProjectileServer>();
         flight.GravityVector = new Vector3(0f, -25f, 0f);
         flight.DampingAmount = 0f;
-        server.AddComponent<RockProjectileImpactBehaviour>();
-        return server.GetComponent<uLink.NetworkView>();
+        var shown = rock.GetComponent<NetworkInstantiateConfig>().ProxyObject.GetComponent<NetworkEntityManagerProjectileClient>();
+        shown.GravityVector = flight.GravityVector;
+        shown.DampingAmount = 0f;
+        return rock;
     }
 
     /// <summary>
@@ -174,10 +203,7 @@ public static partial class GameSetup
     private static uLink.NetworkView Tokar()
     {
         GameObject server = Animal("Tokar", ELootConfig.Tokar, 60f, ESoundGroupType.TokarSpit, ESoundGroupType.TokarAlert);
-        var attack = server.AddComponent<RangedCreatureAttackBehavior>();
-        attack.Projectile = "TokarSpit";
-        attack.LaunchPosition = new Vector3(0f, 0.5f, 0.5f);
-        attack.InaccuracyRange = 2f;
+        RangedAttack(server, "TokarSpit", new Vector3(0f, 0.5f, 0.5f));
         server.AddComponent<CreatureAttackEffects>().Damage = 5f;
         Ragdoll(server, EPooledObjectType.TokarRagdoll);
         return server.GetComponent<uLink.NetworkView>();

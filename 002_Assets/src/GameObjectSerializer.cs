@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// A network object that goes into the server save: its prefab, position and rotation, then the
 /// data of each IComponentSerializable on it, by type name, so a part the prefab no longer has is
-/// skipped on load.
+/// skipped on load, then its stats.
 /// </summary>
 public class GameObjectSerializer : RefTrackedBehavior<GameObjectSerializer>
 {
@@ -33,6 +33,15 @@ public class GameObjectSerializer : RefTrackedBehavior<GameObjectSerializer>
             writer.Write(data.Length);
             writer.Write(data);
         }
+        // Then its stats, all of them, in the layout EntityStats.ReadSaveDataServer reads (none
+        // without stats).
+        var stats = new uLink.BitStream(false);
+        if (GetComponent<EntityStats>() != null)
+        {
+            GetComponent<EntityStats>().WriteOwnerUpdate(stats, true);
+        }
+        writer.Write(stats._data.Length);
+        writer.Write(stats._data);
     }
 
     /// <summary>
@@ -59,6 +68,11 @@ public class GameObjectSerializer : RefTrackedBehavior<GameObjectSerializer>
             {
                 part.DeSerialize(new uLink.BitStream(data, false));
             }
+        }
+        byte[] stats = reader.ReadBytes(reader.ReadInt32());
+        if (stats.Length > 0 && spawned != null && spawned.GetComponent<EntityStats>() != null)
+        {
+            spawned.GetComponent<EntityStats>().ReadSaveDataServer(new uLink.BitStream(stats, false));
         }
         return spawned;
     }

@@ -199,7 +199,7 @@ public class CombatTests
     private static void Fire(GameObject shooter, GameObject target, Vector3 at, int targetTime)
     {
         var bullet = ItemsWorld.Spawn<NetworkEntityManagerProjectileServer>("BulletProjectile", Vector3.zero);
-        bullet.GetImpactBehavior().EntityEffects = new List<IEntityEffect> { CombatWorld.Damage(30f) };
+        bullet.GetImpactBehavior().EntityEffects = ((GunItem)ItemsWorld.Item(EItemCode.BoltAction)).GetEffects();
         bullet.Launch(at - Vector3.forward * 2f, Quaternion.identity, Vector3.forward * 40f, shooter);
         bullet.ClaimHit(target.GetComponent<uLink.NetworkView>().viewID, EHitboxItem.Head, 3, targetTime, at);
     }
@@ -326,9 +326,8 @@ public class CombatTests
     {
         Session.Host(23218);
         EquippedHandlerServer attacker = CombatWorld.Player(Vector3.zero);
-        CombatWorld.Hold(attacker, EItemCode.StonePickaxe, 1);
-        var pickaxe = (MeleeWeaponItem)ItemsWorld.Item(EItemCode.StonePickaxe);
-        pickaxe.AddEffect(CombatWorld.Damage(20f));
+        CombatWorld.Hold(attacker, EItemCode.Spear, 1);
+        var spear = (MeleeWeaponItem)ItemsWorld.Item(EItemCode.Spear);
         var swing = (MeleeWeaponEquippedState)attacker.EquippedState;
 
         CombatWorld.Think(attacker, 1, primary: true);
@@ -346,10 +345,10 @@ public class CombatTests
         target.transform.position += new Vector3(3, 0, 0);
         entity.Tick();
         float full = CombatWorld.Health(target.transform);
-        pickaxe.ClaimHit(attacker, target.GetComponent<uLink.NetworkView>(), EHitboxItem.Head, then, 0);
+        spear.ClaimHit(attacker, target.GetComponent<uLink.NetworkView>(), EHitboxItem.Head, then, 0);
         float hit = CombatWorld.Health(target.transform);
         Assert.True(hit < full);
-        pickaxe.ClaimHit(attacker, target.GetComponent<uLink.NetworkView>(), EHitboxItem.Head, entity.EntityTime, 0);
+        spear.ClaimHit(attacker, target.GetComponent<uLink.NetworkView>(), EHitboxItem.Head, entity.EntityTime, 0);
         Assert.Equal(hit, CombatWorld.Health(target.transform));
     }
 
@@ -415,8 +414,7 @@ public class CombatTests
     {
         Session.Host(23221);
         EquippedHandlerServer attacker = CombatWorld.Player(Vector3.zero);
-        CombatWorld.Hold(attacker, EItemCode.StonePickaxe, 1);
-        ((MeleeWeaponItem)ItemsWorld.Item(EItemCode.StonePickaxe)).AddEffect(CombatWorld.Damage(20f));
+        CombatWorld.Hold(attacker, EItemCode.Spear, 1);
         GameObject target = CombatWorld.Player(new Vector3(0f, 0f, 1.5f), 8).gameObject;
         float full = CombatWorld.Health(target.transform);
         CombatWorld.Think(attacker, 12, primary: true);
@@ -430,5 +428,38 @@ public class CombatTests
         bullet.Launch(new Vector3(0f, 1.2f, 10f), Quaternion.identity, Vector3.back * 100f, shigi);
         TestWorld.Frames(10);
         Assert.True(CombatWorld.Health(target.transform) < swung);
+    }
+
+    // J56, J61
+    [Fact]
+    public void SpearHurtsACreatureAndItsHeadThriceAsMuch()
+    {
+        Session.Host(23222);
+        EquippedHandlerServer attacker = CombatWorld.Player(Vector3.zero);
+        CombatWorld.Hold(attacker, EItemCode.Spear, 1);
+        // Facing away: the blade meets its body before its head.
+        GameObject shigi = WorldTests.Spawn("Shigi", new Vector3(0f, 0f, 2.5f));
+        CombatWorld.Think(attacker, 12, primary: true);
+        Assert.Equal(75f, CombatWorld.Health(shigi.transform));
+
+        ((MeleeWeaponItem)ItemsWorld.Item(EItemCode.Spear)).ClaimHit(attacker, shigi.GetComponent<uLink.NetworkView>(), EHitboxItem.Head, 0, 0);
+        Assert.Equal(0f, CombatWorld.Health(shigi.transform));
+        Assert.True(shigi.GetComponent<AnimalStatManager>().Dead);
+    }
+
+    // J56, J63
+    [Fact]
+    public void ShotsClaimedOnACreatureCountWhereItsHitboxesAre()
+    {
+        Session.Host(23223);
+        GameObject shooter = CombatWorld.Player(Vector3.zero).gameObject;
+        GameObject shigi = WorldTests.Spawn("Shigi", new Vector3(0f, 0f, 10f));
+        Vector3 head = shigi.GetComponent<HitboxHistoryManager>().GetHitboxTransform(EHitboxItem.Head).position;
+        Fire(shooter, shigi, head + Vector3.up, 1);
+        Assert.Equal(100f, CombatWorld.Health(shigi.transform));
+        Fire(shooter, shigi, head, 1);
+        Assert.Equal(25f, CombatWorld.Health(shigi.transform));
+        Fire(shooter, shigi, head, 1);
+        Assert.True(shigi.GetComponent<AnimalStatManager>().Dead);
     }
 }

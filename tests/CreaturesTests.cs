@@ -168,22 +168,39 @@ public class CreaturesTests
         Assert.Equal(full - 10f, CombatWorld.Health(player.transform));
     }
 
-    // J70: the client is held at the licence check by a master server that never answers; the
-    // server's RPC is called as uLink would call it.
-    [Fact]
-    public void AnimalDiesIntoARagdollOnAClient()
+    /// <summary>
+    /// Runs the body on a client of a server program, held at the licence check by a master
+    /// server that never answers; the server's RPCs reach it as uLink delivers them.
+    /// </summary>
+    private static void OnAClient(int port, System.Action body)
     {
-        var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 23326);
+        var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, port);
         silent.Start();
-        Session.MapHosts(23326);
+        Session.MapHosts(port);
         var output = new System.Collections.Generic.List<string>();
-        System.Diagnostics.Process server = Session.Client(output, "76561190000000326", "host 23327");
+        System.Diagnostics.Process server = Session.Client(output, "76561190000000" + port % 1000, "host " + (port + 1));
         try
         {
             Assert.True(Session.WaitFor(() => Session.Has(output, "started on")), string.Join("\n", output));
             TestWorld.Start();
-            TestWorld.Run("connect 127.0.0.1:23327");
+            TestWorld.Run("connect 127.0.0.1:" + (port + 1));
             Assert.True(Session.WaitFor(() => uLink.Network.isClient));
+            body();
+        }
+        finally
+        {
+            Session.MapHosts(0);
+            silent.Stop();
+            Session.Stop(server);
+        }
+    }
+
+    // J70
+    [Fact]
+    public void AnimalDiesIntoARagdollOnAClient()
+    {
+        OnAClient(23326, () =>
+        {
             GameObject shigi = Session.Arrive("Shigi", 900);
             shigi.transform.position = new Vector3(5f, 0f, 5f);
             shigi.GetComponent<AnimalStatManagerClient>().RPCDie(new Vector3(0f, 0f, 3f));
@@ -192,13 +209,28 @@ public class CreaturesTests
             Assert.True(Vector3.Distance(new Vector3(5f, 0f, 5f), doll.transform.position) < 0.01f);
             Assert.Equal(-1000f, shigi.transform.Find("Body").localPosition.y);
             Assert.True(shigi.GetComponentInChildren<Animator>().GetBool("Dead"));
-        }
-        finally
+        });
+    }
+
+    // J71
+    [Fact]
+    public void TokarProxyLaunchesTheSpitTheServerLoaded()
+    {
+        OnAClient(23332, () =>
         {
-            Session.MapHosts(0);
-            silent.Stop();
-            Session.Stop(server);
-        }
+            GameObject tokar = Session.Arrive("Tokar", 900);
+            uLink.NetworkView spit = Session.Arrive("TokarSpit", 901).GetComponent<uLink.NetworkView>();
+            var target = new Vector3(0f, 0f, 10f);
+            tokar.GetComponent<uLink.NetworkView>().RPC("PP", uLink.Network.player, spit.viewID, target);
+            Assert.False(TestWorld.Logged("no RPC receiver"), string.Join("\n", TestWorld.Log));
+
+            tokar.GetComponent<RangedCreatureAttackBehavior>().AttackClient(target, Vector3.zero);
+            // Up on the arc its server aimed, and down at the target.
+            TestWorld.Frames(20);
+            Assert.True(spit.transform.position.y > 5f);
+            Assert.True(Session.WaitFor(() => spit.transform.position.y < 0.5f, 10));
+            Assert.True(Vector3.Distance(target, spit.transform.position) < 0.5f, spit.transform.position.ToString());
+        });
     }
 
     // J73: the engine calls an animation's events on the animated body by name.

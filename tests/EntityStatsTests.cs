@@ -305,4 +305,18 @@ public class EntityStatsTests
         zone.SlowUpdate(1f);
         Assert.Equal(0f, outside.GetValue());
     }
+
+    // J57, J7
+    [Fact]
+    public void SavedObjectKeepsItsStatsThroughSaveAndLoad()
+    {
+        Session.Host(23207);
+        StatsWorld.Hit(WorldTests.Spawn("Fridge", new Vector3(5f, 0f, 0f)).GetComponent<EntityStats>(), EEntityFluidEffectType.Damage, -500f);
+        TestWorld.Run("saveserver kept");
+        TestWorld.Frames(2);
+        TestWorld.Run("loadserver kept");
+        TestWorld.Frames(2);
+        EntityStats loaded = Object.FindObjectsOfType<FridgeMachine>().Single().GetComponent<EntityStats>();
+        Assert.Equal(2500f, StatsWorld.Value(loaded, EEntityFluidEffectType.Health));
+    }
 }

@@ -194,6 +194,10 @@ public static partial class GameSetup
         var shown = rock.GetComponent<NetworkInstantiateConfig>().ProxyObject.GetComponent<NetworkEntityManagerProjectileClient>();
         shown.GravityVector = flight.GravityVector;
         shown.DampingAmount = 0f;
+        // A rock stays done once it has landed (its impact has no reset), so none is reused.
+        NetworkInstantiateConfig config = rock.GetComponent<NetworkInstantiateConfig>();
+        config.PoolServer = false;
+        config.PoolProxy = false;
         return rock;
     }
 

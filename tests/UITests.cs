@@ -563,7 +563,7 @@ public class UITests
         System.Diagnostics.Process server = Session.Server(output, "76561198000000002", "host 23510");
         try
         {
-            Session.WaitFor(() => Session.Has(output, "23510"));
+            Session.WaitFor(() => Session.Has(output, "started on"));
             MainMenuEvents menu = Singleton<MainMenuEvents>.Instance;
             Singleton<GameManager>.Instance.Connect("127.0.0.1", 23510);
             bool connected = false;

@@ -113,7 +113,7 @@ public static partial class GameSetup
 
         // The head, heart and stomach that the builder's hits are bound to stand out of the body's
         // front on both copies: a client claims its hits on them, the server checks the claim
-        // against their history.
+        // through their history (no creature part writes rows, so against where they are now).
         foreach (GameObject obj in new[] { server, proxy })
         {
             Hitbox(obj.transform, "Head", EHitboxItem.Head).transform.localPosition = new Vector3(0f, 1.6f, 0.6f);

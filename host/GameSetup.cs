@@ -29,9 +29,10 @@ public static partial class GameSetup
         postEffects.WorldCamera = camera.GetComponent<Camera>();
         postEffects.WeaponCamera = camera.GetComponent<Camera>();
 
+        // The console starts first, so it keeps the log of the autoexec lines that GameManager's Start runs.
+        Manager<ConsoleManager>(3);
         Manager<GameManager>(1).HeadlessBuild = headless;
         Manager<NetworkManager>(2);
-        Manager<ConsoleManager>(3);
         // The construction's own raycast collider sits on the ghosts' layer (12), which no world cast
         // includes, so it stands in nobody's way at the origin.
         Manager<ConstructionManager>(4, x => x.MagicalAnchorRaycastCollider = new GameObject("MagicalAnchor") { layer = 12 }.AddComponent<SphereCollider>());
@@ -50,7 +51,6 @@ public static partial class GameSetup
         Manager<SteamworksManagerClient>();
         Manager<ChatManager>(9);
         Manager<OptionsManager>(0, x => x.Mixer = new UnityEngine.Audio.AudioMixer());
-        Manager<TerrainSettingsManager>(0, x => x.gameObject.AddComponent<Terrain>().terrainData = new TerrainData());
         Manager<PerformanceAnalyser>();
         Manager<InstantDebug>();
         Manager<EntityTracker>();

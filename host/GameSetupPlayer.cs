@@ -14,8 +14,19 @@ public static partial class GameSetup
 
         Manager<SkinnedMeshCombiner>();
         Manager<FirstPersonManager>(0, x => new GameObject("Arms").AddComponent<Animator>().transform.SetParent(x.transform, false));
-        Manager<AudioClipManager>(0, x => x.SoundGroups = System.Array.ConvertAll((ESoundGroupType[])System.Enum.GetValues(typeof(ESoundGroupType)),
-            type => new SoundGroupConfig { SoundType = type, Sounds = new[] { AudioClip.Create(type.ToString(), 4410, 1, 44100, false) } }));
+        Manager<AudioClipManager>(0, x =>
+        {
+            x.SoundGroups = System.Array.ConvertAll((ESoundGroupType[])System.Enum.GetValues(typeof(ESoundGroupType)),
+                type => new SoundGroupConfig { SoundType = type, Sounds = new[] { Clip(type.ToString()) } });
+            // Each material's impact and mined sound, and the steps on each ground.
+            x.MaterialSounds = System.Array.ConvertAll((EMaterialType[])System.Enum.GetValues(typeof(EMaterialType)),
+                type => new MaterialSoundConfig { Material = type, ImpactSounds = new[] { Clip(type + "Impact") }, ImpactSoundMined = new[] { Clip(type + "Mined") } });
+            x.GrassFootsteps = new[] { Clip("GrassStep") };
+            x.RockFootsteps = new[] { Clip("RockStep") };
+            x.SnowFootsteps = new[] { Clip("SnowStep") };
+            x.WoodFootsteps = new[] { Clip("WoodStep") };
+            x.DirtFootsteps = new[] { Clip("DirtStep") };
+        });
         Manager<Non3DSoundManager>(0, x => x.BackgroundAmbientSource = x.gameObject.AddComponent<AudioSource>());
 
         // The plain pools: the player's ragdoll (dressed like the body) and the one-shot sources.
@@ -53,6 +64,7 @@ public static partial class GameSetup
         // ground material.
         GameObject server = Prefab("Player");
         PlayerBody<CharacterControllerFast>(server);
+        Hitboxes(server);
         server.AddComponent<NetworkEntityManagerPlayerServer>();
         server.AddComponent<NetMovementServerPlayerOwned>();
         server.GetComponent<NetworkView>().observed = server.AddComponent<PlayerServerRPCRouter>();
@@ -65,7 +77,7 @@ public static partial class GameSetup
         server.AddComponent<HitboxHistoryManager>();
         server.AddComponent<PlayerStatManager>();
         server.AddComponent<PlayerAudioManagerServer>();
-        server.AddComponent<EmoteManagerServer>();
+        Emotes<EmoteManagerServer>(server);
         server.AddComponent<WorldItemInteractServer>();
         server.AddComponent<MemoryObject>();
         server.AddComponent<BiomeObject>();
@@ -81,7 +93,7 @@ public static partial class GameSetup
         owner.AddComponent<CharacterAnimationInputs>();
         owner.AddComponent<PlayerStatManager>();
         PlayerAudio(owner);
-        owner.AddComponent<EmoteManagerOwner>();
+        Emotes<EmoteManagerOwner>(owner);
         owner.AddComponent<WorldItemInteractClient>();
         owner.AddComponent<FPSInputController>();
         owner.AddComponent<PlayerHudManager>();
@@ -92,12 +104,13 @@ public static partial class GameSetup
         // under its footsteps.
         GameObject proxy = Prefab("PlayerProxy");
         PlayerBody<CharacterControllerSuperFast>(proxy);
+        Hitboxes(proxy);
         proxy.AddComponent<NetworkEntityManagerPlayerProxy>();
         proxy.AddComponent<NetMovementProxy>();
         proxy.AddComponent<EquippedHandlerProxy>().EquiptmentSlots = GearSlots;
         proxy.AddComponent<CharacterAnimationInputs>();
         PlayerAudio(proxy);
-        proxy.AddComponent<EmoteManagerProxy>();
+        Emotes<EmoteManagerProxy>(proxy);
         proxy.AddComponent<DisplayProxyName>();
         proxy.AddComponent<RagdollManager>().TargetRoot = proxy.transform.Find("Body");
         proxy.AddComponent<SimpleProxyLod>();
@@ -110,14 +123,21 @@ public static partial class GameSetup
         return server.GetComponent<NetworkView>();
     }
 
+    private static AudioClip Clip(string name)
+    {
+        return AudioClip.Create(name, 4410, 1, 44100, false);
+    }
+
     private static readonly int[] GearSlots = { 8, 9, 10, 11, 12, 13, 14 };
 
     private static void PlayerAudio(GameObject player)
     {
         PlayerAudioManager audio = player.AddComponent<PlayerAudioManager>();
-        audio.FootstepSource = player.AddComponent<AudioSource>();
-        audio.GunshotSource = player.AddComponent<AudioSource>();
-        audio.ImpactSource = player.AddComponent<AudioSource>();
+        // On a child of their own, so the voice (VoiceChatWorker) gets its own source on the player.
+        GameObject sounds = Child(player, "Sounds");
+        audio.FootstepSource = sounds.AddComponent<AudioSource>();
+        audio.GunshotSource = sounds.AddComponent<AudioSource>();
+        audio.ImpactSource = sounds.AddComponent<AudioSource>();
     }
 
     /// <summary>
@@ -133,12 +153,9 @@ public static partial class GameSetup
         third.transform.localPosition = new Vector3(0.5f, 0.3f, -3f);
         third.AddComponent<CamPosition>();
 
-        // The body on the characters' layer (17), the hitboxes on their own (14): the motor's and the
-        // interaction's casts leave both out.
+        // The body on the characters' layer (17), its one collider the character controller below:
+        // the motor's and the interaction's casts leave it out.
         player.layer = 17;
-        player.AddComponent<CapsuleCollider>().center = Vector3.up;
-        Hitbox(player.transform, "Head", EHitboxItem.Head).transform.localPosition = new Vector3(0f, 1.7f, 0f);
-        Hitbox(player.transform, "Chest", EHitboxItem.Chest).transform.localPosition = new Vector3(0f, 1.2f, 0f);
 
         GameObject body = Child(player, "Body");
         body.AddComponent<Animator>();
@@ -199,6 +216,24 @@ public static partial class GameSetup
         backpack.AddComponent<RegisterCharacterMesh>().AttachmentCode = ECharacterMeshAttachment.Backpack;
     }
 
+    /// <summary>
+    /// The hitboxes on their own layer (14), on the copies whose code reads them: the server's and
+    /// the proxies' (the owner's own would only stand in its builder's and shooter's way).
+    /// </summary>
+    private static void Hitboxes(GameObject player)
+    {
+        Hitbox(player.transform, "Head", EHitboxItem.Head).transform.localPosition = new Vector3(0f, 1.7f, 0f);
+        Hitbox(player.transform, "Chest", EHitboxItem.Chest).transform.localPosition = new Vector3(0f, 1.2f, 0f);
+    }
+
+    /// <summary>
+    /// The emote player, which starts and ends emotes on the body's animator.
+    /// </summary>
+    private static void Emotes<T>(GameObject player) where T : EmoteManagerCommon
+    {
+        player.AddComponent<T>().Animators = new[] { player.transform.Find("Body").GetComponent<Animator>() };
+    }
+
     private static HitboxIdentifier Hitbox(Transform player, string name, EHitboxItem item)
     {
         GameObject box = Child(player.gameObject, name);
@@ -225,7 +260,8 @@ public class PlayerStatsBuilder : EntityStatsBuilder
     public override void Build(EntityStats entity)
     {
         entity.AddFluidEffect(EEntityFluidEffectType.Health, new StandardEntityFluidEffect(MaxHealth, 0f).MaxValue(MaxHealth).MinValue(0f).AddEventTrigger(
-            new FluidEventTriggerDefinition().SetupStartEvent(EEntityEventType.Die, null).SetHighPriority().SetupMaxValue(0f)));
+            new FluidEventTriggerDefinition().SetupStartEvent(EEntityEventType.Die, null).SetHighPriority().SetupMaxValue(0f))
+            .AddEventTrigger(Ambient(EAmbientEffect.Health, 0f, 25f, 0.25f, 1f)));
         entity.AddFluidEffect(EEntityFluidEffectType.Damage, new EntityFluidEffectProxy(EEntityFluidEffectType.Health, true).RaiseEventOnImpact(EEntityEventType.Damaged));
         entity.AddFluidEffect(EEntityFluidEffectType.RadialDamageProxy, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
         entity.AddFluidEffect(EEntityFluidEffectType.DamageProxyBody, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
@@ -236,7 +272,13 @@ public class PlayerStatsBuilder : EntityStatsBuilder
         entity.AddFluidEffect(EEntityFluidEffectType.PlayerToCreatureDamage, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
         entity.AddFluidEffect(EEntityFluidEffectType.CreatureToPlayerDamage, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
         entity.AddFluidEffect(EEntityFluidEffectType.FallDamageProxy, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
-        entity.AddFluidEffect(EEntityFluidEffectType.BodyTemperature, new StandardEntityFluidEffect(0f, 0f).MaxValue(100f).MinValue(-100f));
+        entity.AddFluidEffect(EEntityFluidEffectType.BodyTemperature, new StandardEntityFluidEffect(0f, 0f).MaxValue(100f).MinValue(-100f)
+            .AddEventTrigger(Ambient(EAmbientEffect.Heat, 50f, 100f, 1f)));
+        entity.AddFluidEffect(EEntityFluidEffectType.Radiation, new StandardEntityFluidEffect(0f, 0f).MaxValue(100f).MinValue(0f)
+            .AddEventTrigger(Ambient(EAmbientEffect.Radiation, 10f, 100f, 1f)));
+        // The toxin taken in per second while in a poison zone.
+        entity.AddFluidEffect(EEntityFluidEffectType.Toxin, new StandardEntityFluidEffect(0f, 0f).VelocityStat().MinVelocity(0f)
+            .AddEventTrigger(Ambient(EAmbientEffect.Poison, 0.01f, float.MaxValue, 1f)));
         entity.AddFluidEffect(EEntityFluidEffectType.ExternalTemperature, new StandardEntityFluidEffect(0f, 0f).VelocityStat().MaxVelocity(100f).MinVelocity(-100f));
         entity.AddFluidEffect(EEntityFluidEffectType.Speed, new StandardEntityFluidEffect(0f, 0f).MinValue(0f));
         entity.AddFluidEffect(EEntityFluidEffectType.Pace, new StandardEntityFluidEffect(0f, RunPace).VelocityStat().MinVelocity(0f).MaxVelocity(20f));
@@ -246,5 +288,17 @@ public class PlayerStatsBuilder : EntityStatsBuilder
         // A stake respawn adds to the time; it cools back down at the server's configured speed.
         float cooldown = Singleton<GameManager>.HasInstance() ? Singleton<GameManager>.Instance.ServerConfig.RespawnTimeCooldownSpeed : 1f;
         entity.AddFluidEffect(EEntityFluidEffectType.RespawnTime, new StandardEntityFluidEffect(BaseRespawnTime, -cooldown).MinValue(BaseRespawnTime).SetResetOnSpawn(false));
+    }
+
+    /// <summary>
+    /// On the owner's client: sets a screen effect to level while the stat is within [min, max], and
+    /// to endLevel once it leaves.
+    /// </summary>
+    private static EventTriggerGroup Ambient(EAmbientEffect effect, float min, float max, float level, float endLevel = 0f)
+    {
+        return new EventTriggerGroup().SetRunClientSide().Add(new FluidEventTriggerDefinition()
+            .SetupStartEvent(EEntityEventType.SetAmbientEffectLevel, new SetAmbientEffectLevelData(effect, level))
+            .SetupEndEvent(EEntityEventType.SetAmbientEffectLevel, new SetAmbientEffectLevelData(effect, endLevel))
+            .SetupMinValue(min).SetupMaxValue(max));
     }
 }

@@ -169,6 +169,8 @@ public static partial class GameSetup
             x.gameObject.AddComponent<Image>();
             x.gameObject.AddComponent<ColorLerp>();
         });
+        // The hit marker that flashes on the crosshair when the local player's shot lands.
+        Window<CrosshairHitIndicator>("CrosshairHit", canvas, x => x.gameObject.AddComponent<Image>());
         Window<TemperatureBar>("TemperatureBar", canvas, x =>
         {
             x.InnerBar = Child<Image>("Inner", x.transform);

@@ -18,6 +18,8 @@ public static partial class GameSetup
         land.size = new Vector3(8000f, 10f, 8000f);
         ground.AddComponent<GroundMarker>();
         ground.AddComponent<Terrain>().terrainData = new TerrainData();
+        // The terrain-quality option sets the ground's pixel error.
+        ground.AddComponent<TerrainSettingsManager>();
         Manager<WindManager>(0, x => x.gameObject.AddComponent<WindZone>());
         Manager<SkyboxManager>();
         BiomePoint(EBiomePreset.StartingCoast, Vector3.zero);
@@ -198,6 +200,10 @@ public static partial class GameSetup
         hurt.ModifierType = EEntityEffectFluidModifierType.Continuous;
         hurt.Value = -5f;
         server.AddComponent<EffectZoneBuilderBinaryEffect>().EffectType = EEntityBinaryEffectType.Poisoned;
+        // The toxin the zone gives per second, which tints a player's screen while inside.
+        var toxin = server.AddComponent<EffectZoneBuilderFluidEffect>();
+        toxin.FluidEffectType = EEntityFluidEffectType.Toxin;
+        toxin.Value = 1f;
         server.AddComponent<EffectZone>();
         server.AddComponent<TokarPoison>().WeightOverLifetime = AnimationCurve.Linear(0f, 1f, 1f, 0f);
 

@@ -57,6 +57,7 @@ public class AudioClipManager : Singleton<AudioClipManager>
     public AudioClip[] RockFootsteps;
     public AudioClip[] SnowFootsteps;
     public AudioClip[] WoodFootsteps;
+    public AudioClip[] DirtFootsteps;
     public MaterialSoundConfig[] MaterialSounds;
 
     public AudioClip[] WoodMeleHit;
@@ -78,6 +79,7 @@ public class AudioClipManager : Singleton<AudioClipManager>
         FootstepSounds[(int) EMaterialType.Wood] = WoodFootsteps;
         FootstepSounds[(int) EMaterialType.Snow] = SnowFootsteps;
         FootstepSounds[(int) EMaterialType.Stone] = RockFootsteps;
+        FootstepSounds[(int) EMaterialType.Dirt] = DirtFootsteps;
 
         _materialSoundConfig = new AudioClip[Enum.GetValues(typeof (EMaterialType)).Length][];
         _materialSoundConfigMined = new AudioClip[Enum.GetValues(typeof (EMaterialType)).Length][];

@@ -45,7 +45,6 @@ public class ConsoleUIManager : Singleton<ConsoleUIManager>
             return;
         }
         Input.text = string.Empty;
-        Singleton<ConsoleManager>.Instance.AppendLine("> " + command);
         Singleton<ConsoleManager>.Instance.ExecuteCommand(command);
     }
 

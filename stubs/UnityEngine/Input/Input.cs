@@ -1,9 +1,21 @@
-// Stand-in for Unity's engine (UnityEngine): Input, with no input device (nothing is ever pressed), and KeyCode.
+// Stand-in for Unity's engine (UnityEngine): Input, with no input device (an axis reads what a caller set, else 0), and KeyCode.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public static class Input
     {
-        public static float GetAxis(string axisName) => 0f;
+        private static readonly Dictionary<string, float> Axes = new Dictionary<string, float>();
+
+        public static float GetAxis(string axisName) => Axes.TryGetValue(axisName, out float value) ? value : 0f;
+
+        /// <summary>
+        /// Stand-in hook (there is no mouse): holds the axis at this value until set again.
+        /// </summary>
+        public static void SetAxis(string axisName, float value)
+        {
+            Axes[axisName] = value;
+        }
     }
 
     // Keyboard keys and mouse buttons, with Unity's numbers.

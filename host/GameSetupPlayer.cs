@@ -171,7 +171,14 @@ public static partial class GameSetup
         stats.TickSelf = true;
         player.AddComponent<CharacterController>().center = Vector3.up;
         player.AddComponent<TController>();
-        player.AddComponent<CharacterMotorSimple>().PlayerCamera = pivot.transform;
+        CharacterMotorSimple motor = player.AddComponent<CharacterMotorSimple>();
+        motor.PlayerCamera = pivot.transform;
+        // A jump rises about 1.3 m. A landing hurts by how far its clip passes the threshold, which
+        // a drop of about 4 m reaches (not a wall's or a vehicle exit's 2 m); 10 m breaks a leg.
+        motor.JumpImpulseVector = new Vector3(0f, 5f, 0f);
+        motor.FallDamageMinClip = 600f;
+        motor.FallDamageReduction = -600f;
+        motor.FallDamageMultiplier = 0.15f;
         player.AddComponent<CharacterMeshManager>();
         SkinChanger skins = player.AddComponent<SkinChanger>();
         skins.SkinMeshPieces = new[] { skin };

@@ -113,21 +113,36 @@ public class PlayerTests
         Assert.Equal(0f, motor.CurrentVelocity.y);
     }
 
+    // J80: a jump and a wall's 2 m drop land unharmed; a 10 m fall hurts, breaks the leg and slows the pace.
     [Theory]
-    [InlineData(23403, -5f, false)]
-    [InlineData(23404, -200f, true)]
-    public void HardLandingHurtsBreaksTheLegAndSlowsThePace(int port, float crouchVelocity, bool hurt)
+    [InlineData(23403, 0f, false)]
+    [InlineData(23404, 2f, false)]
+    [InlineData(23418, 10f, true)]
+    public void OnlyALongFallHurtsBreaksTheLegAndSlowsThePace(int port, float drop, bool hurt)
     {
         Host(port);
         GameObject player = CombatWorld.Join(5);
         var motor = player.GetComponent<CharacterMotorSimple>();
-        motor.State.CrouchVelocity = crouchVelocity;
-        motor.IntegrateSprings(NetworkEntityManagerBase.TickSize);
+        var look = new InputControls { DirectionVector = Vector3.forward };
+        Send(player, 1, look);
+        Send(player, 5, look);
+        player.transform.position += Vector3.up * drop;
+        Send(player, 1, new InputControls { Jump = drop == 0f, DirectionVector = Vector3.forward });
+        float peak = 0f;
+        for (int i = 0; i < 60; i++)
+        {
+            Send(player, 1, look);
+            peak = Mathf.Max(peak, player.transform.position.y);
+        }
         TestWorld.Frames(50);
 
+        Assert.True(motor.State.IsGrounded);
+        // A jump rises about a metre and a half, not twenty.
+        Assert.InRange(peak, drop == 0f ? 1f : 0f, drop == 0f ? 2f : drop);
         Assert.Equal(hurt, WorldTests.Stat(player, EEntityFluidEffectType.Health).GetValue() < 100f);
         Assert.Equal(hurt, player.GetComponent<EntityStats>().GetBinaryEffect(EEntityBinaryEffectType.BrokenLeg) != null);
         Assert.Equal(hurt ? 5f : 10f, motor.RunSpeed);
+        Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors.Distinct().Take(5)));
     }
 
     [Fact]

@@ -138,6 +138,8 @@ public static partial class GameSetup
         audio.FootstepSource = sounds.AddComponent<AudioSource>();
         audio.GunshotSource = sounds.AddComponent<AudioSource>();
         audio.ImpactSource = sounds.AddComponent<AudioSource>();
+        // The body's animation events (footsteps, gun handling) reach the audio manager.
+        player.transform.Find("Body").gameObject.AddComponent<PlayerAnimationEventSoundManager>();
     }
 
     /// <summary>

@@ -342,6 +342,36 @@ public class PlayerTests
         Assert.Equal(EMaterialType.Stone, owner.GetComponent<CharacterControllerSlow>().GetGroundedMaterial());
     }
 
+    // J73, J80: the bodies' footstep animation events play the step of the ground underfoot.
+    [Fact]
+    public void FootstepsPlayTheGroundsStepForPlayersAndCreatures()
+    {
+        TestWorld.Start();
+        GameObject owner = ClientReady();
+        GameObject rock = Object.Instantiate(Resources.Load<GameObject>("Rock"));
+        rock.SetActive(true);
+        rock.transform.position = new Vector3(0f, 0f, 33f);
+        AudioSource steps = owner.GetComponent<PlayerAudioManager>().FootstepSource;
+        // Walking on the ground, then on top of the rock.
+        foreach (var (at, step) in new[] { (new Vector3(5f, 0f, 33f), "DirtStep"), (new Vector3(0f, 2f, 33f), "RockStep") })
+        {
+            for (int i = 0; i < 20; i++)
+            {
+                owner.transform.position = at;
+                owner.GetComponent<CharacterMotorSimple>().InputControls = new InputControls { Forward = true, DirectionVector = Vector3.forward };
+                owner.GetComponent<NetMovementClientOwner>().Tick();
+                TestWorld.Frames(1);
+            }
+            owner.transform.Find("Body").gameObject.SendMessage("Footstep");
+            Assert.Equal(step, steps.LastOneShot?.name);
+        }
+
+        GameObject shigi = (GameObject)Object.Instantiate(Resources.Load("ShigiProxy"));
+        TestWorld.Frames(1);
+        shigi.transform.Find("Body").gameObject.SendMessage("Footstep");
+        Assert.Equal("DirtStep", shigi.GetComponent<CreatureSoundManager>().GetAudioSource().clip.name);
+    }
+
     [Fact]
     public void AmbientSoundIsMutedUntilTheClientIsReady()
     {

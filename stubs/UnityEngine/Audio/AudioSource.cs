@@ -28,8 +28,14 @@ namespace UnityEngine
             isPlaying = false;
         }
 
+        /// <summary>
+        /// Stand-in hook (there is no sound device): the clip of the last one-shot played.
+        /// </summary>
+        public AudioClip LastOneShot { get; private set; }
+
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
+            LastOneShot = clip;
         }
     }
 }

@@ -70,6 +70,35 @@ public class ClientSideTests
         }
     }
 
+    // J59, J61, J64: a client's bullet and arrow meet the ground and its pickaxe a rock; each puffs
+    // and sounds the material it met.
+    [Fact]
+    public void ClientImpactsPuffAndSoundTheirMaterial()
+    {
+        TestWorld.Start();
+        EffectManager effects = Singleton<EffectManager>.Instance;
+        foreach (string name in new[] { "BulletProjectile", "ArrowProjectile" })
+        {
+            GameObject shot = Object.Instantiate(Singleton<NetworkObjectPool>.Instance.GetPrefabConfig(name).Proxy.Prefab.gameObject);
+            shot.SetActive(true);
+            shot.GetComponent<NetworkEntityManagerProjectileClient>().Launch(new Vector3(0f, 1f, 5f), Quaternion.identity, Vector3.down * 50f, null);
+            TestWorld.Frames(3);
+        }
+        Assert.Equal(new[] { "DirtImpact", "DirtImpact" }, Object.FindObjectsOfType<PooledAudioSource>().Select(x => x.GetComponent<AudioSource>().LastOneShot.name));
+        Assert.True(effects.MaterialImpacts[(int)EMaterialType.Dirt].GetComponent<ParticleSystem>().isPlaying);
+
+        GameObject rock = Object.Instantiate(Resources.Load<GameObject>("Rock"));
+        rock.SetActive(true);
+        rock.transform.position = new Vector3(0f, 0.5f, 1.5f);
+        EquippedHandlerOwner owner = CombatWorld.Owner(new ItemInstance(ItemsWorld.Item(EItemCode.StonePickaxe), 1));
+        TestWorld.Frames(1);
+        owner.GetComponent<CharacterMotorSimple>().IsGrounded = true;
+        owner.GetComponent<NetMovementClientOwner>().Tick();
+        CombatWorld.Update(owner, 12, primary: true);
+        Assert.Equal("StoneMined", owner.GetComponent<PlayerAudioManager>().ImpactSource.LastOneShot?.name);
+        Assert.True(effects.MaterialImpacts[(int)EMaterialType.Stone].GetComponent<ParticleSystem>().isPlaying);
+    }
+
     private static List<string> Shown(GameObject container)
     {
         return container.transform.Cast<Transform>().Where(x => x.gameObject.activeSelf).Select(Label).ToList();

@@ -337,6 +337,46 @@ public class UITests
         Assert.False(tooltip.gameObject.activeSelf);
     }
 
+    // J85: the server's hit confirmation sounds and flashes the hit marker, which fades.
+    [Fact]
+    public void HitConfirmationFlashesTheHitMarker()
+    {
+        TestWorld.Start(false);
+        PlayerAudioManager audio = Player().GetComponent<PlayerAudioManager>();
+        CanvasRenderer marker = Object.FindObjectOfType<CrosshairHitIndicator>().GetComponent<CanvasRenderer>();
+        audio.PS((byte)ESoundGroupType.ArrowHit);
+        TestWorld.Frames(1);
+        Assert.InRange(marker.GetAlpha(), 0.9f, 1f);
+        Assert.Equal("ArrowHit", audio.GunshotSource.LastOneShot.name);
+        TestWorld.Frames(50);
+        Assert.Equal(0f, marker.GetAlpha());
+    }
+
+    // J80, J92: the mouse turns the local player and its wheel scrolls the window under the pointer.
+    [Fact]
+    public void MouseTurnsThePlayerAndScrollsTheWindowUnderThePointer()
+    {
+        TestWorld.Start(false);
+        GameObject player = Player();
+        MouseDrivenScrollbar scroll = Object.FindObjectOfType<MouseDrivenScrollbar>();
+        scroll.OnPointerEnter(new PointerEventData(EventSystem.current));
+        try
+        {
+            UnityEngine.Input.SetAxis("Mouse X", 10f);
+            UnityEngine.Input.SetAxis("Mouse ScrollWheel", 0.25f);
+            TestWorld.Frames(1);
+        }
+        finally
+        {
+            UnityEngine.Input.SetAxis("Mouse X", 0f);
+            UnityEngine.Input.SetAxis("Mouse ScrollWheel", 0f);
+        }
+        InputControls input = player.GetComponent<CharacterMotorSimple>().InputControls;
+        Assert.Equal(30f, Quaternion.LookRotation(input.DirectionVector).eulerAngles.y, 1);
+        Assert.True(input.MouseWheelUp);
+        Assert.Equal(0.25f, scroll.Scrollbar.value, 3);
+    }
+
     // J92
     [Fact]
     public void HealthRingAndTemperatureBarFollowThePlayersStats()

@@ -141,12 +141,13 @@ public class OptionsTests
         Assert.Equal("English", I2.Loc.LocalizationManager.CurrentLanguage);
     }
 
+    // J99, J100: the terrain setting changes the world's ground.
     [Fact]
     public void OptionsMenuAppliesEditsToPrefsMixerEffectsAndTerrain()
     {
         Fresh(false);
         SSAOPro ssaoEffect = Object.FindObjectOfType<SSAOPro>();
-        Terrain terrain = Object.FindObjectOfType<Terrain>();
+        Terrain terrain = Object.FindObjectOfType<GroundMarker>().GetComponent<Terrain>();
         Assert.True(ssaoEffect.enabled);
         Assert.Equal(5f, terrain.heightmapPixelError);
         OptionsMenu menu = OpenOptions();
@@ -319,6 +320,31 @@ public class OptionsTests
             hook.Stop();
             uLink.Network.Disconnect();
         }
+    }
+
+    // J108, J66: each player is one collider on the characters' layer, so the relay sends a packet
+    // to a near listener once; the speaker's proxy plays it on a source of its own.
+    [Fact]
+    public void VoicePacketReachesAListenerOnceAndPlaysOnItsOwnSource()
+    {
+        Session.Host(23622);
+        GameObject speaker = CombatWorld.Join(5);
+        CombatWorld.Join(6).transform.position = speaker.transform.position + new Vector3(10f, 0f, 0f);
+        TestWorld.Frames(1);
+        var packet = new uLink.BitStream(false);
+        packet.WriteUInt64(1);
+        packet.WriteByte(16);
+        packet.WriteBytes(new byte[] { 0, 64, 0, 192 });
+        speaker.GetComponent<PlayerServerRPCRouter>().SendToServer(new uLink.BitStream(packet._data, false), Session.Info(5));
+        // uLink names each send to a joined player that has no connection here.
+        Assert.Single(TestWorld.Log, x => x.StartsWith("uLink: RPC ReceiveFromServer not sent, 6 "));
+
+        GameObject proxy = Object.Instantiate(Singleton<NetworkObjectPool>.Instance.GetPrefabConfig("Player").Proxy.Prefab.gameObject);
+        proxy.SetActive(true);
+        proxy.GetComponent<PlayerProxyRPCRouter>().ReceiveFromServer(new uLink.BitStream(packet._data, false), Session.Info(0));
+        AudioSource voice = proxy.GetComponent<AudioSource>();
+        Assert.True(voice.isPlaying);
+        Assert.NotSame(proxy.GetComponent<PlayerAudioManager>().FootstepSource, voice);
     }
 
     [Fact]

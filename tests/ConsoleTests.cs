@@ -26,6 +26,26 @@ public class ConsoleTests
         Assert.True(TestWorld.Logged("Exception executing command: Index was outside"));
     }
 
+    // J1: a line typed in the console panel shows once; autoexec's lines and their output show too.
+    [Fact]
+    public void PanelShowsATypedLineOnceAndAutoexecsLines()
+    {
+        TestWorld.Start();
+        File.WriteAllText(Path.Combine(TestWorld.Folder, "autoexec.cfg"), "hello\n");
+        uLink.Network.Disconnect();
+        EngineLoop.Reset();
+        GameSetup.Build(true);
+        EngineLoop.RunFrame();
+        ConsoleUIManager console = Singleton<ConsoleUIManager>.Instance;
+        console.Input.onEndEdit.Invoke("typed");
+        TestWorld.Frames(1);
+
+        string shown = console.LogText.text;
+        Assert.Contains("> hello", shown);
+        Assert.Contains("Unknown command: hello", shown);
+        Assert.Single(shown.Split('\n'), x => x == "> typed");
+    }
+
     [Theory]
     [InlineData("host 23001", "DiemensLand")]
     [InlineData("host 23002 ZoneTest", "zonetest")]

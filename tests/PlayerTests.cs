@@ -372,6 +372,21 @@ public class PlayerTests
         Assert.Equal("DirtStep", shigi.GetComponent<CreatureSoundManager>().GetAudioSource().clip.name);
     }
 
+    // J42: looking steeply down, the builder's ghost goes on the ground before its feet, not on its
+    // own chest (the owner's copy carries no hitboxes).
+    [Fact]
+    public void SteepLookPlacesAGroundGhostBeforeTheBuildersFeet()
+    {
+        TestWorld.Start();
+        Transform eye = ClientCopy(true).transform.Find("CamPivot");
+        GameObject ghost = Object.Instantiate(Singleton<NetworkObjectPool>.Instance.GetPrefabConfig("WorkbenchConstructionItem").Owner.Prefab.gameObject);
+        ghost.SetActive(true);
+        ghost.GetComponent<ConstructionPrefab>().UpdateGhostData(eye.position, Quaternion.Euler(60f, 0f, 0f) * Vector3.forward, 0);
+        TestWorld.Frames(30);
+        Assert.InRange(ghost.transform.position.z, 0.5f, 1.5f);
+        Assert.Equal(0f, ghost.transform.position.y, 2);
+    }
+
     [Fact]
     public void AmbientSoundIsMutedUntilTheClientIsReady()
     {

@@ -33,22 +33,39 @@ public class ClientSideTests
         return button.GetComponentInChildren<Text>().text;
     }
 
-    // J28
-    [Fact]
-    public void StallWarningShowsTheSilentSecondsAndHidesWhilePacketsCome()
+    /// <summary>
+    /// This process as a client of a dedicated server (the start program on port + 1), held at the
+    /// licence check, connected, by a master server on port that never answers.
+    /// </summary>
+    private static void HeldClient(int port, System.Action test)
     {
-        // A master server that never answers holds this client at the licence check, connected.
-        var silent = new TcpListener(IPAddress.Loopback, 23700);
+        var silent = new TcpListener(IPAddress.Loopback, port);
         silent.Start();
-        Session.MapHosts(23700);
+        Session.MapHosts(port);
         var output = new List<string>();
-        Process server = Session.Server(output, "76561190000000701", "host 23701");
+        Process server = Session.Server(output, "76561190000000" + (port - 23000 + 1), "host " + (port + 1));
         try
         {
             Assert.True(Session.WaitFor(() => Session.Has(output, "started on")), string.Join("\n", output));
             TestWorld.Start();
-            TestWorld.Run("connect 127.0.0.1:23701");
+            TestWorld.Run("connect 127.0.0.1:" + (port + 1));
             Assert.True(Session.WaitFor(() => Session.Game.State == EGameState.Connected));
+            test();
+        }
+        finally
+        {
+            Session.MapHosts(0);
+            silent.Stop();
+            Session.Stop(server);
+        }
+    }
+
+    // J28
+    [Fact]
+    public void StallWarningShowsTheSilentSecondsAndHidesWhilePacketsCome()
+    {
+        HeldClient(23700, () =>
+        {
             typeof(GameManager).GetMethod("SetState", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Session.Game, new object[] { EGameState.ClientReady });
             ServerConnectionMonitor monitor = Object.FindObjectOfType<ServerConnectionMonitor>();
             TestWorld.Frames(1000);
@@ -61,13 +78,53 @@ public class ClientSideTests
             Assert.True(Session.WaitFor(() => uLink.Network.GetStatistics(uLink.NetworkPlayer.server).packetsReceived > before, 10));
             Assert.True(Session.WaitFor(() => !monitor.NotificationPanel.activeSelf, 10));
             Assert.Equal(EGameState.ClientReady, Session.Game.State);
-        }
-        finally
+        });
+    }
+
+    // J82: on a client, another player's emote plays on its proxy's body.
+    [Fact]
+    public void EmotePlaysOnTheProxysBodyAnimator()
+    {
+        HeldClient(23702, () =>
         {
-            Session.MapHosts(0);
-            silent.Stop();
-            Session.Stop(server);
+            GameObject proxy = Session.Arrive("Player", 900);
+            proxy.GetComponent<PlayerProxyRPCRouter>().RPCStartEmote(EEmoteType.Point);
+            TestWorld.Frames(2);
+            Animator body = proxy.transform.Find("Body").GetComponent<Animator>();
+            Assert.Equal((int)EEmoteType.Point, body.GetInteger("EmoteIndex"));
+            Assert.True(body.GetBool("StartEmote"));
+        });
+    }
+
+    // J93: the server's stats of a player in a poison zone, then out of it, reach the owner's client,
+    // whose screen is tinted and then clear.
+    [Fact]
+    public void PoisonZoneTintsTheOwnersScreenUntilLeft()
+    {
+        Session.Host(23704);
+        GameObject player = CombatWorld.Join(5);
+        ItemsWorld.Spawn<EffectZone>("TokarPoison", player.transform.position);
+        var updates = new List<byte[]>();
+        foreach (Vector3 move in new[] { Vector3.zero, new Vector3(50f, 0f, 0f) })
+        {
+            player.transform.position += move;
+            TestWorld.Frames(60);
+            var stream = new uLink.BitStream(false);
+            player.GetComponent<EntityStats>().WriteOwnerUpdate(stream, true);
+            updates.Add(stream._data);
         }
+
+        HeldClient(23705, () =>
+        {
+            GameObject owner = Session.Arrive("Player", 900, true);
+            Behaviour tint = Singleton<CameraManager>.Instance.WeaponCamera.GetComponent<Colorful.Technicolor>();
+            foreach (var (update, tinted) in new[] { (updates[0], true), (updates[1], false) })
+            {
+                owner.GetComponent<NetMovementClientOwner>().S(new uLink.BitStream(update, false), Session.Info(0));
+                TestWorld.Frames(60);
+                Assert.Equal(tinted, tint.enabled);
+            }
+        });
     }
 
     // J59, J61, J64: a client's bullet and arrow meet the ground and its pickaxe a rock; each puffs

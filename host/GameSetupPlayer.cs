@@ -175,7 +175,7 @@ public static partial class GameSetup
         player.AddComponent<TController>();
         CharacterMotorSimple motor = player.AddComponent<CharacterMotorSimple>();
         motor.PlayerCamera = pivot.transform;
-        // A jump rises about 1.3 m. A landing hurts by how far its clip passes the threshold, which
+        // A jump rises about 1.5 m. A landing hurts by how far its clip passes the threshold, which
         // a drop of about 4 m reaches (not a wall's or a vehicle exit's 2 m); 10 m breaks a leg.
         motor.JumpImpulseVector = new Vector3(0f, 5f, 0f);
         motor.FallDamageMinClip = 600f;

@@ -113,21 +113,36 @@ public class PlayerTests
         Assert.Equal(0f, motor.CurrentVelocity.y);
     }
 
+    // J80: a jump and a wall's 2 m drop land unharmed; a 10 m fall hurts, breaks the leg and slows the pace.
     [Theory]
-    [InlineData(23403, -5f, false)]
-    [InlineData(23404, -200f, true)]
-    public void HardLandingHurtsBreaksTheLegAndSlowsThePace(int port, float crouchVelocity, bool hurt)
+    [InlineData(23403, 0f, false)]
+    [InlineData(23404, 2f, false)]
+    [InlineData(23418, 10f, true)]
+    public void OnlyALongFallHurtsBreaksTheLegAndSlowsThePace(int port, float drop, bool hurt)
     {
         Host(port);
         GameObject player = CombatWorld.Join(5);
         var motor = player.GetComponent<CharacterMotorSimple>();
-        motor.State.CrouchVelocity = crouchVelocity;
-        motor.IntegrateSprings(NetworkEntityManagerBase.TickSize);
+        var look = new InputControls { DirectionVector = Vector3.forward };
+        Send(player, 1, look);
+        Send(player, 5, look);
+        player.transform.position += Vector3.up * drop;
+        Send(player, 1, new InputControls { Jump = drop == 0f, DirectionVector = Vector3.forward });
+        float peak = 0f;
+        for (int i = 0; i < 60; i++)
+        {
+            Send(player, 1, look);
+            peak = Mathf.Max(peak, player.transform.position.y);
+        }
         TestWorld.Frames(50);
 
+        Assert.True(motor.State.IsGrounded);
+        // A jump rises about a metre and a half, not twenty.
+        Assert.InRange(peak, drop == 0f ? 1f : 0f, drop == 0f ? 2f : drop);
         Assert.Equal(hurt, WorldTests.Stat(player, EEntityFluidEffectType.Health).GetValue() < 100f);
         Assert.Equal(hurt, player.GetComponent<EntityStats>().GetBinaryEffect(EEntityBinaryEffectType.BrokenLeg) != null);
         Assert.Equal(hurt ? 5f : 10f, motor.RunSpeed);
+        Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors.Distinct().Take(5)));
     }
 
     [Fact]
@@ -325,6 +340,51 @@ public class PlayerTests
         owner.transform.position = new Vector3(0f, 2f, 3f);
         owner.GetComponent<NetMovementClientOwner>().Tick();
         Assert.Equal(EMaterialType.Stone, owner.GetComponent<CharacterControllerSlow>().GetGroundedMaterial());
+    }
+
+    // J73, J80: the bodies' footstep animation events play the step of the ground underfoot.
+    [Fact]
+    public void FootstepsPlayTheGroundsStepForPlayersAndCreatures()
+    {
+        TestWorld.Start();
+        GameObject owner = ClientReady();
+        GameObject rock = Object.Instantiate(Resources.Load<GameObject>("Rock"));
+        rock.SetActive(true);
+        rock.transform.position = new Vector3(0f, 0f, 33f);
+        AudioSource steps = owner.GetComponent<PlayerAudioManager>().FootstepSource;
+        // Walking on the ground, then on top of the rock.
+        foreach (var (at, step) in new[] { (new Vector3(5f, 0f, 33f), "DirtStep"), (new Vector3(0f, 2f, 33f), "RockStep") })
+        {
+            for (int i = 0; i < 20; i++)
+            {
+                owner.transform.position = at;
+                owner.GetComponent<CharacterMotorSimple>().InputControls = new InputControls { Forward = true, DirectionVector = Vector3.forward };
+                owner.GetComponent<NetMovementClientOwner>().Tick();
+                TestWorld.Frames(1);
+            }
+            owner.transform.Find("Body").gameObject.SendMessage("Footstep");
+            Assert.Equal(step, steps.LastOneShot?.name);
+        }
+
+        GameObject shigi = (GameObject)Object.Instantiate(Resources.Load("ShigiProxy"));
+        TestWorld.Frames(1);
+        shigi.transform.Find("Body").gameObject.SendMessage("Footstep");
+        Assert.Equal("DirtStep", shigi.GetComponent<CreatureSoundManager>().GetAudioSource().clip.name);
+    }
+
+    // J42: looking steeply down, the builder's ghost goes on the ground before its feet, not on its
+    // own chest (the owner's copy carries no hitboxes).
+    [Fact]
+    public void SteepLookPlacesAGroundGhostBeforeTheBuildersFeet()
+    {
+        TestWorld.Start();
+        Transform eye = ClientCopy(true).transform.Find("CamPivot");
+        GameObject ghost = Object.Instantiate(Singleton<NetworkObjectPool>.Instance.GetPrefabConfig("WorkbenchConstructionItem").Owner.Prefab.gameObject);
+        ghost.SetActive(true);
+        ghost.GetComponent<ConstructionPrefab>().UpdateGhostData(eye.position, Quaternion.Euler(60f, 0f, 0f) * Vector3.forward, 0);
+        TestWorld.Frames(30);
+        Assert.InRange(ghost.transform.position.z, 0.5f, 1.5f);
+        Assert.Equal(0f, ghost.transform.position.y, 2);
     }
 
     [Fact]

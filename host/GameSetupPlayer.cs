@@ -124,11 +124,6 @@ public static partial class GameSetup
         return server.GetComponent<NetworkView>();
     }
 
-    private static AudioClip Clip(string name)
-    {
-        return AudioClip.Create(name, 4410, 1, 44100, false);
-    }
-
     private static readonly int[] GearSlots = { 8, 9, 10, 11, 12, 13, 14 };
 
     private static void PlayerAudio(GameObject player)
@@ -275,10 +270,10 @@ public class PlayerStatsBuilder : EntityStatsBuilder
         entity.AddFluidEffect(EEntityFluidEffectType.Damage, new EntityFluidEffectProxy(EEntityFluidEffectType.Health, true).RaiseEventOnImpact(EEntityEventType.Damaged));
         entity.AddFluidEffect(EEntityFluidEffectType.RadialDamageProxy, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
         entity.AddFluidEffect(EEntityFluidEffectType.DamageProxyBody, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
-        // Head hits count double.
+        // A weapon's head hit counts double.
         EntityFluidEffectProxy head = new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true);
         head.AddImpactMultiplier(entity, 1f);
-        entity.AddFluidEffectHitboxBound(EEntityFluidEffectType.DamageProxyHead, head, EHitboxItem.Head, EEntityFluidEffectType.Damage);
+        entity.AddFluidEffectHitboxBound(EEntityFluidEffectType.DamageProxyHead, head, EHitboxItem.Head, EEntityFluidEffectType.PlayerToCreatureDamage);
         entity.AddFluidEffect(EEntityFluidEffectType.PlayerToCreatureDamage, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
         entity.AddFluidEffect(EEntityFluidEffectType.CreatureToPlayerDamage, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
         entity.AddFluidEffect(EEntityFluidEffectType.FallDamageProxy, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));

@@ -190,7 +190,8 @@ public class CombatTests
         float full = CombatWorld.Health(target.transform);
         Fire(shooter, target, was, then);
         float hit = CombatWorld.Health(target.transform);
-        Assert.True(hit < full);
+        // The catalogue gun's 25, doubled on the head.
+        Assert.Equal(full - 50f, hit, 3);
         // Aimed where the head is now, but claimed for a tick when it was elsewhere: denied.
         Fire(shooter, target, head.position, then);
         Assert.Equal(hit, CombatWorld.Health(target.transform));

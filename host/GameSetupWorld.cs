@@ -252,7 +252,9 @@ public static partial class GameSetup
     /// </summary>
     private static uLink.NetworkView TokarPoison()
     {
+        // A walk-through trigger on layer 24.
         GameObject server = NetPrefab("TokarPoison");
+        server.layer = 24;
         var trigger = server.AddComponent<SphereCollider>();
         trigger.radius = 3f;
         trigger.isTrigger = true;

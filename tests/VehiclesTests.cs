@@ -69,6 +69,7 @@ public class VehiclesTests
         TestWorld.Frames(100);
         Assert.Null(seat.Passenger);
         Assert.Null(player.transform.parent);
+        Assert.Equal(100f, CombatWorld.Health(player.transform));
 
         // A client's copy follows those updates.
         Vector3 end = roach.transform.position;

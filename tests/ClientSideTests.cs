@@ -33,38 +33,11 @@ public class ClientSideTests
         return button.GetComponentInChildren<Text>().text;
     }
 
-    /// <summary>
-    /// This process as a client of a dedicated server (the start program on port + 1), held at the
-    /// licence check, connected, by a master server on port that never answers.
-    /// </summary>
-    private static void HeldClient(int port, System.Action test)
-    {
-        var silent = new TcpListener(IPAddress.Loopback, port);
-        silent.Start();
-        Session.MapHosts(port);
-        var output = new List<string>();
-        Process server = Session.Server(output, "76561190000000" + (port - 23000 + 1), "host " + (port + 1));
-        try
-        {
-            Assert.True(Session.WaitFor(() => Session.Has(output, "started on")), string.Join("\n", output));
-            TestWorld.Start();
-            TestWorld.Run("connect 127.0.0.1:" + (port + 1));
-            Assert.True(Session.WaitFor(() => Session.Game.State == EGameState.Connected));
-            test();
-        }
-        finally
-        {
-            Session.MapHosts(0);
-            silent.Stop();
-            Session.Stop(server);
-        }
-    }
-
     // J28
     [Fact]
     public void StallWarningShowsTheSilentSecondsAndHidesWhilePacketsCome()
     {
-        HeldClient(23700, () =>
+        Session.HeldClient(23700, () =>
         {
             typeof(GameManager).GetMethod("SetState", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Session.Game, new object[] { EGameState.ClientReady });
             ServerConnectionMonitor monitor = Object.FindObjectOfType<ServerConnectionMonitor>();
@@ -85,7 +58,7 @@ public class ClientSideTests
     [Fact]
     public void EmotePlaysOnTheProxysBodyAnimator()
     {
-        HeldClient(23702, () =>
+        Session.HeldClient(23702, () =>
         {
             GameObject proxy = Session.Arrive("Player", 900);
             proxy.GetComponent<PlayerProxyRPCRouter>().RPCStartEmote(EEmoteType.Point);
@@ -114,7 +87,7 @@ public class ClientSideTests
             updates.Add(stream._data);
         }
 
-        HeldClient(23705, () =>
+        Session.HeldClient(23705, () =>
         {
             GameObject owner = Session.Arrive("Player", 900, true);
             Behaviour tint = Singleton<CameraManager>.Instance.WeaponCamera.GetComponent<Colorful.Technicolor>();

@@ -168,38 +168,11 @@ public class CreaturesTests
         Assert.Equal(full - 10f, CombatWorld.Health(player.transform));
     }
 
-    /// <summary>
-    /// Runs the body on a client of a server program, held at the licence check by a master
-    /// server that never answers; the server's RPCs reach it as uLink delivers them.
-    /// </summary>
-    private static void OnAClient(int port, System.Action body)
-    {
-        var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, port);
-        silent.Start();
-        Session.MapHosts(port);
-        var output = new System.Collections.Generic.List<string>();
-        System.Diagnostics.Process server = Session.Client(output, "76561190000000" + port % 1000, "host " + (port + 1));
-        try
-        {
-            Assert.True(Session.WaitFor(() => Session.Has(output, "started on")), string.Join("\n", output));
-            TestWorld.Start();
-            TestWorld.Run("connect 127.0.0.1:" + (port + 1));
-            Assert.True(Session.WaitFor(() => uLink.Network.isClient));
-            body();
-        }
-        finally
-        {
-            Session.MapHosts(0);
-            silent.Stop();
-            Session.Stop(server);
-        }
-    }
-
     // J70
     [Fact]
     public void AnimalDiesIntoARagdollOnAClient()
     {
-        OnAClient(23326, () =>
+        Session.HeldClient(23326, () =>
         {
             GameObject shigi = Session.Arrive("Shigi", 900);
             shigi.transform.position = new Vector3(5f, 0f, 5f);
@@ -216,7 +189,7 @@ public class CreaturesTests
     [Fact]
     public void TokarProxyLaunchesTheSpitTheServerLoaded()
     {
-        OnAClient(23332, () =>
+        Session.HeldClient(23332, () =>
         {
             GameObject tokar = Session.Arrive("Tokar", 900);
             uLink.NetworkView spit = Session.Arrive("TokarSpit", 901).GetComponent<uLink.NetworkView>();

@@ -125,6 +125,33 @@ internal static class Session
     }
 
     /// <summary>
+    /// This process as a client of a dedicated server (the start program on port + 1), held at the
+    /// licence check, connected, by a master server on port that never answers.
+    /// </summary>
+    public static void HeldClient(int port, System.Action test)
+    {
+        var silent = new TcpListener(IPAddress.Loopback, port);
+        silent.Start();
+        MapHosts(port);
+        var output = new List<string>();
+        Process server = Server(output, "76561190000000" + (port - 23000 + 1), "host " + (port + 1));
+        try
+        {
+            Assert.True(WaitFor(() => Has(output, "started on")), string.Join("\n", output));
+            TestWorld.Start();
+            TestWorld.Run("connect 127.0.0.1:" + (port + 1));
+            Assert.True(WaitFor(() => Game.State == EGameState.Connected));
+            test();
+        }
+        finally
+        {
+            MapHosts(0);
+            silent.Stop();
+            Stop(server);
+        }
+    }
+
+    /// <summary>
     /// The start program as a client of this test's server; its output is collected.
     /// </summary>
     public static Process Client(List<string> output, string steamId, params string[] lines)

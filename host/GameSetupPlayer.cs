@@ -277,14 +277,13 @@ public class PlayerStatsBuilder : EntityStatsBuilder
         entity.AddFluidEffect(EEntityFluidEffectType.PlayerToCreatureDamage, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
         entity.AddFluidEffect(EEntityFluidEffectType.CreatureToPlayerDamage, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
         entity.AddFluidEffect(EEntityFluidEffectType.FallDamageProxy, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
-        entity.AddFluidEffect(EEntityFluidEffectType.BodyTemperature, new StandardEntityFluidEffect(0f, 0f).MaxValue(100f).MinValue(-100f)
-            .AddEventTrigger(Ambient(EAmbientEffect.Heat, 50f, 100f, 1f)));
-        entity.AddFluidEffect(EEntityFluidEffectType.Radiation, new StandardEntityFluidEffect(0f, 0f).MaxValue(100f).MinValue(0f)
-            .AddEventTrigger(Ambient(EAmbientEffect.Radiation, 10f, 100f, 1f)));
+        entity.AddFluidEffect(EEntityFluidEffectType.BodyTemperature, new StandardEntityFluidEffect(0f, 0f).MaxValue(100f).MinValue(-100f));
         // The toxin taken in per second while in a poison zone.
         entity.AddFluidEffect(EEntityFluidEffectType.Toxin, new StandardEntityFluidEffect(0f, 0f).VelocityStat().MinVelocity(0f)
             .AddEventTrigger(Ambient(EAmbientEffect.Poison, 0.01f, float.MaxValue, 1f)));
-        entity.AddFluidEffect(EEntityFluidEffectType.ExternalTemperature, new StandardEntityFluidEffect(0f, 0f).VelocityStat().MaxVelocity(100f).MinVelocity(-100f));
+        // The heat around the player (a fire, a sandstorm's heart) shows on the screen.
+        entity.AddFluidEffect(EEntityFluidEffectType.ExternalTemperature, new StandardEntityFluidEffect(0f, 0f).VelocityStat().MaxVelocity(100f).MinVelocity(-100f)
+            .AddEventTrigger(Ambient(EAmbientEffect.Heat, 10f, float.MaxValue, 1f)));
         entity.AddFluidEffect(EEntityFluidEffectType.Speed, new StandardEntityFluidEffect(0f, 0f).MinValue(0f));
         entity.AddFluidEffect(EEntityFluidEffectType.Pace, new StandardEntityFluidEffect(0f, RunPace).VelocityStat().MinVelocity(0f).MaxVelocity(20f));
         entity.AddFluidEffect(EEntityFluidEffectType.StorageCapacity, new StandardEntityFluidEffect(BaseStorage, 0f).MinValue(BaseStorage));

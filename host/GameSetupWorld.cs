@@ -95,7 +95,7 @@ public static partial class GameSetup
         GameObject particles = Child(proxy, "Particles");
         particles.AddComponent<ParticleSystem>();
         particles.AddComponent<SkyboxClientEffectSimpleParticle>().FollowPlayer = true;
-        Child(proxy, "Sound").AddComponent<SkyboxClientEffectAudio>().Clip = AudioClip.Create(name, 4410, 1, 44100, false);
+        Child(proxy, "Sound").AddComponent<SkyboxClientEffectAudio>().Clip = Clip(name);
         Child(proxy, "Fog").AddComponent<SkyboxClientEffectGlobalFog>().FogColor = rain ? new Color(0.5f, 0.5f, 0.55f) : new Color(0.84f, 0.71f, 0.42f);
         Child(proxy, "Wind").AddComponent<SkyboxClientEffectWind>().Wind = new Vector3(rain ? 2f : 8f, 0f, 0f);
         if (rain)

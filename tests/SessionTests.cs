@@ -152,6 +152,34 @@ internal static class Session
     }
 
     /// <summary>
+    /// This process hosts on port + 1 and the start program connects to it as a client, held at the
+    /// licence check by a master server on port that never answers; the test gets its output.
+    /// </summary>
+    public static void HostWithHeldClient(int port, string steamId, Action<Process, List<string>> test)
+    {
+        var silent = new TcpListener(IPAddress.Loopback, port);
+        silent.Start();
+        MapHosts(port);
+        var output = new List<string>();
+        Process client = null;
+        try
+        {
+            Host(port + 1);
+            client = Client(output, steamId, "connect 127.0.0.1:" + (port + 1));
+            test(client, output);
+        }
+        finally
+        {
+            MapHosts(0);
+            silent.Stop();
+            if (client != null)
+            {
+                Stop(client);
+            }
+        }
+    }
+
+    /// <summary>
     /// The start program as a client of this test's server; its output is collected.
     /// </summary>
     public static Process Client(List<string> output, string steamId, params string[] lines)
@@ -315,16 +343,9 @@ public class SessionTests
     [Fact]
     public void ClientInAGroupGetsItsObjectsAndLosesThemOnLeaving()
     {
-        // A master server that never answers holds the licence check while the test drives the server.
-        var silent = new TcpListener(IPAddress.Loopback, 23024);
-        silent.Start();
-        Session.MapHosts(23024);
-        var output = new List<string>();
-        Process client = null;
-        try
+        // The licence check is held while the test drives the server.
+        Session.HostWithHeldClient(23024, "76561190000000115", (client, output) =>
         {
-            Session.Host(23025);
-            client = Session.Client(output, "76561190000000115", "connect 127.0.0.1:23025");
             Assert.True(Session.WaitFor(() => uLink.Network.connections.Length == 1));
             NetworkPlayer player = uLink.Network.connections[0];
             GameObject other = Session.Net.NetInstantiate(new NetworkPlayer(7), "Player", new Vector3(5, 0, 5), Quaternion.identity, 0);
@@ -349,34 +370,18 @@ public class SessionTests
             Assert.True(proxies("Set 0 players"));
             Session.Net.NetDestroy(other.GetComponent<uLink.NetworkView>());
             Assert.True(proxies("Set -1 players"));
-        }
-        finally
-        {
-            Session.MapHosts(0);
-            silent.Stop();
-            if (client != null)
-            {
-                Session.Stop(client);
-            }
-        }
+        });
     }
 
     // J25, J24
     [Fact]
     public void AJoiningClientGetsThePiecesBuiltBeforeAndWhileItIsThere()
     {
-        // A master server that never answers holds the licence check; the test accepts the client.
-        var silent = new TcpListener(IPAddress.Loopback, 23033);
-        silent.Start();
-        Session.MapHosts(23033);
-        var output = new List<string>();
-        Process client = null;
-        try
+        // The licence check is held; the test accepts the client after a piece was built.
+        Session.HostWithHeldClient(23033, "76561190000000119", (client, output) =>
         {
-            Session.Host(23034);
             ConstructionManager construction = Singleton<ConstructionManager>.Instance;
             construction.GetStructureCellManager(new Vector3(10f, 0f, 10f)).AttachPassiveObject("Foundation", new Vector3(10f, 0f, 10f), Quaternion.identity);
-            client = Session.Client(output, "76561190000000119", "connect 127.0.0.1:23034");
             Assert.True(Session.WaitFor(() => Session.Has(output, "Auth ticket")));
             Session.WaitFor(() => false, 1);
             typeof(GameManager).GetMethod("AcceptPlayer", BindingFlags.Instance | BindingFlags.NonPublic)
@@ -390,16 +395,7 @@ public class SessionTests
             // A piece far away, in a cell whose manager is spawned while the client is there.
             construction.GetStructureCellManager(new Vector3(1000f, 0f, 1000f)).AttachPassiveObject("Foundation", new Vector3(1000f, 0f, 1000f), Quaternion.identity);
             Assert.False(Session.WaitFor(() => Session.Has(output, "RPCStructureCommand for unknown"), 5), string.Join("\n", output));
-        }
-        finally
-        {
-            Session.MapHosts(0);
-            silent.Stop();
-            if (client != null)
-            {
-                Session.Stop(client);
-            }
-        }
+        });
     }
 
     // J34, J24

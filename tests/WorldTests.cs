@@ -427,6 +427,18 @@ public class WorldTests
         Assert.False(TestWorld.Logged("Player denied permission"));
     }
 
+    /// <summary>
+    /// Whole swings of the held tool, each let go before the next.
+    /// </summary>
+    private static void Swing(EquippedHandlerServer player, int times)
+    {
+        for (int i = 0; i < times; i++)
+        {
+            CombatWorld.Think(player, 20, primary: true);
+            CombatWorld.Think(player, 1);
+        }
+    }
+
     [Fact]
     public void AxeSwingsFellAFirForItsWood()
     {
@@ -435,11 +447,7 @@ public class WorldTests
         CombatWorld.Hold(player, EItemCode.StoneHatchet, 1);
         GameObject fir = Spawn("Fir", new Vector3(0f, 0f, 1.5f));
         // 25 a swing against 100 a roll and 1000 of wood: nine rolls, and the fortieth swing fells it.
-        for (int i = 0; i < 40; i++)
-        {
-            CombatWorld.Think(player, 20, primary: true);
-            CombatWorld.Think(player, 1);
-        }
+        Swing(player, 40);
         TestWorld.Frames(60);
         Assert.InRange(player.GetStorage().CountItem((int)EItemCode.Wood), 9 * 8, 9 * 15);
         Assert.False(fir.activeInHierarchy);
@@ -453,11 +461,7 @@ public class WorldTests
         EquippedHandlerServer player = CombatWorld.Player(Vector3.zero);
         CombatWorld.Hold(player, EItemCode.StonePickaxe, 1);
         GameObject boulder = Spawn("ExplodableRock", new Vector3(0f, 0f, 2.5f));
-        for (int i = 0; i < 16; i++)
-        {
-            CombatWorld.Think(player, 20, primary: true);
-            CombatWorld.Think(player, 1);
-        }
+        Swing(player, 16);
         TestWorld.Frames(5);
         Assert.InRange(player.GetStorage().CountItem((int)EItemCode.Stone), 10, 20);
         Assert.False(boulder.activeInHierarchy);

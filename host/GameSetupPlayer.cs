@@ -152,8 +152,10 @@ public static partial class GameSetup
         third.AddComponent<CamPosition>();
 
         // The body on the characters' layer (17), its one collider the character controller below:
-        // the motor's and the interaction's casts leave it out.
+        // the motor's and the interaction's casts leave it out. Shots and blades meet its flesh,
+        // which no tool mines.
         player.layer = 17;
+        player.AddComponent<MaterialConfig>().Material = EMaterialType.Flesh;
 
         GameObject body = Child(player, "Body");
         body.AddComponent<Animator>();
@@ -273,8 +275,12 @@ public class PlayerStatsBuilder : EntityStatsBuilder
         // A weapon's head hit counts double.
         EntityFluidEffectProxy head = new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true);
         head.AddImpactMultiplier(entity, 1f);
-        entity.AddFluidEffectHitboxBound(EEntityFluidEffectType.DamageProxyHead, head, EHitboxItem.Head, EEntityFluidEffectType.PlayerToCreatureDamage);
-        entity.AddFluidEffect(EEntityFluidEffectType.PlayerToCreatureDamage, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
+        entity.AddFluidEffectHitboxBound(EEntityFluidEffectType.DamageProxyHead, head, EHitboxItem.Head, EEntityFluidEffectType.Damage);
+        // A weapon also hits with PlayerToCreatureDamage, which its impact multiplier cancels; the fall
+        // out of the world applies it pure (no multipliers), so that reaches Health.
+        EntityFluidEffectProxy creatureHit = new EntityFluidEffectProxy(EEntityFluidEffectType.Health, true);
+        creatureHit.AddImpactMultiplier(entity, -1f);
+        entity.AddFluidEffect(EEntityFluidEffectType.PlayerToCreatureDamage, creatureHit);
         entity.AddFluidEffect(EEntityFluidEffectType.CreatureToPlayerDamage, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
         entity.AddFluidEffect(EEntityFluidEffectType.FallDamageProxy, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
         entity.AddFluidEffect(EEntityFluidEffectType.BodyTemperature, new StandardEntityFluidEffect(0f, 0f).MaxValue(100f).MinValue(-100f));

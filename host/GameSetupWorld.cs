@@ -116,9 +116,6 @@ public static partial class GameSetup
     private static GameObject Animal(string name, ELootConfig loot, float health, ESoundGroupType attackSound, ESoundGroupType alertSound)
     {
         GameObject server = NetPrefab(name);
-        // On the creatures' layer (19).
-        server.layer = 19;
-        server.AddComponent<CapsuleCollider>().center = Vector3.up;
         var builder = Stats<EntityStatsBuilderAnimalNode>(server);
         builder.InitialParametersBuilder.Parameters = new[]
         {
@@ -144,11 +141,18 @@ public static partial class GameSetup
         sounds.AlertSound = alertSound;
         server.GetComponent<NetworkInstantiateConfig>().ProxyObject = proxy;
 
-        // The head, heart and stomach that the builder's hits are bound to stand out of the body's
-        // front on both copies: a client claims its hits on them, the server checks the claim
-        // through their history (no creature part writes rows, so against where they are now).
+        // The fleshy body on the creatures' layer (19), and the head, heart and stomach that the
+        // builder's hits are bound to standing out of its front, on both copies: a client claims
+        // its hits on them, the server checks the claim through their history (no creature part
+        // writes rows, so against where they are now). The body is a hitbox too (Spine), which the
+        // server's own bullet leaves to the claim, so a shot takes one hit from it as from a player;
+        // a blade on it counts where the server's meets it.
         foreach (GameObject obj in new[] { server, proxy })
         {
+            obj.layer = 19;
+            obj.AddComponent<CapsuleCollider>().center = Vector3.up;
+            obj.AddComponent<HitboxIdentifier>().RequiresAntilag = false;
+            obj.AddComponent<MaterialConfig>().Material = EMaterialType.Flesh;
             Hitbox(obj.transform, "Head", EHitboxItem.Head).transform.localPosition = new Vector3(0f, 1.6f, 0.6f);
             Hitbox(obj.transform, "Heart", EHitboxItem.Heart).transform.localPosition = new Vector3(0f, 1.1f, 0.5f);
             Hitbox(obj.transform, "Stomach", EHitboxItem.Stomach).transform.localPosition = new Vector3(0f, 0.6f, 0.5f);

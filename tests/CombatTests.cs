@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Assets.Scripts.Core;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -187,22 +189,32 @@ public class CombatTests
         head.localPosition += new Vector3(2, 0, 0);
         entity.Tick();
 
+        // The catalogue gun's 25 (its Damage hit; its creature hit is cancelled) in the chest,
+        // doubled on the head.
         float full = CombatWorld.Health(target.transform);
+        Fire(shooter, target, target.GetComponent<HitboxHistoryManager>().GetHitboxTransform(EHitboxItem.Chest).position, then, EHitboxItem.Chest);
+        Assert.Equal(full - 25f, CombatWorld.Health(target.transform), 3);
         Fire(shooter, target, was, then);
         float hit = CombatWorld.Health(target.transform);
-        // The catalogue gun's 25, doubled on the head.
-        Assert.Equal(full - 50f, hit, 3);
+        Assert.Equal(full - 75f, hit, 3);
         // Aimed where the head is now, but claimed for a tick when it was elsewhere: denied.
         Fire(shooter, target, head.position, then);
         Assert.Equal(hit, CombatWorld.Health(target.transform));
     }
 
-    private static void Fire(GameObject shooter, GameObject target, Vector3 at, int targetTime)
+    /// <summary>
+    /// A catalogue gun's bullet flying on from 2 m short of the point; with a target, the shooter's
+    /// client claims the hitbox there.
+    /// </summary>
+    private static void Fire(GameObject shooter, GameObject target, Vector3 at, int targetTime, EHitboxItem hitbox = EHitboxItem.Head)
     {
         var bullet = ItemsWorld.Spawn<NetworkEntityManagerProjectileServer>("BulletProjectile", Vector3.zero);
         bullet.GetImpactBehavior().EntityEffects = ((GunItem)ItemsWorld.Item(EItemCode.BoltAction)).GetEffects();
         bullet.Launch(at - Vector3.forward * 2f, Quaternion.identity, Vector3.forward * 40f, shooter);
-        bullet.ClaimHit(target.GetComponent<uLink.NetworkView>().viewID, EHitboxItem.Head, 3, targetTime, at);
+        if (target != null)
+        {
+            bullet.ClaimHit(target.GetComponent<uLink.NetworkView>().viewID, hitbox, 3, targetTime, at);
+        }
     }
 
     [Fact]
@@ -458,9 +470,79 @@ public class CombatTests
         Vector3 head = shigi.GetComponent<HitboxHistoryManager>().GetHitboxTransform(EHitboxItem.Head).position;
         Fire(shooter, shigi, head + Vector3.up, 1);
         Assert.Equal(100f, CombatWorld.Health(shigi.transform));
+        // Granted, the server's bullet flies on through the body, which leaves it to the claim: one hit.
         Fire(shooter, shigi, head, 1);
-        Assert.Equal(25f, CombatWorld.Health(shigi.transform));
+        TestWorld.Frames(10);
+        Assert.Equal(25f, CombatWorld.Health(shigi.transform), 0);
         Fire(shooter, shigi, head, 1);
         Assert.True(shigi.GetComponent<AnimalStatManager>().Dead);
+    }
+
+    // J56: what takes hits as Damage is hurt by weapons: a spear's swing on a fir, a gun's bullets
+    // in a machine and the Roach.
+    [Fact]
+    public void SpearAndGunHurtAFirAMachineAndTheRoach()
+    {
+        Session.Host(23040);
+        EquippedHandlerServer attacker = CombatWorld.Player(Vector3.zero);
+        CombatWorld.Hold(attacker, EItemCode.Spear, 1);
+        GameObject fir = WorldTests.Spawn("Fir", new Vector3(0f, 0f, 2.5f));
+        CombatWorld.Think(attacker, 12, primary: true);
+        Assert.Equal(75f, CombatWorld.Health(fir.transform));
+
+        GameObject bench = WorldTests.Spawn("Workbench", new Vector3(5f, 0f, 5f));
+        GameObject roach = WorldTests.Spawn("Roach", new Vector3(10f, 0f, 5f));
+        foreach (GameObject target in new[] { bench, roach })
+        {
+            Fire(attacker.gameObject, null, target.GetComponent<Collider>().bounds.center, 0);
+        }
+        TestWorld.Frames(5);
+        Assert.Equal(2975f, CombatWorld.Health(bench.transform));
+        // The Roach mends 50 a second.
+        Assert.InRange(CombatWorld.Health(roach.transform), 2975f, 2990f);
+    }
+
+    // J91: a weapon's tooltip shows its Damage hit, in the figure of the translation.
+    [Fact]
+    public void WeaponTooltipShowsItsDamage()
+    {
+        string data = Path.Combine(Path.GetTempPath(), "program-tests", System.Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(data, "Translations"));
+        File.WriteAllText(Path.Combine(data, "Translations", "tooltips.csv"), "Key,English\nTooltips/Generic Weapon Damage,{0} damage\n");
+        System.Environment.SetEnvironmentVariable("UNITY_DATA_PATH", Path.Combine(data, "Data"));
+        try
+        {
+            TestWorld.Start(false);
+        }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("UNITY_DATA_PATH", null);
+        }
+        ItemsWorld.Put(UITests.Player().GetComponent<PlayerInventory>(), 1, EItemCode.BoltAction, 1);
+        TestWorld.Frames(1);
+        Object.FindObjectOfType<Hotbar>().ItemSlots.transform.Find("HotbarSlot1").GetComponent<ItemSlot>().OnPointerEnter(new PointerEventData(EventSystem.current));
+        TestWorld.Frames(51);
+        Assert.Equal("-25 DAMAGE", ItemTooltip.Instance.GetComponentInChildren<TooltipDamagePanel>().DamageText.text);
+    }
+
+    // J61, J64: a client's bullets meet an animal's body (low, below its hitboxes) and a player's
+    // chest, and sound as flesh.
+    [Fact]
+    public void ClientBulletsSoundAsFleshOnAnimalsAndPlayers()
+    {
+        TestWorld.Start();
+        NetworkObjectPool pool = Singleton<NetworkObjectPool>.Instance;
+        string[] targets = { "Shigi", "Player" };
+        for (int i = 0; i < targets.Length; i++)
+        {
+            GameObject target = Object.Instantiate(pool.GetPrefabConfig(targets[i]).Proxy.Prefab.gameObject);
+            target.SetActive(true);
+            target.transform.position = new Vector3(i * 10f, 0f, 5f);
+            GameObject shot = Object.Instantiate(pool.GetPrefabConfig("BulletProjectile").Proxy.Prefab.gameObject);
+            shot.SetActive(true);
+            shot.GetComponent<NetworkEntityManagerProjectileClient>().Launch(new Vector3(i * 10f, 0.2f + i, 0f), Quaternion.identity, Vector3.forward * 100f, null);
+        }
+        TestWorld.Frames(5);
+        Assert.Equal(new[] { "FleshImpact", "FleshImpact" }, Object.FindObjectsOfType<PooledAudioSource>().Select(x => x.GetComponent<AudioSource>().LastOneShot.name));
     }
 }

@@ -37,7 +37,7 @@ public static class StaticItemBuilder
         foreach (EItemCode code in new[] { EItemCode.StonePickaxe, EItemCode.IronPick, EItemCode.QualityIronPick, EItemCode.MondiniumPick, EItemCode.SteelPick })
             items.Add(new MeleeWeaponItem((int)code, Key(code), code.ToString()).AddEffect(Hit(EEntityFluidEffectType.MineHealth)));
         foreach (EItemCode code in new[] { EItemCode.Spear, EItemCode.SpearGreen, EItemCode.SpearIce, EItemCode.SpearMolten })
-            items.Add(new SpearItem((int)code, Key(code), code.ToString()).AddEffect(Hit(EEntityFluidEffectType.PlayerToCreatureDamage)));
+            items.Add(new SpearItem((int)code, Key(code), code.ToString()).AddEffect(Hit(EEntityFluidEffectType.Damage)).AddEffect(Hit(EEntityFluidEffectType.PlayerToCreatureDamage)));
         // An axe works on a tree's wood, the fir's MineHealth pool.
         foreach (EItemCode code in new[] { EItemCode.StoneHatchet, EItemCode.IronAxe, EItemCode.GoldAxe })
             items.Add(new MeleeWeaponItem((int)code, Key(code), code.ToString()).AddEffect(Hit(EEntityFluidEffectType.MineHealth)));
@@ -134,13 +134,14 @@ public static class StaticItemBuilder
 
     private static GunItem Gun(GunItem gun, EItemCode ammo, ESoundGroupType fireSound)
     {
-        gun.AddEffect(Hit(EEntityFluidEffectType.PlayerToCreatureDamage));
+        gun.AddEffect(Hit(EEntityFluidEffectType.Damage)).AddEffect(Hit(EEntityFluidEffectType.PlayerToCreatureDamage));
         return gun.SetAmmoType(ammo).SetFireSoundGroup(fireSound);
     }
 
     // The catalogue's hit figures are not in the code: one plain figure takes 25 from what a hit works on.
-    // Weapons hit through PlayerToCreatureDamage, the route a creature's body, head and heart hits
-    // take; a player's stats pass it on to Damage.
+    // Weapons hit through Damage, the stat players, machines, plants, resource nodes and the Roach
+    // take (the tooltip shows it), and through PlayerToCreatureDamage, the route a creature's body,
+    // head and heart hits take; a player's stats cancel a weapon's PlayerToCreatureDamage hit.
     private static EntityEffectFluid Hit(EEntityFluidEffectType type)
     {
         return new EntityEffectFluid(type, EEntityEffectFluidModifierType.AddValueWithMods, -25f);

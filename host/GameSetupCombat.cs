@@ -59,7 +59,10 @@ public static partial class GameSetup
         GameObject client = Prefab(name + "Client");
         client.AddComponent<TImpact>();
         client.AddComponent<NetworkEntityManagerProjectileClient>();
-        return Pooled(server, client);
+        NetworkView view = Pooled(server, client);
+        // Preloads are made at the world's centre, so every player holds them wherever they are shot.
+        server.GetComponent<NetworkInstantiateConfig>().AddToDefaultGroup = true;
+        return view;
     }
 
     /// <summary>

@@ -86,6 +86,8 @@ public static partial class GameSetup
         // for its footsteps.
         GameObject owner = Prefab("PlayerOwner");
         PlayerBody<CharacterControllerSlow>(owner);
+        // A jump's 5 m/s, less a tick of gravity (4.51), leaves the ground instead of snapping back.
+        owner.GetComponent<CharacterControllerSlow>().MinLeavingVelocity = 4f;
         owner.AddComponent<NetMovementClientOwner>();
         owner.AddComponent<PlayerInventory>();
         owner.AddComponent<WorkbenchLocal>();

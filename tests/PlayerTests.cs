@@ -342,6 +342,26 @@ public class PlayerTests
         Assert.Equal(EMaterialType.Stone, owner.GetComponent<CharacterControllerSlow>().GetGroundedMaterial());
     }
 
+    // J80: on a client, the owner's own copy rises on a jump as the server's does.
+    [Fact]
+    public void OwnersJumpRisesOnItsClient()
+    {
+        Session.HeldClient(23050, () =>
+        {
+            GameObject owner = Session.Arrive("Player", 900, true);
+            owner.GetComponent<NetMovementClientOwner>().T(0, Session.Info(0));
+            TestWorld.Frames(20);
+            float peak = 0f;
+            for (int i = 0; i < 50; i++)
+            {
+                Session.Game.CurrentPlayerInput.SetButton("Jump", i < 3);
+                TestWorld.Frames(1);
+                peak = Mathf.Max(peak, owner.transform.position.y);
+            }
+            Assert.InRange(peak, 1f, 2f);
+        });
+    }
+
     // J73, J80: the bodies' footstep animation events play the step of the ground underfoot.
     [Fact]
     public void FootstepsPlayTheGroundsStepForPlayersAndCreatures()

@@ -398,6 +398,31 @@ public class SessionTests
         });
     }
 
+    // J60, J63: a client 250 m from the centre holds its own gun's preloads (to fire and claim
+    // with) and another player's arrows.
+    [Fact]
+    public void AFarClientGetsItsOwnPreloadsAndAnotherPlayersShots()
+    {
+        Session.HostWithHeldClient(23052, "76561190000000150", (client, output) =>
+        {
+            Assert.True(Session.WaitFor(() => uLink.Network.connections.Length == 1));
+            NetworkPlayer far = uLink.Network.connections[0];
+            // Accepted under another id, so its own join stays held at the licence check.
+            EquippedHandlerServer own = Session.Join(far.id, 76561190000000151, "ann").GetComponent<EquippedHandlerServer>();
+            own.transform.position = new Vector3(250f, 0f, 0f);
+            EquippedHandlerServer other = CombatWorld.Player(new Vector3(252f, 0f, 0f));
+            CombatWorld.Hold(own, EItemCode.BoltAction, 1);
+            CombatWorld.Hold(other, EItemCode.Bow, 1);
+            // Its cells are now those around x=250.
+            TestWorld.Frames(60);
+            CombatWorld.Think(own, 4);
+            CombatWorld.Think(other, 4);
+            var shots = UnityEngine.Object.FindObjectsOfType<NetworkEntityManagerProjectileServer>();
+            Assert.Equal(8, shots.Length);
+            Assert.All(shots, x => Assert.Contains(far, Session.Net.GetNetworkGroupData(x.networkView, out bool _).SubscribedPlayers));
+        });
+    }
+
     // J34, J24
     [Fact]
     public void ALootCacheArrivesOnAClientWithoutRollingLoot()

@@ -399,13 +399,14 @@ public static partial class GameSetup
     {
         GameObject obj = NetPrefab(name);
         // A kinematic trigger on the triggers' layer (12): what it meets makes it invalid. For a
-        // solid piece it fills most of the piece, so the pieces beside it stay out of it.
+        // solid piece it fills most of the piece, so the pieces beside it stay out of it; with no
+        // passive piece, most of the 1 m block (Dynamic) it spawns, which is built after its ghost.
         obj.layer = 12;
         BoxCollider space = obj.AddComponent<BoxCollider>();
         space.isTrigger = true;
         BoxCollider piece = passive == null ? null : Resources.Load<GameObject>(passive).GetComponent<BoxCollider>();
         space.center = piece != null ? piece.center : new Vector3(0f, 0.5f, 0f);
-        space.size = piece != null ? piece.size * 0.8f : new Vector3(1.9f, 0.9f, 1.9f);
+        space.size = piece != null ? piece.size * 0.8f : Vector3.one * 0.8f;
         obj.AddComponent<Rigidbody>().isKinematic = true;
         T ghost = obj.AddComponent<T>();
         ghost.GhostVersion = Child(obj, "Ghost");

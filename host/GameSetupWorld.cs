@@ -408,19 +408,26 @@ public static partial class GameSetup
     private static uLink.NetworkView LootCache()
     {
         GameObject server = NetPrefab("LootCache");
-        // A client's copy is the same crate without the server's loot roll.
+        // The LootSpawner's crate is the same without a roll of its own: the spawner fills it.
+        GameObject spawned = NetPrefab("LootCacheSpawned");
+        // A client's copy is the same crate without the server's loot roll, with the client's usable.
         GameObject proxy = NetPrefab("LootCacheProxy");
-        foreach (GameObject copy in new[] { server, proxy })
+        foreach (GameObject copy in new[] { server, spawned, proxy })
         {
             copy.layer = 27;
             copy.AddComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
-            copy.AddComponent<BaseUsableDevice>();
             copy.AddComponent<Inventory>().DefaultCapacity = 10;
             Stats<EntityStatsBuilderMachine>(copy);
             copy.AddComponent<CommonStatManager>();
+            if (copy != proxy)
+            {
+                copy.AddComponent<BaseUsableDevice>();
+                copy.GetComponent<NetworkInstantiateConfig>().ProxyObject = proxy;
+            }
         }
+        Usable(proxy, "VehicleWindow");
         server.AddComponent<GiveLootOnSpawn>().LootConfig = ELootConfig.ConsumableLootCrate;
-        server.GetComponent<NetworkInstantiateConfig>().ProxyObject = proxy;
+        Prefabs.Add(spawned.GetComponent<uLink.NetworkView>());
         return server.GetComponent<uLink.NetworkView>();
     }
 
@@ -529,7 +536,7 @@ public static partial class GameSetup
     private static void Spawners()
     {
         var loot = new GameObject("LootSpawner").AddComponent<LootSpawner>();
-        loot.Spawns.Add(new LootSpawner.LootProbablityPair { LootConfig = ELootConfig.CommonLootCrate, Probability = 1f, CacheObject = Prefabs.Find(x => x.name == "LootCache").gameObject });
+        loot.Spawns.Add(new LootSpawner.LootProbablityPair { LootConfig = ELootConfig.CommonLootCrate, Probability = 1f, CacheObject = Prefabs.Find(x => x.name == "LootCacheSpawned").gameObject });
         foreach (Vector3 point in new[] { new Vector3(30f, 2f, 30f), new Vector3(-30f, 2f, 30f), new Vector3(30f, 2f, -30f) })
         {
             new GameObject("LootSpawnPoint").AddComponent<LootSpawnPoint>().transform.position = point;

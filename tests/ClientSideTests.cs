@@ -361,6 +361,26 @@ public class ClientSideTests
         Assert.True(think(false));
     }
 
+    // J34, J38: a client's loot cache in view shows its prompt, and use opens its storage.
+    [Fact]
+    public void LootCacheInViewShowsItsPromptAndUseOpensItsStorage()
+    {
+        Session.HeldClient(23070, () =>
+        {
+            WorldItemInteractClient user = UITests.Player().GetComponent<WorldItemInteractClient>();
+            Transform eyes = user.GetComponentInChildren<Assets.Scripts.Core.CamPivot>().transform;
+            Session.Arrive("LootCache", 41).transform.position = eyes.position + eyes.forward * 2f - Vector3.up * 0.5f;
+            TestWorld.Frames(1);
+            foreach (bool use in new[] { false, true })
+            {
+                var input = new InputControls { Use = use };
+                user.Think(ref input);
+            }
+            Assert.True(Singleton<InteractPopupOverlay>.Instance.Root.activeSelf);
+            Assert.True(Window<VehicleWindow>().IsOpen);
+        });
+    }
+
     // J84
     [Fact]
     public void ServerBreaksTouchesBeyondReachOnDeathAndOfDestroyedThings()

@@ -337,6 +337,22 @@ public class ConstructionTests
         Assert.True(Registered(EStructureAttachmentPointType.Wall, 11f, 0.75f, 14f) || Registered(EStructureAttachmentPointType.Wall, 9f, 0.75f, 14f));
     }
 
+    // J42: the builder's client shows its campfire ghost valid looking 55 degrees down, at the free
+    // ground about 1.1 m ahead of its feet.
+    [Fact]
+    public void CampfireGhostIsValidLookingSteeplyDownAtFreeGround()
+    {
+        TestWorld.Start();
+        Vector3 eye = UITests.Player().GetComponentInChildren<CamPivot>().transform.position;
+        var ghost = Session.Arrive("CampfireConstructionItem", 42, true).GetComponent<ConstructionPrefab>();
+        foreach (int frames in new[] { 3, 0 })
+        {
+            ghost.UpdateGhostData(eye, Quaternion.Euler(55f, 0f, 0f) * Vector3.forward, 0);
+            TestWorld.Frames(frames);
+        }
+        Assert.True(ghost.GhostVersion.activeSelf);
+    }
+
     // J42
     [Fact]
     public void SurfaceGhostGoesOnTheBuiltPieceInView()

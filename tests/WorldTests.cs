@@ -498,7 +498,9 @@ public class WorldTests
         Transform[] caches = UnityEngine.Object.FindObjectsOfType<BaseUsableDevice>().Where(x => x.name.StartsWith("LootCache")).Select(x => x.transform).ToArray();
         Assert.NotEmpty(caches);
         Assert.All(caches, x => Assert.Contains(RefTrackedBehavior<LootSpawnPoint>.GetAll(), p => Vector3.Distance(p.transform.position, x.position) < 2.1f));
-        Assert.All(caches, x => Assert.True(x.GetComponent<Inventory>().Count(EItemCode.Wood) + x.GetComponent<Inventory>().Count(EItemCode.Stone) > 0));
+        // Each holds just the spawner's roll (none of a crate's own), with nothing dropped beside it.
+        Assert.All(caches, x => Assert.True(x.GetComponent<Inventory>().Count(EItemCode.Wood) + x.GetComponent<Inventory>().Count(EItemCode.Stone) > 0 && x.GetComponent<Inventory>().Count(EItemCode.MouldyOwrong) == 0));
+        Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<Inventory>(), x => x.name.StartsWith("WorldItem"));
         Assert.InRange(UnityEngine.Object.FindObjectOfType<MultiSpawner>().GetSpawnedCount(), 1, 5);
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<ResourceNode>(), x => x.name.StartsWith("Fir"));
         Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<LootOnPickup>());

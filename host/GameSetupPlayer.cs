@@ -86,7 +86,7 @@ public static partial class GameSetup
         // for its footsteps.
         GameObject owner = Prefab("PlayerOwner");
         PlayerBody<CharacterControllerSlow>(owner);
-        owner.AddComponent<NetMovementClientOwner>();
+        owner.AddComponent<NetMovementClientOwner>().OffsetTransform = owner.transform.Find("Body");
         owner.AddComponent<PlayerInventory>();
         owner.AddComponent<WorkbenchLocal>();
         owner.AddComponent<EquippedHandlerOwner>().EquiptmentSlots = GearSlots;

@@ -62,7 +62,8 @@ public class VehiclesTests
             updates.Add(update._data);
         }
         Assert.True(roach.transform.position.z - start.z > 2f, "moved " + (roach.transform.position - start));
-        Assert.True(roach.GetComponent<Rigidbody>().angularVelocity.y > 0.1f);
+        float heading = roach.transform.eulerAngles.y;
+        Assert.InRange(heading, 10f, 90f);
 
         // Use gets the rider out beside the vehicle, unharmed.
         Send(player, new InputControls { DirectionVector = Vector3.forward, Use = true });
@@ -71,15 +72,37 @@ public class VehiclesTests
         Assert.Null(player.transform.parent);
         Assert.Equal(100f, CombatWorld.Health(player.transform));
 
-        // A client's copy follows those updates.
+        // A client's copy follows those updates and turns with them; the owner gets into it.
         Vector3 end = roach.transform.position;
-        TestWorld.Start();
-        GameObject shown = Session.Arrive("Roach", 41);
-        foreach (byte[] update in updates)
+        Session.HeldClient(23060, () =>
         {
-            Session.Call(shown.GetComponent<NetworkEntityManagerWorldItemProxy>(), "P", 0, new uLink.BitStream(update, false));
-        }
-        Assert.True(Session.WaitFor(() => (shown.transform.position - end).magnitude < 0.5f, 10), "shown at " + shown.transform.position + ", server at " + end);
+            GameObject shown = Session.Arrive("Roach", 41);
+            foreach (byte[] update in updates)
+            {
+                Session.Call(shown.GetComponent<NetworkEntityManagerWorldItemProxy>(), "P", 0, new uLink.BitStream(update, false));
+            }
+            Assert.True(Session.WaitFor(() => (shown.transform.position - end).magnitude < 0.5f, 10), "shown at " + shown.transform.position + ", server at " + end);
+            // The copy is shown a tick or two behind the last update.
+            Assert.Equal(heading, shown.transform.eulerAngles.y, 5f);
+            GameObject owner = Session.Arrive("Player", 900, true);
+            Event(owner.GetComponent<NetMovementClientOwner>(), new NetworkEventEnterVehicle { Vehicle = shown.GetComponent<uLink.NetworkView>(), ExecutionTime = -1 });
+            Assert.Same(shown.transform, owner.transform.parent);
+            Assert.False(TestWorld.Logged("NetworkEventEnterVehicle failed"), string.Join("\n", TestWorld.Log));
+        });
+    }
+
+    /// <summary>
+    /// A network event as the server sends it ("NE") to a client's copy.
+    /// </summary>
+    private static void Event(Component copy, NetworkEvent evt)
+    {
+        var types = typeof(NetworkEvent).Assembly.GetTypes().Where(x => x.IsSubclassOf(typeof(NetworkEvent)) && !x.IsAbstract)
+            .OrderBy(x => x.FullName, System.StringComparer.Ordinal).ToList();
+        var stream = new uLink.BitStream(false);
+        stream.WriteInt32(100);
+        stream.WriteByte((byte)types.IndexOf(evt.GetType()));
+        evt.WriteStream(stream);
+        Session.Call(copy, "NE", 0, new uLink.BitStream(stream._data, false));
     }
 
     // J68
@@ -118,6 +141,12 @@ public class VehiclesTests
         TestWorld.Frames(2);
         Assert.Equal(1f, motor.Throttle);
         Assert.Equal(1, storage.Items[5].StackSize);
+        // One fuel item lasts the 200 s that the engine's consumption of 50 gives (the first burned as
+        // the gearbox went in, forward held); then the next burns.
+        TestWorld.Frames(9900);
+        Assert.Equal(1, storage.Count(EItemCode.Gasoline));
+        TestWorld.Frames(100);
+        Assert.Equal(0, storage.Count(EItemCode.Gasoline));
 
         Fit(storage, 0, null);
         Assert.Equal(0f, motor.ThrottleTorque);
@@ -142,15 +171,9 @@ public class VehiclesTests
         TestWorld.Start();
         GameObject roach = Session.Arrive("Roach", 41);
         Material shell = roach.transform.Find("Body").GetComponent<Renderer>().material;
-        var types = typeof(NetworkEvent).Assembly.GetTypes().Where(x => x.IsSubclassOf(typeof(NetworkEvent)) && !x.IsAbstract)
-            .OrderBy(x => x.FullName, System.StringComparer.Ordinal).ToList();
         foreach (EItemCode code in new[] { EItemCode.RedPaint, EItemCode.RoachStripesMask })
         {
-            var stream = new uLink.BitStream(false);
-            stream.WriteInt32(100);
-            stream.WriteByte((byte)types.IndexOf(typeof(NetworkEventEquipGear)));
-            new NetworkEventEquipGear { SlotNumber = code == EItemCode.RedPaint ? 3 : 4, EquippedItem = new ItemInstance(ItemsWorld.Item(code), 1), ExecutionTime = -1 }.WriteStream(stream);
-            Session.Call(roach.GetComponent<NetworkEntityManagerWorldItemProxy>(), "NE", 0, new uLink.BitStream(stream._data, false));
+            Event(roach.GetComponent<NetworkEntityManagerWorldItemProxy>(), new NetworkEventEquipGear { SlotNumber = code == EItemCode.RedPaint ? 3 : 4, EquippedItem = new ItemInstance(ItemsWorld.Item(code), 1), ExecutionTime = -1 });
         }
         Assert.Equal(Color.red, shell.GetColor("_PaintColor0"));
         Assert.NotNull(shell.GetTexture("_PaintMask"));

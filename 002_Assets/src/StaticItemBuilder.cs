@@ -98,7 +98,8 @@ public static class StaticItemBuilder
 
         // Vehicle parts for the vehicles' restricted slots.
         items.Add(new VehicleAttachmentEngineItem((int)EItemCode.RoachEngine, Key(EItemCode.RoachEngine), "RoachEngine").SlotType(ESlotType.Engine)
-            .MeshAttachment(EVehicleAttachment.Engine).AddEffect(new EntityEffectFluid(EEntityFluidEffectType.EnginePower, EEntityEffectFluidModifierType.Continuous, 1500f)));
+            .MeshAttachment(EVehicleAttachment.Engine).AddEffect(new EntityEffectFluid(EEntityFluidEffectType.EnginePower, EEntityEffectFluidModifierType.Continuous, 1500f))
+            .AddEffect(new EntityEffectFluid(EEntityFluidEffectType.FuelConsumption, EEntityEffectFluidModifierType.Continuous, 50f)));
         items.Add(new VehicleAttachmentGearBoxItem((int)EItemCode.RoachGearbox, Key(EItemCode.RoachGearbox), "RoachGearbox").SlotType(ESlotType.Gearbox)
             .MeshAttachment(EVehicleAttachment.Gearbox).GearCount(3)
             .AddEffect(new EntityEffectFluid(EEntityFluidEffectType.TopSpeed, EEntityEffectFluidModifierType.Continuous, 15f)));

@@ -1,5 +1,6 @@
 // Stand-in for Unity's engine (UnityEngine): Rigidbody; forces change the velocity, and in the fixed step
-// a non-kinematic body falls by its velocity under gravity and rests on the collider below.
+// a non-kinematic body turns by its angular velocity, falls by its velocity under gravity and rests on the
+// collider below.
 using System.Linq;
 
 namespace UnityEngine
@@ -96,6 +97,7 @@ namespace UnityEngine
         // anything else takes the velocity into it.
         internal void Fall(float deltaTime)
         {
+            transform.rotation = Quaternion.AngleAxis(angularVelocity.magnitude * Mathf.Rad2Deg * deltaTime, angularVelocity) * transform.rotation;
             velocity += Physics.gravity * deltaTime;
             var shape = new System.Collections.Generic.List<(Vector3, Vector3, float)>();
             foreach (Collider collider in GetComponentsInChildren<Collider>().Where(c => c.Live && !c.isTrigger && c.attachedRigidbody == this))

@@ -88,7 +88,7 @@ public static partial class GameSetup
         PlayerBody<CharacterControllerSlow>(owner);
         // A jump's 5 m/s, less a tick of gravity (4.51), leaves the ground instead of snapping back.
         owner.GetComponent<CharacterControllerSlow>().MinLeavingVelocity = 4f;
-        owner.AddComponent<NetMovementClientOwner>();
+        owner.AddComponent<NetMovementClientOwner>().OffsetTransform = owner.transform.Find("Body");
         owner.AddComponent<PlayerInventory>();
         owner.AddComponent<WorkbenchLocal>();
         owner.AddComponent<EquippedHandlerOwner>().EquiptmentSlots = GearSlots;

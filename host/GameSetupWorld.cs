@@ -146,8 +146,9 @@ public static partial class GameSetup
         // its hits on them, the server checks the claim through their history (no creature part
         // writes rows, so against where they are now). The body is a hitbox too (Spine), which the
         // server's own bullet leaves to the claim, so a shot takes one hit from it as from a player;
-        // a blade on it counts where the server's meets it.
-        foreach (GameObject obj in new[] { server, proxy })
+        // a blade on it counts where the server's meets it. On a client they are the skeleton's
+        // (Body), which a ragdoll sends away from where the animal died.
+        foreach (GameObject obj in new[] { server, proxy.transform.Find("Body").gameObject })
         {
             obj.layer = 19;
             obj.AddComponent<CapsuleCollider>().center = Vector3.up;

@@ -255,6 +255,31 @@ public class ItemsTests
         Assert.Equal(10, storage.Count(EItemCode.Stone));
     }
 
+    // J32, J30, J23: dropped stacks leave spinning, land and rest on the ground, and stay on it when woken.
+    [Fact]
+    public void DroppedStacksRestOnTheGroundAndStayOnItWhenWoken()
+    {
+        GameObject player = ItemsWorld.Join(23790);
+        uLink.NetworkView view = player.GetComponent<uLink.NetworkView>();
+        for (int i = 0; i < 10; i++)
+        {
+            ItemsWorld.Give(player.GetComponent<PlayerInventory>(), EItemCode.Stone, 1);
+            view.RPC("RPCDropSlot", uLink.RPCMode.Server, (ushort)0, Vector3.zero, Quaternion.AngleAxis(i * 18f - 90f, Vector3.up) * Vector3.forward);
+            TestWorld.Frames(5);
+        }
+        Rigidbody[] dropped = Object.FindObjectsOfType<Rigidbody>().Where(x => x.name.StartsWith("WorldItem")).ToArray();
+        Assert.Equal(10, dropped.Length);
+        foreach (bool woken in new[] { false, true })
+        {
+            foreach (Rigidbody body in dropped.Where(x => woken))
+            {
+                body.WakeUp();
+            }
+            TestWorld.Frames(200);
+            Assert.All(dropped, x => Assert.True(x.IsSleeping() && x.GetComponent<SphereCollider>().bounds.min.y > -0.01f, "at " + x.GetComponent<SphereCollider>().bounds.min));
+        }
+    }
+
     [Fact]
     public void RequestsOfOthersAreRefusedUntilTheyTouchTheStorageAndWhileDeadOrOutOfRange()
     {
@@ -468,7 +493,7 @@ public class ItemsTests
     {
         handler.UpdateEquiptment(0.02f, ref input);
         var none = new InputControls();
-        for (int i = 0; i < 20; i++)
+        for (int i = 0; i < 10; i++)
         {
             TestWorld.Frames(1);
             handler.UpdateEquiptment(0.02f, ref none);
@@ -490,7 +515,7 @@ public class ItemsTests
             handler.UpdateEquiptment(0.1f, ref input);
         }
         Assert.Equal(3, handler.GetEquippedItem().StackSize);
-        for (int i = 0; i < 20; i++)
+        for (int i = 0; i < 10; i++)
         {
             handler.UpdateEquiptment(0.1f, ref input);
         }

@@ -156,6 +156,29 @@ public class VehiclesTests
         Assert.Equal(0f, motor.Throttle);
     }
 
+    // J69: held on Forward and a side, the Roach circles at no more than its top speed, about 45 degrees a second.
+    [Fact]
+    public void ACirclingRoachKeepsToItsTopSpeedAndTurns()
+    {
+        WorldTests.Host(23791);
+        GameObject roach = WorldTests.Spawn("Roach", Vector3.zero);
+        TestWorld.Run("stockvehicles");
+        TestWorld.Frames(150);
+        ItemsWorld.Put(roach.GetComponent<Inventory>(), 5, EItemCode.Gasoline, 2);
+        Use(roach, WorldTests.Rider(7, new Vector3(3f, 0f, 0f)));
+        var circle = new InputControls { Forward = true, StrafeRight = true };
+        roach.GetComponent<VehicleController4Wheel>().SendInput(ref circle);
+        float fastest = 0f, turned = 0f, heading = roach.transform.eulerAngles.y;
+        for (int i = 0; i < 2000; i++)
+        {
+            TestWorld.Frames(1);
+            fastest = Mathf.Max(fastest, Vector3.Scale(roach.GetComponent<Rigidbody>().velocity, new Vector3(1f, 0f, 1f)).magnitude);
+            turned += Mathf.DeltaAngle(heading, heading = roach.transform.eulerAngles.y);
+        }
+        Assert.InRange(fastest, 5f, roach.GetComponent<VehicleMotor4Wheel>().TopSpeed);
+        Assert.InRange(turned, 1500f, 2000f);
+    }
+
     // J37, J68, J71
     [Fact]
     public void PaintAndMaskInTheGearSlotsShowOnAClientsCopy()

@@ -57,6 +57,7 @@ public class VehicleMotor4Wheel : MonoBehaviour
         bool belowTopSpeed = Mathf.Abs(forwardSpeed) < TopSpeed || Mathf.Sign(forwardSpeed) != Mathf.Sign(Throttle);
         float torque = belowTopSpeed ? Throttle * ThrottleTorque / gear : 0f;
 
+        float speed = _rigidbody.velocity.magnitude;
         int grounded = 0;
         for (int i = 0; i < WheelArray.Length; i++)
         {
@@ -76,6 +77,12 @@ public class VehicleMotor4Wheel : MonoBehaviour
                     _rigidbody.AddForceAtPosition(transform.forward * torque * TractionScale / WheelArray.Length, wheel.transform.position);
                 }
             }
+        }
+
+        // The wheels' grip in a turn takes the body no faster than the top speed.
+        if (_rigidbody.velocity.magnitude > Mathf.Max(speed, TopSpeed))
+        {
+            _rigidbody.velocity = _rigidbody.velocity.normalized * Mathf.Max(speed, TopSpeed);
         }
 
         if (grounded > 0)

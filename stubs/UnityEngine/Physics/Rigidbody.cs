@@ -97,10 +97,26 @@ namespace UnityEngine
         // anything else takes the velocity into it.
         internal void Fall(float deltaTime)
         {
-            transform.rotation = Quaternion.AngleAxis(angularVelocity.magnitude * Mathf.Rad2Deg * deltaTime, angularVelocity) * transform.rotation;
+            Collider[] solids = GetComponentsInChildren<Collider>().Where(c => c.Live && !c.isTrigger && c.attachedRigidbody == this).ToArray();
+            // It turns about its colliders' middle, as the engine turns a body about its centre of mass,
+            // so a lone sphere turns in place.
+            Vector3 middle = Vector3.zero;
+            int parts = 0;
+            foreach (Collider collider in solids)
+            {
+                if (collider.GetShape(out Shape part))
+                {
+                    middle += part.Bounds.center;
+                    parts++;
+                }
+            }
+            middle = parts == 0 ? transform.position : middle / parts;
+            Quaternion turn = Quaternion.AngleAxis(angularVelocity.magnitude * Mathf.Rad2Deg * deltaTime, angularVelocity);
+            transform.position = middle + turn * (transform.position - middle);
+            transform.rotation = turn * transform.rotation;
             velocity += Physics.gravity * deltaTime;
             var shape = new System.Collections.Generic.List<(Vector3, Vector3, float)>();
-            foreach (Collider collider in GetComponentsInChildren<Collider>().Where(c => c.Live && !c.isTrigger && c.attachedRigidbody == this))
+            foreach (Collider collider in solids)
             {
                 if (!collider.GetShape(out Shape part))
                 {

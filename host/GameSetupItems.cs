@@ -326,6 +326,7 @@ public static partial class GameSetup
     private static GameObject Storage<T>(GameObject obj, int capacity) where T : Inventory
     {
         obj.AddComponent<T>().DefaultCapacity = capacity;
+        obj.GetComponent<T>().ProxiesRequireSync = true;
         if (obj.GetComponent<BaseUsableDevice>() == null)
         {
             obj.AddComponent<BaseUsableDevice>();

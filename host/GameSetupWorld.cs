@@ -426,6 +426,7 @@ public static partial class GameSetup
             if (copy != proxy)
             {
                 copy.AddComponent<BaseUsableDevice>();
+                copy.GetComponent<Inventory>().ProxiesRequireSync = true;
                 copy.GetComponent<NetworkInstantiateConfig>().ProxyObject = proxy;
             }
         }
@@ -499,6 +500,7 @@ public static partial class GameSetup
         body.size = new Vector3(2f, 1f, 4f);
         RestrictedInventory storage = obj.AddComponent<RestrictedInventory>();
         storage.DefaultCapacity = 10;
+        storage.ProxiesRequireSync = true;
         storage.Restrictions = new[]
         {
             new RestrictedInventory.SlotRestriction { SlotNumber = 0, SlotType = ESlotType.Engine },

@@ -492,4 +492,41 @@ public class ClientSideTests
         Assert.Equal(Vector2.zero, new Vector2(body.velocity.x, body.velocity.z));
         Assert.Equal(0f, body.angularVelocity.y);
     }
+
+    // J33, J38, J40, J34: a loot cache and a workbench, touched on the server, send their items to
+    // their user; its client's copies then hold them in their slots.
+    [Fact]
+    public void ServerOwnedStoragesSendTheirItemsToTheirUsersClientCopies()
+    {
+        Session.Host(23750);
+        GameObject player = ItemsWorld.Remote(5);
+        var user = player.GetComponent<WorldItemInteractServer>();
+        Look(player, Vector3.forward);
+        Vector3 eyes = player.GetComponentInChildren<Assets.Scripts.Core.CamPivot>().transform.position;
+        System.Func<Inventory, string> slots = x => string.Join(",", x.Items.Take(x.Capacity).Select(y => y == null ? "-" : y.Item.ItemId + "x" + y.StackSize));
+        var sent = new List<(string Prefab, byte[] Items, string Slots)>();
+        foreach (string prefab in new[] { "LootCache", "Workbench" })
+        {
+            var storage = ItemsWorld.Spawn<Inventory>(prefab, player.transform.position + Vector3.forward * 2f);
+            ItemsWorld.Put(storage, 3, EItemCode.Wood, 12);
+            Look(player, storage.transform.position + Vector3.up * 0.5f - eyes);
+            // The users it sent its items to when they began touching it (no public member tells).
+            Assert.Contains(user, (HashSet<WorldItemInteractServer>)typeof(Inventory).GetField("_cleanUsers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(storage));
+            // What that sync carries (SyncPlayer's stream); the remote user has no connection here.
+            var stream = new uLink.BitStream(false);
+            storage.WriteItemsToStream(stream);
+            sent.Add((prefab, stream._data, slots(storage)));
+            Object.Destroy(storage.gameObject);
+            TestWorld.Frames(1);
+        }
+
+        TestWorld.Start();
+        int id = 41;
+        foreach (var (prefab, items, shown) in sent)
+        {
+            var copy = Session.Arrive(prefab, id++).GetComponent<Inventory>();
+            copy.RPCSyncItems(new uLink.BitStream(items, false), Session.Info(0));
+            Assert.Equal(shown, slots(copy));
+        }
+    }
 }

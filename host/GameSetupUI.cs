@@ -168,6 +168,9 @@ public static partial class GameSetup
         {
             x.gameObject.AddComponent<Image>();
             x.gameObject.AddComponent<ColorLerp>();
+            x.PassiveColor = Color.white;
+            x.ChangingColor = Color.yellow;
+            x.AlertColor = Color.red;
         });
         // The hit marker that flashes on the crosshair when the local player's shot lands.
         Window<CrosshairHitIndicator>("CrosshairHit", canvas, x => x.gameObject.AddComponent<Image>());

@@ -502,22 +502,11 @@ public class CombatTests
         Assert.InRange(CombatWorld.Health(roach.transform), 2975f, 2990f);
     }
 
-    // J91: a weapon's tooltip shows its Damage hit, in the figure of the translation.
+    // J91: a weapon's tooltip shows its Damage hit, in the figure of the shipped translation.
     [Fact]
     public void WeaponTooltipShowsItsDamage()
     {
-        string data = Path.Combine(Path.GetTempPath(), "program-tests", System.Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(Path.Combine(data, "Translations"));
-        File.WriteAllText(Path.Combine(data, "Translations", "tooltips.csv"), "Key,English\nTooltips/Generic Weapon Damage,{0} damage\n");
-        System.Environment.SetEnvironmentVariable("UNITY_DATA_PATH", Path.Combine(data, "Data"));
-        try
-        {
-            TestWorld.Start(false);
-        }
-        finally
-        {
-            System.Environment.SetEnvironmentVariable("UNITY_DATA_PATH", null);
-        }
+        UITests.StartWithShippedTranslations();
         ItemsWorld.Put(UITests.Player().GetComponent<PlayerInventory>(), 1, EItemCode.BoltAction, 1);
         TestWorld.Frames(1);
         Object.FindObjectOfType<Hotbar>().ItemSlots.transform.Find("HotbarSlot1").GetComponent<ItemSlot>().OnPointerEnter(new PointerEventData(EventSystem.current));

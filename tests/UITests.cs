@@ -50,6 +50,28 @@ public class UITests
     }
 
     /// <summary>
+    /// A display build started as from the repository root: the data folder's sibling is the
+    /// shipped Translations folder.
+    /// </summary>
+    internal static void StartWithShippedTranslations()
+    {
+        var root = new DirectoryInfo(System.AppContext.BaseDirectory);
+        while (!Directory.Exists(Path.Combine(root.FullName, "Translations")))
+        {
+            root = root.Parent;
+        }
+        System.Environment.SetEnvironmentVariable("UNITY_DATA_PATH", Path.Combine(root.FullName, "Data"));
+        try
+        {
+            TestWorld.Start(false);
+        }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("UNITY_DATA_PATH", null);
+        }
+    }
+
+    /// <summary>
     /// The server's replies to a joining client (behind the licence check): accepted, then spawned.
     /// </summary>
     private static void Join(GameObject player)
@@ -393,17 +415,51 @@ public class UITests
         HealthCrosshair ring = Object.FindObjectOfType<HealthCrosshair>();
         Assert.True(ring.GetComponent<Image>().fillAmount > 0.99f);
 
+        // A hit pops the ring yellow, one into danger red; then it settles white.
+        ColorLerp lerp = ring.GetComponent<ColorLerp>();
+        health.SetValue(80f);
+        TestWorld.Frames(1);
+        Color hit = lerp.TargetColor;
+        TestWorld.Frames(60);
         health.SetValue(10f);
         TestWorld.Frames(1);
-        Assert.Equal(ring.AlertColor, ring.GetComponent<ColorLerp>().TargetColor);
+        Color danger = lerp.TargetColor;
         TestWorld.Frames(60);
         Assert.Equal(0.1f, ring.GetComponent<Image>().fillAmount, 2);
-        Assert.Equal(ring.PassiveColor, ring.GetComponent<ColorLerp>().TargetColor);
+        Assert.Equal(new[] { Color.yellow, Color.red, Color.white }, new[] { hit, danger, lerp.TargetColor });
 
         TemperatureBar bar = Object.FindObjectOfType<TemperatureBar>();
         bar.Pop(1f);
         TestWorld.Frames(1);
         Assert.Equal("37", bar.InnerTextDisplay.text);
+    }
+
+    // J84, J35, J55: with the shipped translations the prompts name the key and the verb or item,
+    // the held gun's line shows its rounds, and an effect's description its value.
+    [Fact]
+    public void ShippedTranslationsFillThePromptsTheGunsLineAndAnEffectsDescription()
+    {
+        StartWithShippedTranslations();
+        GameObject player = Player();
+        InteractPopupOverlay popup = Singleton<InteractPopupOverlay>.Instance;
+        popup.OpenOverlay(new InteractionDisplayData { InteractionVerb = EInteractionVerb.OpenDoor });
+        string use = popup.InteractText.text;
+        popup.OpenOverlay(new InteractionDisplayData { InteractionVerb = EInteractionVerb.ItemIconDefer, ItemIcon = EItemCode.Stone, ItemStackSize = 3 });
+        Assert.Equal(new[] { "PRESS E TO OPENDOOR", "PRESS E TO PICK UP STONE (3)" }, new[] { use, popup.InteractText.text });
+
+        PlayerInventory inventory = player.GetComponent<PlayerInventory>();
+        ItemsWorld.Put(inventory, 5, EItemCode.Bullet, 3);
+        ItemsWorld.Put(inventory, 1, EItemCode.BackPack, 1);
+        var gun = new ItemInstance(ItemsWorld.Item(EItemCode.BoltAction), 1) { AuxData = 1 };
+        EquippedHandlerOwner owner = player.GetComponent<EquippedHandlerOwner>();
+        owner.EquipItem(0, gun, 0);
+        CombatWorld.Update(owner, 15);
+        Assert.Equal("Bullet 1/5 (3 in reserve)", Singleton<EquipmentContextHUD>.Instance.ContextText.text);
+
+        TestWorld.Frames(1);
+        Find<Hotbar>("Hotbar").ItemSlots.transform.Find("HotbarSlot1").GetComponent<ItemSlot>().OnPointerEnter(new PointerEventData(EventSystem.current));
+        TestWorld.Frames(51);
+        Assert.Equal("+25 Storage Capacity\n", ItemTooltip.Instance.GetComponentInChildren<TooltipModifiersMainPanel>().ModifiersText.text);
     }
 
     // J92

@@ -28,6 +28,9 @@ public static class TestWorld
     {
         uLink.Network.Disconnect();
         EngineLoop.Reset();
+        // The translations of a fresh process: none but the default English.
+        I2.Loc.LocalizationManager.Sources[0] = new I2.Loc.LanguageSource();
+        I2.Loc.LocalizationManager.Sources[0].Import_CSV(string.Empty, "Key,English", I2.Loc.eSpreadsheetUpdateMode.Merge, ',');
         Folder = Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Folder);
         Environment.CurrentDirectory = Folder;

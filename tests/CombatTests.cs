@@ -284,6 +284,23 @@ public class CombatTests
     }
 
     [Fact]
+    public void EachDynamiteFromThePoolFliesFromTheHandAndLands()
+    {
+        Session.Host(23805);
+        EquippedHandlerServer player = CombatWorld.Player(Vector3.zero);
+        CombatWorld.Hold(player, EItemCode.Dynamite, 3);
+        for (int i = 0; i < 3; i++)
+        {
+            CombatWorld.Think(player, 50, secondary: true);
+            CombatWorld.Think(player, 1);
+            ExplosiveDynamicObjectServer thrown = Object.FindObjectsOfType<ExplosiveDynamicObjectServer>().Single();
+            TestWorld.Frames(100);
+            Assert.True(thrown.GetComponent<Rigidbody>().IsSleeping() && thrown.transform.position.y < 0.5f && thrown.transform.position.z > 1f, i + " at " + thrown.transform.position);
+            Singleton<NetworkManager>.Instance.NetDestroy(thrown.networkView);
+        }
+    }
+
+    [Fact]
     public void DynamiteGoesOffAfterItsFuseDamagingByDistance()
     {
         Session.Host(23216);

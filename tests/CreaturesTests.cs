@@ -46,6 +46,18 @@ public class CreaturesTests
     }
 
     [Fact]
+    public void LootOnAShigiFallsToTheGroundWhenItsBodyIsRemoved()
+    {
+        WorldTests.Host(23803);
+        for (int i = 0; i < 10; i++)
+        {
+            Hurt(WorldTests.Spawn("Shigi", new Vector3(i * 10f, 0f, 0f)), null, 1000f);
+        }
+        TestWorld.Frames(150);
+        Assert.All(Object.FindObjectsOfType<Rigidbody>().Where(x => x.name.StartsWith("WorldItem")), x => Assert.True(x.IsSleeping() && Physics.SphereCast(x.GetComponent<SphereCollider>().bounds.center, 0.3f, Vector3.down, out RaycastHit _, 0.05f), "at " + x.position));
+    }
+
+    [Fact]
     public void PooledAnimalComesBackAlive()
     {
         WorldTests.Host(23321);

@@ -281,6 +281,38 @@ public class ItemsTests
     }
 
     [Fact]
+    public void ThrownAndOverflowingStacksComeToRestAndFallWhenThePlayerWalksAway()
+    {
+        GameObject player = ItemsWorld.Join(23802);
+        uLink.NetworkView view = player.GetComponent<uLink.NetworkView>();
+        Singleton<ConstructionManager>.Instance.GetStructureCellManager(new Vector3(0f, 0f, 3f)).AttachPassiveObject("Wall", new Vector3(0f, 0f, 3f), Quaternion.identity);
+        for (int i = 0; i < 20; i++)
+        {
+            ItemsWorld.Give(player.GetComponent<PlayerInventory>(), EItemCode.Stone, 1);
+            view.RPC("RPCDropSlot", uLink.RPCMode.Server, (ushort)0, Vector3.zero, Quaternion.AngleAxis(i - 10f, Vector3.up) * Vector3.forward);
+            TestWorld.Frames(3);
+        }
+        TestWorld.Run("g all");
+        foreach (Vector3 walk in new[] { Vector3.zero, Vector3.right * 8f })
+        {
+            player.transform.position += walk;
+            TestWorld.Frames(400);
+            // Each rests asleep on something right below it.
+            Assert.All(Object.FindObjectsOfType<Rigidbody>().Where(x => x.name.StartsWith("WorldItem")), x => Assert.True(x.IsSleeping() && Physics.SphereCast(x.GetComponent<SphereCollider>().bounds.center, 0.3f, Vector3.down, out RaycastHit _, 0.05f), walk + " at " + x.position));
+        }
+    }
+
+    [Fact]
+    public void AnItemMadeWithItsBallInTheGroundRestsOnIt()
+    {
+        Session.Host(23804);
+        Rigidbody body = GlobalItemManager.SpawnWorldItem(new ItemInstance(ItemsWorld.Item(EItemCode.Stone), 1), new Vector3(0f, -0.05f, 0f), Vector3.zero, Quaternion.identity).GetComponent<Rigidbody>();
+        TestWorld.Frames(50);
+        Assert.True(body.IsSleeping());
+        Assert.InRange(body.GetComponent<SphereCollider>().bounds.min.y, 0f, 0.01f);
+    }
+
+    [Fact]
     public void RequestsOfOthersAreRefusedUntilTheyTouchTheStorageAndWhileDeadOrOutOfRange()
     {
         Session.Host(23105);

@@ -146,6 +146,26 @@ public class PlayerTests
     }
 
     [Fact]
+    public void AfterATwentyMetreFallThePlayerAndHisDeathCacheRestOnTheGround()
+    {
+        Host(23800);
+        GameObject player = CombatWorld.Join(5);
+        player.GetComponent<PlayerInventory>().GiveItemServer(Hatchet(), 16, 16);
+        player.transform.position += Vector3.up * 20f;
+        for (int i = 0; i < 60; i++)
+        {
+            Send(player, 1, new InputControls { DirectionVector = Vector3.forward });
+        }
+        TestWorld.Frames(100);
+
+        Assert.True(player.GetComponent<PlayerStatManager>().Dead);
+        Assert.InRange(player.transform.position.y, 0f, 0.2f);
+        Rigidbody cache = ItemsWorld.Dropped("WorldItemCache").GetComponent<Rigidbody>();
+        Assert.True(cache.IsSleeping());
+        Assert.InRange(cache.GetComponent<SphereCollider>().bounds.min.y, 0f, 0.01f);
+    }
+
+    [Fact]
     public void DeadPlayerDropsTheBackpackAndRespawnsAtASpawnPoint()
     {
         Host(23405);

@@ -73,7 +73,8 @@ namespace UnityEngine
         }
 
         // Sweeps the capsule a-b of radius along dir (unit length) up to maxDistance. A start inside
-        // the collider is an Overlap; a start touching it is a Hit at distance 0 when moving into it.
+        // the collider is an Overlap, given with the depth as the distance and the normal the short way
+        // out; a start touching it is a Hit at distance 0 when moving into it.
         internal Contact Sweep(Vector3 a, Vector3 b, float radius, Vector3 dir, float maxDistance, out RaycastHit hit)
         {
             hit = default(RaycastHit);
@@ -84,6 +85,9 @@ namespace UnityEngine
             Func<float, float> gap = t => shape.SegmentDistance(a + dir * t, b + dir * t, out Vector3 _) - radius;
             if (gap(0f) < -Shape.Touch)
             {
+                shape.SegmentDistance(a, b, out Vector3 inside);
+                float depth = radius - shape.Distance(inside, out Vector3 surface, out Vector3 outward);
+                hit = new RaycastHit { point = surface, normal = outward, distance = depth, collider = this };
                 return Contact.Overlap;
             }
             Bounds box = shape.Bounds;

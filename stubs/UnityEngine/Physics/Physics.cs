@@ -1,6 +1,6 @@
 // Stand-in for Unity's engine (UnityEngine): Physics queries against the live colliders of the scene
 // (triggers are hit, as Unity's queriesHitTriggers default says), and the fixed step: gravity on
-// rigidbodies, and trigger events.
+// awake rigidbodies and those whose support went or moved, and trigger events.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -107,7 +107,7 @@ namespace UnityEngine
             Rigidbody.All.RemoveAll(r => r.IsDestroyed);
             foreach (Rigidbody body in Rigidbody.All.ToArray())
             {
-                if (!body.isKinematic && !body.IsSleeping() && body.gameObject.activeInHierarchy)
+                if (!body.isKinematic && (!body.IsSleeping() || body.LostSupport()) && body.gameObject.activeInHierarchy)
                 {
                     body.Fall(deltaTime);
                 }
@@ -178,7 +178,9 @@ namespace UnityEngine
         }
 
         // Moves the shape (the capsules a-b of radius) by motion until a solid collider that is not
-        // its own stops it (less a thin skin); gives the stop, if any.
+        // its own stops it (less a thin skin); gives the stop, if any. A shape that starts a little inside
+        // such colliders (its core outside) is instead pushed out the short way (past the skin) of the
+        // deepest, which is the stop.
         internal static bool Move(Transform mover, (Vector3 a, Vector3 b, float radius)[] shape, Vector3 motion, Func<Collider, bool> own, out RaycastHit stop)
         {
             stop = default(RaycastHit);
@@ -189,13 +191,30 @@ namespace UnityEngine
             }
             Vector3 direction = motion / length;
             bool found = false;
+            RaycastHit deepest = default(RaycastHit);
+            Collider[] solids = Live(c => !c.isTrigger && !own(c)).ToArray();
             foreach ((Vector3 a, Vector3 b, float radius) in shape)
             {
-                if (Cast(a, b, radius, direction, length, c => !c.isTrigger && !own(c), out RaycastHit hit) && (!found || hit.distance < stop.distance))
+                foreach (Collider collider in solids)
                 {
-                    stop = hit;
-                    found = true;
+                    Collider.Contact contact = collider.Sweep(a, b, radius, direction, length, out RaycastHit hit);
+                    if (contact == Collider.Contact.Overlap && hit.distance < radius && hit.distance > deepest.distance)
+                    {
+                        deepest = hit;
+                    }
+                    else if (contact == Collider.Contact.Hit && (!found || hit.distance < stop.distance))
+                    {
+                        stop = hit;
+                        found = true;
+                    }
                 }
+            }
+            if (deepest.collider != null)
+            {
+                mover.position += deepest.normal * (deepest.distance + 0.001f);
+                stop = deepest;
+                stop.distance = 0f;
+                return true;
             }
             mover.position += direction * (found ? Mathf.Max(0f, stop.distance - 0.001f) : length);
             return found;

@@ -1,6 +1,7 @@
-// Stand-in for Unity's engine (UnityEngine): Rigidbody; forces change the velocity, and in the fixed step
-// a non-kinematic body turns by its angular velocity, falls by its velocity under gravity and rests on the
-// collider below.
+// Stand-in for Unity's engine (UnityEngine): Rigidbody; forces and setting the velocity change it and wake
+// the body, and in the fixed step a non-kinematic body turns by its angular velocity, falls by its velocity
+// under gravity, slides along what it meets and rests asleep on the collider below (or where it cannot
+// move); it wakes when that collider goes or moves.
 using System.Linq;
 
 namespace UnityEngine
@@ -18,12 +19,14 @@ namespace UnityEngine
         // Every body made; the destroyed ones are dropped in the physics step.
         internal static readonly System.Collections.Generic.List<Rigidbody> All = new System.Collections.Generic.List<Rigidbody>();
 
-        public Vector3 velocity;
+        private Vector3 _velocity;
         public Vector3 angularVelocity;
         public float mass = 1f;
         public bool isKinematic;
         public float maxDepenetrationVelocity = 1e10f;
         private bool _sleeping;
+        // What the body met in its last step, and where that was, while it sleeps on it.
+        private readonly System.Collections.Generic.List<(Collider, Vector3)> _supports = new System.Collections.Generic.List<(Collider, Vector3)>();
 
         public Rigidbody()
         {
@@ -43,7 +46,15 @@ namespace UnityEngine
             set { transform.rotation = value; }
         }
 
+        public Vector3 velocity
+        {
+            get { return _velocity; }
+            set { _velocity = value; _sleeping = false; }
+        }
+
         public bool IsSleeping() => _sleeping;
+
+        internal bool LostSupport() => _supports.Exists(s => !s.Item1.Live || s.Item1.bounds.center != s.Item2);
 
         public void Sleep() => _sleeping = true;
 
@@ -94,9 +105,11 @@ namespace UnityEngine
 
         // One fixed step: the body's solid colliders (a box by its corners; a body without colliders
         // by its position) move by the velocity. Something below stops it and it rests asleep;
-        // anything else takes the velocity into it.
+        // anything else takes the velocity into it and the rest of the motion slides along it, a few
+        // times at most. A body that meets something and does not move rests asleep there.
         internal void Fall(float deltaTime)
         {
+            _supports.Clear();
             Collider[] solids = GetComponentsInChildren<Collider>().Where(c => c.Live && !c.isTrigger && c.attachedRigidbody == this).ToArray();
             // It turns about its colliders' middle, as the engine turns a body about its centre of mass,
             // so a lone sphere turns in place.
@@ -138,19 +151,30 @@ namespace UnityEngine
             {
                 shape.Add((transform.position, transform.position, 0f));
             }
-            if (!Physics.Move(transform, shape.ToArray(), velocity * deltaTime, c => c.attachedRigidbody == this, out RaycastHit stop))
+            Vector3 start = transform.position;
+            Vector3 motion = velocity * deltaTime;
+            for (int i = 0; i < 4; i++)
             {
-                return;
-            }
-            if (stop.normal.y > 0.7f)
-            {
-                velocity = Vector3.zero;
-                _sleeping = true;
-            }
-            else
-            {
+                Vector3 moved = transform.position - start;
+                if (!Physics.Move(transform, shape.Select(s => (s.Item1 + moved, s.Item2 + moved, s.Item3)).ToArray(), motion, c => c.attachedRigidbody == this, out RaycastHit stop))
+                {
+                    return;
+                }
+                _supports.Add((stop.collider, stop.collider.bounds.center));
+                if (stop.normal.y > 0.7f && Vector3.Dot(velocity, stop.normal) <= 0f)
+                {
+                    break;
+                }
                 velocity -= stop.normal * Mathf.Min(0f, Vector3.Dot(velocity, stop.normal));
+                motion -= transform.position - start - moved;
+                motion -= stop.normal * Mathf.Min(0f, Vector3.Dot(motion, stop.normal));
+                if (i == 3 && (transform.position - start).sqrMagnitude > 1e-6f)
+                {
+                    return;
+                }
             }
+            velocity = Vector3.zero;
+            _sleeping = true;
         }
 
         public Vector3 GetPointVelocity(Vector3 worldPoint)

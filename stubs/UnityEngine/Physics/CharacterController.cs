@@ -1,6 +1,6 @@
 // Stand-in for Unity's engine (UnityEngine): CharacterController, a capsule collider along Y that Move
-// slides along the solid colliders of other objects (first pushing it out the short way of one it starts
-// inside), reporting which sides it touched and sending OnControllerColliderHit for each.
+// slides along the solid colliders of other objects, reporting which sides it touched
+// and sending OnControllerColliderHit for each.
 namespace UnityEngine
 {
     public enum CollisionFlags

@@ -178,10 +178,10 @@ namespace UnityEngine
         }
 
         // Moves the shape (the capsules a-b of radius) by motion until a solid collider that is not
-        // its own stops it (less a thin skin); gives the stop, if any. A shape that starts a little inside
+        // its own stops it (less a thin skin); gives the stop, if any. With pushOut, a shape that starts a little inside
         // such colliders (its core outside) is instead pushed out the short way (past the skin) of the
         // deepest, which is the stop.
-        internal static bool Move(Transform mover, (Vector3 a, Vector3 b, float radius)[] shape, Vector3 motion, Func<Collider, bool> own, out RaycastHit stop)
+        internal static bool Move(Transform mover, (Vector3 a, Vector3 b, float radius)[] shape, Vector3 motion, Func<Collider, bool> own, out RaycastHit stop, bool pushOut = false)
         {
             stop = default(RaycastHit);
             float length = motion.magnitude;
@@ -198,7 +198,7 @@ namespace UnityEngine
                 foreach (Collider collider in solids)
                 {
                     Collider.Contact contact = collider.Sweep(a, b, radius, direction, length, out RaycastHit hit);
-                    if (contact == Collider.Contact.Overlap && hit.distance < radius && hit.distance > deepest.distance)
+                    if (contact == Collider.Contact.Overlap && pushOut && hit.distance < radius && hit.distance > deepest.distance)
                     {
                         deepest = hit;
                     }

@@ -156,7 +156,7 @@ namespace UnityEngine
             for (int i = 0; i < 4; i++)
             {
                 Vector3 moved = transform.position - start;
-                if (!Physics.Move(transform, shape.Select(s => (s.Item1 + moved, s.Item2 + moved, s.Item3)).ToArray(), motion, c => c.attachedRigidbody == this, out RaycastHit stop))
+                if (!Physics.Move(transform, shape.Select(s => (s.Item1 + moved, s.Item2 + moved, s.Item3)).ToArray(), motion, c => c.attachedRigidbody == this, out RaycastHit stop, true))
                 {
                     return;
                 }

@@ -292,6 +292,8 @@ public static partial class GameSetup
     private static uLink.NetworkView WorldItemPrefab(string name, int capacity)
     {
         GameObject obj = Storage<Inventory>(NetPrefab(name), capacity);
+        // The proxy's router has no RPCSyncItems: a world item's slots are not sent to its users.
+        obj.GetComponent<Inventory>().ProxiesRequireSync = false;
         // The stats its items' transitions read.
         Stats<EntityStatsBuilderMachine>(obj);
         obj.AddComponent<Rigidbody>();

@@ -39,7 +39,8 @@ public static partial class GameSetup
         var ragdoll = new GameObject("PlayerRagdoll");
         ragdoll.SetActive(false);
         GameObject bone = Child(ragdoll, "Body");
-        bone.AddComponent<Rigidbody>();
+        // The one body weighs what a player does (a passenger adds 80 to a vehicle).
+        bone.AddComponent<Rigidbody>().mass = 80f;
         Beard(bone.transform);
         Backpack(bone.transform);
         ragdoll.AddComponent<CharacterMeshManager>();

@@ -178,9 +178,10 @@ public static partial class GameSetup
     }
 
     /// <summary>
-    /// On a client the dead animal's body gives way to a pooled ragdoll of its kind.
+    /// On a client the dead animal's body gives way to a pooled ragdoll of its kind, one body of the
+    /// animal's mass.
     /// </summary>
-    private static void Ragdoll(GameObject server, EPooledObjectType type)
+    private static void Ragdoll(GameObject server, EPooledObjectType type, float mass)
     {
         GameObject proxy = server.GetComponent<NetworkInstantiateConfig>().ProxyObject;
         RagdollManager ragdolls = proxy.AddComponent<RagdollManager>();
@@ -194,7 +195,7 @@ public static partial class GameSetup
         }
         var doll = new GameObject(type.ToString());
         doll.SetActive(false);
-        Child(doll, "Body").AddComponent<Rigidbody>();
+        Child(doll, "Body").AddComponent<Rigidbody>().mass = mass;
         pool.Prefabs[(int)type] = doll;
     }
 
@@ -206,7 +207,7 @@ public static partial class GameSetup
         attack.AttackSpherePosition = new Vector3(0f, 0.5f, 1f);
         attack.AttackSphereRadius = 1f;
         server.AddComponent<CreatureAttackEffects>().Damage = 10f;
-        Ragdoll(server, EPooledObjectType.ShigiRagdoll);
+        Ragdoll(server, EPooledObjectType.ShigiRagdoll, 60f);
         return server.GetComponent<uLink.NetworkView>();
     }
 
@@ -215,7 +216,7 @@ public static partial class GameSetup
         GameObject server = Animal("Yeti", ELootConfig.Yeti, 800f, ESoundGroupType.YetiAttack, ESoundGroupType.YetiIdle);
         RangedAttack(server, "YetiRock", new Vector3(0f, 2f, 0.5f));
         server.AddComponent<CreatureAttackEffects>().Damage = 30f;
-        Ragdoll(server, EPooledObjectType.YetiRagdoll);
+        Ragdoll(server, EPooledObjectType.YetiRagdoll, 400f);
         return server.GetComponent<uLink.NetworkView>();
     }
 
@@ -247,7 +248,7 @@ public static partial class GameSetup
         GameObject server = Animal("Tokar", ELootConfig.Tokar, 60f, ESoundGroupType.TokarSpit, ESoundGroupType.TokarAlert);
         RangedAttack(server, "TokarSpit", new Vector3(0f, 0.5f, 0.5f));
         server.AddComponent<CreatureAttackEffects>().Damage = 5f;
-        Ragdoll(server, EPooledObjectType.TokarRagdoll);
+        Ragdoll(server, EPooledObjectType.TokarRagdoll, 40f);
         return server.GetComponent<uLink.NetworkView>();
     }
 

@@ -69,6 +69,19 @@ public class ClientSideTests
         });
     }
 
+    // J82: with the shipped translations, the owner's emote hint names the key that cancels it.
+    [Fact]
+    public void OwnersEmoteHintNamesTheKeyThatCancelsIt()
+    {
+        UITests.StartWithShippedTranslations(() => Session.HeldClient(23852, () =>
+        {
+            GameObject owner = Session.Arrive("Player", 900, true);
+            owner.GetComponent<EmoteManagerOwner>().RPCStartEmote(EEmoteType.Point);
+            TestWorld.Frames(60);
+            Assert.Equal("Press G to cancel", Singleton<EquipmentContextHUD>.Instance.ContextText.text);
+        }, false));
+    }
+
     // J93: the server's stats of a player in a poison zone, then out of it, reach the owner's client,
     // whose screen is tinted and then clear.
     [Fact]
@@ -505,13 +518,19 @@ public class ClientSideTests
         Vector3 eyes = player.GetComponentInChildren<Assets.Scripts.Core.CamPivot>().transform.position;
         System.Func<Inventory, string> slots = x => string.Join(",", x.Items.Take(x.Capacity).Select(y => y == null ? "-" : y.Item.ItemId + "x" + y.StackSize));
         var sent = new List<(string Prefab, byte[] Items, string Slots)>();
-        foreach (string prefab in new[] { "LootCache", "Workbench" })
+        foreach (string prefab in new[] { "LootCache", "Workbench", "WorldItem" })
         {
             var storage = ItemsWorld.Spawn<Inventory>(prefab, player.transform.position + Vector3.forward * 2f);
             ItemsWorld.Put(storage, 3, EItemCode.Wood, 12);
             Look(player, storage.transform.position + Vector3.up * 0.5f - eyes);
-            // The users it sent its items to when they began touching it (no public member tells).
-            Assert.Contains(user, (HashSet<WorldItemInteractServer>)typeof(Inventory).GetField("_cleanUsers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(storage));
+            // The users it sent its items to when they began touching it (no public member tells);
+            // a dropped stack's proxy takes no items, so it sends none.
+            var synced = (HashSet<WorldItemInteractServer>)typeof(Inventory).GetField("_cleanUsers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(storage);
+            Assert.Equal(prefab != "WorldItem", synced.Contains(user));
+            if (prefab == "WorldItem")
+            {
+                continue;
+            }
             // What that sync carries (SyncPlayer's stream); the remote user has no connection here.
             var stream = new uLink.BitStream(false);
             storage.WriteItemsToStream(stream);

@@ -177,15 +177,15 @@ public class CreaturesTests
             GameObject shigi = Session.Arrive("Shigi", 900);
             shigi.transform.position = new Vector3(5f, 0f, 5f);
             // The server's impact rises by 3 (AnimalStatManager).
-            shigi.GetComponent<AnimalStatManagerClient>().RPCDie(new Vector3(0f, 3f, 3f));
+            shigi.GetComponent<AnimalStatManagerClient>().RPCDie(new Vector3(0f, 3f, 20f));
 
             Rigidbody doll = Object.FindObjectsOfType<Rigidbody>().Single(x => x.transform.parent.name.StartsWith("ShigiRagdoll"));
             Assert.True(Vector3.Distance(new Vector3(5f, 0f, 5f), doll.transform.position) < 0.01f);
             Assert.Equal(-1000f, shigi.transform.Find("Body").localPosition.y);
             Assert.True(shigi.GetComponentInChildren<Animator>().GetBool("Dead"));
-            // The doll takes the impact.
-            TestWorld.Frames(5);
-            Assert.True(doll.transform.position.z > 6f, "at " + doll.transform.position);
+            // The doll, of the animal's weight, takes the impact and comes to rest on the ground nearby.
+            TestWorld.Frames(300);
+            Assert.True(doll.IsSleeping() && doll.transform.position.y > -0.01f && doll.transform.position.z > 5.2f && doll.transform.position.z < 9f, "at " + doll.transform.position);
         });
     }
 

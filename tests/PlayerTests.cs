@@ -445,6 +445,10 @@ public class PlayerTests
         Assert.Equal(new Vector3(5f, 1f, 5f), doll.transform.position);
         Assert.NotNull(doll.transform.Find("Body/Beard"));
         Assert.Equal(-1000f, body.localPosition.y);
+        // Of a player's weight, the push lands it near where he died.
+        TestWorld.Frames(200);
+        Vector3 landed = doll.transform.Find("Body").position;
+        Assert.True(landed.y > -0.01f && landed.y < 0.1f && landed.z > 5.1f && landed.z < 8f, "at " + landed);
 
         ragdolls.GoNormal();
         Assert.Equal(Vector3.zero, body.localPosition);

@@ -128,7 +128,7 @@ internal static class Session
     /// This process as a client of a dedicated server (the start program on port + 1), held at the
     /// licence check, connected, by a master server on port that never answers.
     /// </summary>
-    public static void HeldClient(int port, System.Action test)
+    public static void HeldClient(int port, System.Action test, bool headless = true)
     {
         var silent = new TcpListener(IPAddress.Loopback, port);
         silent.Start();
@@ -138,7 +138,7 @@ internal static class Session
         try
         {
             Assert.True(WaitFor(() => Has(output, "started on")), string.Join("\n", output));
-            TestWorld.Start();
+            TestWorld.Start(headless);
             TestWorld.Run("connect 127.0.0.1:" + (port + 1));
             Assert.True(WaitFor(() => Game.State == EGameState.Connected));
             test();

@@ -53,7 +53,7 @@ public class UITests
     /// A display build started as from the repository root: the data folder's sibling is the
     /// shipped Translations folder.
     /// </summary>
-    internal static void StartWithShippedTranslations()
+    internal static void StartWithShippedTranslations(System.Action start = null)
     {
         var root = new DirectoryInfo(System.AppContext.BaseDirectory);
         while (!Directory.Exists(Path.Combine(root.FullName, "Translations")))
@@ -63,7 +63,7 @@ public class UITests
         System.Environment.SetEnvironmentVariable("UNITY_DATA_PATH", Path.Combine(root.FullName, "Data"));
         try
         {
-            TestWorld.Start(false);
+            (start ?? (() => TestWorld.Start(false)))();
         }
         finally
         {
@@ -460,6 +460,12 @@ public class UITests
         Find<Hotbar>("Hotbar").ItemSlots.transform.Find("HotbarSlot1").GetComponent<ItemSlot>().OnPointerEnter(new PointerEventData(EventSystem.current));
         TestWorld.Frames(51);
         Assert.Equal("+25 Storage Capacity\n", ItemTooltip.Instance.GetComponentInChildren<TooltipModifiersMainPanel>().ModifiersText.text);
+
+        // J91: a bow's shot power.
+        ItemsWorld.Put(inventory, 2, EItemCode.Bow, 1);
+        Find<Hotbar>("Hotbar").ItemSlots.transform.Find("HotbarSlot2").GetComponent<ItemSlot>().OnPointerEnter(new PointerEventData(EventSystem.current));
+        TestWorld.Frames(51);
+        Assert.Equal("40 m/s", ItemTooltip.Instance.GetComponentInChildren<TooltipShotpowerPanel>().ShotpowerText.text);
     }
 
     // J92

@@ -175,8 +175,25 @@ public class VehiclesTests
             fastest = Mathf.Max(fastest, Vector3.Scale(roach.GetComponent<Rigidbody>().velocity, new Vector3(1f, 0f, 1f)).magnitude);
             turned += Mathf.DeltaAngle(heading, heading = roach.transform.eulerAngles.y);
         }
-        Assert.InRange(fastest, 5f, roach.GetComponent<VehicleMotor4Wheel>().TopSpeed);
+        Assert.InRange(fastest, 5f, roach.GetComponent<VehicleMotor4Wheel>().TopSpeed + 0.001f);
         Assert.InRange(turned, 1500f, 2000f);
+    }
+
+    // J10, J23: with no engine the Roach stands on its wheels; a server move of it at rest is what a late joiner is sent.
+    [Fact]
+    public void AnUnfittedRoachRestsOnItsWheelsAndItsMoveReachesLateJoiners()
+    {
+        WorldTests.Host(23850);
+        GameObject roach = WorldTests.Spawn("Roach", Vector3.zero);
+        TestWorld.Frames(1000);
+        Assert.InRange(roach.GetComponent<BoxCollider>().bounds.min.y, 0.75f, 0.95f);
+        roach.transform.position += new Vector3(10f, 0f, 0f);
+        TestWorld.Frames(600);
+        uLink.NetworkView view = roach.GetComponent<uLink.NetworkView>();
+        BufferedRPCConfig rest = Session.Net.GetNetworkGroupData(view, out bool _).Views.First(x => x.NetworkView == view).BufferedRPCs.Single(x => x.RPCName == "R");
+        var sent = new uLink.BitStream(rest.Stream.Stream._data, false);
+        sent.ReadInt32();
+        Assert.Equal(10f, sent.ReadVector3().x, 1);
     }
 
     // J37, J68, J71

@@ -57,7 +57,8 @@ public class VehicleMotor4Wheel : MonoBehaviour
         bool belowTopSpeed = Mathf.Abs(forwardSpeed) < TopSpeed || Mathf.Sign(forwardSpeed) != Mathf.Sign(Throttle);
         float torque = belowTopSpeed ? Throttle * ThrottleTorque / gear : 0f;
 
-        float speed = _rigidbody.velocity.magnitude;
+        Vector3 level = Vector3.Scale(_rigidbody.velocity, new Vector3(1f, 0f, 1f));
+        float speed = level.magnitude;
         int grounded = 0;
         for (int i = 0; i < WheelArray.Length; i++)
         {
@@ -79,10 +80,12 @@ public class VehicleMotor4Wheel : MonoBehaviour
             }
         }
 
-        // The wheels' grip in a turn takes the body no faster than the top speed.
-        if (_rigidbody.velocity.magnitude > Mathf.Max(speed, TopSpeed))
+        // The wheels' grip in a turn takes the body no faster along the ground than the top speed;
+        // the suspension's lift is left alone.
+        level = Vector3.Scale(_rigidbody.velocity, new Vector3(1f, 0f, 1f));
+        if (level.magnitude > Mathf.Max(speed, TopSpeed))
         {
-            _rigidbody.velocity = _rigidbody.velocity.normalized * Mathf.Max(speed, TopSpeed);
+            _rigidbody.velocity = level.normalized * Mathf.Max(speed, TopSpeed) + Vector3.up * _rigidbody.velocity.y;
         }
 
         if (grounded > 0)

@@ -97,8 +97,19 @@ public static partial class GameSetup
         foreach (GameObject obj in new[] { server, client })
         {
             obj.AddComponent<Rigidbody>();
+            // On the world items' layer (13), which the look ray and shots take.
+            obj.layer = 13;
+            SphereCollider shape = obj.AddComponent<SphereCollider>();
+            shape.center = new Vector3(0f, 0.2f, 0f);
+            shape.radius = 0.2f;
             obj.AddComponent<ExplosiveDynamicClient>().ExplosionPrefab = explosion;
         }
+        // The server's copy flies; its updates place the client's copy.
+        server.AddComponent<NetMovementServerRigidBody>();
+        server.AddComponent<NetworkEntityManagerWorldItemServer>();
+        client.GetComponent<Rigidbody>().isKinematic = true;
+        client.AddComponent<NetMovementRigidBodyProxy>();
+        client.AddComponent<NetworkEntityManagerWorldItemProxy>().Renderer = client.AddComponent<MeshRenderer>();
         server.AddComponent<MemoryObject>();
         server.AddComponent<AttachmentAsyncScanner>();
         // A charge that is killed goes off.

@@ -49,8 +49,9 @@ public static class StaticItemBuilder
         items.Add(Gun(new AutomaticGunItem((int)EItemCode.AssaultRifle, Key(EItemCode.AssaultRifle), "AssaultRifle"), EItemCode.Bullet, ESoundGroupType.AssaultRifleFire));
         items.Add(Gun(new ShotgunItem((int)EItemCode.Shotgun, Key(EItemCode.Shotgun), "Shotgun"), EItemCode.ShotgunShell, ESoundGroupType.ShotgunFire));
 
+        // The figures of the charge that goes off: 50 damage within 10 m.
         foreach (EItemCode code in new[] { EItemCode.Dynamite, EItemCode.C4Explosive })
-            items.Add(new ExplosiveItem((int)code, Key(code), code.ToString()).SetWorldItem(code.ToString()));
+            items.Add(new ExplosiveItem((int)code, Key(code), code.ToString()).SetDamage(50f).SetRange(10f).AddTooltipPanel(EToolTipPanel.Damage).SetWorldItem(code.ToString()));
 
         items.Add(new ConstructionItem((int)EItemCode.ConstructionHammer, Key(EItemCode.ConstructionHammer), "ConstructionHammer"));
         EItemCode[] placeables =

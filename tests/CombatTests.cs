@@ -533,4 +533,71 @@ public class CombatTests
         TestWorld.Frames(5);
         Assert.Equal(new[] { "FleshImpact", "FleshImpact" }, Object.FindObjectsOfType<PooledAudioSource>().Select(x => x.GetComponent<AudioSource>().LastOneShot.name));
     }
+
+    // J91: a charge's tooltip shows the range and damage of the charge that goes off.
+    [Fact]
+    public void ChargeTooltipShowsItsRangeAndDamage()
+    {
+        UITests.StartWithShippedTranslations();
+        ItemsWorld.Put(UITests.Player().GetComponent<PlayerInventory>(), 1, EItemCode.Dynamite, 1);
+        TestWorld.Frames(1);
+        Object.FindObjectOfType<Hotbar>().ItemSlots.transform.Find("HotbarSlot1").GetComponent<ItemSlot>().OnPointerEnter(new PointerEventData(EventSystem.current));
+        TestWorld.Frames(51);
+        Assert.Equal("10 M RANGE", ItemTooltip.Instance.GetComponentInChildren<TooltipRangePanel>().RangeText.text);
+        Assert.Equal("50 DAMAGE", ItemTooltip.Instance.GetComponentInChildren<TooltipDamagePanel>().DamageText.text);
+    }
+
+    // J66, J84: a thrown C4 is met by the look ray on the server and on a client, so holding Use
+    // on it arms it.
+    [Fact]
+    public void HoldingUseOnAThrownC4ArmsIt()
+    {
+        Session.Host(23830);
+        GameObject player = CombatWorld.Join(5);
+        EquippedHandlerServer hand = player.GetComponent<EquippedHandlerServer>();
+        CombatWorld.Hold(hand, EItemCode.C4Explosive, 1);
+        CombatWorld.Think(hand, 10, secondary: true);
+        CombatWorld.Think(hand, 1);
+        TestWorld.Frames(200);
+        var c4 = Object.FindObjectOfType<ExplosiveDynamicArmableServer>();
+        Vector3 look = c4.GetComponent<Collider>().bounds.center - player.GetComponentInChildren<Assets.Scripts.Core.CamPivot>().transform.position;
+        foreach (int ahead in new[] { 1, 10 })
+        {
+            var stream = new uLink.BitStream(false);
+            stream.WriteInt32(player.GetComponent<NetworkEntityManagerBase>().EntityTime + ahead);
+            NetworkEntityManagerPlayerServer.WriteInput(stream, new InputControls { DirectionVector = look });
+            player.GetComponent<PlayerServerRPCRouter>().C(new uLink.BitStream(stream._data, false), ItemsWorld.Info(null, new uLink.NetworkPlayer(5)));
+        }
+        c4.GetComponent<BaseUsableDevice>().AU(ItemsWorld.Info(c4.networkView, new uLink.NetworkPlayer(5)));
+        TestWorld.Frames(260);
+        Assert.True(c4.IsArmed);
+
+        TestWorld.Start(false);
+        WorldItemInteractClient user = UITests.Player().GetComponent<WorldItemInteractClient>();
+        Transform eyes = user.GetComponentInChildren<Assets.Scripts.Core.CamPivot>().transform;
+        Session.Arrive("C4Explosive", 42).transform.position = eyes.position + eyes.forward * 2f - Vector3.up * 0.2f;
+        var input = new InputControls();
+        user.Think(ref input);
+        Assert.Equal(EInteractionVerb.Arm, Singleton<InteractPopupOverlay>.Instance.Data.InteractionVerb);
+    }
+
+    // J62, J66: a thrown charge's client copy comes to rest where the server's copy lands.
+    [Fact]
+    public void ThrownChargesClientCopyLandsWhereTheServersDoes()
+    {
+        Session.Host(23831);
+        EquippedHandlerServer player = CombatWorld.Player(Vector3.zero);
+        CombatWorld.Hold(player, EItemCode.Dynamite, 1);
+        CombatWorld.Think(player, 10, secondary: true);
+        CombatWorld.Think(player, 1);
+        TestWorld.Frames(200);
+        uLink.NetworkView view = Object.FindObjectOfType<ExplosiveDynamicObjectServer>().networkView;
+        uLink.BitStream rest = Session.Net.GetNetworkGroupData(view, out bool _).Views.First(x => x.NetworkView == view).BufferedRPCs.Last(x => x.RPCName == "R").Stream.Stream;
+        Vector3 landed = view.transform.position;
+
+        TestWorld.Start();
+        GameObject shown = Session.Arrive("Dynamite", 41);
+        Session.Call(shown.GetComponent<NetworkEntityManagerWorldItemProxy>(), "R", 0, new uLink.BitStream(rest._data, false));
+        Assert.True(Session.WaitFor(() => shown.transform.position == landed, 5), "shown at " + shown.transform.position + ", server at " + landed);
+    }
 }

@@ -283,11 +283,12 @@ public class CombatTests
         Assert.Equal(4f, thrown.velocity.z, 3);
     }
 
+    // J62: a reused dynamite, thrown by setting its velocity, flies and lands each time.
     [Fact]
     public void EachDynamiteFromThePoolFliesFromTheHandAndLands()
     {
         Session.Host(23805);
-        EquippedHandlerServer player = CombatWorld.Player(Vector3.zero);
+        EquippedHandlerServer player = CombatWorld.Player(new Vector3(20f, 0f, 20f));
         CombatWorld.Hold(player, EItemCode.Dynamite, 3);
         for (int i = 0; i < 3; i++)
         {
@@ -295,7 +296,7 @@ public class CombatTests
             CombatWorld.Think(player, 1);
             ExplosiveDynamicObjectServer thrown = Object.FindObjectsOfType<ExplosiveDynamicObjectServer>().Single();
             TestWorld.Frames(100);
-            Assert.True(thrown.GetComponent<Rigidbody>().IsSleeping() && thrown.transform.position.y < 0.5f && thrown.transform.position.z > 1f, i + " at " + thrown.transform.position);
+            Assert.True(thrown.GetComponent<Rigidbody>().IsSleeping() && thrown.transform.position.y < 0.5f && thrown.transform.position.z > 20.5f, i + " at " + thrown.transform.position);
             Singleton<NetworkManager>.Instance.NetDestroy(thrown.networkView);
         }
     }

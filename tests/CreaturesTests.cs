@@ -45,6 +45,7 @@ public class CreaturesTests
         Assert.False(victim.activeInHierarchy);
     }
 
+    // J70, J30: loot that settled on a dead Shigi falls when the body is removed.
     [Fact]
     public void LootOnAShigiFallsToTheGroundWhenItsBodyIsRemoved()
     {

@@ -280,6 +280,8 @@ public class ItemsTests
         }
     }
 
+    // J32, J9: stacks thrown at a wall and the overflow of "g all" rest asleep on what is below them,
+    // and those on the player fall when he walks away.
     [Fact]
     public void ThrownAndOverflowingStacksComeToRestAndFallWhenThePlayerWalksAway()
     {
@@ -302,6 +304,7 @@ public class ItemsTests
         }
     }
 
+    // J30: a world item made with its ball a little in the ground is pushed out and rests on it.
     [Fact]
     public void AnItemMadeWithItsBallInTheGroundRestsOnIt()
     {

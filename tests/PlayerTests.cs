@@ -145,6 +145,7 @@ public class PlayerTests
         Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors.Distinct().Take(5)));
     }
 
+    // J81, J30: after a 20 m fall the dead player stands on the ground and his death cache rests on it.
     [Fact]
     public void AfterATwentyMetreFallThePlayerAndHisDeathCacheRestOnTheGround()
     {

@@ -178,9 +178,10 @@ namespace UnityEngine
         }
 
         // Moves the shape (the capsules a-b of radius) by motion until a solid collider that is not
-        // its own stops it (less a thin skin); gives the stop, if any. With pushOut, a shape that starts a little inside
-        // such colliders (its core outside) is instead pushed out the short way (past the skin) of the
-        // deepest, which is the stop.
+        // its own stops it (less a thin skin); gives the stop, if any. With pushOut, a shape that starts a
+        // little inside such colliders is instead pushed out the short way of each (past the skin; half of
+        // it out of another body, which wakes), and the stop is the deepest, facing the way it was pushed,
+        // at minus the distance pushed.
         internal static bool Move(Transform mover, (Vector3 a, Vector3 b, float radius)[] shape, Vector3 motion, Func<Collider, bool> own, out RaycastHit stop, bool pushOut = false)
         {
             stop = default(RaycastHit);
@@ -192,15 +193,23 @@ namespace UnityEngine
             Vector3 direction = motion / length;
             bool found = false;
             RaycastHit deepest = default(RaycastHit);
+            Vector3 push = Vector3.zero;
             Collider[] solids = Live(c => !c.isTrigger && !own(c)).ToArray();
             foreach ((Vector3 a, Vector3 b, float radius) in shape)
             {
                 foreach (Collider collider in solids)
                 {
                     Collider.Contact contact = collider.Sweep(a, b, radius, direction, length, out RaycastHit hit);
-                    if (contact == Collider.Contact.Overlap && pushOut && hit.distance < radius && hit.distance > deepest.distance)
+                    // Only a shape less than half its radius in and moving further in is pushed out (one
+                    // thrown from inside its thrower flies out); another body takes half the way out, and
+                    // is woken to take it.
+                    Rigidbody other = collider.attachedRigidbody;
+                    bool shared = other != null && !other.isKinematic;
+                    if (contact == Collider.Contact.Overlap && pushOut && hit.distance < radius * 0.5f && Vector3.Dot(direction, hit.normal) < 0f)
                     {
-                        deepest = hit;
+                        push += hit.normal * hit.distance * (shared ? 0.5f : 1f);
+                        other?.WakeUp();
+                        deepest = hit.distance > deepest.distance ? hit : deepest;
                     }
                     else if (contact == Collider.Contact.Hit && (!found || hit.distance < stop.distance))
                     {
@@ -209,11 +218,13 @@ namespace UnityEngine
                     }
                 }
             }
-            if (deepest.collider != null)
+            // Pushes that cancel out (a body squeezed between two) leave it to move through them.
+            if (push.sqrMagnitude > 1e-8f)
             {
-                mover.position += deepest.normal * (deepest.distance + 0.001f);
+                mover.position += push + push.normalized * 0.001f;
                 stop = deepest;
-                stop.distance = 0f;
+                stop.normal = push.normalized;
+                stop.distance = -push.magnitude;
                 return true;
             }
             mover.position += direction * (found ? Mathf.Max(0f, stop.distance - 0.001f) : length);

@@ -105,8 +105,8 @@ namespace UnityEngine
 
         // One fixed step: the body's solid colliders (a box by its corners; a body without colliders
         // by its position) move by the velocity. Something below stops it and it rests asleep;
-        // anything else takes the velocity into it and the rest of the motion slides along it, a few
-        // times at most. A body that meets something and does not move rests asleep there.
+        // anything else takes the velocity into it and the rest of the motion slides along it (along the
+        // crease of two), a few times at most. A body that meets something and does not move rests asleep there.
         internal void Fall(float deltaTime)
         {
             _supports.Clear();
@@ -153,21 +153,35 @@ namespace UnityEngine
             }
             Vector3 start = transform.position;
             Vector3 motion = velocity * deltaTime;
+            var planes = new System.Collections.Generic.List<Vector3>();
             for (int i = 0; i < 4; i++)
             {
-                Vector3 moved = transform.position - start;
+                Vector3 before = transform.position;
+                Vector3 moved = before - start;
                 if (!Physics.Move(transform, shape.Select(s => (s.Item1 + moved, s.Item2 + moved, s.Item3)).ToArray(), motion, c => c.attachedRigidbody == this, out RaycastHit stop, true))
                 {
+                    // Having met something, it moved under a millimetre: it rests.
+                    if (i > 0 && (transform.position - start).sqrMagnitude < 1e-6f)
+                    {
+                        break;
+                    }
                     return;
                 }
                 _supports.Add((stop.collider, stop.collider.bounds.center));
-                if (stop.normal.y > 0.7f && Vector3.Dot(velocity, stop.normal) <= 0f)
+                // Pushed out of what it started in, it moves on; it rests only on what it meets.
+                bool pushed = stop.distance < 0f;
+                if (!pushed && stop.normal.y > 0.7f && Vector3.Dot(velocity, stop.normal) <= 0f)
                 {
                     break;
                 }
-                velocity -= stop.normal * Mathf.Min(0f, Vector3.Dot(velocity, stop.normal));
-                motion -= transform.position - start - moved;
-                motion -= stop.normal * Mathf.Min(0f, Vector3.Dot(motion, stop.normal));
+                planes.Add(stop.normal);
+                velocity = Slide(velocity, planes);
+                motion = Slide(pushed ? motion : motion - (transform.position - before), planes);
+                // Held in a crease or a corner, it moves no more.
+                if (!pushed && motion.sqrMagnitude < 1e-12f)
+                {
+                    break;
+                }
                 if (i == 3 && (transform.position - start).sqrMagnitude > 1e-6f)
                 {
                     return;
@@ -175,6 +189,23 @@ namespace UnityEngine
             }
             velocity = Vector3.zero;
             _sleeping = true;
+        }
+
+        // Takes away the part of v into the last surface met; if that leaves v going into an earlier
+        // one, only the part along the crease of the two is kept.
+        private static Vector3 Slide(Vector3 v, System.Collections.Generic.List<Vector3> planes)
+        {
+            Vector3 last = planes[planes.Count - 1];
+            v -= last * Mathf.Min(0f, Vector3.Dot(v, last));
+            foreach (Vector3 plane in planes)
+            {
+                if (Vector3.Dot(v, plane) < -1e-5f)
+                {
+                    Vector3 crease = Vector3.Cross(plane, last).normalized;
+                    v = crease * Vector3.Dot(v, crease);
+                }
+            }
+            return v;
         }
 
         public Vector3 GetPointVelocity(Vector3 worldPoint)

@@ -198,7 +198,7 @@ public class CreaturesTests
             Assert.True(shigi.GetComponentInChildren<Animator>().GetBool("Dead"));
             // The doll, of the animal's weight, takes the impact and comes to rest on the ground nearby.
             TestWorld.Frames(300);
-            Assert.True(doll.IsSleeping() && doll.transform.position.y > -0.01f && doll.transform.position.z > 5.2f && doll.transform.position.z < 9f, "at " + doll.transform.position);
+            Assert.True(doll.IsSleeping() && doll.transform.position.y > -0.01f && doll.transform.position.z > 5.2f && doll.transform.position.z < 13f, "at " + doll.transform.position);
         });
     }
 

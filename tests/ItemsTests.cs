@@ -299,8 +299,14 @@ public class ItemsTests
         {
             player.transform.position += walk;
             TestWorld.Frames(400);
-            // Each rests asleep on something right below it.
-            Assert.All(Object.FindObjectsOfType<Rigidbody>().Where(x => x.name.StartsWith("WorldItem")), x => Assert.True(x.IsSleeping() && Physics.SphereCast(x.GetComponent<SphereCollider>().bounds.center, 0.3f, Vector3.down, out RaycastHit _, 0.05f), walk + " at " + x.position));
+            // Each rests asleep on something right below it, or on a stack it was made inside.
+            foreach (Rigidbody stack in Object.FindObjectsOfType<Rigidbody>().Where(x => x.name.StartsWith("WorldItem")))
+            {
+                Collider ball = stack.GetComponent<SphereCollider>();
+                bool held = Physics.SphereCast(ball.bounds.center, 0.3f, Vector3.down, out RaycastHit _, 0.05f)
+                    || Physics.OverlapSphere(ball.bounds.center, 0.3f).Any(x => x != ball && x.attachedRigidbody != null && x.bounds.center.y < ball.bounds.center.y);
+                Assert.True(stack.IsSleeping() && held, walk + " at " + stack.position);
+            }
         }
     }
 

@@ -104,7 +104,7 @@ namespace UnityEngine
         }
 
         // One fixed step: the body's solid colliders (a box by its corners; a body without colliders
-        // by its position) move by the velocity. Something below stops it and it rests asleep;
+        // by its position) move by the velocity. Something below stops it by friction and it rests asleep;
         // anything else takes the velocity into it and the rest of the motion slides along it (along the
         // crease of two), a few times at most. A body that meets something and does not move rests asleep there.
         internal void Fall(float deltaTime)
@@ -168,11 +168,18 @@ namespace UnityEngine
                     return;
                 }
                 _supports.Add((stop.collider, stop.collider.bounds.center));
-                // Pushed out of what it started in, it moves on; it rests only on what it meets.
+                // Pushed out of what it started in, it moves on; it rests only on what it meets. What it
+                // lands on holds it by a friction as strong as the landing: it rests, or slides on slower.
                 bool pushed = stop.distance < 0f;
-                if (!pushed && stop.normal.y > 0.7f && Vector3.Dot(velocity, stop.normal) <= 0f)
+                float into = -Vector3.Dot(velocity, stop.normal);
+                if (!pushed && stop.normal.y > 0.7f && into >= 0f)
                 {
-                    break;
+                    Vector3 along = velocity + stop.normal * into;
+                    if (along.magnitude <= into)
+                    {
+                        break;
+                    }
+                    velocity = along - along.normalized * into;
                 }
                 planes.Add(stop.normal);
                 velocity = Slide(velocity, planes);

@@ -519,16 +519,25 @@ public class CombatTests
         Assert.InRange(CombatWorld.Health(roach.transform), 2975f, 2990f);
     }
 
-    // J91: a weapon's tooltip shows its Damage hit, in the figure of the shipped translation.
+    // J91: a weapon's tooltip shows its Damage hit, and a charge's the range and damage of the charge
+    // that goes off, in the figures of the shipped translation.
     [Fact]
     public void WeaponTooltipShowsItsDamage()
     {
         UITests.StartWithShippedTranslations();
-        ItemsWorld.Put(UITests.Player().GetComponent<PlayerInventory>(), 1, EItemCode.BoltAction, 1);
+        PlayerInventory inventory = UITests.Player().GetComponent<PlayerInventory>();
+        ItemsWorld.Put(inventory, 1, EItemCode.BoltAction, 1);
+        ItemsWorld.Put(inventory, 2, EItemCode.Dynamite, 1);
         TestWorld.Frames(1);
-        Object.FindObjectOfType<Hotbar>().ItemSlots.transform.Find("HotbarSlot1").GetComponent<ItemSlot>().OnPointerEnter(new PointerEventData(EventSystem.current));
-        TestWorld.Frames(51);
-        Assert.Equal("-25 DAMAGE", ItemTooltip.Instance.GetComponentInChildren<TooltipDamagePanel>().DamageText.text);
+        var texts = new System.Collections.Generic.List<string>();
+        foreach (string slot in new[] { "HotbarSlot1", "HotbarSlot2" })
+        {
+            Object.FindObjectOfType<Hotbar>().ItemSlots.transform.Find(slot).GetComponent<ItemSlot>().OnPointerEnter(new PointerEventData(EventSystem.current));
+            TestWorld.Frames(51);
+            texts.Add(ItemTooltip.Instance.GetComponentInChildren<TooltipDamagePanel>().DamageText.text);
+        }
+        Assert.Equal(new[] { "-25 DAMAGE", "50 DAMAGE" }, texts);
+        Assert.Equal("10 M RANGE", ItemTooltip.Instance.GetComponentInChildren<TooltipRangePanel>().RangeText.text);
     }
 
     // J61, J64: a client's bullets meet an animal's body (low, below its hitboxes) and a player's
@@ -550,19 +559,6 @@ public class CombatTests
         }
         TestWorld.Frames(5);
         Assert.Equal(new[] { "FleshImpact", "FleshImpact" }, Object.FindObjectsOfType<PooledAudioSource>().Select(x => x.GetComponent<AudioSource>().LastOneShot.name));
-    }
-
-    // J91: a charge's tooltip shows the range and damage of the charge that goes off.
-    [Fact]
-    public void ChargeTooltipShowsItsRangeAndDamage()
-    {
-        UITests.StartWithShippedTranslations();
-        ItemsWorld.Put(UITests.Player().GetComponent<PlayerInventory>(), 1, EItemCode.Dynamite, 1);
-        TestWorld.Frames(1);
-        Object.FindObjectOfType<Hotbar>().ItemSlots.transform.Find("HotbarSlot1").GetComponent<ItemSlot>().OnPointerEnter(new PointerEventData(EventSystem.current));
-        TestWorld.Frames(51);
-        Assert.Equal("10 M RANGE", ItemTooltip.Instance.GetComponentInChildren<TooltipRangePanel>().RangeText.text);
-        Assert.Equal("50 DAMAGE", ItemTooltip.Instance.GetComponentInChildren<TooltipDamagePanel>().DamageText.text);
     }
 
     // J66, J84: a thrown C4 is met by the look ray on the server and on a client, so holding Use

@@ -506,8 +506,8 @@ public class ClientSideTests
         Assert.Equal(0f, body.angularVelocity.y);
     }
 
-    // J33, J38, J40, J34: a loot cache and a workbench, touched on the server, send their items to
-    // their user; its client's copies then hold them in their slots.
+    // J33, J38, J40, J34, J9: a loot cache and a workbench, touched on the server, send their items to
+    // their user, a dropped stack none; its client's copies then hold them in their slots.
     [Fact]
     public void ServerOwnedStoragesSendTheirItemsToTheirUsersClientCopies()
     {

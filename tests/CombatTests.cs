@@ -283,22 +283,35 @@ public class CombatTests
         Assert.Equal(4f, thrown.velocity.z, 3);
     }
 
-    // J62: a reused dynamite, thrown by setting its velocity, flies and lands each time.
+    // J62, J66: a reused dynamite, thrown by setting its velocity, flies and lands each time; a
+    // client's copy comes to rest where the server's lands.
     [Fact]
     public void EachDynamiteFromThePoolFliesFromTheHandAndLands()
     {
         Session.Host(23805);
         EquippedHandlerServer player = CombatWorld.Player(new Vector3(20f, 0f, 20f));
         CombatWorld.Hold(player, EItemCode.Dynamite, 3);
+        ExplosiveDynamicObjectServer thrown = null;
         for (int i = 0; i < 3; i++)
         {
+            if (thrown != null)
+            {
+                Singleton<NetworkManager>.Instance.NetDestroy(thrown.networkView);
+            }
             CombatWorld.Think(player, 50, secondary: true);
             CombatWorld.Think(player, 1);
-            ExplosiveDynamicObjectServer thrown = Object.FindObjectsOfType<ExplosiveDynamicObjectServer>().Single();
+            thrown = Object.FindObjectsOfType<ExplosiveDynamicObjectServer>().Single();
             TestWorld.Frames(100);
             Assert.True(thrown.GetComponent<Rigidbody>().IsSleeping() && thrown.transform.position.y < 0.5f && thrown.transform.position.z > 20.5f, i + " at " + thrown.transform.position);
-            Singleton<NetworkManager>.Instance.NetDestroy(thrown.networkView);
         }
+        uLink.NetworkView view = thrown.networkView;
+        uLink.BitStream rest = Session.Net.GetNetworkGroupData(view, out bool _).Views.First(x => x.NetworkView == view).BufferedRPCs.Last(x => x.RPCName == "R").Stream.Stream;
+        Vector3 landed = view.transform.position;
+
+        TestWorld.Start();
+        GameObject shown = Session.Arrive("Dynamite", 41);
+        Session.Call(shown.GetComponent<NetworkEntityManagerWorldItemProxy>(), "R", 0, new uLink.BitStream(rest._data, false));
+        Assert.True(Session.WaitFor(() => shown.transform.position == landed, 5), "shown at " + shown.transform.position + ", server at " + landed);
     }
 
     [Fact]
@@ -593,25 +606,5 @@ public class CombatTests
         var input = new InputControls();
         user.Think(ref input);
         Assert.Equal(EInteractionVerb.Arm, Singleton<InteractPopupOverlay>.Instance.Data.InteractionVerb);
-    }
-
-    // J62, J66: a thrown charge's client copy comes to rest where the server's copy lands.
-    [Fact]
-    public void ThrownChargesClientCopyLandsWhereTheServersDoes()
-    {
-        Session.Host(23831);
-        EquippedHandlerServer player = CombatWorld.Player(Vector3.zero);
-        CombatWorld.Hold(player, EItemCode.Dynamite, 1);
-        CombatWorld.Think(player, 10, secondary: true);
-        CombatWorld.Think(player, 1);
-        TestWorld.Frames(200);
-        uLink.NetworkView view = Object.FindObjectOfType<ExplosiveDynamicObjectServer>().networkView;
-        uLink.BitStream rest = Session.Net.GetNetworkGroupData(view, out bool _).Views.First(x => x.NetworkView == view).BufferedRPCs.Last(x => x.RPCName == "R").Stream.Stream;
-        Vector3 landed = view.transform.position;
-
-        TestWorld.Start();
-        GameObject shown = Session.Arrive("Dynamite", 41);
-        Session.Call(shown.GetComponent<NetworkEntityManagerWorldItemProxy>(), "R", 0, new uLink.BitStream(rest._data, false));
-        Assert.True(Session.WaitFor(() => shown.transform.position == landed, 5), "shown at " + shown.transform.position + ", server at " + landed);
     }
 }

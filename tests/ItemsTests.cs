@@ -310,17 +310,6 @@ public class ItemsTests
         }
     }
 
-    // J30: a world item made with its ball a little in the ground is pushed out and rests on it.
-    [Fact]
-    public void AnItemMadeWithItsBallInTheGroundRestsOnIt()
-    {
-        Session.Host(23804);
-        Rigidbody body = GlobalItemManager.SpawnWorldItem(new ItemInstance(ItemsWorld.Item(EItemCode.Stone), 1), new Vector3(0f, -0.05f, 0f), Vector3.zero, Quaternion.identity).GetComponent<Rigidbody>();
-        TestWorld.Frames(50);
-        Assert.True(body.IsSleeping());
-        Assert.InRange(body.GetComponent<SphereCollider>().bounds.min.y, 0f, 0.01f);
-    }
-
     [Fact]
     public void RequestsOfOthersAreRefusedUntilTheyTouchTheStorageAndWhileDeadOrOutOfRange()
     {

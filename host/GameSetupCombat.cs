@@ -117,7 +117,8 @@ public static partial class GameSetup
         ExplosiveDynamicObjectServer explosive;
         if (armable)
         {
-            client.AddComponent<BaseUsableDeviceClient>();
+            // Held to arm, as the server's prompt says: letting go ends the use.
+            client.AddComponent<BaseUsableDeviceClient>().IsHoldToUse = true;
             server.AddComponent<BaseUsableDevice>();
             explosive = server.AddComponent<ExplosiveDynamicArmableServer>();
         }

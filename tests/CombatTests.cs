@@ -302,7 +302,10 @@ public class CombatTests
             CombatWorld.Think(player, 1);
             thrown = Object.FindObjectsOfType<ExplosiveDynamicObjectServer>().Single();
             TestWorld.Frames(100);
-            Assert.True(thrown.GetComponent<Rigidbody>().IsSleeping() && thrown.transform.position.y < 0.5f && thrown.transform.position.z > 20.5f, i + " at " + thrown.transform.position);
+            // It leaves the hand inside its thrower, so it may graze him on its way out: its middle
+            // lands at least 0.2 m in front of him.
+            Vector3 middle = thrown.GetComponent<Collider>().bounds.center;
+            Assert.True(thrown.GetComponent<Rigidbody>().IsSleeping() && middle.y < 0.5f && middle.z > 20.2f, i + " at " + middle);
         }
         uLink.NetworkView view = thrown.networkView;
         uLink.BitStream rest = Session.Net.GetNetworkGroupData(view, out bool _).Views.First(x => x.NetworkView == view).BufferedRPCs.Last(x => x.RPCName == "R").Stream.Stream;
@@ -575,7 +578,8 @@ public class CombatTests
     }
 
     // J66, J84: a thrown C4 is met by the look ray on the server and on a client, so holding Use
-    // on it arms it.
+    // on it arms it, and its blast alerts a Shigi to the thrower; a client that lets go early ends
+    // the use.
     [Fact]
     public void HoldingUseOnAThrownC4ArmsIt()
     {
@@ -598,6 +602,11 @@ public class CombatTests
         c4.GetComponent<BaseUsableDevice>().AU(ItemsWorld.Info(c4.networkView, new uLink.NetworkPlayer(5)));
         TestWorld.Frames(260);
         Assert.True(c4.IsArmed);
+        TestWorld.Frames(1440);
+        GameObject shigi = WorldTests.Spawn("Shigi", c4.transform.position + Vector3.right * 6f);
+        TestWorld.Frames(60);
+        Assert.True(c4 == null);
+        Assert.Contains(player.GetComponent<MemoryObject>().GetUID(), shigi.GetComponent<AIPerception>().GetCurrentPerceptionBuffer());
 
         TestWorld.Start(false);
         WorldItemInteractClient user = UITests.Player().GetComponent<WorldItemInteractClient>();
@@ -606,5 +615,12 @@ public class CombatTests
         var input = new InputControls();
         user.Think(ref input);
         Assert.Equal(EInteractionVerb.Arm, Singleton<InteractPopupOverlay>.Instance.Data.InteractionVerb);
+        foreach (bool use in new[] { true, false })
+        {
+            input.Use = use;
+            user.Think(ref input);
+            TestWorld.Frames(50);
+        }
+        Assert.False(Singleton<InteractPopupOverlay>.Instance.Root.activeSelf);
     }
 }

@@ -281,7 +281,7 @@ public class ItemsTests
     }
 
     // J32, J9: stacks thrown at a wall and the overflow of "g all" rest asleep on what is below them,
-    // and those on the player fall when he walks away.
+    // where their clients' copies come to rest too, and those on the player fall when he walks away.
     [Fact]
     public void ThrownAndOverflowingStacksComeToRestAndFallWhenThePlayerWalksAway()
     {
@@ -294,20 +294,36 @@ public class ItemsTests
             view.RPC("RPCDropSlot", uLink.RPCMode.Server, (ushort)0, Vector3.zero, Quaternion.AngleAxis(i - 10f, Vector3.up) * Vector3.forward);
             TestWorld.Frames(3);
         }
+        // Twice over, so that stacks pile up on stacks that are still settling.
         TestWorld.Run("g all");
+        TestWorld.Run("g all");
+        (Vector3, byte[])[] rests = null;
         foreach (Vector3 walk in new[] { Vector3.zero, Vector3.right * 8f })
         {
             player.transform.position += walk;
             TestWorld.Frames(400);
+            Rigidbody[] stacks = Object.FindObjectsOfType<Rigidbody>().Where(x => x.name.StartsWith("WorldItem")).ToArray();
             // Each rests asleep on something right below it, or on a stack it was made inside.
-            foreach (Rigidbody stack in Object.FindObjectsOfType<Rigidbody>().Where(x => x.name.StartsWith("WorldItem")))
+            foreach (Rigidbody stack in stacks)
             {
                 Collider ball = stack.GetComponent<SphereCollider>();
                 bool held = Physics.SphereCast(ball.bounds.center, 0.3f, Vector3.down, out RaycastHit _, 0.05f)
                     || Physics.OverlapSphere(ball.bounds.center, 0.3f).Any(x => x != ball && x.attachedRigidbody != null && x.bounds.center.y < ball.bounds.center.y);
                 Assert.True(stack.IsSleeping() && held, walk + " at " + stack.position);
             }
+            // Where the settled stacks lie, and their last rest updates, which their clients are sent.
+            rests = rests ?? stacks.Select(x => x.GetComponent<uLink.NetworkView>()).Select(x => (x.transform.position, Session.Net.GetNetworkGroupData(x, out bool _).Views.First(y => y.NetworkView == x).BufferedRPCs.Last(y => y.RPCName == "R").Stream.Stream._data)).ToArray();
         }
+
+        TestWorld.Start();
+        var shown = rests.Select((rest, i) => (Session.Arrive("WorldItem", 1000 + i), rest.Item1)).ToArray();
+        for (int i = 0; i < rests.Length; i++)
+        {
+            Session.Call(shown[i].Item1.GetComponent<NetworkEntityManagerWorldItemProxy>(), "R", 0, new uLink.BitStream(rests[i].Item2, false));
+        }
+        // The server leaves a move of under 5.5 cm after a rest unsent.
+        System.Func<(GameObject, Vector3), bool> there = x => (x.Item1.transform.position - x.Item2).magnitude < 0.06f;
+        Assert.True(Session.WaitFor(() => shown.All(there), 5), string.Join("\n", shown.Where(x => !there(x)).Select(x => x.Item1.transform.position + " for " + x.Item2)));
     }
 
     [Fact]

@@ -194,7 +194,18 @@ namespace UnityEngine
             bool found = false;
             RaycastHit deepest = default(RaycastHit);
             Vector3 push = Vector3.zero;
-            Collider[] solids = Live(c => !c.isTrigger && !own(c)).ToArray();
+            // Broad phase: only colliders whose bounds meet those of the shape's path (widened by its
+            // radius and the skin) can be met.
+            var path = new Bounds(shape[0].a, Vector3.zero);
+            foreach ((Vector3 a, Vector3 b, float radius) in shape)
+            {
+                foreach (Vector3 end in new[] { a, b, a + motion, b + motion })
+                {
+                    path.Encapsulate(end + Vector3.one * (radius + 0.001f));
+                    path.Encapsulate(end - Vector3.one * (radius + 0.001f));
+                }
+            }
+            Collider[] solids = Live(c => !c.isTrigger && !own(c) && Intersects(path, c.bounds)).ToArray();
             foreach ((Vector3 a, Vector3 b, float radius) in shape)
             {
                 foreach (Collider collider in solids)

@@ -1,7 +1,7 @@
 // Stand-in for Unity's engine (UnityEngine): Rigidbody; forces and setting the velocity change it and wake
 // the body, and in the fixed step a non-kinematic body turns by its angular velocity, falls by its velocity
-// under gravity, slides along what it meets and rests asleep on the collider below (or where it cannot
-// move); it wakes when that collider goes or moves.
+// under gravity, slides along what it meets and stops on the collider below (or where it cannot move),
+// falling asleep once a step moves it no more; it wakes when that collider goes or moves.
 using System.Linq;
 
 namespace UnityEngine
@@ -104,12 +104,14 @@ namespace UnityEngine
         }
 
         // One fixed step: the body's solid colliders (a box by its corners; a body without colliders
-        // by its position) move by the velocity. Something below stops it by friction and it rests asleep;
+        // by its position) move by the velocity. Something below stops it by friction;
         // anything else takes the velocity into it and the rest of the motion slides along it (along the
-        // crease of two), a few times at most. A body that meets something and does not move rests asleep there.
+        // crease of two), a few times at most. A body that meets something and does not move rests asleep there;
+        // one that stops after moving is still awake.
         internal void Fall(float deltaTime)
         {
             _supports.Clear();
+            Vector3 was = transform.position;
             Collider[] solids = GetComponentsInChildren<Collider>().Where(c => c.Live && !c.isTrigger && c.attachedRigidbody == this).ToArray();
             // It turns about its colliders' middle, as the engine turns a body about its centre of mass,
             // so a lone sphere turns in place.
@@ -194,8 +196,10 @@ namespace UnityEngine
                     return;
                 }
             }
+            // It stops turning too; one that moved in the step (turning or not) stays awake for the next.
             velocity = Vector3.zero;
-            _sleeping = true;
+            angularVelocity = Vector3.zero;
+            _sleeping = (transform.position - was).sqrMagnitude < 1e-6f;
         }
 
         // Takes away the part of v into the last surface met; if that leaves v going into an earlier

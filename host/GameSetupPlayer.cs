@@ -100,6 +100,7 @@ public static partial class GameSetup
         owner.AddComponent<WorldItemInteractClient>();
         owner.AddComponent<FPSInputController>();
         owner.AddComponent<PlayerHudManager>();
+        owner.AddComponent<RagdollManager>().TargetRoot = owner.transform.Find("Body");
         // The sky follows the biome at the focused player.
         owner.AddComponent<BiomeObject>();
         BiomeParticles(owner);

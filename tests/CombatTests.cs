@@ -199,20 +199,37 @@ public class CombatTests
         // Aimed where the head is now, but claimed for a tick when it was elsewhere: denied.
         Fire(shooter, target, head.position, then);
         Assert.Equal(hit, CombatWorld.Health(target.transform));
+
+        // A rifle shot whose first tick reaches the head 5 m or 8 m on, claimed before and after its
+        // launch reaches the server, while the server's copy is still at the muzzle.
+        foreach (float before in new[] { 5f, 8f })
+        {
+            foreach (bool preclaimed in new[] { false, true })
+            {
+                WorldTests.Stat(target, EEntityFluidEffectType.Health).SetValue(full);
+                Fire(shooter, target, was, then, before: before, tick: 0, speed: 600f, preclaimed: preclaimed);
+                Assert.Equal(full - 50f, CombatWorld.Health(target.transform), 3);
+            }
+        }
     }
 
     /// <summary>
-    /// A catalogue gun's bullet flying on from 2 m short of the point; with a target, the shooter's
-    /// client claims the hitbox there.
+    /// A catalogue gun's bullet flying on from before (2 m) short of the point; with a target, the
+    /// shooter's client claims the hitbox there at the tick given, after the launch or before it.
     /// </summary>
-    private static void Fire(GameObject shooter, GameObject target, Vector3 at, int targetTime, EHitboxItem hitbox = EHitboxItem.Head)
+    private static void Fire(GameObject shooter, GameObject target, Vector3 at, int targetTime, EHitboxItem hitbox = EHitboxItem.Head,
+        float before = 2f, int tick = 3, float speed = 40f, bool preclaimed = false)
     {
         var bullet = ItemsWorld.Spawn<NetworkEntityManagerProjectileServer>("BulletProjectile", Vector3.zero);
         bullet.GetImpactBehavior().EntityEffects = ((GunItem)ItemsWorld.Item(EItemCode.BoltAction)).GetEffects();
-        bullet.Launch(at - Vector3.forward * 2f, Quaternion.identity, Vector3.forward * 40f, shooter);
-        if (target != null)
+        if (preclaimed)
         {
-            bullet.ClaimHit(target.GetComponent<uLink.NetworkView>().viewID, hitbox, 3, targetTime, at);
+            bullet.ClaimHit(target.GetComponent<uLink.NetworkView>().viewID, hitbox, tick, targetTime, at);
+        }
+        bullet.Launch(at - Vector3.forward * before, Quaternion.identity, Vector3.forward * speed, shooter);
+        if (target != null && !preclaimed)
+        {
+            bullet.ClaimHit(target.GetComponent<uLink.NetworkView>().viewID, hitbox, tick, targetTime, at);
         }
     }
 
@@ -577,9 +594,9 @@ public class CombatTests
         Assert.Equal(new[] { "FleshImpact", "FleshImpact" }, Object.FindObjectsOfType<PooledAudioSource>().Select(x => x.GetComponent<AudioSource>().LastOneShot.name));
     }
 
-    // J66, J84: a thrown C4 is met by the look ray on the server and on a client, so holding Use
-    // on it arms it, and its blast alerts a Shigi to the thrower; a client that lets go early ends
-    // the use.
+    // J66, J84, J72: a thrown C4 is met by the look ray on the server and on a client, so holding
+    // Use on it arms it, and its blast alerts a Shigi to the thrower, which it forgets when pooled; a
+    // client that lets go early ends the use.
     [Fact]
     public void HoldingUseOnAThrownC4ArmsIt()
     {
@@ -607,6 +624,10 @@ public class CombatTests
         TestWorld.Frames(60);
         Assert.True(c4 == null);
         Assert.Contains(player.GetComponent<MemoryObject>().GetUID(), shigi.GetComponent<AIPerception>().GetCurrentPerceptionBuffer());
+        // Made again from the pool, it perceives nothing.
+        Session.Net.NetDestroy(shigi.GetComponent<uLink.NetworkView>());
+        Assert.Same(shigi, WorldTests.Spawn("Shigi", Vector3.zero));
+        Assert.Empty(shigi.GetComponent<AIPerception>().GetCurrentPerceptionBuffer());
 
         TestWorld.Start(false);
         WorldItemInteractClient user = UITests.Player().GetComponent<WorldItemInteractClient>();

@@ -190,6 +190,27 @@ public class PlayerTests
         Assert.False(stats.Dead);
         Assert.Equal(new Vector3(10f, 0f, 10f), player.transform.position);
         Assert.Equal(100f, WorldTests.Stat(player, EEntityFluidEffectType.Health).GetValue());
+
+        // On his own client, the dying player's ragdoll rests with the camera on it and the arms
+        // off, and the respawn brings the first person back.
+        Session.HeldClient(23860, () =>
+        {
+            GameObject owner = Session.Arrive("Player", 900, true);
+            TestWorld.Frames(2);
+            Transform camera = Singleton<CameraManager>.Instance.transform;
+            Animator arms = Singleton<FirstPersonManager>.Instance.Animator;
+            VehiclesTests.Event(owner.GetComponent<NetMovementClientOwner>(), new NetworkEventDie { ExecutionTime = -1, ImpactVector = new Vector3(0f, 0f, 3f) });
+            TestWorld.Frames(200);
+            Rigidbody doll = Object.FindObjectsOfType<Rigidbody>().Single(x => x.transform.parent.name.StartsWith("PlayerRagdoll"));
+            Assert.True(doll.IsSleeping());
+            Assert.True(Vector3.Distance(doll.transform.parent.position + Singleton<CameraManager>.Instance.RagdollOffset, camera.position) < 0.05f);
+            Assert.False(arms.enabled);
+
+            VehiclesTests.Event(owner.GetComponent<NetMovementClientOwner>(), new NetworkEventRespawn { ExecutionTime = -1, TargetPosition = new Vector3(10f, 0f, 10f), TargetDirection = Quaternion.identity });
+            TestWorld.Frames(2);
+            Assert.Equal(owner.GetComponentInChildren<Assets.Scripts.Core.CamPivot>().transform.position, camera.position);
+            Assert.True(arms.enabled);
+        });
     }
 
     [Fact]

@@ -94,7 +94,7 @@ public class VehiclesTests
     /// <summary>
     /// A network event as the server sends it ("NE") to a client's copy.
     /// </summary>
-    private static void Event(Component copy, NetworkEvent evt)
+    internal static void Event(Component copy, NetworkEvent evt)
     {
         var types = typeof(NetworkEvent).Assembly.GetTypes().Where(x => x.IsSubclassOf(typeof(NetworkEvent)) && !x.IsAbstract)
             .OrderBy(x => x.FullName, System.StringComparer.Ordinal).ToList();

@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// What a creature has noticed, as the uids of the tracked objects. ForcePercieve makes it notice an
 /// attacker or shooter at once instead of waiting for its vision tick. It holds no relationships:
-/// nothing builds them.
+/// nothing builds them. A creature made again from the pool starts with nothing perceived.
 /// </summary>
 public class AIPerception : MonoBehaviour, IAIPerception
 {
@@ -42,6 +42,11 @@ public class AIPerception : MonoBehaviour, IAIPerception
     public void Reset()
     {
         _perceptionBuffer.Clear();
+    }
+
+    public void OnNetInstantiate()
+    {
+        Reset();
     }
 
     public bool CanPerceiveEvent(Vector3 position, float volume, float rangeCoeficient)

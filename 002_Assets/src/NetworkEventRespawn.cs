@@ -90,6 +90,7 @@ public class NetworkEventRespawn : NetworkEvent
                 {
                     Singleton<CameraManager>.Instance.FocusPlayer(target);
                     Singleton<CameraManager>.Instance.SetPerspective(EPerspective.FirstPerson);
+                    target.GetComponent<CharacterAnimationInputs>().SetFirstPerson(true);
                 }
             }
         }

@@ -121,9 +121,10 @@ public class HitboxHistoryManager : NetworkEntityComponentBase
     }
 
     /// <summary>
-    /// A claimed shot line is tested from VerifyReach before to VerifyReach past the claimed
-    /// position, and hitboxes are widened by VerifyTolerance, so that a claim made from the
-    /// shooter's view still passes.
+    /// A claimed shot line is tested from VerifyReach before the claimed position and on past it
+    /// without end, since the server's copy of the shot may still be behind the claimed tick, and
+    /// hitboxes are widened by VerifyTolerance, so that a claim made from the shooter's view still
+    /// passes.
     /// </summary>
     private const float VerifyReach = 4f;
     private const float VerifyTolerance = 0.1f;
@@ -181,7 +182,7 @@ public class HitboxHistoryManager : NetworkEntityComponentBase
         Vector3 min = bounds.min - nowOffset - Vector3.one * VerifyTolerance;
         Vector3 max = bounds.max - nowOffset + Vector3.one * VerifyTolerance;
         Vector3 origin = pos - dir * VerifyReach;
-        float exit = 2f * VerifyReach;
+        float exit = float.MaxValue;
         for (int axis = 0; axis < 3; axis++)
         {
             if (Mathf.Abs(dir[axis]) < 1e-6f)

@@ -24,9 +24,11 @@ public static partial class GameSetup
 
         Prefabs.Add(WorldItemPrefab("WorldItem", 1));
         Prefabs.Add(WorldItemPrefab("WorldItemCache", 50));
-        // Every player holds every cell's structure manager before its pieces are sent to it.
+        // Every player holds every cell's structure manager before its pieces are sent to it. The
+        // server save holds the managers with their pieces.
         GameObject structures = NetPrefab("StructureManager");
         structures.AddComponent<StructureManager>();
+        structures.AddComponent<GameObjectSerializer>();
         structures.GetComponent<NetworkInstantiateConfig>().AddToDefaultGroup = true;
         structures.GetComponent<NetworkInstantiateConfig>().RequiresInstantSpawn = true;
         Prefabs.Add(structures.GetComponent<uLink.NetworkView>());

@@ -18,7 +18,7 @@ public class ConstructionTests
     /// <summary>
     /// The builder's ghost, placed as the builder's client reports it (RPC UpdatePosition).
     /// </summary>
-    private static T Ghost<T>(string name, Vector3 at) where T : ConstructionPrefab
+    internal static T Ghost<T>(string name, Vector3 at) where T : ConstructionPrefab
     {
         T ghost = Singleton<NetworkManager>.Instance.NetInstantiate(Builder, name, Vector3.zero, Quaternion.identity, 0).GetComponent<T>();
         Place(ghost, at);

@@ -306,17 +306,45 @@ public class EntityStatsTests
         Assert.Equal(0f, outside.GetValue());
     }
 
-    // J57, J7
+    // J57, J7: a saved machine keeps its stats. The passive pieces come back once, with no point
+    // left on a destroyed manager, on the running server and on a new one started from the save,
+    // where a joining builder builds a wall on the loaded foundation and removes the loaded wall.
     [Fact]
     public void SavedObjectKeepsItsStatsThroughSaveAndLoad()
     {
         Session.Host(23207);
         StatsWorld.Hit(WorldTests.Spawn("Fridge", new Vector3(5f, 0f, 0f)).GetComponent<EntityStats>(), EEntityFluidEffectType.Damage, -500f);
+        ConstructionManager construction = Singleton<ConstructionManager>.Instance;
+        construction.GetStructureCellManager(new Vector3(10f, 0f, 10f)).AttachPassiveObject("Foundation", new Vector3(10f, 0f, 10f), Quaternion.identity);
+        construction.GetStructureCellManager(new Vector3(10f, 0.25f, 11f)).AttachPassiveObject("Wall", new Vector3(10f, 0.25f, 11f), Quaternion.identity);
+        System.Func<string> pieces = () => string.Join(" ", Object.FindObjectsOfType<ConstructionAttachment>().Select(x => x.name + x.transform.position).OrderBy(x => x));
+        string built = pieces();
         TestWorld.Run("saveserver kept");
         TestWorld.Frames(2);
         TestWorld.Run("loadserver kept");
         TestWorld.Frames(2);
         EntityStats loaded = Object.FindObjectsOfType<FridgeMachine>().Single().GetComponent<EntityStats>();
         Assert.Equal(2500f, StatsWorld.Value(loaded, EEntityFluidEffectType.Health));
+        Assert.Equal(built, pieces());
+        Assert.All(construction.AttachmentPoints.Values.SelectMany(x => x.Values), x => Assert.True((Object)x.Structure != null));
+
+        string save = GameSerializer.GetSavePath("kept");
+        byte[] saved = System.IO.File.ReadAllBytes(save);
+        TestWorld.Start();
+        save = GameSerializer.GetSavePath("kept");
+        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(save));
+        System.IO.File.WriteAllBytes(save, saved);
+        TestWorld.Run("host 23862 diemensland kept");
+        TestWorld.Frames(2);
+        Assert.Equal(built, pieces());
+        ItemsWorld.Give(Session.Join(5, 76561190000000005, "Builder").GetComponent<PlayerInventory>(), EItemCode.WoodPlank, 5);
+        ConstructionPrefab wall = Singleton<NetworkManager>.Instance.NetInstantiate(new uLink.NetworkPlayer(5), "WallConstructionItem", Vector3.zero, Quaternion.identity, 0).GetComponent<ConstructionPrefab>();
+        Vector3 eye = new Vector3(11f, 1.6f, 6f);
+        wall.UpdateGhostData(eye, new Vector3(11f, 0.25f, 10f) - eye, 0);
+        TestWorld.Frames(3);
+        Assert.True(wall.Deploy());
+        Assert.True(ConstructionTests.Ghost<RemovalConstructionItem>("RemovalConstructionItem", new Vector3(10f, 1.25f, 11f)).Deploy());
+        TestWorld.Frames(1);
+        Assert.Equal("Foundation(Clone)" + new Vector3(10f, 0f, 10f) + " Wall(Clone)" + new Vector3(11f, 0.25f, 10f), pieces());
     }
 }

@@ -6,9 +6,10 @@ using UnityEngine;
 /// Owns the passive structure pieces of one 40 m ownership cell. Every change is a command row
 /// (attach, or removal by removal-point cell): the server applies it at once and sends it to the
 /// clients, which queue and apply it in ProcessCommandBuffer. Applying a piece instantiates it
-/// and registers its attachment points with ConstructionManager.
+/// and registers its attachment points with ConstructionManager. The server save holds its pieces
+/// as their command rows; a destroyed manager takes its pieces and their points with it.
 /// </summary>
-public class StructureManager : RefTrackedBehavior<StructureManager>, IStructureManager
+public class StructureManager : RefTrackedBehavior<StructureManager>, IStructureManager, IComponentSerializable
 {
     private readonly Dictionary<long, AttachmentData> _attachments = new Dictionary<long, AttachmentData>();
     private readonly Dictionary<long, GameObject> _instances = new Dictionary<long, GameObject>();
@@ -16,25 +17,65 @@ public class StructureManager : RefTrackedBehavior<StructureManager>, IStructure
 
     protected override void NetworkStart()
     {
+        RemoveAll();
+        _commandBuffer.Clear();
+    }
+
+    public override void OnNetDestroy()
+    {
+        base.OnNetDestroy();
+        RemoveAll();
+    }
+
+    private void RemoveAll()
+    {
         foreach (long key in new List<long>(_attachments.Keys))
         {
             Remove(key);
         }
-        _commandBuffer.Clear();
     }
 
     public void AttachPassiveObject(string prefabName, Vector3 position, Quaternion rotation, int localAttachmentIndex = 0)
     {
-        int id = Singleton<NetworkObjectPool>.Instance.GetAttachmentId(prefabName);
-        StructureCommandBufferRow row = new StructureCommandBufferRow
+        Attach(Singleton<NetworkObjectPool>.Instance.GetAttachmentId(prefabName), ConstructionManager.GetCell(position), ConstructionManager.GetRotationKey(rotation), (byte)localAttachmentIndex);
+    }
+
+    private void Attach(int id, long cell, sbyte rotationKey, byte localAttachmentIndex)
+    {
+        Apply(new StructureCommandBufferRow
         {
             Prefab = Singleton<NetworkObjectPool>.Instance.GetConstructionAttachmentById(id),
-            Cell = ConstructionManager.GetCell(position),
-            RotationKey = ConstructionManager.GetRotationKey(rotation),
-            LocalAttachmentIndex = (byte)localAttachmentIndex
-        };
-        Apply(row);
-        RPC("RPCStructureCommand", uLink.RPCMode.Others, id, row.Cell, row.RotationKey, row.LocalAttachmentIndex, false);
+            Cell = cell,
+            RotationKey = rotationKey,
+            LocalAttachmentIndex = localAttachmentIndex
+        });
+        RPC("RPCStructureCommand", uLink.RPCMode.Others, id, cell, rotationKey, localAttachmentIndex, false);
+    }
+
+    /// <summary>
+    /// Format: the count of pieces, then each piece's attachment id, cell, rotation key and local
+    /// attachment index. DeSerialize attaches them again as AttachPassiveObject does.
+    /// </summary>
+    public void Serialize(uLink.BitStream stream)
+    {
+        stream.WriteInt32(_attachments.Count);
+        foreach (AttachmentData data in _attachments.Values)
+        {
+            StructureCommandBufferRow row = data.CommandRow;
+            stream.WriteInt32(Singleton<NetworkObjectPool>.Instance.GetAttachmentId(row.Prefab.name));
+            stream.Write(row.Cell);
+            stream.Write(row.RotationKey);
+            stream.WriteByte(row.LocalAttachmentIndex);
+        }
+    }
+
+    public void DeSerialize(uLink.BitStream stream)
+    {
+        int count = stream.ReadInt32();
+        for (int i = 0; i < count; i++)
+        {
+            Attach(stream.ReadInt32(), stream.Read<long>(), stream.Read<sbyte>(), stream.ReadByte());
+        }
     }
 
     public ItemInstance RemoveAttachmentServer(Vector3 anchorPosition)

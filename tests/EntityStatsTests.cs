@@ -337,7 +337,7 @@ public class EntityStatsTests
         TestWorld.Run("host 23862 diemensland kept");
         TestWorld.Frames(2);
         Assert.Equal(built, pieces());
-        ItemsWorld.Give(Session.Join(5, 76561190000000005, "Builder").GetComponent<PlayerInventory>(), EItemCode.WoodPlank, 5);
+        ItemsWorld.Give(ItemsWorld.Remote(5).GetComponent<PlayerInventory>(), EItemCode.WoodPlank, 5);
         ConstructionPrefab wall = Singleton<NetworkManager>.Instance.NetInstantiate(new uLink.NetworkPlayer(5), "WallConstructionItem", Vector3.zero, Quaternion.identity, 0).GetComponent<ConstructionPrefab>();
         Vector3 eye = new Vector3(11f, 1.6f, 6f);
         wall.UpdateGhostData(eye, new Vector3(11f, 0.25f, 10f) - eye, 0);

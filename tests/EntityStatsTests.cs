@@ -318,6 +318,7 @@ public class EntityStatsTests
         construction.GetStructureCellManager(new Vector3(10f, 0f, 10f)).AttachPassiveObject("Foundation", new Vector3(10f, 0f, 10f), Quaternion.identity);
         construction.GetStructureCellManager(new Vector3(10f, 0.25f, 11f)).AttachPassiveObject("Wall", new Vector3(10f, 0.25f, 11f), Quaternion.identity);
         System.Func<string> pieces = () => string.Join(" ", Object.FindObjectsOfType<ConstructionAttachment>().Select(x => x.name + x.transform.position).OrderBy(x => x));
+        System.Action<Vector3> foundation = at => construction.GetStructureCellManager(at).AttachPassiveObject("Foundation", at, Quaternion.identity);
         string built = pieces();
         TestWorld.Run("saveserver kept");
         TestWorld.Frames(2);
@@ -328,6 +329,20 @@ public class EntityStatsTests
         Assert.Equal(built, pieces());
         Assert.All(construction.AttachmentPoints.Values.SelectMany(x => x.Values), x => Assert.True((Object)x.Structure != null));
 
+        // The loaded manager is its cell's: a Foundation beside the loaded one joins it, one on it
+        // is refused, and a second save and load keeps one manager with each piece once.
+        foundation(new Vector3(12f, 0f, 10f));
+        string grown = pieces();
+        foundation(new Vector3(10f, 0f, 10f));
+        Assert.Equal(grown, pieces());
+        Assert.Single(Object.FindObjectsOfType<StructureManager>());
+        TestWorld.Run("saveserver again");
+        TestWorld.Frames(2);
+        TestWorld.Run("loadserver again");
+        TestWorld.Frames(2);
+        Assert.Single(Object.FindObjectsOfType<StructureManager>());
+        Assert.Equal(grown, pieces());
+
         string save = GameSerializer.GetSavePath("kept");
         byte[] saved = System.IO.File.ReadAllBytes(save);
         TestWorld.Start();
@@ -337,14 +352,19 @@ public class EntityStatsTests
         TestWorld.Run("host 23862 diemensland kept");
         TestWorld.Frames(2);
         Assert.Equal(built, pieces());
+        foundation(new Vector3(10f, 0f, 10f));
+        foundation(new Vector3(12f, 0f, 10f));
+        Assert.Single(Object.FindObjectsOfType<StructureManager>());
         ItemsWorld.Give(ItemsWorld.Remote(5).GetComponent<PlayerInventory>(), EItemCode.WoodPlank, 5);
+        // With the loaded Foundation taken away, the wall point it shared with the new one stays.
+        Assert.True(ConstructionTests.Ghost<RemovalConstructionItem>("RemovalConstructionItem", new Vector3(10f, 0.25f, 10f)).Deploy());
+        TestWorld.Frames(1);
         ConstructionPrefab wall = Singleton<NetworkManager>.Instance.NetInstantiate(new uLink.NetworkPlayer(5), "WallConstructionItem", Vector3.zero, Quaternion.identity, 0).GetComponent<ConstructionPrefab>();
         Vector3 eye = new Vector3(11f, 1.6f, 6f);
         wall.UpdateGhostData(eye, new Vector3(11f, 0.25f, 10f) - eye, 0);
         TestWorld.Frames(3);
         Assert.True(wall.Deploy());
-        Assert.True(ConstructionTests.Ghost<RemovalConstructionItem>("RemovalConstructionItem", new Vector3(10f, 1.25f, 11f)).Deploy());
         TestWorld.Frames(1);
-        Assert.Equal("Foundation(Clone)" + new Vector3(10f, 0f, 10f) + " Wall(Clone)" + new Vector3(11f, 0.25f, 10f), pieces());
+        Assert.Equal("Foundation(Clone)" + new Vector3(12f, 0f, 10f) + " Wall(Clone)" + new Vector3(10f, 0.25f, 11f) + " Wall(Clone)" + new Vector3(11f, 0.25f, 10f), pieces());
     }
 }

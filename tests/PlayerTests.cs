@@ -191,19 +191,25 @@ public class PlayerTests
         Assert.Equal(new Vector3(10f, 0f, 10f), player.transform.position);
         Assert.Equal(100f, WorldTests.Stat(player, EEntityFluidEffectType.Health).GetValue());
 
-        // On his own client, the dying player's ragdoll rests with the camera on it and the arms
-        // off, and the respawn brings the first person back.
+        // On his own client, the camera watches the body of the dying player's ragdoll while a
+        // blast throws it and where it rests, with the arms off, and the respawn brings the first
+        // person back.
         Session.HeldClient(23860, () =>
         {
             GameObject owner = Session.Arrive("Player", 900, true);
             TestWorld.Frames(2);
             Transform camera = Singleton<CameraManager>.Instance.transform;
             Animator arms = Singleton<FirstPersonManager>.Instance.Animator;
-            VehiclesTests.Event(owner.GetComponent<NetMovementClientOwner>(), new NetworkEventDie { ExecutionTime = -1, ImpactVector = new Vector3(0f, 0f, 3f) });
-            TestWorld.Frames(200);
+            VehiclesTests.Event(owner.GetComponent<NetMovementClientOwner>(), new NetworkEventDie { ExecutionTime = -1, ImpactVector = new Vector3(0f, 20f, 40f) });
             Rigidbody doll = Object.FindObjectsOfType<Rigidbody>().Single(x => x.transform.parent.name.StartsWith("PlayerRagdoll"));
+            System.Action watched = () => Assert.True(Vector3.Angle(camera.forward, doll.position - camera.position) < 1f);
+            TestWorld.Frames(15);
+            watched();
+            TestWorld.Frames(200);
             Assert.True(doll.IsSleeping());
-            Assert.True(Vector3.Distance(doll.transform.parent.position + Singleton<CameraManager>.Instance.RagdollOffset, camera.position) < 0.05f);
+            Assert.True(Vector3.Distance(doll.position, doll.transform.parent.position) > 2f);
+            Assert.True(Vector3.Distance(doll.position + Singleton<CameraManager>.Instance.RagdollOffset, camera.position) < 0.05f);
+            watched();
             Assert.False(arms.enabled);
 
             VehiclesTests.Event(owner.GetComponent<NetMovementClientOwner>(), new NetworkEventRespawn { ExecutionTime = -1, TargetPosition = new Vector3(10f, 0f, 10f), TargetDirection = Quaternion.identity });

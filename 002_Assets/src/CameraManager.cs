@@ -39,13 +39,15 @@ public class CameraManager : Singleton<CameraManager>
     }
 
     /// <summary>
-    /// A missing ragdoll (GoRagdoll gives null) keeps the camera where it is.
+    /// A missing ragdoll (GoRagdoll gives null) keeps the camera where it is. The camera follows
+    /// the doll's body, the part that falls, where it has one.
     /// </summary>
     public void FocusRagdoll(GameObject ragdoll)
     {
         if (ragdoll == null) return;
         _watchingRagdoll = true;
-        _target = ragdoll.transform;
+        Rigidbody body = ragdoll.GetComponentInChildren<Rigidbody>();
+        _target = body != null ? body.transform : ragdoll.transform;
     }
 
     public void SetPerspective(EPerspective perspective)

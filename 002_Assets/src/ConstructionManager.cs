@@ -304,10 +304,12 @@ public class ConstructionManager : Singleton<ConstructionManager> {
 		int ownershipCell = GetOwnershipCell(position);
 		
 		// One manager per 40 m ownership cell. The == null test also catches a destroyed manager,
-		// which is then replaced. A new manager spawns at the requesting position, not at the cell
-		// corner.
+		// which is then replaced, first by a manager already standing in the cell (one read from the
+		// save). A new manager spawns at the requesting position, not at the cell corner.
 		if (!_structureCells.TryGetValue(ownershipCell, out val) || val == null) {
-			val = NetworkManager.Instance.NetInstantiate("StructureManager", position, Quaternion.identity, GameManager.GetSceneTime()).GetComponent<StructureManager>();
+			val = RefTrackedBehavior<StructureManager>.GetAll().FirstOrDefault(x => GetOwnershipCell(x.transform.position) == ownershipCell);
+			if (val == null)
+				val = NetworkManager.Instance.NetInstantiate("StructureManager", position, Quaternion.identity, GameManager.GetSceneTime()).GetComponent<StructureManager>();
 			_structureCells[ownershipCell] = val;
 		}
 		return val;

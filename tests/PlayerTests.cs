@@ -202,14 +202,18 @@ public class PlayerTests
             Animator arms = Singleton<FirstPersonManager>.Instance.Animator;
             VehiclesTests.Event(owner.GetComponent<NetMovementClientOwner>(), new NetworkEventDie { ExecutionTime = -1, ImpactVector = new Vector3(0f, 20f, 40f) });
             Rigidbody doll = Object.FindObjectsOfType<Rigidbody>().Single(x => x.transform.parent.name.StartsWith("PlayerRagdoll"));
-            System.Action watched = () => Assert.True(Vector3.Angle(camera.forward, doll.position - camera.position) < 1f);
+            System.Action<float> watched = near =>
+            {
+                Assert.True(Vector3.Angle(camera.forward, doll.position - camera.position) < 1f);
+                Assert.True(Vector3.Distance(doll.position + Singleton<CameraManager>.Instance.RagdollOffset, camera.position) < near);
+            };
+            // In flight the camera glides about a metre behind the thrown body.
             TestWorld.Frames(15);
-            watched();
+            watched(2f);
             TestWorld.Frames(200);
             Assert.True(doll.IsSleeping());
             Assert.True(Vector3.Distance(doll.position, doll.transform.parent.position) > 2f);
-            Assert.True(Vector3.Distance(doll.position + Singleton<CameraManager>.Instance.RagdollOffset, camera.position) < 0.05f);
-            watched();
+            watched(0.05f);
             Assert.False(arms.enabled);
 
             VehiclesTests.Event(owner.GetComponent<NetMovementClientOwner>(), new NetworkEventRespawn { ExecutionTime = -1, TargetPosition = new Vector3(10f, 0f, 10f), TargetDirection = Quaternion.identity });

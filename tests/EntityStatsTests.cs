@@ -315,10 +315,10 @@ public class EntityStatsTests
         Session.Host(23207);
         StatsWorld.Hit(WorldTests.Spawn("Fridge", new Vector3(5f, 0f, 0f)).GetComponent<EntityStats>(), EEntityFluidEffectType.Damage, -500f);
         ConstructionManager construction = Singleton<ConstructionManager>.Instance;
-        construction.GetStructureCellManager(new Vector3(10f, 0f, 10f)).AttachPassiveObject("Foundation", new Vector3(10f, 0f, 10f), Quaternion.identity);
+        System.Action<Vector3> foundation = at => construction.GetStructureCellManager(at).AttachPassiveObject("Foundation", at, Quaternion.identity);
+        foundation(new Vector3(10f, 0f, 10f));
         construction.GetStructureCellManager(new Vector3(10f, 0.25f, 11f)).AttachPassiveObject("Wall", new Vector3(10f, 0.25f, 11f), Quaternion.identity);
         System.Func<string> pieces = () => string.Join(" ", Object.FindObjectsOfType<ConstructionAttachment>().Select(x => x.name + x.transform.position).OrderBy(x => x));
-        System.Action<Vector3> foundation = at => construction.GetStructureCellManager(at).AttachPassiveObject("Foundation", at, Quaternion.identity);
         string built = pieces();
         TestWorld.Run("saveserver kept");
         TestWorld.Frames(2);

@@ -146,6 +146,33 @@ public class ConstructionTests
         Assert.True(locker == null);
         Assert.Equal(1, storage.Count(EItemCode.StorageLocker));
         Assert.Equal(20, ItemsWorld.Dropped("WorldItemCache").Count(EItemCode.Stone));
+
+        // Foundations either side of the x=40 ownership-cell edge: the first one's manager holds
+        // their common wall point, which stays when that Foundation is removed.
+        ItemsWorld.Give(storage, EItemCode.WoodPlank, 10);
+        Manager.GetStructureCellManager(new Vector3(38f, 0f, 10f)).AttachPassiveObject("Foundation", new Vector3(38f, 0f, 10f), Quaternion.identity);
+        Manager.GetStructureCellManager(new Vector3(40f, 0f, 10f)).AttachPassiveObject("Foundation", new Vector3(40f, 0f, 10f), Quaternion.identity);
+        Place(removal, new Vector3(38f, 0.25f, 10f));
+        Assert.True(removal.Deploy());
+        TestWorld.Frames(1);
+        Assert.True(Registered(EStructureAttachmentPointType.Wall, 39f, 0.25f, 10f));
+        ConstructionPrefab wall = Ghost<ConstructionPrefab>("WallConstructionItem", Vector3.zero);
+        Vector3 eye = new Vector3(39f, 1.6f, 6f);
+        wall.UpdateGhostData(eye, new Vector3(39f, 0.25f, 10f) - eye, 0);
+        Assert.True((wall.transform.position - new Vector3(39f, 0.25f, 10f)).magnitude < 0.01f);
+        TestWorld.Frames(3);
+        Assert.True(wall.Deploy());
+
+        // A client's copies, sent the same pieces and the removal.
+        TestWorld.Start();
+        StructureManager west = Session.Arrive("StructureManager", 41).GetComponent<StructureManager>();
+        StructureManager east = Session.Arrive("StructureManager", 42).GetComponent<StructureManager>();
+        int foundation = Singleton<NetworkObjectPool>.Instance.GetAttachmentId("Foundation");
+        west.RPCStructureCommand(foundation, ConstructionManager.GetCell(new Vector3(38f, 0f, 10f)), (sbyte)0, (byte)0, false);
+        east.RPCStructureCommand(foundation, ConstructionManager.GetCell(new Vector3(40f, 0f, 10f)), (sbyte)0, (byte)0, false);
+        west.RPCStructureCommand(0, ConstructionManager.GetCell(new Vector3(38f, 0.25f, 10f)), (sbyte)0, (byte)0, true);
+        Assert.True(Registered(EStructureAttachmentPointType.Wall, 39f, 0.25f, 10f));
+        Assert.Same(east, Manager.AttachmentPoints[EStructureAttachmentPointType.Wall][ConstructionManager.GetCell(new Vector3(39f, 0.25f, 10f))].Structure);
     }
 
     [Fact]

@@ -190,10 +190,13 @@ public class StructureManager : RefTrackedBehavior<StructureManager>, IStructure
             if (manager.AttachmentPoints[data.AttachmentPoints[i].Type].TryGetValue(cell, out registered) && ReferenceEquals(registered.Structure, this))
                 manager.UnRegisterAttachmentPoint(cell, data.AttachmentPoints[i].Type);
         }
-        // Points shared with the remaining pieces are offered again.
-        foreach (AttachmentData remaining in _attachments.Values)
+        // Points shared with the remaining pieces, under every manager, are offered again.
+        foreach (StructureManager other in GetAll())
         {
-            RegisterPoints(remaining);
+            foreach (AttachmentData remaining in other._attachments.Values)
+            {
+                other.RegisterPoints(remaining);
+            }
         }
 
         Destroy(_instances[key]);

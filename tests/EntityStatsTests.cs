@@ -308,7 +308,7 @@ public class EntityStatsTests
 
     // J57, J7: a saved machine keeps its stats. The passive pieces come back once, with no point
     // left on a destroyed manager, on the running server and on a new one started from the save,
-    // where a joining builder builds a wall on the loaded foundation and removes the loaded wall.
+    // where a joining builder removes the loaded foundation and builds a wall on the edge it shared.
     [Fact]
     public void SavedObjectKeepsItsStatsThroughSaveAndLoad()
     {

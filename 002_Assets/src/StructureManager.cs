@@ -7,7 +7,8 @@ using UnityEngine;
 /// (attach, or removal by removal-point cell): the server applies it at once and sends it to the
 /// clients, which queue and apply it in ProcessCommandBuffer. Applying a piece instantiates it
 /// and registers its attachment points with ConstructionManager. The server save holds its pieces
-/// as their command rows; a destroyed manager takes its pieces and their points with it.
+/// as their command rows; a destroyed manager takes its pieces and their points with it, but for
+/// the points that another manager's pieces share.
 /// </summary>
 public class StructureManager : RefTrackedBehavior<StructureManager>, IStructureManager, IComponentSerializable
 {

@@ -104,12 +104,12 @@ namespace Assets.Scripts.Core
 
         public virtual string GetNameKey()
         {
-            return GetType().Name;
+            return NameKey ?? GetType().Name;
         }
 
         public virtual string GetIconName()
         {
-            return GetType().Name;
+            return IconName ?? GetType().Name;
         }
 
         public string GetDescriptionTag()

@@ -49,19 +49,23 @@ namespace Assets.Scripts.Utility
 
         public void Update(TK first, T second)
         {
-            // Writes only the forward map and does nothing when first is absent.
+            // Rewrites the pair in both maps and does nothing when first is absent.
             if (Contains(first))
             {
+                secondDictionary.Remove(firstDictionary[first]);
                 firstDictionary[first] = second;
+                secondDictionary[second] = first;
             }
         }
 
         public void Update(T first, TK second)
         {
-            // Writes only the reverse map and does nothing when first is absent.
+            // Rewrites the pair in both maps and does nothing when first is absent.
             if (Contains(first))
             {
+                firstDictionary.Remove(secondDictionary[first]);
                 secondDictionary[first] = second;
+                firstDictionary[second] = first;
             }
         }
 

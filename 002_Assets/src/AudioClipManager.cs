@@ -149,6 +149,10 @@ public class AudioClipManager : Singleton<AudioClipManager>
             clipSelection = _materialSoundConfig[(int) type];
         }
         
+        if (clipSelection == null || clipSelection.Length == 0)
+        {
+            return null;
+        }
         return clipSelection[UnityEngine.Random.Range(0, clipSelection.Length)];
     }
 

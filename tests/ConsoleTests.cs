@@ -96,7 +96,7 @@ public class ConsoleTests
         TestWorld.Run("unban 76561190000000042");
         Assert.True(TestWorld.Logged("User unbanned"));
         Assert.False(Singleton<BanManager>.Instance.IsBanned(76561190000000042));
-        Assert.Contains("76561190000000042", File.ReadAllLines("banlist.txt"));
+        Assert.DoesNotContain("76561190000000042", File.ReadAllLines("banlist.txt"));
         TestWorld.Run("unban 76561190000000042");
         Assert.True(TestWorld.Logged("User not found"));
 

@@ -87,6 +87,11 @@ public class BanManager : Singleton<BanManager>
 
     internal bool RemoveBan(ulong guid)
     {
-        return this._bans.Remove(guid);
+        bool removed = this._bans.Remove(guid);
+        if (removed)
+        {
+            this.Save();
+        }
+        return removed;
     }
 }

@@ -512,6 +512,9 @@ public class ItemsTests
         usable.EndTouch(first.GetComponent<WorldItemInteractServer>());
         usable.AU(info5);
         Assert.Equal(3, begun);
+        // Near enough but not touching: the exclusive device is still held by the first.
+        usable.AU(info6);
+        Assert.Equal(3, begun);
     }
 
     [Fact]

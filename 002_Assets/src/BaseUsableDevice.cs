@@ -185,7 +185,7 @@ public class BaseUsableDevice : RefTrackedBehavior<BaseUsableDevice>, IUsable
             _currentlyUsing.Add(player);
             OnBeginUse(player);
         }
-        else if (MinDistanceDontDeny > 0 && Vector3.SqrMagnitude(player.transform.position - transform.position) < MinDistanceDontDeny*MinDistanceDontDeny)
+        else if (!isOtherUsing && MinDistanceDontDeny > 0 && Vector3.SqrMagnitude(player.transform.position - transform.position) < MinDistanceDontDeny*MinDistanceDontDeny)
         {
             // Distances are compared squared: a MinDistanceDontDeny of 3 accepts a squared
             // distance below 9.

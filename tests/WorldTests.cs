@@ -226,10 +226,10 @@ public class WorldTests
         Assert.Equal(new byte[] { (byte)EBiomePreset.StartingCoast, 0, 0, 0 }, data.Biome);
         Assert.Equal(255, data.Weights[0]);
 
-        // Nearer the desert point: both biomes, the lighter one first.
+        // Nearer the desert point: both biomes, the heavier one first.
         BiomeManager.Instance.FillGenerateBiomeData(new Vector2(610f, 10f), data);
-        Assert.Equal(new byte[] { (byte)EBiomePreset.StartingCoast, (byte)EBiomePreset.HotDesert, 0, 0 }, data.Biome);
-        Assert.True(data.Weights[1] > data.Weights[0]);
+        Assert.Equal(new byte[] { (byte)EBiomePreset.HotDesert, (byte)EBiomePreset.StartingCoast, 0, 0 }, data.Biome);
+        Assert.True(data.Weights[0] > data.Weights[1]);
         Assert.InRange(data.Weights[0] + data.Weights[1], 253, 255);
 
         // Off the grid the nearest edge cell answers.

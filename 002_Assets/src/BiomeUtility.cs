@@ -95,14 +95,14 @@ public class BiomeUtility
 
         // return output
         var cellData = new BiomeCellData();
-        // Entries come out in ascending weight order; any beyond the Biome slots are dropped.
+        // Entries come out in descending weight order; any beyond the Biome slots are dropped.
         for (int i = 0; i < weightsList.Count; i++)
         {
             if(i == cellData.Biome.Length) break;
 
-            cellData.Biome[i] = (byte)weightsList.Values[i];
+            cellData.Biome[i] = (byte)weightsList.Values[weightsList.Count - 1 - i];
             // E.g. 0.333 becomes byte 84.
-            cellData.Weights[i] = (byte)(weightsList.Keys[i] * 255);
+            cellData.Weights[i] = (byte)(weightsList.Keys[weightsList.Count - 1 - i] * 255);
         }
 
         return cellData;

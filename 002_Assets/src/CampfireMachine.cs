@@ -106,13 +106,13 @@ public class CampfireMachine : BaseMachine, IEffectZoneBuilder, IFuelInventoryMa
             _lastTemperature = Temperature;
             InvalidateServer();
         }
-        if ((_stats.GetFluidEffect(EEntityFluidEffectType.Wind).GetValue() > 0.9f) && _powered)
+        if (SensitiveToWind && (_stats.GetFluidEffect(EEntityFluidEffectType.Wind).GetValue() > 0.9f) && _powered)
         {
             _powered = false;
             InvalidateServer();
             Debug.Log("Fire went out due to wind");
         }
-        if ((_stats.GetFluidEffect(EEntityFluidEffectType.Dampness).GetValue() > 0.9f) && _powered)
+        if (SensitiveToWater && (_stats.GetFluidEffect(EEntityFluidEffectType.Dampness).GetValue() > 0.9f) && _powered)
         {
             _powered = false;
             InvalidateServer();

@@ -273,9 +273,9 @@ public class CharacterControllerFast : NetworkEntityComponentBase, ICharacterCon
                 if (Physics.SphereCast(castStart - direction * 0.2f, Radius, direction, out wallOWallhit, 0.2f, GroundMask))
                 {
                     // Puts the bottom sphere centre one Radius out from the contact, on the line
-                    // back to the player. Subtracting _point2 converts that back to the transform
+                    // back to that centre. Subtracting _point2 converts that back to the transform
                     // position.
-                    playerPosition = wallOWallhit.point + (playerPosition - wallOWallhit.point).normalized * Radius - _point2;
+                    playerPosition = wallOWallhit.point + (playerPosition + _point2 - wallOWallhit.point).normalized * Radius - _point2;
                     Debug.Log("correcting " + wallOWallhit.distance);
                     break;
                 }

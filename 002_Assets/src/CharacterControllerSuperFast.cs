@@ -55,7 +55,7 @@ public class CharacterControllerSuperFast : NetworkEntityComponentBase, ICharact
         }
 
 		// If we are moving downards, then project the velocity
-        if (IsGrounded && velocity.y < 0 && yDif > playerPosition.y)
+        if (IsGrounded && velocity.y < 0 && yDif > writtenPosition.y + velocity.y * deltaTime)
 		{
             velocity = Mathfx.QuakeClip(velocity, groundPlane, 1f);
 		}

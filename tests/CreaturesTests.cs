@@ -251,5 +251,12 @@ public class CreaturesTests
         // It speeds up along its aim and sinks while it does not flap.
         Assert.True(flyer.transform.position.z > 0.1f, flyer.transform.position.ToString());
         Assert.True(flyer.transform.position.y < 20f);
+
+        // A blast's push past its top speed is damped, not turned round.
+        float z = flyer.transform.position.z;
+        flyer.ApplyForce(Vector3.forward * 20f);
+        flyer.Simulate(NetworkEntityManagerBase.TickSize);
+        Assert.True(flyer.transform.position.z >= z, flyer.transform.position.ToString());
+        Assert.True(flyer.CurrentVelocity.magnitude <= flyer.MaxAirSpeed);
     }
 }

@@ -207,7 +207,7 @@ public class CharacterMotorAerialSimple : NetworkEntityComponentBase, IVelocityP
 				CurrentAltitude = (transform.position - hit.point).y;
 				if (CurrentAltitude < 5)
 				{
-					_targetRotation *= Quaternion.Euler(hit.normal);
+					_targetRotation = Quaternion.FromToRotation(_targetRotation * Vector3.up, hit.normal) * _targetRotation;
 				}
 			}
 			else
@@ -245,7 +245,7 @@ public class CharacterMotorAerialSimple : NetworkEntityComponentBase, IVelocityP
 	{
         // 1 - (v / MaxAirSpeed)^2. Example: speed 5 with MaxAirSpeed 10 keeps 0.75 of the
         // velocity, before braking.
-        CurrentFriction = (1f - Mathf.Pow((this.CurrentVelocity.magnitude / this.MaxAirSpeed), 2f));
+        CurrentFriction = Mathf.Clamp01(1f - Mathf.Pow((this.CurrentVelocity.magnitude / this.MaxAirSpeed), 2f));
         CurrentVelocity *= CurrentFriction * (1 - CurrentBrakingPower);
 		var clampedForward = Mathfx.QuakeClip(CurrentVelocity, this.transform.right, 1f);
 		// Halves the difference between the velocity and its copy clipped against transform.right

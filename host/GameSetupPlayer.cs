@@ -181,7 +181,7 @@ public static partial class GameSetup
         // a drop of about 4 m reaches (not a wall's or a vehicle exit's 2 m); 10 m breaks a leg.
         motor.JumpImpulseVector = new Vector3(0f, 5f, 0f);
         motor.FallDamageMinClip = 600f;
-        motor.FallDamageReduction = -600f;
+        motor.FallDamageReduction = 600f;
         motor.FallDamageMultiplier = 0.15f;
         player.AddComponent<CharacterMeshManager>();
         SkinChanger skins = player.AddComponent<SkinChanger>();

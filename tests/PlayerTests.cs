@@ -140,6 +140,8 @@ public class PlayerTests
         // A jump rises about a metre and a half, not twenty.
         Assert.InRange(peak, drop == 0f ? 1f : 0f, drop == 0f ? 2f : drop);
         Assert.Equal(hurt, WorldTests.Stat(player, EEntityFluidEffectType.Health).GetValue() < 100f);
+        // Hurt by how far the landing passes the threshold, it survives the fall.
+        Assert.True(WorldTests.Stat(player, EEntityFluidEffectType.Health).GetValue() > 0f);
         Assert.Equal(hurt, player.GetComponent<EntityStats>().GetBinaryEffect(EEntityBinaryEffectType.BrokenLeg) != null);
         Assert.Equal(hurt ? 5f : 10f, motor.RunSpeed);
         Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors.Distinct().Take(5)));

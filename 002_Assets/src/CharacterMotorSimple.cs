@@ -399,7 +399,7 @@ public class CharacterMotorSimple : NetworkEntityComponentBase, IVelocityProvide
     }
 
     /// <summary>
-    /// Server only. A clip of -50 gives (-50 - 20) * 3 = -210 added to the proxy. A broken leg
+    /// Server only. A clip of -50 gives (-50 + 20) * 3 = -90 added to the proxy. A broken leg
     /// follows when the proxy returns less than -50.
     /// </summary>
     private void ApplyFallDamage(float clippedCrouchVelocity)
@@ -409,7 +409,7 @@ public class CharacterMotorSimple : NetworkEntityComponentBase, IVelocityProvide
             IEntityFluidEffect proxy = _stats.GetFluidEffect(EEntityFluidEffectType.FallDamageProxy);
             if (proxy != null)
             {
-                float cv = clippedCrouchVelocity - FallDamageReduction;
+                float cv = clippedCrouchVelocity + FallDamageReduction;
                 cv *= FallDamageMultiplier;
                 float x = proxy.AddValue(cv, EntityEffectSourceData.FallDamage);
                 if (x < -50f)

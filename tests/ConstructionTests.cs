@@ -49,6 +49,8 @@ public class ConstructionTests
         sbyte key = ConstructionManager.GetRotationKey(Quaternion.Euler(0f, 90f, 180f));
         Assert.Equal(36, key);
         Assert.True(Quaternion.Angle(Quaternion.Euler(0f, 90f, 180f), ConstructionManager.GetQuaternionFromKey(key)) < 0.1f);
+        // A hair short of a whole turn is no turn, not a quarter turn carried into the next axis.
+        Assert.Equal(0, ConstructionManager.GetRotationKey(Quaternion.Euler(0f, -0.01f, 0f)));
         Assert.Equal(12497501, ConstructionManager.GetOwnershipCell(new Vector3(50f, 0f, -10f)));
 
         StructureManager first = Manager.GetStructureCellManager(new Vector3(1f, 0f, 1f));

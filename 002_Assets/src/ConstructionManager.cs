@@ -133,9 +133,9 @@ public class ConstructionManager : Singleton<ConstructionManager> {
 		// GetQuaternionFromKey must decode in the same order. Example: (0, 90, 180) gives 0 + 4 +
 		// 32 = 36.
 		Vector3 rotationEuler = rotation.eulerAngles;
-		return (sbyte)(Mathf.RoundToInt( Mathfx.Clamp360(rotationEuler.x + 1f) / ROTATION_INTERVAL)
-				+ Mathf.RoundToInt(Mathfx.Clamp360(rotationEuler.y) / ROTATION_INTERVAL) * ROTATION_AXIS_STEPS
-				+ Mathf.RoundToInt(Mathfx.Clamp360(rotationEuler.z) / ROTATION_INTERVAL) * ROTATION_AXIS_STEPS_SQUARED);
+		return (sbyte)((Mathf.RoundToInt( Mathfx.Clamp360(rotationEuler.x) / ROTATION_INTERVAL) % ROTATION_AXIS_STEPS)
+				+ (Mathf.RoundToInt(Mathfx.Clamp360(rotationEuler.y) / ROTATION_INTERVAL) % ROTATION_AXIS_STEPS) * ROTATION_AXIS_STEPS
+				+ (Mathf.RoundToInt(Mathfx.Clamp360(rotationEuler.z) / ROTATION_INTERVAL) % ROTATION_AXIS_STEPS) * ROTATION_AXIS_STEPS_SQUARED);
 	}
 
 	/// <summary>
@@ -255,7 +255,7 @@ public class ConstructionManager : Singleton<ConstructionManager> {
 	{
 		// Chosen so that rootRotation * localAttachmentRotation equals attachmentRotation.
 		rootRotation = attachmentRotation * Quaternion.Inverse(localAttachmentRotation);
-		rootPosition = attachmentPosition - (attachmentRotation * localAttachmentPosition);
+		rootPosition = attachmentPosition - (rootRotation * localAttachmentPosition);
 	}
 	#endregion
 	#region Ownership Cells

@@ -40,7 +40,7 @@ public class ConstructionPrefabGeneralSurfacePlacement : ConstructionPrefab
                 Vector3 normal = nullable1.Value.normal;
                 Vector3 up = Vector3.up;
                 if (Mathf.Abs(normal.y) > 0.8f)
-                    up = Vector3.Dot(eyePosition, Vector3.up) >= -0.9f ? -eyePosition : Vector3.forward;
+                    up = Vector3.Dot(direction.normalized, Vector3.up) >= -0.9f ? -direction : Vector3.forward;
                 this._targetAttachmentPoint.Rotation = Quaternion.LookRotation(nullable1.Value.normal, up);
             }
             if ((this._targetAttachmentPoint.Position - this._lastPlacementPosition).sqrMagnitude < 0.2f && this._visibleTimeout > Time.time)

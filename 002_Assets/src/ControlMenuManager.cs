@@ -207,9 +207,15 @@ public class ControlMenuManager : MonoBehaviour
                 optionsControlAssigner.HasUnappliedChange = false;
                 if (optionsControlAssigner.ReplaceAction != null)
                 {
-                    // The same assignment is applied to both the keyboard map and the mouse map.
-                    this._keyboardMap.ReplaceOrCreateElementMap(optionsControlAssigner.ReplaceAction.Value);
-                    this._mouseMaps.ReplaceOrCreateElementMap(optionsControlAssigner.ReplaceAction.Value);
+                    // A keyboard assignment goes to the keyboard map and any other to the mouse map.
+                    if (optionsControlAssigner.ReplaceAction.Value.controllerType == ControllerType.Keyboard)
+                    {
+                        this._keyboardMap.ReplaceOrCreateElementMap(optionsControlAssigner.ReplaceAction.Value);
+                    }
+                    else
+                    {
+                        this._mouseMaps.ReplaceOrCreateElementMap(optionsControlAssigner.ReplaceAction.Value);
+                    }
                 }
                 else if (optionsControlAssigner.ElementMappingID >= 0)
                 {

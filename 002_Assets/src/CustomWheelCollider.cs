@@ -55,6 +55,8 @@ public class CustomWheelCollider : MonoBehaviour
 
 	private bool _isEnabled;
 
+	private float _savedRadius;
+
 	private Vector3 _surfaceForward;
 
 	public float m_WheelRoadForceDamping = 0.5f;
@@ -194,10 +196,18 @@ public class CustomWheelCollider : MonoBehaviour
 
 		if(!_isEnabled)
         {
+			if (Radius > 0f)
+			{
+				_savedRadius = Radius;
+			}
 			Radius = 0;
 			Output.RPM = 0;
 
 			FullExtension();
+		}
+		else if (Radius == 0f && _savedRadius > 0f)
+		{
+			Radius = _savedRadius;
 		}
 	}
 

@@ -50,7 +50,7 @@ public class DistanceGunfireFilter : SlowUpdater
         // The curve maps distance to a blend factor; with the defaults a value of 0.5 gives a 1500
         // Hz lowpass cutoff.
         _lowpassFilter.cutoffFrequency = (int)Mathf.Lerp(LowpassMin, LowpassMax, LowpassCurve.Evaluate(distance));
-        _highpassFilter.cutoffFrequency = Mathf.Lerp(HighpassMin, HighpassMax, LowpassCurve.Evaluate(distance));
+        _highpassFilter.cutoffFrequency = Mathf.Lerp(HighpassMin, HighpassMax, HighpassCurve.Evaluate(distance));
         return 3f;
     }
 }

@@ -287,6 +287,18 @@ public class PlayerTests
         Assert.False(motor.CanMove);
         TestWorld.Frames(210);
         Assert.True(motor.CanMove);
+
+        // Started again during its exit, it still gives back the view from before it.
+        router.RPCStartEmote(EEmoteType.Surrender, ItemsWorld.Info(null, Owner(player)));
+        TestWorld.Frames(125);
+        router.RPCEndEmote(ItemsWorld.Info(null, Owner(player)));
+        TestWorld.Frames(1);
+        router.RPCStartEmote(EEmoteType.Surrender, ItemsWorld.Info(null, Owner(player)));
+        TestWorld.Frames(125);
+        router.RPCEndEmote(ItemsWorld.Info(null, Owner(player)));
+        TestWorld.Frames(210);
+        Assert.Equal(EPerspective.FirstPerson, motor.State.Perspective);
+        Assert.True(motor.CanMove);
     }
 
     [Theory]

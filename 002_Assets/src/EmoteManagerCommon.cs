@@ -103,6 +103,15 @@ public abstract class EmoteManagerCommon : HurtMonoBehavior
                 yield break;
             }
 
+            // A restart during the exit ends that exit first, so the view cached below is the one
+            // from before the emote.
+            if (CurrentlyExiting)
+            {
+                StopCoroutine("ExitEmote");
+                EndMovement();
+                CurrentlyExiting = false;
+            }
+
             CurrentlyEmoting = true;
             if (CurrentEmoteConfiguration.ForcesThirdPerson)
             {

@@ -24,6 +24,11 @@ public class EmoteManagerServer : EmoteManagerCommon
                 return;
             }
             SetData(type);
+            if (CurrentlyExiting)
+            {
+                EndMovement();
+                CurrentlyExiting = false;
+            }
             StopCoroutine("Reset");
             StopCoroutine("EndSelf");
 
@@ -97,8 +102,16 @@ public class EmoteManagerServer : EmoteManagerCommon
             RPC("RPCEndEmote", uLink.RPCMode.Others);
 
             StopCoroutine("Reset");
-            // Started by name so it can be stopped by the next BeginEmoteServer.
-            StartCoroutine("Reset", instant);
+            if (instant)
+            {
+                // Runs straight through without the exit wait, so it also completes while inactive.
+                Reset(true).MoveNext();
+            }
+            else
+            {
+                // Started by name so it can be stopped by the next BeginEmoteServer.
+                StartCoroutine("Reset", instant);
+            }
         }
 
         private IEnumerator Reset(bool instant)
@@ -111,8 +124,8 @@ public class EmoteManagerServer : EmoteManagerCommon
             if (!instant)
             {
                 yield return CurrentEmoteConfiguration.ExitTimeWaiter;
-                _equippedHandlerServer.SetEquipOverride(false, true);
             }
+            _equippedHandlerServer.SetEquipOverride(false, true);
             CurrentlyExiting = false;
             EndMovement();
         }

@@ -123,9 +123,11 @@ public class EntityEffectFluid : IEntityEffect {
 
 	public void Remove(EntityStats target, EntityEffectSourceData sourceData, EHitboxItem hitbox = EHitboxItem.None)
 	{
-		// On Remove, any given hitbox selects the per-hitbox stat, whatever the mode.
+		// On Remove, the stat is chosen the same way as on Apply.
 		IEntityFluidEffect statToModify =
-			hitbox == EHitboxItem.None ? target.GetFluidEffect(_effectType) : target.GetFluidEffectForHitbox(_effectType, hitbox) ?? target.GetFluidEffect(_effectType);
+			hitbox == EHitboxItem.None || (_modifierType != EEntityEffectFluidModifierType.AddValuePure && _modifierType != EEntityEffectFluidModifierType.AddValueWithMods)
+				? target.GetFluidEffect(_effectType)
+				: target.GetFluidEffectForHitbox(_effectType, hitbox) ?? target.GetFluidEffect(_effectType);
 		if (statToModify != null)
 		{
 			switch (_modifierType)

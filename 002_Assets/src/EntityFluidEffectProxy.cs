@@ -102,7 +102,8 @@ public class EntityFluidEffectProxy : IEventPublisher, IEntityFluidEffect {
         _applier.SetAmount(relativeValue);
         PublishEvent(_eventData, sourceData);
         if (_eventDataOnChange != null) {
-            sourceData.Value = relativeValue;
+            if (sourceData != null)
+                sourceData.Value = relativeValue;
             _eventDataOnChange.Data = relativeValue;
             PublishEvent(_eventDataOnChange, sourceData);
         }

@@ -174,6 +174,11 @@ public class EntityStatsTests
         StatsWorld.Hit(machine, EEntityFluidEffectType.Damage, -5000f);
         Assert.Equal(0f, StatsWorld.Value(machine, EEntityFluidEffectType.Health));
         Assert.Contains(EEntityEventType.Die, events);
+
+        // A fir's foot takes the hit through its feet proxy.
+        EntityStats fir = StatsWorld.Entity<EntityStatsBuilderFir>();
+        StatsWorld.Hit(fir, EEntityFluidEffectType.Damage, -10f, EHitboxItem.RightFoot);
+        Assert.Equal(90f, StatsWorld.Value(fir, EEntityFluidEffectType.Health));
     }
 
     [Fact]

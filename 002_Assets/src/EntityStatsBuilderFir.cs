@@ -10,6 +10,7 @@ public class EntityStatsBuilderFir : EntityStatsBuilder
         entity.AddFluidEffect(EEntityFluidEffectType.RadialDamageProxy, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
         entity.AddFluidEffect(EEntityFluidEffectType.DamageProxyHead, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
         entity.AddFluidEffect(EEntityFluidEffectType.DamageProxyBody, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
+        entity.AddFluidEffect(EEntityFluidEffectType.DamageProxyFeet, new EntityFluidEffectProxy(EEntityFluidEffectType.Damage, true));
         entity.AddFluidEffectHitboxBound(EEntityFluidEffectType.DamageHitboxProxyHead, new EntityFluidEffectProxy(EEntityFluidEffectType.DamageProxyHead, true), EHitboxItem.Head, EEntityFluidEffectType.Damage);
         entity.AddFluidEffectHitboxBound(EEntityFluidEffectType.DamageHitboxProxyChest, new EntityFluidEffectProxy(EEntityFluidEffectType.DamageProxyBody, true), EHitboxItem.Chest, EEntityFluidEffectType.Damage);
         entity.AddFluidEffectHitboxBound(EEntityFluidEffectType.DamageHitboxProxyLeftFoot, new EntityFluidEffectProxy(EEntityFluidEffectType.DamageProxyFeet, true), EHitboxItem.RightFoot, EEntityFluidEffectType.Damage);

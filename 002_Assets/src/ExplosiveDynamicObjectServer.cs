@@ -21,7 +21,7 @@ public class ExplosiveDynamicObjectServer : HurtMonoBehavior {
     /// Sampled at distance / ExplosionRadius, clamped to 0..1. The default gives 1 at the centre
     /// and 0 at the edge, so 5 of 10 units gives 0.5.
     /// </summary>
-    public AnimationCurve DamageFalloff = AnimationCurve.Linear(1, 1, 0, 0);
+    public AnimationCurve DamageFalloff = AnimationCurve.Linear(0, 1, 1, 0);
     public float ExplosionRigidBodyForce = 5000;
 
     private HashSet<EntityStats> _affectedObjects;

@@ -130,6 +130,8 @@ public class FridgeMachine : BaseMachine, IEffectZoneBuilder, IFuelInventoryMach
         else
         {
             _powered = false;
+            _externalTemperatureEffect.SetAmount(0);
+            _externalTemperatureEffect.Apply(_stats, EntityEffectSourceData.StatRelated, EHitboxItem.None, 1f);
         }
         InvalidateServer();
     }

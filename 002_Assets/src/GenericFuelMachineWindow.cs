@@ -172,7 +172,8 @@ public class GenericFuelMachineWindow : InteractionWindowBase
         // Storage slots cover the capacity left after the machine-added fuel and coolant slots.
         for (var i = _fuelSlotCount + _coolantSlotCount; i < _storage.Capacity; i++)
         {
-            if (_storageSlots.Count <= i - 1)
+            var index = i - _fuelSlotCount - _coolantSlotCount;
+            if (_storageSlots.Count <= index)
             {
                 var slot = Instantiate(ItemSlotPrefab);
                 slot.transform.SetParent(ItemSlotContainer);
@@ -180,12 +181,13 @@ public class GenericFuelMachineWindow : InteractionWindowBase
                 itemSlot.SlotNumber = i;
                 _storageSlots.Add(itemSlot);
             }
-            _storageSlots[i - 1].gameObject.SetActive(true);
-            _storageSlots[i - 1].SetStorage(_storage);
-            _storageSlots[i - 1].Refresh();
+            _storageSlots[index].gameObject.SetActive(true);
+            _storageSlots[index].SlotNumber = i;
+            _storageSlots[index].SetStorage(_storage);
+            _storageSlots[index].Refresh();
         }
 
-        for (var i = _storage.Capacity - 1; i < _storageSlots.Count; i++)
+        for (var i = _storage.Capacity - _fuelSlotCount - _coolantSlotCount; i < _storageSlots.Count; i++)
             _storageSlots[i].gameObject.SetActive(false);
 
         _storage.Invalidate(false);

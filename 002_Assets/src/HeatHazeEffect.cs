@@ -26,8 +26,8 @@ public class HeatHazeEffect : MonoBehaviour {
             newClone.transform.localScale = Scale;
             // Copy i starts i * Scale.y up. For example, Scale.y 2 with Steps 10 gives starting
             // heights 0, 2, up to 18.
-            newClone.transform.position = new Vector3(0, i * Scale.y, 0);
             newClone.transform.parent = transform;
+            newClone.transform.localPosition = new Vector3(0, i * Scale.y, 0);
         }
     }
 
@@ -39,7 +39,7 @@ public class HeatHazeEffect : MonoBehaviour {
             // back instead of translated.
             var value = obj.transform.localPosition.y / (Scale.y * Steps);
             if (value >= 1) {
-                obj.transform.localPosition = transform.localPosition;
+                obj.transform.localPosition = Vector3.zero;
                 value = 128 / transform.position.y;
             }
             else {

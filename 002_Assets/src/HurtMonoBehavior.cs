@@ -20,7 +20,7 @@ public partial class HurtMonoBehavior : uLink.MonoBehaviour
 
     public virtual void SetNetworkVisible(bool isVisible)
     {
-        enabled = false;
+        enabled = isVisible;
     }
 
     /// <summary>

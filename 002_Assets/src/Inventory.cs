@@ -1004,7 +1004,7 @@ public class Inventory : SlowUpdater, IComponentSerializable, Assets.Scripts.Cor
 		droppedStorable.Capacity = dropCount;
 		
 		// This starts at 0 because flagged items drop from any slot. With startSlot 10, a flagged
-		// item in slot 3 drops, while an unflagged one stays.
+		// item in slot 3 drops, while an unflagged one stays unless the loot mode is Everything.
 		for(int i = 0; i <= endSlot; i++)
 		{
 			var item = GetSlot(i);
@@ -1013,7 +1013,7 @@ public class Inventory : SlowUpdater, IComponentSerializable, Assets.Scripts.Cor
 			
 			//Drop anything lower in the array that the cutoff point in normal backpack drops
 			//Including player items closer to the front of the players backpack
-			if(item.Item.WillDropOnDeath || i >= startSlot)
+			if(item.Item.WillDropOnDeath || i >= startSlot || Singleton<GameManager>.Instance.ServerConfig.PlayerLootMode == EServerPlayerLootMode.Everything)
 			{
 				droppedStorable.GiveItemServer(Items[i]);
 				Items[i] = null;

@@ -282,7 +282,7 @@ public class UITests
         Assert.Equal(10, inventory.Items[20].StackSize);
         Assert.Equal(10, to.Item.StackSize);
 
-        to.OnPointerUp(new PointerEventData(EventSystem.current) { pointerId = 1 });
+        to.OnPointerUp(new PointerEventData(EventSystem.current) { pointerId = -2 });
         Assert.Equal(5, inventory.Items[20].StackSize);
         Assert.Equal(5, inventory.Items[21].StackSize);
 

@@ -144,7 +144,7 @@ public class ItemSlot : MonoBehaviour,  IMoveHandler, IPointerDownHandler, IDrag
     {
 		float delay = 0f;
 
-        // In Unity's pointer ids, -1 is the left button and 1 is the right; a right click always
+        // In Unity's pointer ids, -1 is the left button and -2 is the right; a right click always
         // splits.
         if (data.pointerId == -1)
         {
@@ -169,7 +169,7 @@ public class ItemSlot : MonoBehaviour,  IMoveHandler, IPointerDownHandler, IDrag
                 delay = 0.25f;
             }
         }
-        else if (data.pointerId == 1)
+        else if (data.pointerId == -2)
         {
             _storage.SplitSlot(SlotNumber);
         }

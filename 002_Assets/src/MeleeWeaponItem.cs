@@ -286,7 +286,8 @@ public class MeleeWeaponItem : WeaponBaseItem<MeleeWeaponItem, MeleeWeaponEquipp
         MeleeWeaponEquippedState state = EquippedState(handler);
         state.AudioManager.ImpactSource.PlayOneShot(Singleton<AudioClipManager>.Instance.GetMeleImpactSound(type, isGood));
         EffectManager.StandardPuff(type, position, normal);
-        state.Animator.SetTrigger(isGood ? "SwingHitGood" : "SwingHitBad");
+        if (state.Animator != null)
+            state.Animator.SetTrigger(isGood ? "SwingHitGood" : "SwingHitBad");
     }
 
     /// <summary>

@@ -184,7 +184,7 @@ public class NetMovementProxy : NetworkEntityComponentBase {
         }
 
         Quaternion angle = Quaternion.LookRotation(direction);
-        if (_character.InsideVehicle != null && _character.InsideVehicle.LocksRotation()) {
+        if (_character != null && _character.InsideVehicle != null && _character.InsideVehicle.LocksRotation()) {
             _transform.localRotation = Quaternion.identity;
 
         } else {

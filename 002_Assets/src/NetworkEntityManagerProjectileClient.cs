@@ -154,7 +154,7 @@ public class NetworkEntityManagerProjectileClient : HurtMonoBehavior, IProjectil
           }
         }
       }
-      float num4 = 1f;
+      float num4 = num1;
       if (nullable.HasValue)
       {
         if (this._isOwner)
@@ -168,16 +168,16 @@ public class NetworkEntityManagerProjectileClient : HurtMonoBehavior, IProjectil
         this.SetDirection(this._clientVelocity.normalized);
         this._transform.position = this._clientPosition;
         this._clientVelocity = this._impactBehavior.ImpactClient(new HitInfo(nullable.Value), this._clientVelocity, this._sourceEntity);
-        // Scales the remaining fraction by hit distance over cast length. A hit 0.5 into a 2-unit
-        // cast leaves 0.25 of the previous fraction.
-        num1 *= num3 / num2;
+        // Scales the remaining fraction by the untravelled share of the cast. A hit 0.5 into a 2-unit
+        // cast leaves 0.75 of the previous fraction.
+        num1 *= 1f - num3 / num2;
         // The next cast starts at the contact point. Ignoring this transform stops it from being
         // hit again immediately.
         this._ignoreList.Add(nullable.Value.transform);
       }
       else
       {
-        // No hit: the projectile advances a full step, then damping removes DampingAmount per
+        // No hit: the projectile advances the remaining fraction of the step, then damping removes DampingAmount per
         // second. At the defaults that is 0.016% of velocity per tick.
         this._clientPosition += this._clientVelocity * deltaTime * num4;
         this.SetDirection(normalized);

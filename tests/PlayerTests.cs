@@ -483,6 +483,7 @@ public class PlayerTests
 
         ClientReady();
         Assert.Equal(1f, ambient.volume);
+        Assert.True(ambient.isPlaying);
     }
 
     [Fact]

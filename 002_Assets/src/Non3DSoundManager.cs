@@ -30,7 +30,7 @@ public class Non3DSoundManager : Singleton<Non3DSoundManager>
     public void Start()
     {
         BackgroundAmbientSource.clip = Singleton<AudioClipManager>.Instance.GetRandomClipFromGroup(ESoundGroupType.AmbientSoundClips);
-        BackgroundAmbientSource.Stop();
+        BackgroundAmbientSource.Play();
         BackgroundAmbientSource.volume = 0;
         Singleton<GameManager>.Instance.OnGameStateChange += OnGameStateChange;
         ChangeMusic();

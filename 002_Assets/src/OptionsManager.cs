@@ -70,7 +70,7 @@ public class OptionsManager : Singleton<OptionsManager>
 		}	
 		
 		QualitySettings.realtimeReflectionProbes = newOptions.Graphics.RealtimeReflectionProbes;
-		QualitySettings.softVegetation = newOptions.Graphics.SoftParticles;
+		QualitySettings.softParticles = newOptions.Graphics.SoftParticles;
 		// 0 keeps the full texture size, and each step halves it. The defaults leave this at 0.
 		QualitySettings.masterTextureLimit = newOptions.Graphics.TextureResolution;
 		QualitySettings.vSyncCount = newOptions.Graphics.VSync;

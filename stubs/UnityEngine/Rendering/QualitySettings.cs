@@ -35,6 +35,7 @@ namespace UnityEngine
         public static BlendWeights blendWeights = BlendWeights.FourBones;
         public static bool realtimeReflectionProbes = true;
         public static bool softVegetation = true;
+        public static bool softParticles = true;
         public static int masterTextureLimit;
         public static int vSyncCount = 1;
         public static int pixelLightCount = 4;

@@ -104,14 +104,19 @@ public class PlayerTestDriver : MonoBehaviour {
 		for (int i = 0; i < HighLodItems.Length; i++) {
 			HighLodItems [i].SetActive (!AnimatorSwitch);
 			OriginalParents [i] = HighLodItems [i].transform.parent;
+			if (AnimatorSwitch) {
+				HighLodItems [i].transform.parent = NaughtyCorner.transform;
+			}
 		}
 
 		for (int i = 0; i < LowLodItems.Length; i++) {
 			LowLodItems [i].SetActive (AnimatorSwitch);
 			OriginalParentsLow [i] = LowLodItems [i].transform.parent;
-			// Low items are parked under NaughtyCorner only after their parent is recorded, so a
+			// Hidden items are parked under NaughtyCorner only after their parent is recorded, so a
 			// swap can put them back.
-			LowLodItems [i].transform.parent = NaughtyCorner.transform;
+			if (!AnimatorSwitch) {
+				LowLodItems [i].transform.parent = NaughtyCorner.transform;
+			}
 		}
 	}
 

@@ -26,6 +26,11 @@ public class RagdollManager : HurtMonoBehavior
         {
             ActiveRoot.gameObject.transform.localPosition = Vector3.zero;
         }
+
+        if (TargetRootLOD)
+        {
+            TargetRootLOD.gameObject.transform.localPosition = Vector3.zero;
+        }
    }
 
     // Always pass the point of impact transform AND the impact force. Used to push away the ragdoll even 

@@ -391,11 +391,12 @@ public class WorldTests
         Mine(rock, storage.gameObject, -250f);
         Assert.InRange(storage.Count(EItemCode.Stone), 10, 20);
 
-        // Out of reach the rolls are lost.
+        // Out of reach the roll drops at the hit point.
         storage.transform.position = new Vector3(5f, 0f, 0f);
         int before = storage.Count(EItemCode.Stone);
         Mine(rock, storage.gameObject, -100f);
         Assert.Equal(before, storage.Count(EItemCode.Stone));
+        Assert.InRange(ItemsWorld.Dropped("WorldItem").Count(EItemCode.Stone), 5, 10);
     }
 
     [Fact]

@@ -90,6 +90,10 @@ public class ResourceNode : HurtMonoBehavior
                         GlobalItemManager.SpawnWorldItemNice(contents[j], position);
                     }
                 }
+                else
+                {
+                    GlobalItemManager.SpawnWorldItemNice(contents[j], position);
+                }
                 // Counts every rolled item, whether or not it was placed.
                 ++spawnedCount;
             }

@@ -30,7 +30,7 @@ public class ResourceNodeOneRoll : HurtMonoBehavior
                 takeIn = sourceData.EntitySource.GetComponentByInterface<IStorable>();
                 if (takeIn != null)
                 {
-                    distCheck = Vector3.Distance(takeIn.GetGameObject().transform.position, sourceData.EntitySource.transform.position) < MaxAutocollectDistance;
+                    distCheck = Vector3.Distance(takeIn.GetGameObject().transform.position, transform.position) < MaxAutocollectDistance;
                 }
             }
 

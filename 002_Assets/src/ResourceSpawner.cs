@@ -72,6 +72,7 @@ public class ResourceSpawner : HurtMonoBehavior {
             if (!UseRange)
             {
                 rand = new Vector2(SpawnBounds.center.x + UnityEngine.Random.Range(-SpawnBounds.extents.x, SpawnBounds.extents.x), SpawnBounds.center.z + UnityEngine.Random.Range(-SpawnBounds.extents.z, SpawnBounds.extents.z));
+                rand -= new Vector2(transform.position.x, transform.position.z);
             }
 
             RaycastHit hit;

@@ -107,7 +107,8 @@ public class Ripple : MonoBehaviour {
 			// A ratio of squared distances, so halfway along the path gives t = 0.25.
 			float t = dist/(DistanceToTravel*DistanceToTravel);
 			
-			_transform.position += Time.deltaTime*Speed*Direction + new Vector3(0f,SizeCurve.Evaluate(t),0f);
+			_transform.position += Time.deltaTime*Speed*Direction;
+			_projector.orthographicSize = SizeCurve.Evaluate(t);
 			
 			// if we've travelled too far, reset
 			if(dist > DistanceToTravel*DistanceToTravel) {

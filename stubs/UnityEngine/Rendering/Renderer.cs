@@ -82,5 +82,6 @@ namespace UnityEngine
     public class Projector : Behaviour
     {
         public Material material;
+        public float orthographicSize = 10f;
     }
 }

@@ -74,7 +74,7 @@ public class SetPinIKTargets : MonoBehaviour
 
             Wrist.localScale.Scale(finalPos);
             _trig.solver.IKPosition = finalPos;
-            _trig.solver.IKRotation = Wrist.rotation * diffRot;
+            _trig.solver.IKRotation = diffRot * Wrist.rotation;
             _trig.solver.SetBendGoalPosition(BendGoalTransform.position + BendGoalTransform.rotation * BendGoalOffset, 1f);
             _trig.GetIKSolver().Update();
 

@@ -156,14 +156,14 @@ public class CreaturesTests
     }
 
     [Fact]
-    public void WeatherZoneWandersTowardPositiveXAndZ()
+    public void WeatherZoneWandersOverTheGround()
     {
         WorldTests.Host(23329);
         Transform zone = WorldTests.Spawn("Rain", Vector3.zero).transform;
         Vector3 start = zone.position;
         TestWorld.Frames(20);
         Vector3 moved = zone.position - start;
-        Assert.True(moved.x > 0f && moved.z > 0f);
+        Assert.Equal(0f, moved.y);
         Assert.InRange(moved.magnitude, 0.15f, 0.25f);
     }
 

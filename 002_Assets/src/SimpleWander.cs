@@ -14,7 +14,7 @@ public class SimpleWander : UnityEngine.MonoBehaviour {
         // Clients skip both setup and movement, so _transform is only assigned where this runs.
         if (uLink.Network.isClient) return;
 
-        _currentVector = new Vector3(UnityEngine.Random.value, 0f, UnityEngine.Random.value).normalized;
+        _currentVector = new Vector3(UnityEngine.Random.Range(-1f, 1f), 0f, UnityEngine.Random.Range(-1f, 1f)).normalized;
 
         _transform = transform;
     }
@@ -22,8 +22,8 @@ public class SimpleWander : UnityEngine.MonoBehaviour {
     private void Update() {
         if (uLink.Network.isClient) return;
 
-        // Random.value is 0 to 1 on x and z, so each nudge to the heading points toward +x and +z.
-        _currentVector += new Vector3(UnityEngine.Random.value, 0f, UnityEngine.Random.value).normalized * RateOfChange;
+        // Random.Range is -1 to 1 on x and z, so each nudge to the heading points in any horizontal direction.
+        _currentVector += new Vector3(UnityEngine.Random.Range(-1f, 1f), 0f, UnityEngine.Random.Range(-1f, 1f)).normalized * RateOfChange;
         _transform.Translate(_currentVector * Speed);
     }
 }

@@ -68,7 +68,7 @@ class MatGroupData
             var ci = new CombineInstance
             {
                 mesh = smRenderer.sharedMesh,
-                transform = smRenderer.transform.localToWorldMatrix
+                transform = targetObject.transform.worldToLocalMatrix * smRenderer.transform.localToWorldMatrix
             };
             matGroupData.PreMergedMesh.Add(ci);
 
@@ -77,7 +77,7 @@ class MatGroupData
         _bindposes.Clear();
         for (int i = 0; i < _bones.Count; i++)
         {
-            _bindposes.Add(_bones[i].worldToLocalMatrix * targetObject.transform.worldToLocalMatrix);
+            _bindposes.Add(_bones[i].worldToLocalMatrix * targetObject.transform.localToWorldMatrix);
         }
 
         Transform[] bones = _bones.ToArray();
@@ -87,6 +87,7 @@ class MatGroupData
             Mesh mesh = new Mesh();
             Debug.Log("Merging " + matGroup.Value.PreMergedMesh.Count + " skinned meshes with material " + matGroup.Value.Material.name);
             mesh.CombineMeshes(matGroup.Value.PreMergedMesh.ToArray(), true, true);
+            mesh.boneWeights = matGroup.Value.BoneWeights.ToArray();
             mesh.bindposes = bindposes;
             var combinedObject = new GameObject("Skinned_" + matGroup.Value.Material.name);
             combinedObject.transform.SetParent(targetObject.transform, false);
@@ -168,7 +169,7 @@ class MatGroupData
             ci.mesh = smRenderer.sharedMesh;
 
             vertexOffset[i] = ci.mesh.vertexCount;
-            ci.transform = smRenderer.transform.localToWorldMatrix;
+            ci.transform = combined.transform.worldToLocalMatrix * smRenderer.transform.localToWorldMatrix;
 
             combineInstances.Add(ci);
             smRenderer.gameObject.SetActive(false);
@@ -177,7 +178,7 @@ class MatGroupData
         List<Matrix4x4> bindposes = new List<Matrix4x4>();
         for (int i = 0; i < transforms.Count; i++)
         {
-            bindposes.Add(transforms[i].worldToLocalMatrix * transform.worldToLocalMatrix);
+            bindposes.Add(transforms[i].worldToLocalMatrix * combined.transform.localToWorldMatrix);
         }
 
         var skinnedMeshRenderer = combined.AddComponent<SkinnedMeshRenderer>();

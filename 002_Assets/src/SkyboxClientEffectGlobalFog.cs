@@ -10,6 +10,7 @@ public class SkyboxClientEffectGlobalFog : SkyboxClientEffectSimple
 	private Camera _cam;
 	private float _currentIntensity;
 	private LegacyGlobalFog _fog;
+	private bool _ownsFog;
 	protected override void Initialise()
 	{
 		_cam = Camera.main;
@@ -17,7 +18,10 @@ public class SkyboxClientEffectGlobalFog : SkyboxClientEffectSimple
 
 	public override void Teardown()
 	{
-		Destroy(_fog);
+		if (_ownsFog)
+		{
+			Destroy(_fog);
+		}
 	}
 
 	public override void Tick(float deltaTime)
@@ -42,6 +46,7 @@ public class SkyboxClientEffectGlobalFog : SkyboxClientEffectSimple
 			if (!_fog)
 			{
 				_fog = _cam.gameObject.AddComponent<LegacyGlobalFog>();
+				_ownsFog = true;
 			}
 			_fog.startDistance = 0f;
 			_fog.distanceFog = true;

@@ -213,6 +213,15 @@ public class WorldTests
         TestWorld.Run("host 23303");
         TestWorld.Frames(2);
         Assert.False(sky.gameObject.activeSelf);
+
+        // Back from hosting, a joining client's sky follows its player again.
+        Singleton<GameManager>.Instance.Disconnect();
+        ushort prefab = Singleton<NetworkObjectPool>.Instance.GetPrefabConfig("Player").Identifier;
+        Singleton<NetworkManager>.Instance.OINS(new uLink.NetworkViewID(900, uLink.NetworkPlayer.server), prefab, new Vector3(0f, 250f, 0f), Quaternion.identity, 0, default(uLink.NetworkMessageInfo));
+        Singleton<GameManager>.Instance.Accepted("DiemensLand", default(uLink.NetworkMessageInfo));
+        Singleton<GameManager>.Instance.Spawned(900, default(uLink.NetworkMessageInfo));
+        TestWorld.Frames(10);
+        Assert.Equal(0.25f, UnityEngine.Object.FindObjectOfType<TOD_Sky>().World.ZeroLevel);
     }
 
     // J76

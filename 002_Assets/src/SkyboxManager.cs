@@ -70,6 +70,7 @@ public class SkyboxManager : Singleton<SkyboxManager> {
 
     private void Initialise() {
         _timeManager = Singleton<TimeManager>.Instance;
+        if (!_sky) _sky = FindObjectOfType<TOD_Sky>();
 
         // Stays uninitialised until both the sky and TimeManager exist. Update retries every frame
         // while _needsInit holds.
@@ -96,9 +97,10 @@ public class SkyboxManager : Singleton<SkyboxManager> {
             Invoke("UpdateTODSkyVars", 0.1f);
         } else _needsInit = false;
 
-        // Deactivating also stops the UpdateSkybox coroutine, and reactivating does not restart
-        // it, since it is started only in Awake.
+        var wasActive = gameObject.activeSelf;
+        // Deactivating also stops the UpdateSkybox coroutine, so reactivating starts it again.
         gameObject.SetActive(newState != EGameState.Hosting);
+        if (!wasActive && gameObject.activeInHierarchy) StartCoroutine(UpdateSkybox());
     }
 
     private void Update() {

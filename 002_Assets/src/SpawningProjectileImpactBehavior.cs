@@ -113,7 +113,7 @@ public class SpawningProjectileImpactBehavior : NetworkEntityComponentBase, IPro
 		if (SpawnOnClient) {
 			GameObject spawned = Resources.Load<GameObject>(SpawnedObject);
 
-			Instantiate(spawned, transform.position, Quaternion.Euler(hit.Normal));
+			Instantiate(spawned, transform.position, Quaternion.LookRotation(AlignToHit ? hit.Normal : Vector3.up, AlignmentUpVector));
 		}
 
 		if (ImpactParticleSystem != null) {

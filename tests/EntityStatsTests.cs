@@ -76,7 +76,12 @@ public class EntityStatsTests
         machine.GetFluidEffect(EEntityFluidEffectType.Wind).AddValue(1f, null);
         machine.GetFluidEffect(EEntityFluidEffectType.ExternalTemperature).AddContinuousEffect("fire", 100f);
         machine.GetFluidEffect(EEntityFluidEffectType.Health).AddValue(-1600f, null);
+        // Two pulls add up: 5 a second toward 10, and the last 0.1 toward 0.1.
+        machine.GetFluidEffect(EEntityFluidEffectType.OilStorage).AddEqualibrium("pump", 10f, 5f);
+        machine.GetFluidEffect(EEntityFluidEffectType.OilStorage).AddEqualibrium("seep", 0.1f, 1f);
         machine.SlowUpdate(1f);
+
+        Assert.Equal(5.1f, StatsWorld.Value(machine, EEntityFluidEffectType.OilStorage), 4);
 
         Assert.Equal(0.7f, StatsWorld.Value(machine, EEntityFluidEffectType.Wind), 4);
         Assert.Equal(100f, StatsWorld.Value(machine, EEntityFluidEffectType.ExternalTemperature));

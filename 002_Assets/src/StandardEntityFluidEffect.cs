@@ -143,7 +143,7 @@ public class StandardEntityFluidEffect : IEventPublisher, IFluidEffectStatBar, I
                     var difference = (effect.Value.Key - _value);
                     if (Mathf.Abs(difference) < effect.Value.Value * deltaTime)
                     {
-                        equalibriumEffect = difference;
+                        equalibriumEffect += difference;
                     }
                     else
                     {

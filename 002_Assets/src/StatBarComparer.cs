@@ -6,7 +6,7 @@ public class StatBarComparer : IComparer<StatBar> {
 
     /// <summary>
     /// Priority ascending, then Type ascending. When both Priority and Type match, the result is
-    /// -1.
+    /// 0.
     /// </summary>
     public int Compare(StatBar x, StatBar y) {
         if (x.Priority < y.Priority)
@@ -15,7 +15,9 @@ public class StatBarComparer : IComparer<StatBar> {
             return 1;
         if (x.Type > y.Type)
             return 1;
-        return -1;
+        if (x.Type < y.Type)
+            return -1;
+        return 0;
     }
     #endregion
 }

@@ -127,9 +127,8 @@ public class UILerp : MonoBehaviour
         var dif = Mathf.Abs((SizeDelta - TargetSizeDelta).magnitude);
         if (dif > SizeTolerance)
         {
-            // There is no ×100 here: Speed 0.1 at 60 fps moves about 0.17% per frame, a hundred
-            // times slower than position.
-            SizeDelta = Vector2.Lerp(SizeDelta, TargetSizeDelta, Speed * Time.deltaTime);
+            // Same factor as position: Speed 0.1 at 60 fps moves about 17% of the gap per frame.
+            SizeDelta = Vector2.Lerp(SizeDelta, TargetSizeDelta, Speed * Time.deltaTime * 100f);
         }
         else
         {

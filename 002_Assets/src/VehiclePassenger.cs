@@ -158,6 +158,7 @@ public class VehiclePassenger : HurtMonoBehavior, IVehicleMotor
         }
 
         passenger.transform.parent = null;
+        passenger.GetComponent<CharacterController>().detectCollisions = true;
         // GetExitPosition also sets _cleanExit, which the server's SpawnBubble call reads below,
         // so it must run first.
         passenger.transform.position = transform.position + GetExitPosition(); 

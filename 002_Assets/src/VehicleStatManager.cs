@@ -41,6 +41,7 @@ public class VehicleStatManager : SlowUpdater
     public override void OnNetInstantiate()
     {
         base.OnNetInstantiate();
+        Dead = false;
         if (_stats != null)
         {
             // Effects are looked up once here. SlowUpdate assumes every one of them exists except

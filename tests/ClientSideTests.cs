@@ -282,11 +282,15 @@ public class ClientSideTests
         VehicleWindow window = Window<VehicleWindow>();
         ItemSlot engineSlot = window.EquipmentContainer.GetComponentsInChildren<ItemSlot>().Single(x => x.SlotNumber == 0);
         DisplaySlot engineShown = window.EquipmentContainer.GetComponentsInChildren<DisplaySlot>().Single(x => x.SlotNumber == 0);
+        // A 30-slot locker fills the cargo pool before the smaller Roach opens.
+        GameObject locker = Session.Arrive("StorageLocker", 40);
         GameObject roach = Session.Arrive("Roach", 41);
         IStorable storage = roach.GetComponent<IStorable>();
         ItemsWorld.Put(storage, 0, EItemCode.RoachEngine, 1);
         ItemsWorld.Put(storage, 5, EItemCode.RedPaint, 1);
         TestWorld.Frames(1);
+        locker.GetComponent<GenericDeviceUsableInterfaceClient>().OnStartUse();
+        locker.GetComponent<GenericDeviceUsableInterfaceClient>().OnEndUse();
 
         roach.GetComponent<GenericDeviceUsableInterfaceClient>().OnStartUse();
         Assert.Equal(EItemCode.RoachEngine, (EItemCode)engineSlot.Item.Item.ItemId);

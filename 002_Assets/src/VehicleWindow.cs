@@ -134,7 +134,12 @@ public class VehicleWindow : InteractionWindowBase, IInteractionWindow
             slot.SetStorage(_storage);
             slot.SlotNumber = i;
             // Null sender and args force the slot to redraw from its storage now.
+            slot.gameObject.SetActive(true);
             slot.Inventory_Invalidated(null, null);
+        }
+        for (int index = Mathf.Max(0, capacity - inventoryStart); index < _inventoryItemSlots.Count; index++)
+        {
+            _inventoryItemSlots[index].gameObject.SetActive(false);
         }
     }
 

@@ -20,6 +20,15 @@ public class WeatherEffectorServer : WeatherEffector {
 		_entityEffects = WeatherConfigurationBuilder.GetConfiguration(WeatherType).EntityEffectSets;
 		_colliderEntityMapping = new Dictionary<Collider,IBiomeAffectedObject>();
     }
+
+	public override void OnDestroy() {
+		base.OnDestroy();
+		foreach (IBiomeAffectedObject obj in _affectedObjects) {
+			if (obj != null && !obj.Equals(null)) {
+				obj.OnEntityDie.RemoveListener(OnEntityDie);
+			}
+		}
+	}
 	#endregion
 
 	protected override void Init() {
@@ -50,6 +59,7 @@ public class WeatherEffectorServer : WeatherEffector {
         }
 		// Weight 0 clears this zone's effects before the entity stops being tracked.
 		Apply(biomeObj, 0.0f);
+		biomeObj.OnEntityDie.RemoveListener(OnEntityDie);
         _affectedObjects.Remove(biomeObj);
         _colliderEntityMapping.Remove(other);
 	}
@@ -83,6 +93,7 @@ public class WeatherEffectorServer : WeatherEffector {
 
 	private void RemoveEntity(IBiomeAffectedObject biomeObject) {
 		Apply(biomeObject, 0f);
+		biomeObject.OnEntityDie.RemoveListener(OnEntityDie);
 		_affectedObjects.Remove(biomeObject);
 		// Returns right after removing so the enumerator is not advanced over a changed
 		// dictionary, which would throw.
@@ -102,8 +113,8 @@ public class WeatherEffectorServer : WeatherEffector {
 		for (int i = 0; i < _entityEffects.Count; i++)
 		{
 			EntityEffectSet effect = _entityEffects[i];
-			// Sun effects are skipped entirely at night, not applied at zero weight.
-			if (effect.Type == EClimateEffectorEffectType.Sun && !Singleton<TimeManager>.Instance.GetIsDay())
+			// Sun effects are skipped at night, except for the zero-weight call that clears them.
+			if (effect.Type == EClimateEffectorEffectType.Sun && !Singleton<TimeManager>.Instance.GetIsDay() && weight > 0f)
 			{
 				continue;
 			}

@@ -19,7 +19,7 @@ public class PlayerTests
         {
             if ((type == LogType.Exception || type == LogType.Error) && !text.Contains("ban list"))
             {
-                Errors.Add(text + "\n" + string.Join("\n", stack.Split('\n').Where(x => x.Contains("002_Assets")).Take(6)));
+                Errors.Add(text + "\n" + string.Join("\n", stack.Split('\n').Where(x => x.Contains("/src/")).Take(6)));
             }
         };
     }

@@ -33,7 +33,6 @@ public class ClientSideTests
         return button.GetComponentInChildren<Text>().text;
     }
 
-    // J28
     [Fact]
     public void StallWarningShowsTheSilentSecondsAndHidesWhilePacketsCome()
     {
@@ -54,7 +53,7 @@ public class ClientSideTests
         });
     }
 
-    // J82: on a client, another player's emote plays on its proxy's body.
+    // On a client, another player's emote plays on its proxy's body.
     [Fact]
     public void EmotePlaysOnTheProxysBodyAnimator()
     {
@@ -69,7 +68,7 @@ public class ClientSideTests
         });
     }
 
-    // J82: with the shipped translations, the owner's emote hint names the key that cancels it.
+    // With the shipped translations, the owner's emote hint names the key that cancels it.
     [Fact]
     public void OwnersEmoteHintNamesTheKeyThatCancelsIt()
     {
@@ -82,7 +81,7 @@ public class ClientSideTests
         }, false));
     }
 
-    // J93: the server's stats of a player in a poison zone, then out of it, reach the owner's client,
+    // The server's stats of a player in a poison zone, then out of it, reach the owner's client,
     // whose screen is tinted and then clear.
     [Fact]
     public void PoisonZoneTintsTheOwnersScreenUntilLeft()
@@ -113,7 +112,7 @@ public class ClientSideTests
         });
     }
 
-    // J59, J61, J64: a client's bullet and arrow meet the ground and its pickaxe a rock; each puffs
+    // A client's bullet and arrow meet the ground and its pickaxe a rock; each puffs
     // and sounds the material it met.
     [Fact]
     public void ClientImpactsPuffAndSoundTheirMaterial()
@@ -147,7 +146,6 @@ public class ClientSideTests
         return container.transform.Cast<Transform>().Where(x => x.gameObject.activeSelf).Select(Label).ToList();
     }
 
-    // J40
     [Fact]
     public void WorkbenchWindowListsRecipesByCategoryAndDrawsTheBenchesQueue()
     {
@@ -204,7 +202,6 @@ public class ClientSideTests
         return container.GetComponentsInChildren<Text>().Select(x => x.text).ToArray();
     }
 
-    // J49, J50, J53
     [Fact]
     public void FuelMachineWindowShowsEachMachinesSlotsBarsAndPowerVerb()
     {
@@ -239,7 +236,6 @@ public class ClientSideTests
         Assert.Equal(2, window.BarContainer.childCount);
     }
 
-    // J48
     [Fact]
     public void CampfireWindowShowsBurnAndHeatAndHidesTheToggleOfAFireThatCannotBePutOut()
     {
@@ -273,7 +269,6 @@ public class ClientSideTests
         Assert.True(window.ToggleButton.gameObject.activeSelf);
     }
 
-    // J68
     [Fact]
     public void VehicleWindowSplitsGearFromCargoAndAppliesPaint()
     {
@@ -315,7 +310,6 @@ public class ClientSideTests
         Assert.Null(roach.GetComponent<NetworkCullCellTrackerServerOwned>());
     }
 
-    // J84
     [Fact]
     public void LookedAtThingShowsItsPromptAndUseFollowsTheButtonTimeoutAndRefusal()
     {
@@ -378,7 +372,7 @@ public class ClientSideTests
         Assert.True(think(false));
     }
 
-    // J34, J38: a client's loot cache in view shows its prompt, and use opens its storage.
+    // A client's loot cache in view shows its prompt, and use opens its storage.
     [Fact]
     public void LootCacheInViewShowsItsPromptAndUseOpensItsStorage()
     {
@@ -398,7 +392,6 @@ public class ClientSideTests
         });
     }
 
-    // J84
     [Fact]
     public void ServerBreaksTouchesBeyondReachOnDeathAndOfDestroyedThings()
     {
@@ -437,7 +430,6 @@ public class ClientSideTests
         Assert.False(TestWorld.Logged("Exception"));
     }
 
-    // J84
     [Fact]
     public void LookingAtADoorsLeafTouchesTheDoorWhoseUseOpensIt()
     {
@@ -472,7 +464,6 @@ public class ClientSideTests
         }
     }
 
-    // J69
     [Fact]
     public void SeatedRiderGetsTheVehiclesSpeedOnItsAnimatorUntilItLeaves()
     {
@@ -495,7 +486,6 @@ public class ClientSideTests
         Assert.True(left > 1.5f && rider.transform.parent == null);
     }
 
-    // J69
     [Fact]
     public void WheelsWithNoGroundBelowGiveNoDriveOrTurn()
     {
@@ -510,7 +500,7 @@ public class ClientSideTests
         Assert.Equal(0f, body.angularVelocity.y);
     }
 
-    // J33, J38, J40, J34, J9: a loot cache and a workbench, touched on the server, send their items to
+    // A loot cache and a workbench, touched on the server, send their items to
     // their user, a dropped stack none; its client's copies then hold them in their slots.
     [Fact]
     public void ServerOwnedStoragesSendTheirItemsToTheirUsersClientCopies()

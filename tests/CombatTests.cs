@@ -300,7 +300,7 @@ public class CombatTests
         Assert.Equal(4f, thrown.velocity.z, 3);
     }
 
-    // J62, J66: a reused dynamite, thrown by setting its velocity, flies and lands each time; a
+    // A reused dynamite, thrown by setting its velocity, flies and lands each time; a
     // client's copy comes to rest where the server's lands.
     [Fact]
     public void EachDynamiteFromThePoolFliesFromTheHandAndLands()
@@ -471,7 +471,6 @@ public class CombatTests
         Assert.Equal(0f, fill.fillAmount);
     }
 
-    // J61, J63
     [Fact]
     public void ServerSwingAndFlownBulletHitTheTargetInTheirPath()
     {
@@ -493,7 +492,6 @@ public class CombatTests
         Assert.True(CombatWorld.Health(target.transform) < swung);
     }
 
-    // J56, J61
     [Fact]
     public void SpearHurtsACreatureAndItsHeadThriceAsMuch()
     {
@@ -510,7 +508,6 @@ public class CombatTests
         Assert.True(shigi.GetComponent<AnimalStatManager>().Dead);
     }
 
-    // J56, J63
     [Fact]
     public void ShotsClaimedOnACreatureCountWhereItsHitboxesAre()
     {
@@ -528,7 +525,7 @@ public class CombatTests
         Assert.True(shigi.GetComponent<AnimalStatManager>().Dead);
     }
 
-    // J56: what takes hits as Damage is hurt by weapons: a spear's swing on a fir, a gun's bullets
+    // What takes hits as Damage is hurt by weapons: a spear's swing on a fir, a gun's bullets
     // in a machine and the Roach.
     [Fact]
     public void SpearAndGunHurtAFirAMachineAndTheRoach()
@@ -552,7 +549,7 @@ public class CombatTests
         Assert.InRange(CombatWorld.Health(roach.transform), 2975f, 2990f);
     }
 
-    // J91: a weapon's tooltip shows its Damage hit, and a charge's the range and damage of the charge
+    // A weapon's tooltip shows its Damage hit, and a charge's the range and damage of the charge
     // that goes off, in the figures of the shipped translation.
     [Fact]
     public void WeaponTooltipShowsItsDamage()
@@ -573,7 +570,7 @@ public class CombatTests
         Assert.Equal("10 M RANGE", ItemTooltip.Instance.GetComponentInChildren<TooltipRangePanel>().RangeText.text);
     }
 
-    // J61, J64: a client's bullets meet an animal's body (low, below its hitboxes) and a player's
+    // A client's bullets meet an animal's body (low, below its hitboxes) and a player's
     // chest, and sound as flesh.
     [Fact]
     public void ClientBulletsSoundAsFleshOnAnimalsAndPlayers()
@@ -594,7 +591,7 @@ public class CombatTests
         Assert.Equal(new[] { "FleshImpact", "FleshImpact" }, Object.FindObjectsOfType<PooledAudioSource>().Select(x => x.GetComponent<AudioSource>().LastOneShot.name));
     }
 
-    // J66, J84, J72: a thrown C4 is met by the look ray on the server and on a client, so holding
+    // A thrown C4 is met by the look ray on the server and on a client, so holding
     // Use on it arms it, and its blast alerts a Shigi to the thrower, which it forgets when pooled; a
     // client that lets go early ends the use.
     [Fact]

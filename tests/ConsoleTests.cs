@@ -26,7 +26,7 @@ public class ConsoleTests
         Assert.True(TestWorld.Logged("Exception executing command: Index was outside"));
     }
 
-    // J1: a line typed in the console panel shows once; autoexec's lines and their output show too.
+    // A line typed in the console panel shows once; autoexec's lines and their output show too.
     [Fact]
     public void PanelShowsATypedLineOnceAndAutoexecsLines()
     {

@@ -341,7 +341,6 @@ public class ConstructionTests
         Assert.True(Mathf.Abs(Mathf.DeltaAngle(garage.transform.Find("Door").localEulerAngles.x, -90f)) < 1f);
     }
 
-    // J42
     [Fact]
     public void FoundationGhostValidatesJustAboveTheGround()
     {
@@ -351,7 +350,6 @@ public class ConstructionTests
         Assert.False(ghost.ValidatePosition(new Vector3(0f, 5f, 0f), Quaternion.identity));
     }
 
-    // J42
     [Fact]
     public void TheFirstFoundationIsPlacedByLookOnBareGround()
     {
@@ -366,7 +364,7 @@ public class ConstructionTests
         Assert.True(Registered(EStructureAttachmentPointType.Wall, 11f, 0.75f, 14f) || Registered(EStructureAttachmentPointType.Wall, 9f, 0.75f, 14f));
     }
 
-    // J42: the builder's client shows its campfire ghost valid looking 55 degrees down, at the free
+    // The builder's client shows its campfire ghost valid looking 55 degrees down, at the free
     // ground about 1.1 m ahead of its feet.
     [Fact]
     public void CampfireGhostIsValidLookingSteeplyDownAtFreeGround()
@@ -382,7 +380,6 @@ public class ConstructionTests
         Assert.True(ghost.GhostVersion.activeSelf);
     }
 
-    // J42
     [Fact]
     public void SurfaceGhostGoesOnTheBuiltPieceInView()
     {

@@ -19,7 +19,6 @@ public class CreaturesTests
         TestWorld.Frames(55);
     }
 
-    // J70
     [Fact]
     public void AnimalDeathDropsLootAlertsNeighboursAndDespawns()
     {
@@ -45,7 +44,7 @@ public class CreaturesTests
         Assert.False(victim.activeInHierarchy);
     }
 
-    // J70, J30: loot that settled on a dead Shigi falls when the body is removed.
+    // Loot that settled on a dead Shigi falls when the body is removed.
     [Fact]
     public void LootOnAShigiFallsToTheGroundWhenItsBodyIsRemoved()
     {
@@ -71,7 +70,6 @@ public class CreaturesTests
         Assert.Equal(100f, WorldTests.Stat(again, EEntityFluidEffectType.Health).GetValue());
     }
 
-    // J71
     [Fact]
     public void RangedCreatureLobsItsProjectileOntoTheTarget()
     {
@@ -98,7 +96,6 @@ public class CreaturesTests
         Assert.InRange(Vector3.Distance(new Vector3(flying.position.x, 0f, flying.position.z), target), 0f, 3f);
     }
 
-    // J72
     private static GameObject[] Near(Vector3 position, float range)
     {
         return Singleton<EntityTracker>.Instance.GetNearestNeighbours(position, range).Select(x => x.Value.GetGameObject()).ToArray();
@@ -135,7 +132,6 @@ public class CreaturesTests
         Assert.Equal(edge, Singleton<EntityTracker>.Instance.GetNearestNeighboursUnsorted(Vector3.zero, 50f).Single().GetGameObject());
     }
 
-    // J73
     [Fact]
     public void AnimationFollowsTheMovementResults()
     {
@@ -167,7 +163,6 @@ public class CreaturesTests
         Assert.InRange(moved.magnitude, 0.15f, 0.25f);
     }
 
-    // J71
     [Fact]
     public void ShigiBiteHurtsAPlayerInReach()
     {
@@ -181,7 +176,6 @@ public class CreaturesTests
         Assert.Equal(full - 10f, CombatWorld.Health(player.transform));
     }
 
-    // J70
     [Fact]
     public void AnimalDiesIntoARagdollOnAClient()
     {
@@ -202,7 +196,6 @@ public class CreaturesTests
         });
     }
 
-    // J71
     [Fact]
     public void TokarProxyLaunchesTheSpitTheServerLoaded()
     {
@@ -223,7 +216,7 @@ public class CreaturesTests
         });
     }
 
-    // J73: the engine calls an animation's events on the animated body by name.
+    // The engine calls an animation's events on the animated body by name.
     [Fact]
     public void AttackAnimationPlaysTheCreaturesAttackSound()
     {
@@ -236,7 +229,6 @@ public class CreaturesTests
         Assert.Equal("ShigiSqueak", voice.clip.name);
     }
 
-    // J80
     [Fact]
     public void FlyerFliesThroughItsAerialMotor()
     {

@@ -266,7 +266,6 @@ public class EntityStatsTests
         Assert.Equal(10, dropped.CountItem((int)EItemCode.Wood));
     }
 
-    // J58, J64
     [Fact]
     public void TokarSpitOpensAPoisonZoneThatHoldsWhileThePlayerIsInside()
     {
@@ -316,7 +315,7 @@ public class EntityStatsTests
         Assert.Equal(0f, outside.GetValue());
     }
 
-    // J57, J7: a saved machine keeps its stats. The passive pieces come back once, with no point
+    // A saved machine keeps its stats. The passive pieces come back once, with no point
     // left on a destroyed manager, on the running server and on a new one started from the save,
     // where a joining builder removes the loaded foundation and builds a wall on the edge it shared.
     [Fact]

@@ -184,7 +184,6 @@ public class ItemsTests
         Assert.True(dropped == null);
     }
 
-    // J31
     [Fact]
     public void ItemTransitionsConsumeTheItemAndGiveTheResultOnceTheirTimeIsUp()
     {
@@ -203,7 +202,6 @@ public class ItemsTests
         Assert.Equal(1, fire.Count(EItemCode.Ash));
     }
 
-    // J31
     [Fact]
     public void WoodInALockerOrADroppedBagRaisesNothing()
     {
@@ -255,7 +253,7 @@ public class ItemsTests
         Assert.Equal(10, storage.Count(EItemCode.Stone));
     }
 
-    // J32, J30, J23: dropped stacks leave spinning, land and rest on the ground, and stay on it when woken.
+    // Dropped stacks leave spinning, land and rest on the ground, and stay on it when woken.
     [Fact]
     public void DroppedStacksRestOnTheGroundAndStayOnItWhenWoken()
     {
@@ -280,7 +278,7 @@ public class ItemsTests
         }
     }
 
-    // J32, J9: stacks thrown at a wall and the overflow of "g all" rest asleep on what is below them,
+    // Stacks thrown at a wall and the overflow of "g all" rest asleep on what is below them,
     // where their clients' copies come to rest too, and those on the player fall when he walks away.
     [Fact]
     public void ThrownAndOverflowingStacksComeToRestAndFallWhenThePlayerWalksAway()

@@ -45,7 +45,6 @@ public class MachinesTests
         Assert.False(fire.GetComponent<DistanceFalloffEffectorZone>().IsPowered);
     }
 
-    // J48, J77
     [Fact]
     public void ASandstormPutsOutAFire()
     {
@@ -60,7 +59,6 @@ public class MachinesTests
         Assert.True(TestWorld.Logged("Fire went out due to wind"));
     }
 
-    // J48
     [Fact]
     public void ExtinguishPutsOutAPitButNotACampfireThatBurnsDown()
     {
@@ -78,7 +76,6 @@ public class MachinesTests
         Assert.Equal(4, campfire.GetComponent<IStorable>().Count(EItemCode.Coal));
     }
 
-    // J49
     [Fact]
     public void AFridgesDoorSwingsOpenOnUseAndShutsAfter()
     {

@@ -11,7 +11,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Options, controls, analytics, Slack and the licence-key check (J99-J101, J104-J106).
+/// Options, controls, analytics, Slack and the licence-key check.
 /// </summary>
 public class OptionsTests
 {
@@ -141,7 +141,7 @@ public class OptionsTests
         Assert.Equal("English", I2.Loc.LocalizationManager.CurrentLanguage);
     }
 
-    // J99, J100: the terrain setting changes the world's ground.
+    // The terrain setting changes the world's ground.
     [Fact]
     public void OptionsMenuAppliesEditsToPrefsMixerEffectsAndTerrain()
     {
@@ -322,7 +322,7 @@ public class OptionsTests
         }
     }
 
-    // J108, J66: each player is one collider on the characters' layer, so the relay sends a packet
+    // Each player is one collider on the characters' layer, so the relay sends a packet
     // to a near listener once; the speaker's proxy plays it on a source of its own.
     [Fact]
     public void VoicePacketReachesAListenerOnceAndPlaysOnItsOwnSource()

@@ -9,7 +9,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Steam client and game server, voice chat and the diagnostics (J102, J103, J107-J110).
+/// Steam client and game server, voice chat and the diagnostics.
 /// </summary>
 public class PlatformTests
 {
@@ -60,7 +60,6 @@ public class PlatformTests
         Assert.Empty(SteamGameServer.Sessions);
     }
 
-    // J107, J108
     [Fact]
     public void HeldVoiceKeySendsTheRecordedChunksToTheNearPlayerOnly()
     {

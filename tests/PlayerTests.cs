@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The player's jobs (J80-J87). A client cannot pass the licence check, so players join "from
+/// The player's jobs. A client cannot pass the licence check, so players join "from
 /// behind" it: the server accepts them as the master server's answer would, and their input and
 /// requests arrive as the RPC receivers' calls.
 /// </summary>
@@ -113,7 +113,7 @@ public class PlayerTests
         Assert.Equal(0f, motor.CurrentVelocity.y);
     }
 
-    // J80: a jump and a wall's 2 m drop land unharmed; a 10 m fall hurts, breaks the leg and slows the pace.
+    // A jump and a wall's 2 m drop land unharmed; a 10 m fall hurts, breaks the leg and slows the pace.
     [Theory]
     [InlineData(23403, 0f, false)]
     [InlineData(23404, 2f, false)]
@@ -147,7 +147,7 @@ public class PlayerTests
         Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors.Distinct().Take(5)));
     }
 
-    // J81, J30: after a 20 m fall the dead player stands on the ground and his death cache rests on it.
+    // After a 20 m fall the dead player stands on the ground and his death cache rests on it.
     [Fact]
     public void AfterATwentyMetreFallThePlayerAndHisDeathCacheRestOnTheGround()
     {
@@ -383,7 +383,6 @@ public class PlayerTests
         return owner;
     }
 
-    // J80
     [Fact]
     public void OwnerWalksOnItsCharacterControllerUntilARockStopsIt()
     {
@@ -408,7 +407,7 @@ public class PlayerTests
         Assert.Equal(EMaterialType.Stone, owner.GetComponent<CharacterControllerSlow>().GetGroundedMaterial());
     }
 
-    // J80: on a client, the owner's own copy rises on a jump as the server's does.
+    // On a client, the owner's own copy rises on a jump as the server's does.
     [Fact]
     public void OwnersJumpRisesOnItsClient()
     {
@@ -428,7 +427,7 @@ public class PlayerTests
         });
     }
 
-    // J73, J80: the bodies' footstep animation events play the step of the ground underfoot.
+    // The bodies' footstep animation events play the step of the ground underfoot.
     [Fact]
     public void FootstepsPlayTheGroundsStepForPlayersAndCreatures()
     {
@@ -458,7 +457,7 @@ public class PlayerTests
         Assert.Equal("DirtStep", shigi.GetComponent<CreatureSoundManager>().GetAudioSource().clip.name);
     }
 
-    // J42: looking steeply down, the builder's ghost goes on the ground before its feet, not on its
+    // Looking steeply down, the builder's ghost goes on the ground before its feet, not on its
     // own chest (the owner's copy carries no hitboxes).
     [Fact]
     public void SteepLookPlacesAGroundGhostBeforeTheBuildersFeet()

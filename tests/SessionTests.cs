@@ -373,7 +373,6 @@ public class SessionTests
         });
     }
 
-    // J25, J24
     [Fact]
     public void AJoiningClientGetsThePiecesBuiltBeforeAndWhileItIsThere()
     {
@@ -398,7 +397,7 @@ public class SessionTests
         });
     }
 
-    // J60, J63: a client 250 m from the centre holds its own gun's preloads (to fire and claim
+    // A client 250 m from the centre holds its own gun's preloads (to fire and claim
     // with) and another player's arrows.
     [Fact]
     public void AFarClientGetsItsOwnPreloadsAndAnotherPlayersShots()
@@ -423,7 +422,6 @@ public class SessionTests
         });
     }
 
-    // J34, J24
     [Fact]
     public void ALootCacheArrivesOnAClientWithoutRollingLoot()
     {

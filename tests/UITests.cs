@@ -81,7 +81,6 @@ public class UITests
         TestWorld.Frames(1);
     }
 
-    // J88
     [Fact]
     public void GenericAlertShowsTranslatedTextCountsRepeatsAndExpires()
     {
@@ -108,7 +107,6 @@ public class UITests
         Assert.False(panel.CountText.enabled);
     }
 
-    // J88
     [Fact]
     public void ItemReceivedAlertShowsIconRarityColourNameAndTotal()
     {
@@ -122,7 +120,6 @@ public class UITests
         Assert.Equal("5", panel.CountText.text);
     }
 
-    // J88
     [Fact]
     public void AlertsUseAtMostTwentyPanelsAndTheServerSkipsItselfForText()
     {
@@ -141,7 +138,6 @@ public class UITests
         Assert.Equal("2", Object.FindObjectsOfType<ItemReceivedAlertPanel>().Single().CountText.text);
     }
 
-    // J89
     [Fact]
     public void InventoryKeyOpensWindowsAndMenuOrDeathClosesThem()
     {
@@ -174,7 +170,6 @@ public class UITests
         Assert.False(Singleton<InventoryWindow>.Instance.IsOpen);
     }
 
-    // J89
     [Fact]
     public void TextChatOpensChatWhichLocksInput()
     {
@@ -189,7 +184,6 @@ public class UITests
         Assert.False(Singleton<InventoryWindow>.Instance.IsOpen);
     }
 
-    // J89
     [Fact]
     public void AutoMoveTargetFollowsTheOpenWindows()
     {
@@ -229,7 +223,6 @@ public class UITests
         Assert.Equal((backpack, 0, 7), (target, min, max));
     }
 
-    // J89
     [Fact]
     public void DeviceInUseOpensTheNamedWindow()
     {
@@ -251,7 +244,6 @@ public class UITests
         Assert.False(window.IsOpen);
     }
 
-    // J90
     [Fact]
     public void InventoryWindowShowsBackpackSlotsAndDragDropAndSplitMoveItems()
     {
@@ -308,7 +300,6 @@ public class UITests
         Assert.Equal(35, grid.childCount);
     }
 
-    // J90
     [Fact]
     public void CharacterSlotsAndHotbarShowThePlayersStorage()
     {
@@ -332,7 +323,6 @@ public class UITests
         Assert.Null(character.FeetSlot.Item);
     }
 
-    // J91
     [Fact]
     public void TooltipShowsTheItemsPanelsAfterTheDelay()
     {
@@ -359,7 +349,7 @@ public class UITests
         Assert.False(tooltip.gameObject.activeSelf);
     }
 
-    // J85: the server's hit confirmation sounds and flashes the hit marker, which fades.
+    // The server's hit confirmation sounds and flashes the hit marker, which fades.
     [Fact]
     public void HitConfirmationFlashesTheHitMarker()
     {
@@ -374,7 +364,7 @@ public class UITests
         Assert.Equal(0f, marker.GetAlpha());
     }
 
-    // J80, J92: the mouse turns the local player and its wheel scrolls the window under the pointer.
+    // The mouse turns the local player and its wheel scrolls the window under the pointer.
     [Fact]
     public void MouseTurnsThePlayerAndScrollsTheWindowUnderThePointer()
     {
@@ -399,7 +389,6 @@ public class UITests
         Assert.Equal(0.25f, scroll.Scrollbar.value, 3);
     }
 
-    // J92
     [Fact]
     public void HealthRingAndTemperatureBarFollowThePlayersStats()
     {
@@ -434,7 +423,7 @@ public class UITests
         Assert.Equal("37", bar.InnerTextDisplay.text);
     }
 
-    // J84, J35, J55: with the shipped translations the prompts name the key and the verb or item,
+    // With the shipped translations the prompts name the key and the verb or item,
     // the held gun's line shows its rounds, and an effect's description its value.
     [Fact]
     public void ShippedTranslationsFillThePromptsTheGunsLineAndAnEffectsDescription()
@@ -461,14 +450,13 @@ public class UITests
         TestWorld.Frames(51);
         Assert.Equal("+25 Storage Capacity\n", ItemTooltip.Instance.GetComponentInChildren<TooltipModifiersMainPanel>().ModifiersText.text);
 
-        // J91: a bow's shot power.
+        // A bow's shot power.
         ItemsWorld.Put(inventory, 2, EItemCode.Bow, 1);
         Find<Hotbar>("Hotbar").ItemSlots.transform.Find("HotbarSlot2").GetComponent<ItemSlot>().OnPointerEnter(new PointerEventData(EventSystem.current));
         TestWorld.Frames(51);
         Assert.Equal("40 m/s", ItemTooltip.Instance.GetComponentInChildren<TooltipShotpowerPanel>().ShotpowerText.text);
     }
 
-    // J92
     [Fact]
     public void EnumFieldStepsThroughTranslatedEntriesWithinItsEnds()
     {
@@ -495,7 +483,6 @@ public class UITests
         Assert.True(TestWorld.Logged("Could not find object of string NoSuchWindow"));
     }
 
-    // J93
     [Fact]
     public void AmbientLevelFromStatsTintsTheCameraAndFadesOut()
     {
@@ -514,7 +501,6 @@ public class UITests
         Assert.False(vintage.enabled);
     }
 
-    // J93
     [Fact]
     public void PoisonAndRadiationLevelsTintTheCameraAndPickTheGeigerLoop()
     {
@@ -540,7 +526,6 @@ public class UITests
         Assert.False(noise.enabled);
     }
 
-    // J93
     [Fact]
     public void DamageOverlayPointsAtTheSourceAndFades()
     {
@@ -561,7 +546,6 @@ public class UITests
         Assert.False(effect.DirectionalDamage.gameObject.activeSelf);
     }
 
-    // J94
     [Fact]
     public void BeaconMarkersShowDistanceAndNameWhileInGame()
     {
@@ -586,7 +570,6 @@ public class UITests
         Assert.False(overlay.Container.activeSelf);
     }
 
-    // J94
     [Fact]
     public void ServerSendsTheJoiningPlayersStakes()
     {
@@ -621,7 +604,6 @@ public class UITests
         }
     }
 
-    // J95
     [Fact]
     public void MainMenuSwapsPanelsAndFollowsTheGameState()
     {
@@ -656,7 +638,7 @@ public class UITests
         Assert.True(Application.IsQuitRequested);
     }
 
-    // J95: a join refused by the licence check goes back to the main menu.
+    // A join refused by the licence check goes back to the main menu.
     [Fact]
     public void RefusedJoinReturnsToTheMainMenu()
     {
@@ -682,7 +664,6 @@ public class UITests
         }
     }
 
-    // J96
     [Fact]
     public void NamePromptKeepsWordCharactersAndStoresTheName()
     {
@@ -712,7 +693,6 @@ public class UITests
         Assert.Equal("ABCDEFGHIJKLM", field.text);
     }
 
-    // J97
     [Fact]
     public void LoadingTextFollowsTheGameManager()
     {
@@ -724,7 +704,6 @@ public class UITests
         Assert.Equal(0.1f, loading.Slider.value, 3);
     }
 
-    // J97
     [Fact]
     public void ChangeLogShowsTheUpdatesSiteTextOrTheError()
     {
@@ -777,7 +756,6 @@ public class UITests
         }
     }
 
-    // J98
     [Fact]
     public void TranslationsComeFromTheCsvFilesOrFallBackToTheLastKeySegment()
     {

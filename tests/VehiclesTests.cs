@@ -29,7 +29,6 @@ public class VehiclesTests
         }
     }
 
-    // J67, J69, J22
     [Fact]
     public void PlayerGetsInByTheDoorDrivesSteersAndGetsOutWhileAClientFollows()
     {
@@ -105,7 +104,6 @@ public class VehiclesTests
         Session.Call(copy, "NE", 0, new uLink.BitStream(stream._data, false));
     }
 
-    // J68
     private static void Fit(Inventory storage, int slot, IItem item, int count = 1)
     {
         storage.Items[slot] = item == null ? null : new ItemInstance(item, count);
@@ -156,7 +154,7 @@ public class VehiclesTests
         Assert.Equal(0f, motor.Throttle);
     }
 
-    // J69: held on Forward and a side, the Roach circles at no more than its top speed, about 45 degrees a second.
+    // Held on Forward and a side, the Roach circles at no more than its top speed, about 45 degrees a second.
     [Fact]
     public void ACirclingRoachKeepsToItsTopSpeedAndTurns()
     {
@@ -179,7 +177,7 @@ public class VehiclesTests
         Assert.InRange(turned, 1500f, 2000f);
     }
 
-    // J10, J23: with no engine the Roach stands on its wheels; a server move of it at rest is what a late joiner is sent.
+    // With no engine the Roach stands on its wheels; a server move of it at rest is what a late joiner is sent.
     [Fact]
     public void AnUnfittedRoachRestsOnItsWheelsAndItsMoveReachesLateJoiners()
     {
@@ -196,7 +194,6 @@ public class VehiclesTests
         Assert.Equal(10f, sent.ReadVector3().x, 1);
     }
 
-    // J37, J68, J71
     [Fact]
     public void PaintAndMaskInTheGearSlotsShowOnAClientsCopy()
     {
@@ -219,7 +216,6 @@ public class VehiclesTests
         Assert.NotNull(shell.GetTexture("_PaintMask"));
     }
 
-    // J77
     [Fact]
     public void AStormOverTheVehicleReachesItsStats()
     {
@@ -232,7 +228,6 @@ public class VehiclesTests
         Assert.Equal(10f, WorldTests.Stat(roach, EEntityFluidEffectType.ExternalTemperature).GetVelocity(), 2);
     }
 
-    // J69
     [Fact]
     public void WheelsOfAVehicleOnTheGroundAreGroundedAndPushBack()
     {

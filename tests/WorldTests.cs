@@ -68,7 +68,6 @@ public class WorldTests
         TestWorld.Frames(2);
     }
 
-    // J8
     [Fact]
     public void SetTimeThenTimeShowsTheTimeOfDay()
     {
@@ -117,7 +116,7 @@ public class WorldTests
         Assert.Equal(EBiomePreset.None, BiomeManager.Instance.OverridePreset);
     }
 
-    // J74: a client takes the server's clock parameters (a client joins only past the licence
+    // A client takes the server's clock parameters (a client joins only past the licence
     // check, so the receiver is called as the RPC would call it); the server ignores them.
     private static void ReceiveClock(float offset, float dayLength, float nightLength)
     {
@@ -169,7 +168,6 @@ public class WorldTests
         Assert.False(Singleton<TimeManager>.Instance.GetIsDay());
     }
 
-    // J75
     [Fact]
     public void WindZoneFollowsTheAmbientWind()
     {
@@ -224,7 +222,6 @@ public class WorldTests
         Assert.Equal(0.25f, UnityEngine.Object.FindObjectOfType<TOD_Sky>().World.ZeroLevel);
     }
 
-    // J76
     [Fact]
     public void BiomesBlendBetweenTheirPoints()
     {
@@ -281,7 +278,6 @@ public class WorldTests
         Assert.Equal(0f, dust.GetComponent<ParticleSystem>().emissionRate);
     }
 
-    // J77
     [Fact]
     public void SandstormHeatsEntitiesInsideUntilTheyDie()
     {
@@ -354,7 +350,6 @@ public class WorldTests
         Assert.True(rain == null || !rain.gameObject.activeInHierarchy);
     }
 
-    // J78
     private class CountingEvent : IDirectorEvent
     {
         public int Triggered;
@@ -382,7 +377,6 @@ public class WorldTests
         Assert.Equal(1, queued.Triggered);
     }
 
-    // J79
     private static void Mine(GameObject node, GameObject harvester, float amount)
     {
         var hit = new EntityEffectSourceData { EntitySource = harvester, Location = node.transform.position, HasLocation = true };
@@ -498,7 +492,6 @@ public class WorldTests
         Assert.False(cotton.activeInHierarchy);
     }
 
-    // J78
     [Fact]
     public void SpawnersFillTheWorldOnTheGroundOnceAPlayerIsIn()
     {
@@ -517,7 +510,6 @@ public class WorldTests
         Assert.All(UnityEngine.Object.FindObjectsOfType<EntityStats>().Where(x => x.transform.parent != null), x => Assert.InRange(x.transform.position.y, -0.01f, 0.51f));
     }
 
-    // J87
     [Fact]
     public void PlayerWalkingIntoTheTeleporterArrivesAtItsTarget()
     {

@@ -357,8 +357,8 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
         {
             try
             {
-                var num = int.Parse(splitList[1]);
-                StartCoroutine(ExpandPools(num));
+                var amount = int.Parse(splitList[1]);
+                StartCoroutine(ExpandPools(amount));
             }
             catch (Exception exc)
             {
@@ -373,8 +373,8 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
         {
             try
             {
-                var num = int.Parse(splitList[1]);
-                Singleton<NetworkManager>.Instance.Logger.DumpView(num);
+                var viewSubId = int.Parse(splitList[1]);
+                Singleton<NetworkManager>.Instance.Logger.DumpView(viewSubId);
             }
             catch (Exception exc)
             {

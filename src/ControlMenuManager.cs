@@ -75,7 +75,7 @@ public class ControlMenuManager : MonoBehaviour
         // example, sensitivity 1 gives slider 30, and slider 15 gives 0.25.
         this.MouseSensitivitySlider.Value = Mathf.Sqrt(this._currentInputBehavior.mouseXYAxisSensitivity * 900f);
         this.InvertYToggle.isOn = this.GetYInversion();
-        int num = 0;
+        int row = 0;
         for (int i = 0; i < this._actions.Count; i++)
         {
             InputAction inputAction = this._actions[i];
@@ -87,20 +87,20 @@ public class ControlMenuManager : MonoBehaviour
             OptionsControlAssigner optionsControlAssigner;
             // Rows are pooled. A new one is made only when there are more actions than rows, and
             // leftover rows are hidden after the loop.
-            if (num >= this._assigners.Count)
+            if (row >= this._assigners.Count)
             {
                 GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.ControlAssignPrefab);
                 gameObject.transform.SetParent(this.ControlAssignContainer);
                 optionsControlAssigner = gameObject.GetComponent<OptionsControlAssigner>();
                 this._assigners.Add(optionsControlAssigner);
             }
-            optionsControlAssigner = this._assigners[num];
+            optionsControlAssigner = this._assigners[row];
             optionsControlAssigner.gameObject.SetActive(true);
             optionsControlAssigner.Manager = this;
-            num++;
+            row++;
             optionsControlAssigner.SetData(inputAction.descriptiveName, inputAction);
         }
-        for (int j = num; j < this._assigners.Count; j++)
+        for (int j = row; j < this._assigners.Count; j++)
         {
             this._assigners[j].gameObject.SetActive(false);
         }

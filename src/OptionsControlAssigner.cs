@@ -84,22 +84,22 @@ public class OptionsControlAssigner : MonoBehaviour
             this._buttonText.text = "-";
             return;
         }
-        string text2;
+        string elementName;
         if (this.HasUnappliedChange)
         {
-            text2 = this.Override;
+            elementName = this.Override;
         }
         else
         {
-            text2 = this.ActionElementMap.elementIdentifierName;
+            elementName = this.ActionElementMap.elementIdentifierName;
         }
-        string text3 = string.Format("UI/InputElements/{0}", text2);
+        string term = string.Format("UI/InputElements/{0}", elementName);
         string text;
         // Element names are looked up under UI/InputElements, and the raw name is shown when no
         // term exists.
-        if (!I2.Loc.LocalizationManager.TryGetTermTranslation(text3, out text, false))
+        if (!I2.Loc.LocalizationManager.TryGetTermTranslation(term, out text, false))
         {
-            text = text2;
+            text = elementName;
         }
         this._buttonText.text = text;
     }

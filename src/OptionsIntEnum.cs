@@ -16,14 +16,14 @@ public class OptionsIntEnum : OptionsComponent
 
     public override void UpdateValueFromConfig()
     {
-        int num = (int)this.GetVar();
+        int index = (int)this.GetVar();
         if (this.Reverse)
         {
             // Reverse mirrors the index in both directions, so values round-trip. For example,
             // with 4 entries, stored 0 shows as 3.
-            num = this._enumField.Enum.Length - 1 - num;
+            index = this._enumField.Enum.Length - 1 - index;
         }
-        this._enumField.Value = num;
+        this._enumField.Value = index;
     }
 
     public void UpdateFromEnumField(int f)

@@ -36,30 +36,30 @@ public class OptionsSlider : OptionsComponent
 	{
 		if (!this.UseInt)
 		{
-			float num = (float)this.GetVar();
+			float value = (float)this.GetVar();
 			if (this.Reverse)
 			{
 				// The mirror is taken against maxValue only. For example, with range 0..10, stored
 				// 3 puts the handle at 7.
-				this._slider.value = this._slider.maxValue - num;
+				this._slider.value = this._slider.maxValue - value;
 			}
 			else
 			{
-				this._slider.value = num;
+				this._slider.value = value;
 			}
 			// "##.##" drops the leading and trailing zeros. 0.5 shows ".5", and 0 shows an empty
 			// box.
-			this._input.text = num.ToString("##.##");
+			this._input.text = value.ToString("##.##");
 		}
 		else
 		{
-			int num2 = (int)this.GetVar();
-			this._input.text = num2.ToString();
+			int intValue = (int)this.GetVar();
+			this._input.text = intValue.ToString();
 			if (this.Reverse)
 			{
-				num2 = (int)this._slider.maxValue - num2;
+				intValue = (int)this._slider.maxValue - intValue;
 			}
-			this._slider.value = (float)num2;
+			this._slider.value = intValue;
 		}
 	}
 
@@ -85,46 +85,46 @@ public class OptionsSlider : OptionsComponent
 	{
 		if (!this.UseInt)
 		{
-			float num;
-			if (float.TryParse(s, out num))
+			float value;
+			if (float.TryParse(s, out value))
 			{
 				// Typed values are clamped to the slider range before being stored. Unparsable
 				// text is ignored and stays as typed.
-				if (num < this._slider.minValue)
+				if (value < this._slider.minValue)
 				{
-					num = this._slider.minValue;
+					value = this._slider.minValue;
 				}
-				else if (num > this._slider.maxValue)
+				else if (value > this._slider.maxValue)
 				{
-					num = this._slider.maxValue;
+					value = this._slider.maxValue;
 				}
-				this.SetVar(num);
+				this.SetVar(value);
 				if (this.Reverse)
 				{
-					num = this._slider.maxValue - num;
+					value = this._slider.maxValue - value;
 				}
-				this._slider.value = num;
+				this._slider.value = value;
 			}
 		}
 		else
 		{
-			int num2;
-			if (int.TryParse(s, out num2))
+			int intValue;
+			if (int.TryParse(s, out intValue))
 			{
-				if ((float)num2 < this._slider.minValue)
+				if (intValue < this._slider.minValue)
 				{
-					num2 = (int)this._slider.minValue;
+					intValue = (int)this._slider.minValue;
 				}
-				else if ((float)num2 > this._slider.maxValue)
+				else if (intValue > this._slider.maxValue)
 				{
-					num2 = (int)this._slider.maxValue;
+					intValue = (int)this._slider.maxValue;
 				}
-				this.SetVar(num2);
+				this.SetVar(intValue);
 				if (this.Reverse)
 				{
-					num2 = (int)this._slider.maxValue - num2;
+					intValue = (int)this._slider.maxValue - intValue;
 				}
-				this._slider.value = (float)num2;
+				this._slider.value = intValue;
 			}
 		}
 	}

@@ -16,7 +16,7 @@ public class NetworkEntityManagerWorldItemServer : NetworkEntityManagerBase
         _movement = GetComponent<NetMovementServerRigidBody>();
         // Aims for one Tick per 0.05 s. With a fixedDeltaTime of 0.01 this gives 5 - 1 = 4 skips,
         // so Tick runs on every fifth FixedUpdate.
-        _fixedUpdateSkip = Mathf.RoundToInt(0.05f / Time.fixedDeltaTime) - 1;
+        _fixedUpdateSkip = Mathf.RoundToInt(TickSize / Time.fixedDeltaTime) - 1;
     }
 
     protected override void NetworkStart()
@@ -64,10 +64,9 @@ public class NetworkEntityManagerWorldItemServer : NetworkEntityManagerBase
         if (ProxyTicksPerUpdate != _proxyTicksPerUpdateLast) { ChangeProxyUpdateRate(); }
         // This step is fixed at 0.05 and does not follow Time.fixedDeltaTime. It matches the
         // interval that Awake aims for.
-        var tickRate = 0.05f;
         EntityTime++;
         ApplyEvents(EntityTime, EEventExecutionSource.StandardTickProxy);
-        _movement.Tick(tickRate);
+        _movement.Tick(TickSize);
     }
 
     private void SendProxyUpdate()

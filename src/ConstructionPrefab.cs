@@ -127,13 +127,13 @@ public class ConstructionPrefab : RefTrackedBehavior<ConstructionPrefab>
             AttachmentPoint? firstRemovalPoint = this._firstRemovalPoint;
             if (firstRemovalPoint.HasValue)
             {
-                Vector3 result1;
-                Quaternion result2;
+                Vector3 attachedPosition;
+                Quaternion attachedRotation;
                 if (this._firstAttachmentDynamic != (UnityEngine.Object)null)
-                    ConstructionManager.GetAttachedTransform(this._targetAttachmentPoint.Position, this._targetAttachmentPoint.Rotation, this._firstAttachmentDynamic.LocalAttachmentPoint.Position, this._firstAttachmentDynamic.LocalAttachmentPoint.Rotation, out result1, out result2);
+                    ConstructionManager.GetAttachedTransform(this._targetAttachmentPoint.Position, this._targetAttachmentPoint.Rotation, this._firstAttachmentDynamic.LocalAttachmentPoint.Position, this._firstAttachmentDynamic.LocalAttachmentPoint.Rotation, out attachedPosition, out attachedRotation);
                 else
-                    ConstructionManager.GetAttachedTransform(this._targetAttachmentPoint.Position, this._targetAttachmentPoint.Rotation, this._firstAttachmentPassive.LocalAttachmentPoints[this._currentLocalAttachmentIndex].Position, this._firstAttachmentPassive.LocalAttachmentPoints[this._currentLocalAttachmentIndex].Rotation, out result1, out result2);
-                Vector3 destPos = result2 * this._firstRemovalPoint.Value.Position + result1;
+                    ConstructionManager.GetAttachedTransform(this._targetAttachmentPoint.Position, this._targetAttachmentPoint.Rotation, this._firstAttachmentPassive.LocalAttachmentPoints[this._currentLocalAttachmentIndex].Position, this._firstAttachmentPassive.LocalAttachmentPoints[this._currentLocalAttachmentIndex].Rotation, out attachedPosition, out attachedRotation);
+                Vector3 destPos = attachedRotation * this._firstRemovalPoint.Value.Position + attachedPosition;
                 if (Singleton<ConstructionManager>.Instance.AttachmentPoints[EStructureAttachmentPointType.RemovalPoint].ContainsKey(ConstructionManager.GetCell(destPos)))
                     return true;
             }
@@ -199,23 +199,23 @@ public class ConstructionPrefab : RefTrackedBehavior<ConstructionPrefab>
 
     public void MoveToAttachmentPoint(Vector3 position, Quaternion rotation, bool useSpring)
     {
-        Vector3 result1;
-        Quaternion result2;
-        ConstructionManager.GetAttachedTransform(position, rotation, this.LocalAttachmentPoints[this._currentLocalAttachmentIndex].Position, this.LocalAttachmentPoints[this._currentLocalAttachmentIndex].Rotation, out result1, out result2);
-        this._transform.rotation = result2;
+        Vector3 attachedPosition;
+        Quaternion attachedRotation;
+        ConstructionManager.GetAttachedTransform(position, rotation, this.LocalAttachmentPoints[this._currentLocalAttachmentIndex].Position, this.LocalAttachmentPoints[this._currentLocalAttachmentIndex].Rotation, out attachedPosition, out attachedRotation);
+        this._transform.rotation = attachedRotation;
         if (useSpring)
-            this.PositionSpring.TargetValue = result1;
+            this.PositionSpring.TargetValue = attachedPosition;
         else
-            this._transform.position = result1;
+            this._transform.position = attachedPosition;
     }
 
     public virtual void UpdateGhostData(Vector3 eyePosition, Vector3 direction, int attachmentIndex)
     {
-        bool flag = false;
+        bool attachmentIndexChanged = false;
         if (this._currentLocalAttachmentIndex != attachmentIndex)
         {
             this._currentLocalAttachmentIndex = attachmentIndex;
-            flag = true;
+            attachmentIndexChanged = true;
         }
         AttachmentPoint location;
         IStructureManager hitManager;
@@ -226,12 +226,12 @@ public class ConstructionPrefab : RefTrackedBehavior<ConstructionPrefab>
         }
         else if (this.IsSeedItem)
         {
-            Quaternion quaternion1 = Quaternion.LookRotation(direction);
-            Quaternion quaternion2 = Quaternion.AngleAxis(quaternion1.eulerAngles.y, Vector3.up);
-            Quaternion quaternion3 = Quaternion.LookRotation(ConstructionManager.QuantizeRotation(quaternion2) * Vector3.back);
+            Quaternion lookRotation = Quaternion.LookRotation(direction);
+            Quaternion yawRotation = Quaternion.AngleAxis(lookRotation.eulerAngles.y, Vector3.up);
+            Quaternion seedRotation = Quaternion.LookRotation(ConstructionManager.QuantizeRotation(yawRotation) * Vector3.back);
             Vector3 position = ConstructionManager.QuantizeSeedPosition(eyePosition + direction * this.HoldDistance);
             this._targetAttachmentPoint.Position = position;
-            this._targetAttachmentPoint.Rotation = quaternion3;
+            this._targetAttachmentPoint.Rotation = seedRotation;
         }
         else if ((double) Time.time - (double) this._focusedAttachmentPointTime > 1.0)
         {
@@ -243,14 +243,14 @@ public class ConstructionPrefab : RefTrackedBehavior<ConstructionPrefab>
             this._targetAttachmentPoint.Rotation = Quaternion.identity;
             this._targetAttachmentPoint.Position = Vector3.zero;
         }
-        Vector3 position1 = this._targetAttachmentPoint.Position;
+        Vector3 attachmentPosition = this._targetAttachmentPoint.Position;
         Quaternion rotation = this._targetAttachmentPoint.Rotation;
-        this.MoveToAttachmentPoint(position1, rotation, this.UseSpring);
-        long cell = ConstructionManager.GetCell(position1);
+        this.MoveToAttachmentPoint(attachmentPosition, rotation, this.UseSpring);
+        long cell = ConstructionManager.GetCell(attachmentPosition);
         sbyte rotationKey = ConstructionManager.GetRotationKey(rotation);
-        if (cell != this._lastCell || rotationKey != this._lastRotationKey || flag)
+        if (cell != this._lastCell || rotationKey != this._lastRotationKey || attachmentIndexChanged)
         {
-            this._validPosition = this.ValidatePosition(position1, rotation);
+            this._validPosition = this.ValidatePosition(attachmentPosition, rotation);
             this._collisionClear = 0;
             this._lastCell = cell;
             this._lastRotationKey = rotationKey;
@@ -258,10 +258,10 @@ public class ConstructionPrefab : RefTrackedBehavior<ConstructionPrefab>
             this.RPC("UpdatePosition", uLink.RPCMode.Server, cell, rotationKey, this._currentLocalAttachmentIndex);
         }
         else if (this._lastCollisionClear != this.IsCollisionClear())
-            this._validPosition = this.ValidatePosition(position1, rotation);
-        bool flag1 = this._validPosition && this.IsCollisionClear();
-        this.GhostVersion.SetActive(flag1);
-        this.GhostInvalidVersion.SetActive(!flag1);
+            this._validPosition = this.ValidatePosition(attachmentPosition, rotation);
+        bool isPlaceable = this._validPosition && this.IsCollisionClear();
+        this.GhostVersion.SetActive(isPlaceable);
+        this.GhostInvalidVersion.SetActive(!isPlaceable);
         this._lastCollisionClear = this.IsCollisionClear();
         int ownershipCell = ConstructionManager.GetOwnershipCell(eyePosition);
         if (!this.VisualizeOwnershipCell)
@@ -326,9 +326,9 @@ public class ConstructionPrefab : RefTrackedBehavior<ConstructionPrefab>
     {
         if (!this.RequiresAuthority)
             return true;
-        OwnershipStake result;
-        Singleton<ConstructionManager>.Instance.OwnershipCells.TryGetValue(ConstructionManager.GetOwnershipCell(this._targetAttachmentPoint.Position), out result);
-        return (UnityEngine.Object) result == (UnityEngine.Object) null || result.AuthorizedPlayers.Contains(Singleton<GameManager>.Instance.GetIdentity(this.networkView.owner));
+        OwnershipStake stake;
+        Singleton<ConstructionManager>.Instance.OwnershipCells.TryGetValue(ConstructionManager.GetOwnershipCell(this._targetAttachmentPoint.Position), out stake);
+        return (UnityEngine.Object) stake == (UnityEngine.Object) null || stake.AuthorizedPlayers.Contains(Singleton<GameManager>.Instance.GetIdentity(this.networkView.owner));
     }
 
     protected virtual void PostDeploy(List<GameObject> deployedObjects)
@@ -348,8 +348,8 @@ public class ConstructionPrefab : RefTrackedBehavior<ConstructionPrefab>
             Singleton<AlertManager>.Instance.GenericTextNotificationServer("Alerts/No Build Permission", this.networkView.owner);
             return false;
         }
-        IStorable componentByInterface = this.OwnerPlayer.gameObject.GetComponentByInterface<IStorable>();
-        if (this.UseResourceCost && !componentByInterface.HasItem((int) this.ResourceCostItem, this.ResourceCostCount))
+        IStorable ownerStorage = this.OwnerPlayer.gameObject.GetComponentByInterface<IStorable>();
+        if (this.UseResourceCost && !ownerStorage.HasItem((int) this.ResourceCostItem, this.ResourceCostCount))
         {
             Singleton<AlertManager>.Instance.GenericTextNotificationServer("Alerts/Insufficient Resources", this.networkView.owner);
             return false;
@@ -358,7 +358,7 @@ public class ConstructionPrefab : RefTrackedBehavior<ConstructionPrefab>
         this.GhostVersion.SetActive(false);
         this.RPC("HideOwner", uLink.RPCMode.AllBuffered, this._targetAttachmentPoint.Position);
         if (this.UseResourceCost)
-            componentByInterface.FindItem((int) this.ResourceCostItem, this.ResourceCostCount);
+            ownerStorage.FindItem((int) this.ResourceCostItem, this.ResourceCostCount);
         this._targetAttachmentPoint = new AttachmentPoint();
         this._collisionClear = 0;
         this._frameCollide = true;
@@ -369,7 +369,7 @@ public class ConstructionPrefab : RefTrackedBehavior<ConstructionPrefab>
 
     private List<GameObject> DeployWithStructure()
     {
-        List<GameObject> gameObjectList = new List<GameObject>();
+        List<GameObject> deployedObjects = new List<GameObject>();
         for (int index = 0; index < this.PassiveAttachmentPrefabs.Length; ++index)
         {
             StructureManager structureCellManager = Singleton<ConstructionManager>.Instance.GetStructureCellManager(this._targetAttachmentPoint.Position);
@@ -377,37 +377,37 @@ public class ConstructionPrefab : RefTrackedBehavior<ConstructionPrefab>
         }
         for (int index = 0; index < this.ActiveAttachmentPrefabs.Length; ++index)
         {
-            DynamicStructureManager component = ((GameObject) Resources.Load(this.ActiveAttachmentPrefabs[index])).GetComponent<DynamicStructureManager>();
-            Vector3 zero = Vector3.zero;
-            Quaternion identity = Quaternion.identity;
-            if (component != (UnityEngine.Object)null)
+            DynamicStructureManager prefabStructure = ((GameObject) Resources.Load(this.ActiveAttachmentPrefabs[index])).GetComponent<DynamicStructureManager>();
+            Vector3 localAttachmentPosition = Vector3.zero;
+            Quaternion localAttachmentRotation = Quaternion.identity;
+            if (prefabStructure != (UnityEngine.Object)null)
             {
-                zero = component.LocalAttachmentPoint.Position;
-                identity = component.LocalAttachmentPoint.Rotation;
+                localAttachmentPosition = prefabStructure.LocalAttachmentPoint.Position;
+                localAttachmentRotation = prefabStructure.LocalAttachmentPoint.Rotation;
             }
-            Vector3 result1;
-            Quaternion result2;
-            ConstructionManager.GetAttachedTransform(this._targetAttachmentPoint.Position, this._targetAttachmentPoint.Rotation, zero, identity, out result1, out result2);
-            GameObject gameObject = Singleton<NetworkManager>.Instance.NetInstantiate(this.ActiveAttachmentPrefabs[index], result1, result2, GameManager.GetSceneTime());
+            Vector3 attachedPosition;
+            Quaternion attachedRotation;
+            ConstructionManager.GetAttachedTransform(this._targetAttachmentPoint.Position, this._targetAttachmentPoint.Rotation, localAttachmentPosition, localAttachmentRotation, out attachedPosition, out attachedRotation);
+            GameObject deployedObject = Singleton<NetworkManager>.Instance.NetInstantiate(this.ActiveAttachmentPrefabs[index], attachedPosition, attachedRotation, GameManager.GetSceneTime());
             if (this.networkView.owner != uLink.NetworkPlayer.server)
             {
-                DynamicStructureManager structureManager = gameObject.GetComponent<DynamicStructureManager>();
+                DynamicStructureManager structureManager = deployedObject.GetComponent<DynamicStructureManager>();
                 if (structureManager != (UnityEngine.Object)null)
                     structureManager.OwnerIdentity = Singleton<GameManager>.Instance.GetIdentity(this.networkView.owner);
             }
-            gameObjectList.Add(gameObject);
+            deployedObjects.Add(deployedObject);
         }
-        return gameObjectList;
+        return deployedObjects;
     }
 
     public void OnDrawGizmosSelected()
     {
-        Quaternion quaternion = this.transform.rotation * this.LocalAttachmentPoints[this.CurrentlySelectedAttachmentIndex].Rotation;
-        Vector3 vector3 = this.transform.position + this.transform.rotation * this.LocalAttachmentPoints[this.CurrentlySelectedAttachmentIndex].Position;
+        Quaternion pointRotation = this.transform.rotation * this.LocalAttachmentPoints[this.CurrentlySelectedAttachmentIndex].Rotation;
+        Vector3 pointPosition = this.transform.position + this.transform.rotation * this.LocalAttachmentPoints[this.CurrentlySelectedAttachmentIndex].Position;
         Gizmos.color = UnityEngine.Color.cyan;
-        Gizmos.DrawLine(vector3, vector3 + quaternion * Vector3.up);
+        Gizmos.DrawLine(pointPosition, pointPosition + pointRotation * Vector3.up);
         Gizmos.color = UnityEngine.Color.green;
-        Gizmos.DrawLine(vector3, vector3 + quaternion * Vector3.forward);
+        Gizmos.DrawLine(pointPosition, pointPosition + pointRotation * Vector3.forward);
     }
 
     public void QuantizeAnchors()

@@ -65,7 +65,7 @@ public class ConstructionPrefab : RefTrackedBehavior<ConstructionPrefab>
             this._firstAttachmentDynamic = Singleton<RuntimeAssetManager>.Instance.LoadPrefab(this.ActiveAttachmentPrefabs[0]).GetComponent<DynamicStructureManager>();
         else if (this.PassiveAttachmentPrefabs.Length > 0)
             this._firstAttachmentPassive = Singleton<RuntimeAssetManager>.Instance.LoadPrefab(this.PassiveAttachmentPrefabs[0]).GetComponent<ConstructionAttachment>();
-        if (this._firstAttachmentPassive != (UnityEngine.Object)null)
+        if (this._firstAttachmentPassive != null)
         {
             for (int index = 0; index < this._firstAttachmentPassive.AttachmentPoints.Length; ++index)
             {
@@ -75,7 +75,7 @@ public class ConstructionPrefab : RefTrackedBehavior<ConstructionPrefab>
         }
         else
         {
-            if ((UnityEngine.Object)this._firstAttachmentDynamic == (UnityEngine.Object)null)
+            if (this._firstAttachmentDynamic == null)
                 return;
             this._firstRemovalPoint = new AttachmentPoint?(this._firstAttachmentDynamic.RemovalAttachmentPoint);
         }
@@ -122,14 +122,13 @@ public class ConstructionPrefab : RefTrackedBehavior<ConstructionPrefab>
 
     protected bool HasDuplicateRemovalPoint()
     {
-        if (this._firstAttachmentPassive != (UnityEngine.Object)null || this._firstAttachmentDynamic != (UnityEngine.Object)null)
+        if (this._firstAttachmentPassive != null || this._firstAttachmentDynamic != null)
         {
-            AttachmentPoint? firstRemovalPoint = this._firstRemovalPoint;
-            if (firstRemovalPoint.HasValue)
+            if (this._firstRemovalPoint.HasValue)
             {
                 Vector3 attachedPosition;
                 Quaternion attachedRotation;
-                if (this._firstAttachmentDynamic != (UnityEngine.Object)null)
+                if (this._firstAttachmentDynamic != null)
                     ConstructionManager.GetAttachedTransform(this._targetAttachmentPoint.Position, this._targetAttachmentPoint.Rotation, this._firstAttachmentDynamic.LocalAttachmentPoint.Position, this._firstAttachmentDynamic.LocalAttachmentPoint.Rotation, out attachedPosition, out attachedRotation);
                 else
                     ConstructionManager.GetAttachedTransform(this._targetAttachmentPoint.Position, this._targetAttachmentPoint.Rotation, this._firstAttachmentPassive.LocalAttachmentPoints[this._currentLocalAttachmentIndex].Position, this._firstAttachmentPassive.LocalAttachmentPoints[this._currentLocalAttachmentIndex].Rotation, out attachedPosition, out attachedRotation);
@@ -162,7 +161,7 @@ public class ConstructionPrefab : RefTrackedBehavior<ConstructionPrefab>
     {
         if (uLink.Network.isServer || !this.UseSpring)
             return;
-        if ((this.PositionSpring.CurrentValue - this.PositionSpring.TargetValue).sqrMagnitude > 100.0)
+        if ((this.PositionSpring.CurrentValue - this.PositionSpring.TargetValue).sqrMagnitude > 100f)
         {
             this.PositionSpring.CurrentValue = this.PositionSpring.TargetValue;
             this.PositionSpring.Velocity = Vector3.zero;
@@ -328,7 +327,7 @@ public class ConstructionPrefab : RefTrackedBehavior<ConstructionPrefab>
             return true;
         OwnershipStake stake;
         Singleton<ConstructionManager>.Instance.OwnershipCells.TryGetValue(ConstructionManager.GetOwnershipCell(this._targetAttachmentPoint.Position), out stake);
-        return (UnityEngine.Object) stake == (UnityEngine.Object) null || stake.AuthorizedPlayers.Contains(Singleton<GameManager>.Instance.GetIdentity(this.networkView.owner));
+        return stake == null || stake.AuthorizedPlayers.Contains(Singleton<GameManager>.Instance.GetIdentity(this.networkView.owner));
     }
 
     protected virtual void PostDeploy(List<GameObject> deployedObjects)
@@ -380,7 +379,7 @@ public class ConstructionPrefab : RefTrackedBehavior<ConstructionPrefab>
             DynamicStructureManager prefabStructure = ((GameObject) Resources.Load(this.ActiveAttachmentPrefabs[index])).GetComponent<DynamicStructureManager>();
             Vector3 localAttachmentPosition = Vector3.zero;
             Quaternion localAttachmentRotation = Quaternion.identity;
-            if (prefabStructure != (UnityEngine.Object)null)
+            if (prefabStructure != null)
             {
                 localAttachmentPosition = prefabStructure.LocalAttachmentPoint.Position;
                 localAttachmentRotation = prefabStructure.LocalAttachmentPoint.Rotation;
@@ -392,7 +391,7 @@ public class ConstructionPrefab : RefTrackedBehavior<ConstructionPrefab>
             if (this.networkView.owner != uLink.NetworkPlayer.server)
             {
                 DynamicStructureManager structureManager = deployedObject.GetComponent<DynamicStructureManager>();
-                if (structureManager != (UnityEngine.Object)null)
+                if (structureManager != null)
                     structureManager.OwnerIdentity = Singleton<GameManager>.Instance.GetIdentity(this.networkView.owner);
             }
             deployedObjects.Add(deployedObject);

@@ -8,29 +8,29 @@ public class ConstructionPrefabGroundPlacement : ConstructionPrefab
     public override void UpdateGhostData(Vector3 eyePosition, Vector3 direction, int rotationIndex)
     {
         this._currentLocalAttachmentIndex = rotationIndex;
-        Quaternion quaternion1 = Quaternion.LookRotation(direction);
-        Quaternion quaternion2 = Quaternion.AngleAxis(quaternion1.eulerAngles.y, Vector3.up);
-        Quaternion quaternion3 = Quaternion.LookRotation(ConstructionManager.QuantizeRotation(quaternion2) * Vector3.back);
-        RaycastHit? nullable1 = new RaycastHit?();
-        RaycastHit[] raycastHitArray = Physics.RaycastAll(eyePosition, direction, 4f, -200705);
-        double num = double.MaxValue;
-        for (int index = 0; index < raycastHitArray.Length; ++index)
+        Quaternion lookRotation = Quaternion.LookRotation(direction);
+        Quaternion yawRotation = Quaternion.AngleAxis(lookRotation.eulerAngles.y, Vector3.up);
+        Quaternion placementRotation = Quaternion.LookRotation(ConstructionManager.QuantizeRotation(yawRotation) * Vector3.back);
+        RaycastHit? closestHit = new RaycastHit?();
+        RaycastHit[] hits = Physics.RaycastAll(eyePosition, direction, 4f, -200705);
+        double closestDistance = double.MaxValue;
+        for (int index = 0; index < hits.Length; ++index)
         {
-            if (!raycastHitArray[index].collider.isTrigger && (double) raycastHitArray[index].distance < num)
+            if (!hits[index].collider.isTrigger && hits[index].distance < closestDistance)
             {
-                nullable1 = new RaycastHit?(raycastHitArray[index]);
-                num = (double) raycastHitArray[index].distance;
+                closestHit = new RaycastHit?(hits[index]);
+                closestDistance = hits[index].distance;
             }
         }
-        if (!nullable1.HasValue)
+        if (!closestHit.HasValue)
         {
             this._targetAttachmentPoint = new AttachmentPoint();
             this._targetAttachmentPoint.Rotation = Quaternion.identity;
         }
-        else if ((double) Vector3.Angle(nullable1.Value.normal, this.ExpectedNormal) < (double) this.MaxAngleVariance)
+        else if (Vector3.Angle(closestHit.Value.normal, this.ExpectedNormal) < this.MaxAngleVariance)
         {
-            this._targetAttachmentPoint.Position = ConstructionManager.QuantizePosition(nullable1.Value.point);
-            this._targetAttachmentPoint.Rotation = quaternion3;
+            this._targetAttachmentPoint.Position = ConstructionManager.QuantizePosition(closestHit.Value.point);
+            this._targetAttachmentPoint.Rotation = placementRotation;
         }
         else
         {
@@ -58,9 +58,9 @@ public class ConstructionPrefabGroundPlacement : ConstructionPrefab
         }
         else if (this._lastCollisionClear != this.IsCollisionClear())
             this._validPosition = this.ValidatePosition(position, rotation);
-        bool flag = this._validPosition && this.IsCollisionClear();
-        this.GhostVersion.SetActive(flag);
-        this.GhostInvalidVersion.SetActive(!flag);
+        bool isPlaceable = this._validPosition && this.IsCollisionClear();
+        this.GhostVersion.SetActive(isPlaceable);
+        this.GhostInvalidVersion.SetActive(!isPlaceable);
         this._lastCollisionClear = this.IsCollisionClear();
         int ownershipCell = ConstructionManager.GetOwnershipCell(eyePosition);
         if (!this.VisualizeOwnershipCell)

@@ -16,18 +16,18 @@ public class ConstructionPrefabGeneralSurfacePlacement : ConstructionPrefab
         if (this.NextUpdateTime < Time.time)
         {
             this._currentLocalAttachmentIndex = rotationIndex;
-            RaycastHit? nullable1 = new RaycastHit?();
-            RaycastHit[] raycastHitArray = Physics.RaycastAll(eyePosition, direction, 4f, 6356992);
-            double num1 = double.MaxValue;
-            for (int index = 0; index < raycastHitArray.Length; ++index)
+            RaycastHit? closestHit = new RaycastHit?();
+            RaycastHit[] hits = Physics.RaycastAll(eyePosition, direction, 4f, 6356992);
+            double closestDistance = double.MaxValue;
+            for (int index = 0; index < hits.Length; ++index)
             {
-                if (!raycastHitArray[index].collider.isTrigger && (double) raycastHitArray[index].distance < num1)
+                if (!hits[index].collider.isTrigger && hits[index].distance < closestDistance)
                 {
-                    nullable1 = new RaycastHit?(raycastHitArray[index]);
-                    num1 = (double) raycastHitArray[index].distance;
+                    closestHit = new RaycastHit?(hits[index]);
+                    closestDistance = hits[index].distance;
                 }
             }
-            if (!nullable1.HasValue)
+            if (!closestHit.HasValue)
             {
                 this._targetAttachmentPoint = new AttachmentPoint()
                 {
@@ -36,12 +36,12 @@ public class ConstructionPrefabGeneralSurfacePlacement : ConstructionPrefab
             }
             else
             {
-                this._targetAttachmentPoint.Position = nullable1.Value.point;
-                Vector3 normal = nullable1.Value.normal;
+                this._targetAttachmentPoint.Position = closestHit.Value.point;
+                Vector3 normal = closestHit.Value.normal;
                 Vector3 up = Vector3.up;
                 if (Mathf.Abs(normal.y) > 0.8f)
                     up = Vector3.Dot(direction.normalized, Vector3.up) >= -0.9f ? -direction : Vector3.forward;
-                this._targetAttachmentPoint.Rotation = Quaternion.LookRotation(nullable1.Value.normal, up);
+                this._targetAttachmentPoint.Rotation = Quaternion.LookRotation(closestHit.Value.normal, up);
             }
             if ((this._targetAttachmentPoint.Position - this._lastPlacementPosition).sqrMagnitude < 0.2f && this._visibleTimeout > Time.time)
             {
@@ -58,9 +58,9 @@ public class ConstructionPrefabGeneralSurfacePlacement : ConstructionPrefab
         }
         else if (this._lastCollisionClear != this.IsCollisionClear())
             this._validPosition = this.ValidatePosition(this._targetAttachmentPoint.Position, this._targetAttachmentPoint.Rotation);
-        bool flag = this._validPosition && this.IsCollisionClear();
-        this.GhostVersion.SetActive(flag);
-        this.GhostInvalidVersion.SetActive(!flag);
+        bool isPlaceable = this._validPosition && this.IsCollisionClear();
+        this.GhostVersion.SetActive(isPlaceable);
+        this.GhostInvalidVersion.SetActive(!isPlaceable);
         this._lastCollisionClear = this.IsCollisionClear();
         int ownershipCell = ConstructionManager.GetOwnershipCell(eyePosition);
         if (!this.VisualizeOwnershipCell)

@@ -20,23 +20,23 @@ public class ConstructionPrefabTerrainPlacement : ConstructionPrefabGroundPlacem
     /// </summary>
     public override bool ValidatePosition(Vector3 position, Quaternion rotation)
     {
-        int num = 0;
-        int num2 = 0;
+        int aboveGroundCount = 0;
+        int inGroundCount = 0;
         for (int i = 0; i < GroundcastPositions.Length; i++)
         {
-            Vector3 vector = position + rotation * GroundcastPositions[i].localPosition;
-            if (Physics.Raycast(vector + Vector3.up * BelowGroundTolerance, Vector3.down, out var hitInfo, PositiveGroundCastDistance + BelowGroundTolerance, 2097152))
+            Vector3 probePoint = position + rotation * GroundcastPositions[i].localPosition;
+            if (Physics.Raycast(probePoint + Vector3.up * BelowGroundTolerance, Vector3.down, out var hitInfo, PositiveGroundCastDistance + BelowGroundTolerance, 2097152))
             {
                 if (hitInfo.distance > BelowGroundTolerance)
                 {
-                    num++;
+                    aboveGroundCount++;
                 }
                 if (hitInfo.distance <= BelowGroundTolerance)
                 {
-                    num2++;
+                    inGroundCount++;
                 }
             }
         }
-        return num >= MinAboveGround && num + num2 >= MinCrossingGround && !HasDuplicateRemovalPoint();
+        return aboveGroundCount >= MinAboveGround && aboveGroundCount + inGroundCount >= MinCrossingGround && !HasDuplicateRemovalPoint();
     }
 }

@@ -21,21 +21,21 @@ public class ConstructionPrefabPlantPlacement : ConstructionPrefab
             _currentLocalAttachmentIndex = rotationIndex;
             // RaycastAll returns hits in no particular order, so this loop picks the nearest
             // non-trigger hit within 4 units.
-            RaycastHit[] array = Physics.RaycastAll(eyePosition, direction, 4f, 6356992);
-            RaycastHit? raycastHit = null;
-            double num = double.MaxValue;
-            for (int i = 0; i < array.Length; i++)
+            RaycastHit[] hits = Physics.RaycastAll(eyePosition, direction, 4f, 6356992);
+            RaycastHit? closestHit = null;
+            double closestDistance = double.MaxValue;
+            for (int i = 0; i < hits.Length; i++)
             {
-                if (!array[i].collider.isTrigger)
+                if (!hits[i].collider.isTrigger)
                 {
-                    if ((float)array[i].distance < num)
+                    if (hits[i].distance < closestDistance)
                     {
-                        raycastHit = array[i];
-                        num = array[i].distance;
+                        closestHit = hits[i];
+                        closestDistance = hits[i].distance;
                     }
                 }
             }
-            if (!raycastHit.HasValue)
+            if (!closestHit.HasValue)
             {
                 // With no hit, the target resets to a default point with identity rotation.
                 _targetAttachmentPoint = new AttachmentPoint
@@ -45,12 +45,12 @@ public class ConstructionPrefabPlantPlacement : ConstructionPrefab
             }
             else
             {
-                _targetAttachmentPoint.Position = raycastHit.Value.point;
+                _targetAttachmentPoint.Position = closestHit.Value.point;
                 _targetAttachmentPoint.Rotation = Quaternion.LookRotation(Vector3.forward, Vector3.up);
             }
             // Within about 0.45 units of the last placement (0.2 squared distance) before the
             // visible timeout passes, the ghost is parked at the origin.
-            if ((_targetAttachmentPoint.Position - _lastPlacementPosition).sqrMagnitude < 0.2f && (float)_visibleTimeout > Time.time)
+            if ((_targetAttachmentPoint.Position - _lastPlacementPosition).sqrMagnitude < 0.2f && _visibleTimeout > Time.time)
             {
                 _targetAttachmentPoint.Rotation = Quaternion.identity;
                 _targetAttachmentPoint.Position = Vector3.zero;
@@ -67,9 +67,9 @@ public class ConstructionPrefabPlantPlacement : ConstructionPrefab
         {
             _validPosition = ValidatePosition(_targetAttachmentPoint.Position, _targetAttachmentPoint.Rotation);
         }
-        bool flag = _validPosition && IsCollisionClear();
-        GhostVersion.SetActive(flag);
-        GhostInvalidVersion.SetActive(!flag);
+        bool isPlaceable = _validPosition && IsCollisionClear();
+        GhostVersion.SetActive(isPlaceable);
+        GhostInvalidVersion.SetActive(!isPlaceable);
         _lastCollisionClear = IsCollisionClear();
         int ownershipCell = ConstructionManager.GetOwnershipCell(eyePosition);
         if (VisualizeOwnershipCell)

@@ -5,9 +5,9 @@ public class ConstructionPrefabOwnershipStake : ConstructionPrefabGroundPlacemen
 {
     public override bool HasBuildAuthority()
     {
-        OwnershipStake result;
-        Singleton<ConstructionManager>.Instance.OwnershipCells.TryGetValue(ConstructionManager.GetOwnershipCell(this._targetAttachmentPoint.Position), out result);
-        if (!((UnityEngine.Object) result == (UnityEngine.Object) null))
+        OwnershipStake existingStake;
+        Singleton<ConstructionManager>.Instance.OwnershipCells.TryGetValue(ConstructionManager.GetOwnershipCell(this._targetAttachmentPoint.Position), out existingStake);
+        if (existingStake != null)
         {
             Singleton<AlertManager>.Instance.GenericTextNotificationServer("Alerts/Land Already Claimed", this.networkView.owner);
             return false;
@@ -19,9 +19,9 @@ public class ConstructionPrefabOwnershipStake : ConstructionPrefabGroundPlacemen
     {
         if (deployedObjects.Count != 1)
             return;
-        OwnershipStake component = deployedObjects[0].GetComponent<OwnershipStake>();
-        if (!((UnityEngine.Object) component != (UnityEngine.Object) null))
+        OwnershipStake stake = deployedObjects[0].GetComponent<OwnershipStake>();
+        if (stake == null)
             return;
-        component.Authorize(Singleton<GameManager>.Instance.GetIdentity(this.OwnerPlayer.uLinkNetworkView().owner), this.OwnerPlayer.gameObject);
+        stake.Authorize(Singleton<GameManager>.Instance.GetIdentity(this.OwnerPlayer.uLinkNetworkView().owner), this.OwnerPlayer.gameObject);
     }
 }

@@ -259,11 +259,11 @@ public class ConstructionManager : Singleton<ConstructionManager> {
 	}
 	#endregion
 	#region Ownership Cells
-	public OwnershipStake GetOwnerStake(Vector3 vector3) {
-		OwnershipStake val;
+	public OwnershipStake GetOwnerStake(Vector3 position) {
+		OwnershipStake stake;
 		// Returns null when no stake owns the cell.
-		OwnershipCells.TryGetValue(GetOwnershipCell(vector3), out val);
-		return val;
+		OwnershipCells.TryGetValue(GetOwnershipCell(position), out stake);
+		return stake;
 	}
 	#endregion
 	#region Building
@@ -282,13 +282,13 @@ public class ConstructionManager : Singleton<ConstructionManager> {
 	/// gets created if non-existing.
 	/// </summary>
 	public GameObject GetWorkingInstance(GameObject prefab) {
-		GameObject val;
+		GameObject instance;
 		// One instance per prefab, created at the origin and shared by every caller.
-		if (!_structureWorkingInstances.TryGetValue(prefab, out val)) {
-			val = (GameObject)Instantiate(prefab.gameObject, Vector3.zero, Quaternion.identity);
-			_structureWorkingInstances.Add(prefab, val);
+		if (!_structureWorkingInstances.TryGetValue(prefab, out instance)) {
+			instance = (GameObject)Instantiate(prefab.gameObject, Vector3.zero, Quaternion.identity);
+			_structureWorkingInstances.Add(prefab, instance);
 		}
-		return val;
+		return instance;
 	}
 
 	/// <summary>
@@ -298,7 +298,7 @@ public class ConstructionManager : Singleton<ConstructionManager> {
 	/// Each object manages it's own mesh too, so the smaller cluster structures are, the smaller the mesh instances should be.
 	/// </summary>
 	public StructureManager GetStructureCellManager(Vector3 position) {
-		StructureManager val;
+		StructureManager manager;
 
 		// Up to 40 unit-cells
 		int ownershipCell = GetOwnershipCell(position);
@@ -306,13 +306,13 @@ public class ConstructionManager : Singleton<ConstructionManager> {
 		// One manager per 40 m ownership cell. The == null test also catches a destroyed manager,
 		// which is then replaced, first by a manager already standing in the cell (one read from the
 		// save). A new manager spawns at the requesting position, not at the cell corner.
-		if (!_structureCells.TryGetValue(ownershipCell, out val) || val == null) {
-			val = RefTrackedBehavior<StructureManager>.GetAll().FirstOrDefault(x => GetOwnershipCell(x.transform.position) == ownershipCell);
-			if (val == null)
-				val = NetworkManager.Instance.NetInstantiate("StructureManager", position, Quaternion.identity, GameManager.GetSceneTime()).GetComponent<StructureManager>();
-			_structureCells[ownershipCell] = val;
+		if (!_structureCells.TryGetValue(ownershipCell, out manager) || manager == null) {
+			manager = RefTrackedBehavior<StructureManager>.GetAll().FirstOrDefault(x => GetOwnershipCell(x.transform.position) == ownershipCell);
+			if (manager == null)
+				manager = NetworkManager.Instance.NetInstantiate("StructureManager", position, Quaternion.identity, GameManager.GetSceneTime()).GetComponent<StructureManager>();
+			_structureCells[ownershipCell] = manager;
 		}
-		return val;
+		return manager;
 	}
 	#endregion
 	public IEnumerator InitClientStructures(PlayerIdentity identity)

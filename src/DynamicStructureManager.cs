@@ -75,22 +75,22 @@ public class DynamicStructureManager : GameObjectSerializer, IStructureManager, 
 
     public void OnDrawGizmos()
     {
-        Quaternion quaternion = base.transform.rotation * RemovalAttachmentPoint.Rotation;
-        Vector3 vector = base.transform.position + base.transform.rotation * RemovalAttachmentPoint.Position;
+        Quaternion removalPointRotation = base.transform.rotation * RemovalAttachmentPoint.Rotation;
+        Vector3 removalPointPosition = base.transform.position + base.transform.rotation * RemovalAttachmentPoint.Position;
         Gizmos.color = Color.white;
-        Gizmos.DrawSphere(vector, 0.07f);
+        Gizmos.DrawSphere(removalPointPosition, 0.07f);
         Gizmos.color = Color.red;
-        Gizmos.DrawLine(vector, vector + quaternion * Vector3.up);
+        Gizmos.DrawLine(removalPointPosition, removalPointPosition + removalPointRotation * Vector3.up);
         Gizmos.color = Color.blue;
-        Gizmos.DrawLine(vector, vector + quaternion * Vector3.forward);
-        Quaternion quaternion2 = base.transform.rotation * LocalAttachmentPoint.Rotation;
-        Vector3 vector2 = base.transform.position + base.transform.rotation * LocalAttachmentPoint.Position;
+        Gizmos.DrawLine(removalPointPosition, removalPointPosition + removalPointRotation * Vector3.forward);
+        Quaternion attachPointRotation = base.transform.rotation * LocalAttachmentPoint.Rotation;
+        Vector3 attachPointPosition = base.transform.position + base.transform.rotation * LocalAttachmentPoint.Position;
         Gizmos.color = Color.white;
-        Gizmos.DrawSphere(vector2, 0.07f);
+        Gizmos.DrawSphere(attachPointPosition, 0.07f);
         Gizmos.color = Color.cyan;
-        Gizmos.DrawLine(vector2, vector2 + quaternion2 * Vector3.up);
+        Gizmos.DrawLine(attachPointPosition, attachPointPosition + attachPointRotation * Vector3.up);
         Gizmos.color = Color.green;
-        Gizmos.DrawLine(vector2, vector2 + quaternion2 * Vector3.forward);
+        Gizmos.DrawLine(attachPointPosition, attachPointPosition + attachPointRotation * Vector3.forward);
     }
 
     public void OnNetDestroy()

@@ -28,7 +28,7 @@ public class BulletProjectileImpactBehavior : HurtMonoBehavior, IProjectileImpac
   {
     this._hasHit = false;
     this._damageModifier = 1f;
-    if (!((Object) this.VisualGameObjectChild != (Object) null))
+    if (this.VisualGameObjectChild == null)
       return;
     this.VisualGameObjectChild.SetActive(true);
   }
@@ -39,19 +39,19 @@ public class BulletProjectileImpactBehavior : HurtMonoBehavior, IProjectileImpac
       return Vector3.zero;
     Vector3 point = hit.Point;
     Vector3 normal = hit.Normal;
-    EntityStats componentInAncestors = hit.Transform.GetComponentInAncestors<EntityStats>();
+    EntityStats hitStats = hit.Transform.GetComponentInAncestors<EntityStats>();
     // Only a shot still above 0.9, meaning before it has pierced anything, alerts AI within
     // AudibleRange.
-    if ((double) this._damageModifier > 0.899999976158142)
+    if (this._damageModifier > 0.9f)
     {
       foreach (ITrackedObject poollessObject in Singleton<EntityTracker>.Instance.GetNearestNeighboursUnsorted(point, this.AudibleRange))
       {
-        AIPerception component = poollessObject.GetGameObject().GetComponent<AIPerception>();
-        if ((Object) component != (Object) null)
-          component.ForcePercieve(source);
+        AIPerception perception = poollessObject.GetGameObject().GetComponent<AIPerception>();
+        if (perception != null)
+          perception.ForcePercieve(source);
       }
     }
-    if ((Object) componentInAncestors != (Object) null)
+    if (hitStats != null)
     {
       this._effectSource.EntitySource = source;
       this._effectSource.Location = point;
@@ -61,15 +61,15 @@ public class BulletProjectileImpactBehavior : HurtMonoBehavior, IProjectileImpac
       this._effectSource.Velocity = velocity.normalized * this.ImpactForce;
       this._effectSource.Hitbox = hit.HitBox;
       for (int index = 0; index < this.EntityEffects.Count; ++index)
-        this.EntityEffects[index].Apply(componentInAncestors, this._effectSource, this._effectSource.Hitbox, this._damageModifier);
+        this.EntityEffects[index].Apply(hitStats, this._effectSource, this._effectSource.Hitbox, this._damageModifier);
       // Each entity pierced keeps 70% of damage and speed: 1.0, 0.7, 0.49, then 0.343. That last
       // value is below 0.4, so the bullet ends after its third entity.
       this._damageModifier *= 0.7f;
       if (hit.HitBox == EHitboxItem.Head)
       {
-        PlayerAudioManagerServer component = source.GetComponent<PlayerAudioManagerServer>();
-        if ((Object) component != (Object) null)
-          component.PlayGunshotServer(ESoundGroupType.ArrowHit);
+        PlayerAudioManagerServer sourceAudio = source.GetComponent<PlayerAudioManagerServer>();
+        if (sourceAudio != null)
+          sourceAudio.PlayGunshotServer(ESoundGroupType.ArrowHit);
         Singleton<EffectManagerServer>.Instance.HeadShotServer(hit.Point, velocity);
       }
     }
@@ -77,7 +77,7 @@ public class BulletProjectileImpactBehavior : HurtMonoBehavior, IProjectileImpac
       this._damageModifier = 0.0f;
     // A hit on anything without EntityStats zeroes the modifier. World geometry therefore always
     // stops the bullet and yields zero velocity.
-    this._hasHit = (double) this._damageModifier < 0.400000005960464;
+    this._hasHit = this._damageModifier < 0.4f;
     return velocity * this._damageModifier;
   }
 
@@ -86,21 +86,21 @@ public class BulletProjectileImpactBehavior : HurtMonoBehavior, IProjectileImpac
     if (this._hasHit)
       return Vector3.zero;
     // Surfaces without MaterialConfig are treated as dirt for sound and puff.
-    MaterialConfig componentInAncestors = hit.Collider.transform.GetComponentInAncestors<MaterialConfig>();
-    EMaterialType emMaterialType = EMaterialType.Dirt;
-    if ((Object) componentInAncestors != (Object) null)
-      emMaterialType = componentInAncestors.Material;
+    MaterialConfig materialConfig = hit.Collider.transform.GetComponentInAncestors<MaterialConfig>();
+    EMaterialType materialType = EMaterialType.Dirt;
+    if (materialConfig != null)
+      materialType = materialConfig.Material;
     if (this.PlayImpacts)
-      Singleton<AudioClipManager>.Instance.PlayClipFromPool(Singleton<AudioClipManager>.Instance.GetMeleImpactSound(emMaterialType, false), hit.Point, 1f, this.MixerChannel);
-    EffectManager.StandardPuff(emMaterialType, hit.Point, Vector3.Reflect(velocity, hit.Normal));
-    if (emMaterialType == EMaterialType.Flesh)
+      Singleton<AudioClipManager>.Instance.PlayClipFromPool(Singleton<AudioClipManager>.Instance.GetMeleImpactSound(materialType, false), hit.Point, 1f, this.MixerChannel);
+    EffectManager.StandardPuff(materialType, hit.Point, Vector3.Reflect(velocity, hit.Normal));
+    if (materialType == EMaterialType.Flesh)
       this._damageModifier *= 0.7f;
     else
       this._damageModifier = 0.0f;
     // Set on every client impact, so the client bullet is done after its first surface even when
     // flesh returns a non-zero velocity. Its model is hidden then.
     this._hasHit = true;
-    if (this._hasHit && (Object) this.VisualGameObjectChild != (Object) null)
+    if (this._hasHit && this.VisualGameObjectChild != null)
       this.VisualGameObjectChild.SetActive(false);
     return velocity * this._damageModifier;
   }

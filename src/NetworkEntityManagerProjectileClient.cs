@@ -39,7 +39,7 @@ public class NetworkEntityManagerProjectileClient : HurtMonoBehavior, IProjectil
   {
     this._transform = this.transform;
     this._gameObject = this.gameObject;
-    this._impactBehavior = (IProjectileImpactBehavior) this.GetComponentByInterface<IProjectileImpactBehavior>();
+    this._impactBehavior = this.GetComponentByInterface<IProjectileImpactBehavior>();
     this._maxLifeSpawn = this.TimeToLive;
     this._trail = this.GetComponentInChildren<TrailRenderer>();
     this._mesh = this.GetComponentInChildren<MeshRenderer>();
@@ -51,7 +51,7 @@ public class NetworkEntityManagerProjectileClient : HurtMonoBehavior, IProjectil
   /// </summary>
   public void OnNetInstantiate()
   {
-    this._sourceEntity = (GameObject) null;
+    this._sourceEntity = null;
     this._isOwner = false;
     this._clientPosition = Vector3.zero;
     this._clientVelocity = Vector3.zero;
@@ -59,9 +59,9 @@ public class NetworkEntityManagerProjectileClient : HurtMonoBehavior, IProjectil
     this._ticksSinceLaunch = 0;
     this._timeAccumulator = 0.0f;
     this._trailEnabled = false;
-    if ((Object) this._trail != (Object) null)
+    if (this._trail != null)
       this._trail.enabled = false;
-    if ((Object) this._mesh != (Object) null)
+    if (this._mesh != null)
       this._mesh.enabled = false;
     this._hasLaunched = false;
     this._ignoreList.Clear();
@@ -94,7 +94,7 @@ public class NetworkEntityManagerProjectileClient : HurtMonoBehavior, IProjectil
     this._timeAccumulator += Time.deltaTime;
     // Loops while the accumulator is positive, so it overshoots and carries a negative remainder.
     // For example, 0.02 s of frame time runs 2 ticks and leaves -0.012.
-    while ((double) this._timeAccumulator > 0.0)
+    while (this._timeAccumulator > 0.0f)
     {
       this.Tick(this.TimeStep);
       this._timeAccumulator -= this.TimeStep;
@@ -108,79 +108,78 @@ public class NetworkEntityManagerProjectileClient : HurtMonoBehavior, IProjectil
     if (!this._trailEnabled && this._ticksSinceLaunch > 4)
     {
       this._trailEnabled = true;
-      if ((Object) this._trail != (Object) null)
+      if (this._trail != null)
         this._trail.enabled = true;
-      if ((Object) this._mesh != (Object) null)
+      if (this._mesh != null)
         this._mesh.enabled = true;
     }
     // Below speed squared 0.1, plain gravity is used instead of the rotation-based clip.
-    Vector3 vector3 = (double) this._clientVelocity.sqrMagnitude < 0.1 ? this.GravityVector : Mathfx.QuakeClip(this.GravityVector, Quaternion.LookRotation(this._clientVelocity) * Vector3.up, this.ArrowGlide);
-    this._clientVelocity += vector3 * deltaTime;
-    float num1 = 1f;
-    // num1 is the fraction of this tick's travel still available. The loop keeps casting through
-    // penetrable hits until the impact behaviour is done or the fraction runs out.
-    while (!this._impactBehavior.IsDone() && (double) num1 > 0.0)
+    Vector3 gravity = this._clientVelocity.sqrMagnitude < 0.1f ? this.GravityVector : Mathfx.QuakeClip(this.GravityVector, Quaternion.LookRotation(this._clientVelocity) * Vector3.up, this.ArrowGlide);
+    this._clientVelocity += gravity * deltaTime;
+    float remainingFraction = 1f;
+    // remainingFraction is the fraction of this tick's travel still available. The loop keeps
+    // casting through penetrable hits until the impact behaviour is done or the fraction runs out.
+    while (!this._impactBehavior.IsDone() && remainingFraction > 0.0f)
     {
       float magnitude = this._clientVelocity.magnitude;
-      Vector3 normalized = this._clientVelocity / magnitude;
-      float num2 = magnitude * deltaTime * num1;
+      Vector3 direction = this._clientVelocity / magnitude;
+      float castDistance = magnitude * deltaTime * remainingFraction;
       LayerMask mask = -537006081;
       // Sphere cast of radius 0.05 over this step's remaining distance. All hits are collected so
       // the nearest valid one can be chosen.
-      RaycastHit[] raycastHitArray = Physics.SphereCastAll(this._transform.position, 0.05f, normalized, num2, (int) mask);
-      RaycastHit? nullable = new RaycastHit?();
-      float num3 = float.MaxValue;
-      HitboxIdentifier hitboxIdentifier = (HitboxIdentifier) null;
-      for (int index = 0; index < raycastHitArray.Length; ++index)
+      RaycastHit[] hits = Physics.SphereCastAll(this._transform.position, 0.05f, direction, castDistance, (int) mask);
+      RaycastHit? closestHit = new RaycastHit?();
+      float closestDistance = float.MaxValue;
+      HitboxIdentifier closestHitbox = null;
+      for (int index = 0; index < hits.Length; ++index)
       {
-        RaycastHit raycastHit = raycastHitArray[index];
-        HitboxIdentifier component = raycastHit.collider.transform.GetComponent<HitboxIdentifier>();
+        RaycastHit raycastHit = hits[index];
+        HitboxIdentifier hitbox = raycastHit.collider.transform.GetComponent<HitboxIdentifier>();
         // Skips the shooter's own hierarchy, triggers that are not hitboxes, and transforms
         // already hit on this flight. The closest remaining hit is kept.
-        if (!((Object) this._sourceEntity != (Object) null) || !raycastHit.transform.IsChildOf(this._sourceEntity.transform))
+        if (this._sourceEntity == null || !raycastHit.transform.IsChildOf(this._sourceEntity.transform))
         {
-          if (!((Object) component == (Object) null) || !raycastHit.collider.isTrigger)
+          if (hitbox != null || !raycastHit.collider.isTrigger)
           {
             if (!this._ignoreList.Contains(raycastHit.transform))
             {
               float distance = raycastHit.distance;
-              if ((double) distance < (double) num3)
+              if (distance < closestDistance)
               {
-                nullable = new RaycastHit?(raycastHit);
-                num3 = distance;
-                hitboxIdentifier = component;
+                closestHit = new RaycastHit?(raycastHit);
+                closestDistance = distance;
+                closestHitbox = hitbox;
               }
             }
           }
         }
       }
-      float num4 = num1;
-      if (nullable.HasValue)
+      if (closestHit.HasValue)
       {
         if (this._isOwner)
         {
           // Only the owning client claims hits, and only on hitboxes. The tick count is
           // incremented first, so the first tick reports 0.
-          if ((Object) hitboxIdentifier != (Object) null)
-            this.UnreliableRPC("ClaimHit", uLink.RPCMode.Server, (object) hitboxIdentifier.NetworkView.viewID, (object) hitboxIdentifier.Item, (object) (this._ticksSinceLaunch - 1), (object) 1, (object) nullable.Value.point);
+          if (closestHitbox != null)
+            this.UnreliableRPC("ClaimHit", uLink.RPCMode.Server, closestHitbox.NetworkView.viewID, closestHitbox.Item, this._ticksSinceLaunch - 1, 1, closestHit.Value.point);
         }
-        this._clientPosition = nullable.Value.point;
+        this._clientPosition = closestHit.Value.point;
         this.SetDirection(this._clientVelocity.normalized);
         this._transform.position = this._clientPosition;
-        this._clientVelocity = this._impactBehavior.ImpactClient(new HitInfo(nullable.Value), this._clientVelocity, this._sourceEntity);
+        this._clientVelocity = this._impactBehavior.ImpactClient(new HitInfo(closestHit.Value), this._clientVelocity, this._sourceEntity);
         // Scales the remaining fraction by the untravelled share of the cast. A hit 0.5 into a 2-unit
         // cast leaves 0.75 of the previous fraction.
-        num1 *= 1f - num3 / num2;
+        remainingFraction *= 1f - closestDistance / castDistance;
         // The next cast starts at the contact point. Ignoring this transform stops it from being
         // hit again immediately.
-        this._ignoreList.Add(nullable.Value.transform);
+        this._ignoreList.Add(closestHit.Value.transform);
       }
       else
       {
         // No hit: the projectile advances the remaining fraction of the step, then damping removes DampingAmount per
         // second. At the defaults that is 0.016% of velocity per tick.
-        this._clientPosition += this._clientVelocity * deltaTime * num4;
-        this.SetDirection(normalized);
+        this._clientPosition += this._clientVelocity * deltaTime * remainingFraction;
+        this.SetDirection(direction);
         this._transform.position = this._clientPosition;
         this._clientVelocity -= this._clientVelocity * this.DampingAmount * deltaTime;
         break;
@@ -217,10 +216,10 @@ public class NetworkEntityManagerProjectileClient : HurtMonoBehavior, IProjectil
       // With no local view for the owner, the source stays null and the own-hierarchy filter is
       // off.
       uLink.NetworkView networkView = Singleton<NetworkManager>.Instance.FindView(owner);
-      GameObject gameObject = (GameObject) null;
-      if ((Object) networkView != (Object) null)
-        gameObject = ((Component) networkView).gameObject;
-      this.Launch(fromPosition, initialRotation, initialVelocity, gameObject, false, (float) initialTime);
+      GameObject source = null;
+      if (networkView != null)
+        source = networkView.gameObject;
+      this.Launch(fromPosition, initialRotation, initialVelocity, source, false, (float) initialTime);
     }
   }
 

@@ -52,7 +52,7 @@ public class MeleeCreatureAttackBehavior : NetworkEntityComponentBase, ICreature
           this.AttackServer(Vector3.zero, Vector3.zero);
         else
           this.AttackClient(Vector3.zero, Vector3.zero, true);
-        yield return (object) null;
+        yield return null;
       }
     }
   }
@@ -79,50 +79,50 @@ public class MeleeCreatureAttackBehavior : NetworkEntityComponentBase, ICreature
 
   public bool AttackServer(Vector3 target, Vector3 targetVelocity)
   {
-    bool flag = false;
+    bool hitPlayer = false;
     // Local offset rotated into world space. For example, (0,1,2) on a creature at the origin
     // facing +X gives a sphere centre of (2,1,0).
-    Vector3 vector3_1 = this._transform.position + this._transform.rotation * this.AttackSpherePosition;
-    Collider[] colliderArray = Physics.OverlapSphere(vector3_1, this.AttackSphereRadius);
-    Vector3 vector3_2 = this._transform.rotation * this.ImpactForceVector;
+    Vector3 sphereCenter = this._transform.position + this._transform.rotation * this.AttackSpherePosition;
+    Collider[] colliders = Physics.OverlapSphere(sphereCenter, this.AttackSphereRadius);
+    Vector3 impactForce = this._transform.rotation * this.ImpactForceVector;
     List<EntityStats> constantAttackStatsHit = this._constantAttackStatsHit;
-    for (int index = 0; index < colliderArray.Length; ++index)
+    for (int index = 0; index < colliders.Length; ++index)
     {
-      HitboxIdentifier byTransform = RefTrackedBehavior<HitboxIdentifier>.GetByTransform(colliderArray[index].transform);
-      if ((Object) byTransform != (Object) null)
+      HitboxIdentifier hitbox = RefTrackedBehavior<HitboxIdentifier>.GetByTransform(colliders[index].transform);
+      if (hitbox != null)
       {
-        EntityStats stats = byTransform.Stats;
+        EntityStats stats = hitbox.Stats;
         // Only targets with PlayerStatManager take damage, so creatures never damage themselves or
         // other creatures. The Contains check gives each player one hit per attack window, even
         // when several hitboxes overlap the sphere.
-        if ((Object) stats != (Object) this._myStats && !constantAttackStatsHit.Contains(stats) && (Object) stats.GetComponent<PlayerStatManager>() != (Object) null)
+        if (stats != this._myStats && !constantAttackStatsHit.Contains(stats) && stats.GetComponent<PlayerStatManager>() != null)
         {
           constantAttackStatsHit.Add(stats);
           // Contact is the collider bounds point nearest the sphere centre. The unnormalised
           // offset from the centre serves as the normal and is zero when the centre lies inside
           // the bounds.
-          Vector3 vector3_3 = colliderArray[index].ClosestPointOnBounds(vector3_1);
-          Vector3 vector3_4 = vector3_3 - vector3_1;
-          Vector3 vector3_5 = vector3_2;
+          Vector3 contactPoint = colliders[index].ClosestPointOnBounds(sphereCenter);
+          Vector3 contactNormal = contactPoint - sphereCenter;
+          Vector3 hitDirection = impactForce;
           // A zero ImpactForceVector falls back to the creature's forward, so HitVelocity always
           // has a direction.
-          if (vector3_5 == Vector3.zero)
-            vector3_5 = this._transform.forward;
-          this.ApplyEffects(stats, vector3_3, vector3_4, vector3_5, byTransform.Item);
-          flag = true;
+          if (hitDirection == Vector3.zero)
+            hitDirection = this._transform.forward;
+          this.ApplyEffects(stats, contactPoint, contactNormal, hitDirection, hitbox.Item);
+          hitPlayer = true;
         }
       }
       // Velocity providers are pushed once per window with the rotated ImpactForceVector, whether
       // or not they are players.
-      IVelocityProvider componentByInterface = colliderArray[index].gameObject.GetComponentByInterface<IVelocityProvider>();
-      if (componentByInterface != null && !this._constantAttackStatsVelocityHits.Contains(componentByInterface))
+      IVelocityProvider velocityProvider = colliders[index].gameObject.GetComponentByInterface<IVelocityProvider>();
+      if (velocityProvider != null && !this._constantAttackStatsVelocityHits.Contains(velocityProvider))
       {
-        componentByInterface.ApplyForce(vector3_2);
-        this._constantAttackStatsVelocityHits.Add(componentByInterface);
+        velocityProvider.ApplyForce(impactForce);
+        this._constantAttackStatsVelocityHits.Add(velocityProvider);
       }
     }
     // True when at least one player received effects.
-    return flag;
+    return hitPlayer;
   }
 
   /// <summary>
@@ -149,38 +149,38 @@ public class MeleeCreatureAttackBehavior : NetworkEntityComponentBase, ICreature
 
   public void AttackClient(Vector3 target, Vector3 targetVelocity, bool doAnimation = true)
   {
-    Vector3 vector3_1 = this._transform.position + this._transform.rotation * this.AttackSpherePosition;
-    Collider[] colliderArray = Physics.OverlapSphere(vector3_1, this.AttackSphereRadius);
-    Vector3 vector3_2 = this._transform.rotation * this.ImpactForceVector;
-    for (int index = 0; index < colliderArray.Length; ++index)
+    Vector3 sphereCenter = this._transform.position + this._transform.rotation * this.AttackSpherePosition;
+    Collider[] colliders = Physics.OverlapSphere(sphereCenter, this.AttackSphereRadius);
+    Vector3 impactForce = this._transform.rotation * this.ImpactForceVector;
+    for (int index = 0; index < colliders.Length; ++index)
     {
-      HitboxIdentifier component = colliderArray[index].transform.GetComponent<HitboxIdentifier>();
-      if ((Object) component != (Object) null)
+      HitboxIdentifier hitbox = colliders[index].transform.GetComponent<HitboxIdentifier>();
+      if (hitbox != null)
       {
-        EntityStats componentInAncestors = component.transform.GetComponentInAncestors<EntityStats>();
-        if ((Object) this._myStats != (Object) componentInAncestors && !this._constantAttackStatsHit.Contains(componentInAncestors))
+        EntityStats stats = hitbox.transform.GetComponentInAncestors<EntityStats>();
+        if (this._myStats != stats && !this._constantAttackStatsHit.Contains(stats))
         {
-          this._constantAttackStatsHit.Add(componentInAncestors);
-          Vector3 vector3_3 = colliderArray[index].ClosestPointOnBounds(vector3_1);
-          Vector3 vector3_4 = vector3_3 - vector3_1;
-          MaterialConfig componentInAncestors1 = component.transform.GetComponentInAncestors<MaterialConfig>();
+          this._constantAttackStatsHit.Add(stats);
+          Vector3 contactPoint = colliders[index].ClosestPointOnBounds(sphereCenter);
+          Vector3 contactNormal = contactPoint - sphereCenter;
+          MaterialConfig materialConfig = hitbox.transform.GetComponentInAncestors<MaterialConfig>();
           EMaterialType type = EMaterialType.Dirt;
-          if ((Object) componentInAncestors1 != (Object) null)
-            type = componentInAncestors1.Material;
+          if (materialConfig != null)
+            type = materialConfig.Material;
           // Fires once per newly hit entity, so striking several at once triggers it several
           // times.
           if (doAnimation)
             this._creatureAnimationInputs.SetTrigger("Attack");
           // Puff direction: the creature-to-contact vector scaled by HitVelocity, reflected about
           // the contact offset.
-          EffectManager.StandardPuff(type, vector3_3, Vector3.Reflect((vector3_3 - this._transform.position) * this.HitVelocity, vector3_4));
+          EffectManager.StandardPuff(type, contactPoint, Vector3.Reflect((contactPoint - this._transform.position) * this.HitVelocity, contactNormal));
         }
       }
-      IVelocityProvider componentByInterface = colliderArray[index].gameObject.GetComponentByInterface<IVelocityProvider>();
-      if (componentByInterface != null && !this._constantAttackStatsVelocityHits.Contains(componentByInterface))
+      IVelocityProvider velocityProvider = colliders[index].gameObject.GetComponentByInterface<IVelocityProvider>();
+      if (velocityProvider != null && !this._constantAttackStatsVelocityHits.Contains(velocityProvider))
       {
-        componentByInterface.ApplyForce(vector3_2);
-        this._constantAttackStatsVelocityHits.Add(componentByInterface);
+        velocityProvider.ApplyForce(impactForce);
+        this._constantAttackStatsVelocityHits.Add(velocityProvider);
       }
     }
   }
@@ -214,8 +214,8 @@ public class MeleeCreatureAttackBehavior : NetworkEntityComponentBase, ICreature
   public void OnDrawGizmosSelected()
   {
     Gizmos.color = Color.yellow;
-    Vector3 vector3 = this.transform.rotation * this.AttackSpherePosition;
-    Gizmos.DrawWireSphere(this.transform.position + vector3, this.AttackSphereRadius);
-    Gizmos.DrawLine(this.transform.position + vector3, this.transform.position + vector3 + this.transform.rotation * this.ImpactForceVector);
+    Vector3 sphereOffset = this.transform.rotation * this.AttackSpherePosition;
+    Gizmos.DrawWireSphere(this.transform.position + sphereOffset, this.AttackSphereRadius);
+    Gizmos.DrawLine(this.transform.position + sphereOffset, this.transform.position + sphereOffset + this.transform.rotation * this.ImpactForceVector);
   }
 }

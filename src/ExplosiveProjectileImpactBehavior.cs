@@ -39,43 +39,43 @@ public class ExplosiveProjectileImpactBehavior : NetworkEntityComponentBase, IPr
     this.ExplosionSystem.transform.position = point;
     this.ExplosionSystem.transform.rotation = Quaternion.LookRotation(normal);
     this.ExplosionSystem.Play();
-    Collider[] colliderArray = Physics.OverlapSphere(point, 5f);
+    Collider[] colliders = Physics.OverlapSphere(point, 5f);
     // The body struck directly gets a large impulse along the flight direction. It may also get
     // explosion force below if it lies in the 5-unit sphere.
-    Rigidbody componentInAncestors = hit.Transform.transform.GetComponentInAncestors<Rigidbody>();
-    if ((Object) componentInAncestors != (Object) null && !componentInAncestors.isKinematic)
-      componentInAncestors.AddForceAtPosition(velocity.normalized * 300000f, hit.Point);
-    for (int index = 0; index < colliderArray.Length; ++index)
+    Rigidbody hitBody = hit.Transform.transform.GetComponentInAncestors<Rigidbody>();
+    if (hitBody != null && !hitBody.isKinematic)
+      hitBody.AddForceAtPosition(velocity.normalized * 300000f, hit.Point);
+    for (int index = 0; index < colliders.Length; ++index)
     {
       // Uses GetComponent, not ancestors, so only colliders on the EntityStats object itself
       // count. An entity with several such colliders takes the effects once per collider.
-      EntityStats component = colliderArray[index].transform.GetComponent<EntityStats>();
-      if ((Object) component != (Object) null)
+      EntityStats stats = colliders[index].transform.GetComponent<EntityStats>();
+      if (stats != null)
       {
         // Fallback when the ray misses: a point 5 units above the collider's transform, facing
         // down.
-        Vector3 center = colliderArray[index].transform.position + Vector3.up * 5f;
-        Vector3 down = Vector3.down;
+        Vector3 effectLocation = colliders[index].transform.position + Vector3.up * 5f;
+        Vector3 effectNormal = Vector3.down;
         RaycastHit raycastHit;
-        Vector3 direction = colliderArray[index].bounds.center - point;
+        Vector3 direction = colliders[index].bounds.center - point;
         direction.Normalize();
         Debug.DrawRay(point + -direction * 1f, direction, Color.red, 5f);
         // Casts from 1 unit behind the blast toward the collider's bounds centre, up to 6 units,
         // to find the surface point and normal reported to effects.
-        if (colliderArray[index].Raycast(new Ray(point + -direction * 1f, direction), out raycastHit, 6f))
+        if (colliders[index].Raycast(new Ray(point + -direction * 1f, direction), out raycastHit, 6f))
         {
-          center = raycastHit.point;
-          down = raycastHit.normal;
+          effectLocation = raycastHit.point;
+          effectNormal = raycastHit.normal;
         }
-        this._effectSource.Location = center;
-        this._effectSource.Normal = down;
+        this._effectSource.Location = effectLocation;
+        this._effectSource.Normal = effectNormal;
         this._effectSource.HasLocation = true;
-        for (int count = 0; count < this.EntityEffects.Count; ++count)
-          this.EntityEffects[count].Apply(component, this._effectSource, EHitboxItem.None, 1f);
+        for (int effectIndex = 0; effectIndex < this.EntityEffects.Count; ++effectIndex)
+          this.EntityEffects[effectIndex].Apply(stats, this._effectSource, EHitboxItem.None, 1f);
       }
-      Rigidbody componentInAncestors2 = colliderArray[index].transform.GetComponentInAncestors<Rigidbody>();
-      if ((Object) componentInAncestors2 != (Object) null && !componentInAncestors2.isKinematic)
-        componentInAncestors2.AddExplosionForce(15000f, point, 6f, 1f);
+      Rigidbody body = colliders[index].transform.GetComponentInAncestors<Rigidbody>();
+      if (body != null && !body.isKinematic)
+        body.AddExplosionForce(15000f, point, 6f, 1f);
     }
     // Always zero, so the projectile never continues past an explosion.
     return Vector3.zero;

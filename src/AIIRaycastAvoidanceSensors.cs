@@ -41,5 +41,5 @@ public interface AIIRaycastAvoidanceSensors
 	/// <summary>
 	/// RaycastHit is a struct, so this never returns null; a default hit has a null collider.
 	/// </summary>
-	RaycastHit HitAt( Vector3 vector3, bool p );
+	RaycastHit HitAt( Vector3 dir, bool localRotation );
 }

@@ -47,18 +47,18 @@ public class EffectManagerServer : Singleton <EffectManagerServer>
         Instance.RPC("TakeDamage", player, fromDirection, amount);
     }
 
-    public static void PuffTreeServer(Vector3 vector3, Quaternion quaternion)
+    public static void PuffTreeServer(Vector3 position, Quaternion rotation)
     {
-        Instance.RPC("RPCPuffTree", uLink.RPCMode.Others, vector3, quaternion);
+        Instance.RPC("RPCPuffTree", uLink.RPCMode.Others, position, rotation);
     }
-    public static void CarImpactServer(Vector3 vector3, Quaternion quaternion, float Scale = 1)
+    public static void CarImpactServer(Vector3 position, Quaternion rotation, float Scale = 1)
     {
-        Instance.RPC("CarImpact", uLink.RPCMode.Others, vector3, quaternion, Scale);
+        Instance.RPC("CarImpact", uLink.RPCMode.Others, position, rotation, Scale);
     }
     
-    internal void HeadShotServer(Vector3 vector3, Vector3 velocity)
+    internal void HeadShotServer(Vector3 position, Vector3 velocity)
     {
         // This is unreliable, so a headshot effect can be dropped without retry.
-        UnreliableRPC("HeadshotClient", uLink.RPCMode.Others, vector3, velocity);
+        UnreliableRPC("HeadshotClient", uLink.RPCMode.Others, position, velocity);
     }
 }

@@ -63,11 +63,11 @@ public class ThrowableItem : WeaponBaseItem<ThrowableItem, ThrowableItemEquipped
 		secondaryButton = LocalizationUtilities.TryTranslation(string.Format("UI/InputElements/{0}", secondaryButton));
 		primaryButton = LocalizationUtilities.TryTranslation(string.Format("UI/InputElements/{0}", primaryButton));
 
-		string text = LocalizationUtilities.TryTranslation("EquipmentHUD/Throwable Item Context");
+		string contextFormat = LocalizationUtilities.TryTranslation("EquipmentHUD/Throwable Item Context");
 
 		// The format gets secondary then primary, so {0} in the translated text is the secondary
 		// button and {1} the primary.
-		Singleton<EquipmentContextHUD>.Instance.SetTextRaw(string.Format(text, secondaryButton, primaryButton));
+		Singleton<EquipmentContextHUD>.Instance.SetTextRaw(string.Format(contextFormat, secondaryButton, primaryButton));
 
 		// Animator triggers stay set until consumed, so triggers left over from an earlier equip
 		// are cleared here.
@@ -281,23 +281,23 @@ public class ThrowableItem : WeaponBaseItem<ThrowableItem, ThrowableItemEquipped
 		state.ReloadTimer = _reloadTime;
 		state.IsCharging = false;
 		Vector3 forward = state.CamPivot.rotation * Vector3.forward;
-		Vector3 vector = state.CamPivot.position + state.CamPivot.rotation * _throwPositionOffset;
+		Vector3 spawnPosition = state.CamPivot.position + state.CamPivot.rotation * _throwPositionOffset;
 		// Charge 2 of max 5 with strength 5 gives 2, which is raised to the minimum of 3. A full
 		// charge gives 5, so even a tap throws at the minimum.
-		float num = state.Charge / _maxChargeTime * _throwStrength;
-		num = Mathf.Max(num, _minimumThrowStrength);
+		float strength = state.Charge / _maxChargeTime * _throwStrength;
+		strength = Mathf.Max(strength, _minimumThrowStrength);
 		Vector3 currentVelocity = state.Character.CurrentVelocity;
-		GameObject gameObject = Singleton<NetworkManager>.Instance.NetInstantiate(_prefabName, vector, Quaternion.LookRotation(forward), GameManager.GetSceneTime());
-		Rigidbody component = gameObject.GetComponent<Rigidbody>();
-		component.position = vector;
+		GameObject thrownObject = Singleton<NetworkManager>.Instance.NetInstantiate(_prefabName, spawnPosition, Quaternion.LookRotation(forward), GameManager.GetSceneTime());
+		Rigidbody body = thrownObject.GetComponent<Rigidbody>();
+		body.position = spawnPosition;
 		// The thrower's own velocity is added. The offset is added to forward before scaling, so
 		// it also grows with strength.
-		component.velocity = currentVelocity + num * (forward + _throwVelocityOffset);
+		body.velocity = currentVelocity + strength * (forward + _throwVelocityOffset);
 		// Random start orientation and a spin of at most 3 rad/s per axis.
-		component.rotation = Quaternion.Euler(UnityEngine.Random.insideUnitSphere * 360f);
-		component.angularVelocity = UnityEngine.Random.insideUnitSphere * 3f;
-		MemoryObject component2 = gameObject.GetComponent<MemoryObject>();
-		component2.SetOwner(state.PlayerStats.GetComponentByInterface<ITrackedObject>());
+		body.rotation = Quaternion.Euler(UnityEngine.Random.insideUnitSphere * 360f);
+		body.angularVelocity = UnityEngine.Random.insideUnitSphere * 3f;
+		MemoryObject memoryObject = thrownObject.GetComponent<MemoryObject>();
+		memoryObject.SetOwner(state.PlayerStats.GetComponentByInterface<ITrackedObject>());
 	}
 
 	protected override void UnEquipServer(EquippedHandlerServer player, ThrowableItemEquippedState state, bool gearSlot = false)

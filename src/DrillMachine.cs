@@ -164,12 +164,12 @@ public class DrillMachine : BaseMachine, IFuelInventoryMachine
     {
         if (uLink.Network.isServer)
         {
-            List<ItemInstance> list = LootCalculator.Instance.RollConfig(LootConfig);
-            for (int i = 0; i < list.Count; i++)
+            List<ItemInstance> loot = LootCalculator.Instance.RollConfig(LootConfig);
+            for (int i = 0; i < loot.Count; i++)
             {
                 // _isFull ends up holding the result of the last GiveItemServer call. An empty
                 // roll leaves it unchanged.
-                _isFull = !_storage.GiveItemServer(list[i], 0);
+                _isFull = !_storage.GiveItemServer(loot[i], 0);
             }
             if (!_isFull)
             {
@@ -235,18 +235,18 @@ public class DrillMachine : BaseMachine, IFuelInventoryMachine
     {
         // The offset only advances while the drill is powered and not halted by being full. When
         // full, the bit stops once the curve rises above 0.45.
-        float num = _currentAnimationOffset + Time.deltaTime * AnimationSpeed;
-        float num2 = DrillbitAnimationCurve.Evaluate(num);
-        if ((_isFull && num2 > 0.45f) || !_powered)
+        float nextOffset = _currentAnimationOffset + Time.deltaTime * AnimationSpeed;
+        float bitHeight = DrillbitAnimationCurve.Evaluate(nextOffset);
+        if ((_isFull && bitHeight > 0.45f) || !_powered)
         {
             FumeParticles.emissionRate = 0f;
             return;
         }
-        DrillBit.localPosition = new Vector3(DrillBit.localPosition.x, num2, DrillBit.localPosition.z);
+        DrillBit.localPosition = new Vector3(DrillBit.localPosition.x, bitHeight, DrillBit.localPosition.z);
         FumeParticles.emissionRate = 0f;
-        _currentAnimationOffset = num;
+        _currentAnimationOffset = nextOffset;
         // Impact effects fire once per dip below 0.1; rising back to 0.1 or above re-arms them.
-        if (num2 < 0.1f)
+        if (bitHeight < 0.1f)
         {
             if (!_hasDoneParticles)
             {
@@ -269,8 +269,8 @@ public class DrillMachine : BaseMachine, IFuelInventoryMachine
     private bool HasAuthority(uLink.NetworkPlayer player, DrillMachine machine)
     {
         GameObject playerEntity = GameManager.GetPlayerEntity(player);
-        PlayerStatManager component = playerEntity.GetComponent<PlayerStatManager>();
-        if (component.Dead)
+        PlayerStatManager playerStats = playerEntity.GetComponent<PlayerStatManager>();
+        if (playerStats.Dead)
         {
             return false;
         }
@@ -283,7 +283,7 @@ public class DrillMachine : BaseMachine, IFuelInventoryMachine
             Debug.LogError("User trying to get permissions on storage without usable");
             return false;
         }
-        return Usable.IsAllowed(component.InteractServer);
+        return Usable.IsAllowed(playerStats.InteractServer);
     }
 
     [uLink.RPC]

@@ -134,7 +134,7 @@ public class CustomWheelCollider : MonoBehaviour
 			_rigidbody.AddForceAtPosition(GetSuspensionForce() + ((_roadForce * Input.TractionScale)), _cachedPosition);
         }
 
-		Output.RPM = Input.BrakeAmount > 0.8f ? 0 : ((Output.TireSlip.z / (Radius * 2f * 3.1415927f)) * 60f);
+		Output.RPM = Input.BrakeAmount > 0.8f ? 0 : ((Output.TireSlip.z / (Radius * 2f * Mathf.PI)) * 60f);
     }
 
 	private Vector3 GetRoadForceSimple()
@@ -173,10 +173,10 @@ public class CustomWheelCollider : MonoBehaviour
 		_compression = 1f - Mathf.Clamp01(_cachedGroundHit.distance / SuspensionDistance);
 		float dCompression = (lastCompression - _compression) * SuspensionDistance / Time.deltaTime * SuspensionDampening;
 		float antiRollMultiplyer = _compression * Mathf.Clamp(_compression / Mathf.Max(0.01f, Input.AntiRollCompressionAmount), 0.1f, 1.1f);
-		float num = antiRollMultiplyer * SuspensionSpring;
-		Vector3 vector = (num - dCompression) * ((!Input.UseTerrainNormal) ? (-_cachedDownVector) : _cachedGroundHit.normal) / 1000f * _rigidbody.mass;
-		Output.SuspensionForceAmount = vector.magnitude;
-		return vector * Output.SurfaceAlignmentFactor * Input.SuspensionScale;
+		float springForce = antiRollMultiplyer * SuspensionSpring;
+		Vector3 suspensionForce = (springForce - dCompression) * ((!Input.UseTerrainNormal) ? (-_cachedDownVector) : _cachedGroundHit.normal) / 1000f * _rigidbody.mass;
+		Output.SuspensionForceAmount = suspensionForce.magnitude;
+		return suspensionForce * Output.SurfaceAlignmentFactor * Input.SuspensionScale;
 	}
 
 	public void OnDrawGizmosSelected()
@@ -190,9 +190,9 @@ public class CustomWheelCollider : MonoBehaviour
 		}
 	}
 
-	internal void SetEnabled(bool p)
+	internal void SetEnabled(bool isEnabled)
 	{
-		_isEnabled = p;
+		_isEnabled = isEnabled;
 
 		if(!_isEnabled)
         {

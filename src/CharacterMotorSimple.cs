@@ -327,14 +327,14 @@ public class CharacterMotorSimple : NetworkEntityComponentBase, IVelocityProvide
     /// </summary>
     public void UpdateCharacterDirection(bool useOffset = false)
     {
-        var vector = useOffset ? DirectionVectorOffset : InputControls.DirectionVector;
-        if (vector == Vector3.zero) return;
+        var direction = useOffset ? DirectionVectorOffset : InputControls.DirectionVector;
+        if (direction == Vector3.zero) return;
 
-        var quaternion = useOffset ? Quaternion.LookRotation(vector) : RotationToLookDirectionCache;
+        var lookRotation = useOffset ? Quaternion.LookRotation(direction) : RotationToLookDirectionCache;
 
         (this.PlayerRotationTransform ?? _transform).localRotation = (InsideVehicle != null && InsideVehicle.LocksRotation())
                 ? Quaternion.identity
-                : (useOffset ? Quaternion.AngleAxis(quaternion.eulerAngles.y, Vector3.up) : RotationToLookQuaternionXCache);
+                : (useOffset ? Quaternion.AngleAxis(lookRotation.eulerAngles.y, Vector3.up) : RotationToLookQuaternionXCache);
 
         // A vehicle that locks rotation zeroes the camera too, but only in first person.
         if (PlayerCamera != null)
@@ -342,7 +342,7 @@ public class CharacterMotorSimple : NetworkEntityComponentBase, IVelocityProvide
             if (InsideVehicle == null || !InsideVehicle.LocksRotation() || (_state.Perspective == EPerspective.ThirdPerson))
             {
                 var perspectiveFuckingOffset = useOffset
-                                    ? Quaternion.AngleAxis(-quaternion.eulerAngles.x, Vector3.left)
+                                    ? Quaternion.AngleAxis(-lookRotation.eulerAngles.x, Vector3.left)
                                     : Quaternion.AngleAxis(-LookRotationEulerCache.x, Vector3.left);
                 PlayerCamera.localRotation = perspectiveFuckingOffset;
             }
@@ -411,8 +411,8 @@ public class CharacterMotorSimple : NetworkEntityComponentBase, IVelocityProvide
             {
                 float cv = clippedCrouchVelocity + FallDamageReduction;
                 cv *= FallDamageMultiplier;
-                float x = proxy.AddValue(cv, EntityEffectSourceData.FallDamage);
-                if (x < -50f)
+                float proxyValue = proxy.AddValue(cv, EntityEffectSourceData.FallDamage);
+                if (proxyValue < -50f)
                 {
                     _stats.AddBinaryEffect(EEntityBinaryEffectType.BrokenLeg, new StandardEntityBinaryEffect("StatBarsBrokenLeg")
                         .AddEffect(new EntityEffectFluid(EEntityFluidEffectType.Pace, EEntityEffectFluidModifierType.ImpactMultiplier, -0.5f, 
@@ -578,8 +578,8 @@ public class CharacterMotorSimple : NetworkEntityComponentBase, IVelocityProvide
         _state.TicksTillSprint = (byte) Math.Max((int)_state.TicksTillSprint, (int)(forTime*_tickrate));
     }
 
-    public void LockPerspective(bool p)
+    public void LockPerspective(bool isLocked)
     {
-        _lockPerspective = p;
+        _lockPerspective = isLocked;
     }
 }

@@ -253,6 +253,6 @@ public class CampfireMachine : BaseMachine, IEffectZoneBuilder, IFuelInventoryMa
 
     private bool HasAuthority(NetworkPlayer networkPlayer, CampfireMachine machine)
     {
-        return true;
+        return _storage.HasAuthority(networkPlayer);
     }
 }

@@ -85,6 +85,8 @@ public class ConstructionPrefabPlantPlacement : ConstructionPrefab
     [uLink.RPC]
     public void UpdatePositionAbsolute(Vector3 position, Quaternion rotation, int currentIndex)
     {
+        if (currentIndex < 0 || LocalAttachmentPoints == null || currentIndex >= LocalAttachmentPoints.Length)
+            return;
         _currentLocalAttachmentIndex = currentIndex;
         _targetAttachmentPoint.Position = position;
         _targetAttachmentPoint.Rotation = rotation;

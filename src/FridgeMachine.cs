@@ -190,7 +190,7 @@ public class FridgeMachine : BaseMachine, IEffectZoneBuilder, IFuelInventoryMach
 
     private bool HasAuthority(NetworkPlayer networkPlayer, FridgeMachine machine)
     {
-        return true;
+        return _storage.HasAuthority(networkPlayer);
     }
 
     private void CalculateCoolantSpeed()

@@ -188,7 +188,7 @@ public class ItemsTests
     public void ItemTransitionsConsumeTheItemAndGiveTheResultOnceTheirTimeIsUp()
     {
         // Wood kept in a lit fire pit's heat burns to ash, one at a time, while coal keeps it lit.
-        Session.Host(23103);
+        ItemsWorld.Join(23103, false);
         CampfireMachine pit = ItemsWorld.Spawn<CampfireMachine>("FirePit", Vector3.zero);
         IStorable fire = pit.GetComponent<IStorable>();
         ItemsWorld.Put(fire, 0, EItemCode.Coal, 10);

@@ -9,7 +9,8 @@ public class MachinesTests
 
     private static T Machine<T>(int port, string prefab, out GameObject user) where T : Component
     {
-        Session.Host(port);
+        // The host's own player switches the machines from its window.
+        ItemsWorld.Join(port, false);
         user = ItemsWorld.Remote(5);
         T machine = ItemsWorld.Spawn<T>(prefab, user.transform.position + Vector3.right);
         machine.GetComponent<BaseUsableDevice>().StartTouch(user.GetComponent<WorldItemInteractServer>());
@@ -32,6 +33,9 @@ public class MachinesTests
         ItemsWorld.Give(storage, EItemCode.Stone, 3);
         ItemsWorld.Give(storage, EItemCode.Wood, 2);
         Assert.Equal(EItemCode.Wood, (EItemCode)storage.GetSlot(0).Item.ItemId);
+        ItemsWorld.Remote(6);
+        Session.Call(fire, "RPCSetPowered", 6, true);
+        Assert.False(fire.GetPowered());
         fire.SetPowered(true);
         TestWorld.Frames(2);
         Assert.True(fire.GetPowered());
@@ -99,6 +103,10 @@ public class MachinesTests
         Assert.False(fridge.GetPowered());
         ItemsWorld.Give(storage, EItemCode.CrudeCoolant, 2);
         Assert.NotNull(storage.GetSlot(0));
+        // A player who is not using the fridge may not switch it.
+        ItemsWorld.Remote(6);
+        Session.Call(fridge, "RPCSetPowered", 6, true);
+        Assert.False(fridge.GetPowered());
         fridge.SetPowered(true);
         TestWorld.Frames(600);
         Assert.True(fridge.GetPowered());

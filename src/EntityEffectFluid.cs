@@ -13,6 +13,7 @@ public class EntityEffectFluid : IEntityEffect {
 	private readonly bool _compounding;
 	private readonly float _targetMaxValue;
 	private readonly float _targetMinValue;
+	private float _appliedWeight = 1;
 	/// <summary>
 	/// Key for continuous, multiplier, offset and equilibrium entries; the effect itself is used
 	/// when it is null. Remove finds an entry only under the same key, so changing the key between
@@ -55,8 +56,8 @@ public class EntityEffectFluid : IEntityEffect {
 	}
 
 	/// <summary>
-	/// The add modes undo by subtracting the current amount, so changing it between Apply and
-	/// Remove changes what is taken back.
+	/// The add modes undo by subtracting the current amount times the last Apply's weight, so
+	/// changing it between Apply and Remove changes what is taken back.
 	/// </summary>
 	public void SetAmount(float amount){
 		_amount = amount;
@@ -86,6 +87,7 @@ public class EntityEffectFluid : IEntityEffect {
 		if(sourceData != null){
 			sourceData.Value = _amount;
 		}
+		_appliedWeight = weight;
 
 		// A target without this stat is left untouched.
 		if (statToModify != null)
@@ -142,10 +144,10 @@ public class EntityEffectFluid : IEntityEffect {
 					statToModify.RemoveImpactOffset(SourceKey ?? this);
 					break;
 				case EEntityEffectFluidModifierType.AddValuePure:
-					statToModify.AddValue(-_amount, sourceData, false, false);
+					statToModify.AddValue(-_amount*_appliedWeight, sourceData, false, false);
 					break;
 				case EEntityEffectFluidModifierType.AddValueWithMods:
-					statToModify.AddValue(-_amount, sourceData, false, false);
+					statToModify.AddValue(-_amount*_appliedWeight, sourceData, false, false);
 					break;
 				case EEntityEffectFluidModifierType.SetValuePure:
 					statToModify.PopValue();

@@ -146,6 +146,15 @@ public class EntityStatsTests
         plating.Remove(machine);
         StatsWorld.Hit(machine, EEntityFluidEffectType.Damage, -100f);
         Assert.Equal(2880f, StatsWorld.Value(machine, EEntityFluidEffectType.Health));
+        // An add at half weight takes back half.
+        foreach (var mode in new[] { EEntityEffectFluidModifierType.AddValuePure, EEntityEffectFluidModifierType.AddValueWithMods })
+        {
+            var wear = new EntityEffectFluid(EEntityFluidEffectType.Health, mode, -100f);
+            wear.Apply(machine, EHitboxItem.None, 0.5f);
+            Assert.Equal(2830f, StatsWorld.Value(machine, EEntityFluidEffectType.Health));
+            wear.Remove(machine);
+            Assert.Equal(2880f, StatsWorld.Value(machine, EEntityFluidEffectType.Health));
+        }
 
         var oil = new EntityEffectFluid(EEntityFluidEffectType.OilStorage, EEntityEffectFluidModifierType.SetValuePure, 8f);
         oil.Apply(machine, EHitboxItem.None, 0.5f);

@@ -1092,10 +1092,10 @@ public class NetworkManager : Singleton<NetworkManager>
     public void BeginDestroyPlayerObjects(NetworkPlayer player)
     {
         List<int> groups = _playerGroupSubscriptions[player];
-        // The index never moves off 0: each RemovePlayerFromGroup call removes groups[0] from this
-        // same list (it is the player's entry in _playerGroupSubscriptions), and that shrinking is
-        // what lets the loop end.
-        for (int i = 0; i < groups.Count; i--, i++)
+        // Walks the list from its end: RemovePlayerFromGroup takes the group id out of this same list
+        // (it is the player's entry in _playerGroupSubscriptions), except for a group that no longer
+        // lists the player (DestroyAll clears subscribers), which it leaves for the Clear below.
+        for (int i = groups.Count - 1; i >= 0; i--)
         {
             RemovePlayerFromGroup(player, groups[i]);
         }

@@ -1288,6 +1288,12 @@ public class NetworkManager : Singleton<NetworkManager>
                         NetworkViewData toSpawn = innerItr.Current;
                         Logger.LogDeferredSpawn(toSpawn.NetworkView.viewID, player);
                         SpawnOnClient(toSpawn, player);
+                        // SpawnOnClient tears a disconnected player down, which takes them out of
+                        // _playerDeferredSpawns while it is enumerated, so the pass ends here.
+                        if (!_playerDeferredSpawns.ContainsKey(player))
+                        {
+                            break;
+                        }
                         spawnCount++;
                         // The set is edited directly rather than through RemoveDeferredSpawn, so
                         // the upgrade to full subscription has to be triggered here when the set

@@ -118,6 +118,7 @@ public class NetworkManager : Singleton<NetworkManager>
         _playerGroupSubscriptions.Clear();
 
         _deferredDestroyBuffer.Clear();
+        _playerDeferredSpawns.Clear();
         _partialSubscriptions.Clear();
         // Ids are pre-incremented, so the first fresh id is 11.
         _nextViewId = 10;

@@ -370,6 +370,14 @@ public class SessionTests
             Assert.True(proxies("Set 0 players"));
             Session.Net.NetDestroy(other.GetComponent<uLink.NetworkView>());
             Assert.True(proxies("Set -1 players"));
+
+            // The server stops while a spawn still waits to go to the player.
+            Session.Net.RemovePlayerFromGroup(player, group);
+            Session.Net.NetInstantiate(new NetworkPlayer(7), "Player", new Vector3(5, 0, 5), Quaternion.identity, 0);
+            Session.Net.AddPlayerToGroup(player, group);
+            Session.Game.Disconnect();
+            TestWorld.Frames(10);
+            Assert.False(TestWorld.Logged("Exception in deferred spawn loop"), string.Join("\n", TestWorld.Log));
         });
     }
 

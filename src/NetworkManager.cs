@@ -355,7 +355,14 @@ public class NetworkManager : Singleton<NetworkManager>
                 }
 
                 Logger.AddLogRow(data.ViewID, "object changing group sending to ", player);
+                // SpawnOnClient tears a disconnected player down, which takes them out of this
+                // list, so i steps back to keep the next player from being skipped.
+                int prevCount = players.Count;
                 this.SpawnOnClient(data, player);
+                if (prevCount != players.Count)
+                {
+                    i--;
+                }
             }
             else
             {
@@ -375,7 +382,13 @@ public class NetworkManager : Singleton<NetworkManager>
                     continue;
                 }
                 Logger.AddLogRow(data.ViewID, "object changing group partial sub sending to ", player);
+                // As above, a torn down player leaves this list.
+                int prevCount = players.Count;
                 this.SpawnOnClient(data, player);
+                if (prevCount != players.Count)
+                {
+                    i--;
+                }
             }
             else
             {
